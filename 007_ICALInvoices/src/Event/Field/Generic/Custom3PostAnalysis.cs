@@ -1,0 +1,23 @@
+using ICAL.Framework;
+using ICAL.Framework.Logging;
+using ICAL.ComponentAccess;
+using ICAL.Framework.Event.Field;
+
+namespace ICAL.Invoices.Event.Field.Generic
+{
+    /// <summary>
+    /// Post-analysis for Custom3; only the field name differs from the other CustomN handlers.
+    /// </summary>
+    public class Custom3PostAnalysis : CustomFieldPostAnalysisEventHandler, IFieldPostAnalysisEventHandler
+    {
+        public Custom3PostAnalysis(ProjectContext ctx)
+            : base(ctx)
+        { }
+
+        public void PostAnalysis(IWorkdoc workdoc, ICandidateList candidateList)
+        {
+            // The name must match the configured field settings key, or nothing is filtered.
+            AutoExtractPostAnalysis("Custom3", candidateList);
+        }
+    }
+}

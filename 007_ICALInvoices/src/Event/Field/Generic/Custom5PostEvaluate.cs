@@ -1,0 +1,31 @@
+using ICAL.Framework.Event.Field;
+using ICAL.ComponentAccess;
+using ICAL.Framework.Recognition;
+using ICAL.Framework.Util;
+
+
+using ICAL.Framework;
+using ICAL.Invoices.Matching;
+using ICAL.Invoices.Data;
+using ICAL.Framework.Event;
+using MatchingUtils;
+using ICAL.Framework.Configuration;
+
+namespace ICAL.Invoices.Event.Field.Generic
+{
+    /// <summary>
+    /// Post-evaluation for Custom5; the name selects both its field settings and its "EvalCustom5"
+    /// context list.
+    /// </summary>
+    public class Custom5PostEvaluate : CustomBasePostEvaluate, IFieldPostEvaluateEventHandler
+    {
+        public Custom5PostEvaluate(ProjectContext ctx) : base(ctx)
+        { }
+
+        public void PostEvaluate(IWorkdoc workdoc, ICandidateList candidateList)
+        {
+            // Renaming the field also requires renaming its "Eval" context list.
+            AutoExtractPostEvaluate("Custom5", candidateList, workdoc);
+        }
+    }
+}

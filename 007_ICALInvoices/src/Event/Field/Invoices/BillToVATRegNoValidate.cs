@@ -1,0 +1,32 @@
+using IWorkdoc = ICAL.ComponentAccess.IWorkdoc;
+using IField = ICAL.ComponentAccess.IField;
+using ITextContainer = ICAL.ComponentAccess.ITextContainer;
+
+namespace ICAL.Invoices.Event.Field.Invoices
+{
+	/// <summary>
+	/// Bill-to VAT registration number validation relies only on the field settings through the
+	/// text base handler.
+	/// </summary>
+	public class BillToVATRegNoValidate : TextFieldValidateEventHandler, ICAL.Framework.Event.Field.IFieldValidateEventHandler
+	{
+		public BillToVATRegNoValidate(ProjectContext ctx)
+			: base(ctx)
+		{
+		}
+
+
+		public override void PreValidate(IWorkdoc workdoc, IField field, ref bool valid)
+		{
+			PreValidate(workdoc, field, ref valid, true, false);
+		}
+
+
+		public void Validate(IWorkdoc workdoc, IField field, ref bool valid, ICAL.Framework.UserInteraction.IUIContext uiContext = null)
+		{
+			var invDoc = (InvoiceDocument)new InvoiceDocument (ctx, workdoc);
+
+			ValidateWithFieldSettings (field, invDoc, ref valid);
+		}
+	}
+}

@@ -1,0 +1,49 @@
+using ICAL.Framework;
+using System;
+using System.Runtime.Serialization;
+
+namespace ICAL.Invoices.Export
+{
+    /// <summary>
+    /// Thrown if document was already exported but didn't yet have a date of archive.
+    /// </summary>
+    [Serializable]
+    public class EarlyArchiveException : ICALException
+    {
+	    /// <summary>
+	    /// Initializes a new instance.
+	    /// </summary>
+	    public EarlyArchiveException()
+		    : base()
+	    {
+	    }
+
+	    /// <summary>
+	    /// Initializes a new instance.
+	    /// </summary>
+	    /// <param name="message">Exception message.</param>
+	    public EarlyArchiveException(string message)
+		    : base(message)
+	    {
+	    }
+
+	    /// <summary>
+	    /// Initializes a new instance.
+	    /// </summary>
+	    /// <param name="message">Exception message.</param>
+	    /// <param name="innerException">Inner exception.</param>
+	    public EarlyArchiveException(string message, Exception innerException)
+		    : base(message, innerException)
+	    {
+	    }
+
+	    /// <summary>
+	    /// A [Serializable] exception needs this constructor so its state can be rebuilt when it is
+	    /// deserialized, for example when thrown across an AppDomain boundary.
+	    /// </summary>
+	    protected EarlyArchiveException(SerializationInfo info, StreamingContext context)
+	        : base(info, context)
+	    {
+	    }
+    }
+}

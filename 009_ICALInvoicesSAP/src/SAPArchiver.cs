@@ -1,0 +1,240 @@
+using ICAL.Framework.Util;
+using ICAL.Invoices.Export;
+using SAP.Middleware.Connector;
+using System;
+using System.IO;
+using System.Text;
+
+namespace ICAL.Invoices.SAP
+{
+	/// <summary>
+	/// Uploads a document image to the SAP archive through a configured RFC function and stores the
+	/// returned archive document id in the "ArcDocID" storage field.
+	/// </summary>
+	public class SAPArchiver : DocumentExporter
+	{
+		private readonly ICAL.Framework.SAP.SAPConnectionFactory sap;
+
+		private readonly ICAL.Invoices.Util.ErrorNumbers errorNumbers;
+
+		
+
+		public SAPArchiver(ProjectContext ctx, ICAL.Framework.SAP.SAPConnectionFactory sap) : base(ctx, "%ARC")
+		{
+			this.sap = sap;
+			errorNumbers = new ICAL.Invoices.Util.ErrorNumbers();
+		}
+
+		public override bool Enabled
+		{
+			get
+			{
+				// Archiving through SAP is on only when both ConnectToSAP and ArchiveViaSAP are
+				// true; either one false disables it.
+				return (!base.Settings.GetBooleanSetting("SAP", "ConnectToSAP", false) ? false : base.Settings.GetBooleanSetting("SAP", "ArchiveViaSAP", false));
+			}
+		}
+
+		public override void Export(ICAL.Invoices.Export.ExportDocument doc, string path)
+		{
+			string archiveId;
+			string str = string.Empty;
+			string str1 = string.Empty;
+			string str2 = string.Empty;
+			bool boolSetting = false;
+			ICAL.Framework.SAP.ISAPConnection sAPConnection = null;
+			IRfcFunction rFCFunction = null;
+			// An archive id taken from the work document's file name wins over the configured
+			// DestinationArchive setting, which is only the fallback.
+			archiveId = base.ExtractFromFileName("DestinationArchive", ((InvoiceDocument)doc).Workdoc.FileName);
+			if (string.IsNullOrEmpty(archiveId))
+			{
+				archiveId = base.Settings.GetStringSetting("SAP", "DestinationArchive", string.Empty);
+			}
+			if (!string.IsNullOrEmpty(archiveId))
+			{
+				if (base.Settings.GetBooleanSetting("SAP", "ActivateSAPArchivingUserExit", false))
+				{
+					// With the user exit active, the exit alone fills the archive doc id and no
+					// RFC call is made; if no handler is attached, the field is set to an empty
+					// string.
+					ctx.UserExits.SAPArchiving?.Invoke(((InvoiceDocument)doc).Workdoc, archiveId, ref str);
+					((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("ArcDocID", str);
+				}
+				else
+				{
+					str1 = ((InvoiceDocument)doc).Workdoc.GetDocFileName(0);
+					str2 = "FAX";
+					if (base.Settings.GetBooleanSetting("SAP", "ArchiveAsPDF", false))
+					{
+						// A non-PDF source is rendered to a PDF under the checked export path, so
+						// the file read later is that new file, not the original.
+						if (!Path.GetExtension(((InvoiceDocument)doc).Workdoc.GetDocFileName(0)).ToUpper().Equals(".PDF"))
+						{
+							str1 = Path.GetFileNameWithoutExtension(((InvoiceDocument)doc).Workdoc.GetDocFileName(0)) + ".pdf";
+							base.CheckPath(doc, ref path);
+							str1 = path + str1;
+							if (ctx.ComponentUtils != null)
+							{
+								ctx.ComponentUtils.WriteToPDF(((InvoiceDocument)doc).Workdoc, str1);
+							}
+						}
+						str2 = "PDF";
+						boolSetting = true;
+					}
+					else
+					{
+						boolSetting = false;
+					}
+					try
+					{
+						// Each step sets an error number before it runs and resets it afterwards,
+						// so the catch blocks can tell which step threw.
+						this.errorNumbers.SetErrorNumber(2);
+						sAPConnection = this.sap.GetSAPConnection();
+						this.errorNumbers.ResetErrorNumber();
+						this.errorNumbers.SetErrorNumber(43);
+						rFCFunction = sAPConnection.GetRFCFunction(base.Settings.GetStringSetting("SAP", "SAPArchivingFunction", string.Empty));
+						this.errorNumbers.ResetErrorNumber();
+						rFCFunction.SetValue("I_ARCHIV_ID", archiveId);
+						rFCFunction.SetValue("I_DOCUMENT_TYPE", str2);
+						rFCFunction.SetValue("E_ARC_DOC_ID", string.Empty);
+						BinaryReader binaryReader;
+						if (boolSetting)
+						{
+							this.errorNumbers.SetErrorNumber(245);
+							binaryReader = new BinaryReader(new FileStream(str1, FileMode.Open, FileAccess.Read));
+							this.errorNumbers.ResetErrorNumber();
+						}
+						else
+						{
+							this.errorNumbers.SetErrorNumber(250);
+							binaryReader = new BinaryReader(ctx.ComponentUtils.GetTiff(((InvoiceDocument)doc).Workdoc));
+							this.errorNumbers.ResetErrorNumber();
+						}
+						// I_LENGTH is the byte length of the whole image, not the number of rows
+						// sent.
+						rFCFunction.SetValue("I_LENGTH", binaryReader.BaseStream.Length);
+						int num = 0;
+						byte[] numArray;
+						do
+						{
+							// The image is sent as uppercase hex text, 1024 bytes per TAB_IMAGE
+							// row, so each full row holds 2048 characters. The loop stops only
+							// after a read returns no bytes, which also appends a final empty row.
+							numArray = binaryReader.ReadBytes(1024);
+							StringBuilder stringBuilder = new StringBuilder((int)numArray.Length * 2);
+							for (int i = 0; i < (int)numArray.Length; i++)
+							{
+								stringBuilder.Append(StringUtils.Right(string.Concat("00", string.Format("{0:X2}", numArray[i])), 2));
+							}
+							IRfcTable table = rFCFunction.GetTable("TAB_IMAGE");
+							table.Append();
+							int rowCount = table.RowCount - 1;
+							table[rowCount].SetValue("LINE", stringBuilder.ToString());
+							num++;
+						}
+						while ((int)numArray.Length != 0);
+						binaryReader.Close();
+						this.errorNumbers.SetErrorNumber(50);
+						rFCFunction.Invoke(sAPConnection.SAPDestination);
+						this.errorNumbers.ResetErrorNumber();
+						str = rFCFunction.GetValue("E_ARC_DOC_ID").ToString();
+						// An empty archive id means SAP rejected the upload; its E_RETURN message
+						// is added to error 252 and the storage field is left unchanged.
+						if (string.IsNullOrEmpty(str))
+						{
+							object value = rFCFunction.GetStructure("E_RETURN").GetValue("MESSAGE");
+							string str3 = value.ToString();
+							if (string.IsNullOrEmpty(str3))
+							{
+								doc.ExportError = base.GetErrorMessage(252, null) + ": Unknown reason";
+							}
+							else
+							{
+								doc.ExportError = base.GetErrorMessage(252, null) + ": " + str3;
+							}
+						}
+						else
+						{
+							((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("ArcDocID", str);
+							this.Log.Info("Successfully archived image to SAP: " + str);
+						}
+					}
+					catch (IOException ioException1)
+					{
+						IOException ioException = ioException1;
+						switch (this.errorNumbers.ErrorNumber)
+						{
+							// Codes 245 and 250 map to file-open and TIFF-read messages; 250
+							// reports message 253.
+							case 245:
+							{
+								doc.ExportError = base.GetErrorMessage(245, null);
+								this.Log.Error(doc.ExportError);
+								this.Log.Error(ioException.ToString());
+								break;
+							}
+							case 250:
+							{
+								doc.ExportError = base.GetErrorMessage(253, null);
+								this.Log.Error(doc.ExportError);
+								this.Log.Error(ioException.ToString());
+								break;
+							}
+							default:
+							{
+								doc.ExportError = ioException.Message;
+								this.Log.Error(doc.ExportError);
+								this.Log.Error(ioException.ToString());
+								break;
+							}
+						}
+					}
+					catch (Exception exception1)
+					{
+						Exception exception = exception1;
+						switch (this.errorNumbers.ErrorNumber)
+						{
+							case 2:
+							{
+								doc.ExportError = base.GetErrorMessage(2, null);
+								this.Log.Error(doc.ExportError);
+								this.Log.Error(exception.ToString());
+								break;
+							}
+							case 43:
+							{
+								doc.ExportError = base.GetErrorMessage(43, null);
+								this.Log.Error(doc.ExportError);
+								this.Log.Error(exception.ToString());
+								break;
+							}
+							case 50:
+							{
+								// An invoke failure reports the full exception text together with
+								// the name of the configured archiving function.
+								doc.ExportError = string.Concat(exception.ToString(), ": ", base.Settings.GetStringSetting("SAP", "SAPArchivingFunction", null));
+								this.Log.Error(doc.ExportError);
+								this.Log.Error(exception.ToString());
+								break;
+							}
+							default:
+							{
+								doc.ExportError = string.Concat(base.GetErrorMessage(254, null), ": ", exception.Message);
+								this.Log.Error(doc.ExportError);
+								this.Log.Error(exception.ToString());
+								break;
+							}
+						}
+					}
+				}
+			}
+			else
+			{
+				doc.ExportError = base.GetErrorMessage(42, null);
+				this.Log.Error(doc.ExportError);
+			}
+		}
+	}
+}

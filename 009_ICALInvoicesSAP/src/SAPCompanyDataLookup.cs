@@ -1,0 +1,164 @@
+using ICAL.Framework.SAP;
+using ICAL.Framework.Logger;
+using ICAL.Invoices.Util;
+using ICAL.Framework.Settings;
+using ICAL.Invoices.Data;
+using ICAL.Invoices.Component;
+using SAP.Middleware.Connector;
+using System;
+using System.Linq;
+using System.Text;
+
+namespace ICAL.Invoices.SAP
+{
+    /// <summary>
+    /// Reads company country, currency and VAT numbers from SAP and caches them per company code.
+    /// The cache is emptied each time settings reload.
+    /// </summary>
+    public class SAPCompanyDataLookup : ICompanyDataLookup, IDisposable, ISAPComponent
+    {
+        private readonly IProjectSettingStore settings;
+
+        private readonly ILogger logger;
+
+        private readonly CompanyDataCache companyDataCache;
+
+        private ICAL.Framework.SAP.SAPConnectionFactory sap;
+
+        private readonly TextMessageLookup errorMessageLookup;
+
+        private readonly ErrorNumbers errorNumbers;
+
+        public SAPCompanyDataLookup(IProjectSettingStore settings, ICAL.Framework.SAP.SAPConnectionFactory sap, ProjectData projectData, ILogger logger)
+        {
+            this.settings = settings;
+            this.logger = logger;
+            this.companyDataCache = new CompanyDataCache();
+            this.sap = sap;
+            this.errorNumbers = new ErrorNumbers();
+            this.errorMessageLookup = new TextMessageLookup(settings, "ERR", projectData, true);
+            // The handler is unsubscribed in Dispose; without that, the settings store keeps this
+            // instance alive.
+            this.settings.SettingsLoaded += new SettingsLoadedEventHandler(this.ClearCache);
+        }
+
+        public void ClearCache()
+        {
+            this.companyDataCache.Clear();
+        }
+
+        public CompanyData GetCompanyData(string companyCode)
+        {
+            IRfcStructure structure = null;
+            CompanyData companyDatum = null;
+            IRfcFunction rFCFunction = null;
+            // A null or empty company code returns null without touching the cache or SAP.
+            if (string.IsNullOrEmpty(companyCode))
+            {
+                return null;
+            }
+            companyDatum = this.companyDataCache.GetCompanyData(companyCode);
+            if (companyDatum == null)
+            {
+                try
+                {
+                    this.errorNumbers.SetErrorNumber(2);
+                    ICAL.Framework.SAP.ISAPConnection sAPConnection = this.sap.GetSAPConnection();
+                    this.errorNumbers.ResetErrorNumber();
+                    this.errorNumbers.SetErrorNumber(52);
+                    // If CompanyLookUp is not configured, no function is fetched and null is
+                    // returned, and nothing is cached, so every later call connects to SAP again.
+                    string stringSetting = this.settings.GetStringSetting("SAP", "CompanyLookUp", null);
+                    if (stringSetting != null)
+                    {
+                        rFCFunction = sAPConnection.GetRFCFunction(stringSetting);
+                    }
+                    this.errorNumbers.ResetErrorNumber();
+                    if (rFCFunction != null)
+                    {
+                        rFCFunction.SetValue("COMPANYCODEID", companyCode);
+                        this.errorNumbers.SetErrorNumber(1);
+                        rFCFunction.Invoke(sAPConnection.SAPDestination);
+                        this.errorNumbers.ResetErrorNumber();
+                        structure = rFCFunction.GetStructure("RETURN");
+                        // A RETURN of type "E" is turned into a lookup exception carrying SAP's
+                        // message; other types are treated as success.
+                        if (structure.GetString("TYPE") == "E")
+                        {
+                            throw new RepositoryLookupException(structure.GetString("MESSAGE"));
+                        }
+                        structure = rFCFunction.GetStructure("COMPANYCODE_DETAIL");
+                        companyDatum = new CompanyData();
+                        companyDatum.CompanyCode = companyCode;
+                        // Empty strings from SAP are stored as null so later checks need only test
+                        // for null.
+                        companyDatum.Country = this.CheckForNull(structure.GetString("COUNTRY"));
+                        companyDatum.Curr = this.CheckForNull(structure.GetString("CURRENCY"));
+                        companyDatum.VATRegNumbers = this.CheckForNull(structure.GetString("VAT_REG_NO"));
+                        // Cached entries are stamped with the profile in use when they were looked
+                        // up.
+                        companyDatum.ProfileID = this.settings.ClientData.ProfileID;
+                        this.companyDataCache.AddCompanyData(companyDatum);
+                    }
+                }
+                catch (RepositoryLookupException)
+                {
+                    // Lookup exceptions, including the one thrown above for a SAP error return,
+                    // pass through unchanged; every other listed failure is wrapped into the same
+                    // exception type.
+                    throw;
+                }
+                catch (SAPConfigurationParameterMissingException sAPConfigurationParameterMissingException1)
+                {
+                    SAPConfigurationParameterMissingException sAPConfigurationParameterMissingException = sAPConfigurationParameterMissingException1;
+                    throw new RepositoryLookupException(string.Concat(this.errorMessageLookup.GetText(2, null), ": ", sAPConfigurationParameterMissingException.Message));
+                }
+                catch (RfcCommunicationException rfcCommunicationException1)
+                {
+                    RfcCommunicationException rfcCommunicationException = rfcCommunicationException1;
+                    // Error number 2 means the connection itself failed, so the configured message
+                    // 2 is used instead of the RFC text.
+                    if (this.errorNumbers.ErrorNumber != 2)
+                    {
+                        throw new RepositoryLookupException(rfcCommunicationException.Message, rfcCommunicationException);
+                    }
+                    throw new RepositoryLookupException(this.errorMessageLookup.GetText(2, null), rfcCommunicationException);
+                }
+                catch (RfcBaseException rfcBaseException1)
+                {
+                    RfcBaseException rfcBaseException = rfcBaseException1;
+                    // Error number 1 marks a failed invoke and 52 a failed function fetch; each
+                    // gets its own message.
+                    int errorNumber = this.errorNumbers.ErrorNumber;
+                    if (errorNumber == 1)
+                    {
+                        throw new RepositoryLookupException(string.Concat(rfcBaseException.Message, ": ", this.settings.GetStringSetting("SAP", "CompanyLookUp", null)), rfcBaseException);
+                    }
+                    if (errorNumber != 52)
+                    {
+                        throw new RepositoryLookupException(rfcBaseException.Message, rfcBaseException);
+                    }
+                    throw new RepositoryLookupException(this.errorMessageLookup.GetText(52, null), rfcBaseException);
+                }
+            }
+            return companyDatum;
+        }
+
+        /// <summary>
+        /// Normalises empty SAP strings to null.
+        /// </summary>
+        private string CheckForNull(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return null;
+            }
+            return value;
+        }
+
+        public void Dispose()
+        {
+            this.settings.SettingsLoaded -= new SettingsLoadedEventHandler(this.ClearCache);
+        }
+    }
+}

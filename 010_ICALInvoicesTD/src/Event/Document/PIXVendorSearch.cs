@@ -1,0 +1,57 @@
+using System.Text;
+using ICAL.ComponentAccess;
+using ICAL.CascadeAccess;
+using ICAL.CascadeAccess.Tasks;
+using ICAL.Framework.Log;
+using ICAL.Framework.Settings;
+using ICAL.Framework.Util.Numbers;
+using ICAL.Framework.Util.PixLogging;
+using ICAL.Invoices.Event.Document;
+using ICAL.Invoices.Event.Document.PostExtract;
+using ICAL.Invoices.Util.FieldAccess;
+using ICAL.Invoices.Util.Vendors;
+using ICAL.Invoices.Util.Database;
+using ICAL.Invoices.Data;
+using MasterData.Client;
+using Kofax.Cascade.Project;
+using Kofax.Cascade.XDoc;
+
+namespace ICAL.Invoices.TD.Event.Document
+{
+    /// <summary>
+    /// This rule searches the vendor address from the vendor fields extracted by PIX.
+    /// </summary>
+    public class PIXVendorSearch : DocumentPostExtractRule
+    {
+        public PIXVendorSearch(ProjectContext ctx)
+        : base(ctx)
+        {
+        }
+
+        public override void Execute(PostExtractDocument doc, ref VendorAddress vendorAddress)
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append(((InvoiceDocument)doc).GetFieldValue("VendorName1", string.Empty) + ";");
+			sb.Append(((InvoiceDocument)doc).GetFieldValue("VendorName2", string.Empty) + ";");
+            sb.Append(((InvoiceDocument)doc).GetFieldValue("VendorStreet1", string.Empty) + ";");
+            sb.Append(((InvoiceDocument)doc).GetFieldValue("VendorStreet2", string.Empty) + ";");
+            sb.Append(((InvoiceDocument)doc).GetFieldValue("VendorCity", string.Empty) + ";");
+            sb.Append(((InvoiceDocument)doc).GetFieldValue("VendorZip", string.Empty) + ";");
+
+            // Six ';' separators alone give 6 characters, so the search runs only when the fields
+            // hold more than 9 characters in total.
+            if (sb.Length > 15)
+            {
+                ((InvoiceDocument)doc).VendorAddressField.Search(sb.ToString());
+
+                // The first hit becomes the vendor; no hit clears any vendor set earlier.
+                if (((InvoiceDocument)doc).VendorAddressField.Count > 0)
+                {
+                    vendorAddress = ((InvoiceDocument)doc).VendorAddressField.GetAddress(0);
+                    return;
+                }
+                vendorAddress = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;using System.Globalization;using ICAL.ComponentAccess;using ICAL.Framework.Event.Field;using ICAL.Framework.Util;using ICAL.Invoices.Event.Field.Generic;using Kofax.Cascade.XDoc;
+namespace ICAL.Invoices.TD.Event.Field{public class TDLineItemsGenericPostEvaluate:LineItemsGenericPostEvaluate,IFieldPostEvaluateEventHandler{const double minTableWidth=0.4;public TDLineItemsGenericPostEvaluate(ProjectContext ctx):base(ctx){}public override void PostEvaluate(IWorkdoc workdoc,ICandidateList candidateList)
+{ITable lineItemsTable=candidateList.Table;if(lineItemsTable!=null&&lineItemsTable.RowCount>0)
+{InvoiceDocument doc=new InvoiceDocument(ctx,workdoc);if(!CheckPlausibility(doc,lineItemsTable))
+return;FormatUofQ(lineItemsTable);}base.PostEvaluate(workdoc,candidateList);}private void FormatUofQ(ITable lineItemsTable)
+{for(int i=0;i<lineItemsTable.RowCount;i++)
+{string qty=lineItemsTable.GetCellText(LineItemColumnNames.PriceUnit,i);if(StringUtils.IsNumeric(qty,false))
+{double quantity=StringUtils.ToDouble(qty,false);lineItemsTable.SetCellText(LineItemColumnNames.PriceUnit,i,quantity.ToString("0",CultureInfo.InvariantCulture));}}}private bool CheckPlausibility(InvoiceDocument doc,ITable lineItemsTable)
+{if(!CheckLocation(doc,lineItemsTable)||!CheckContent(doc,lineItemsTable))
+{lineItemsTable.RemoveAllRows();return false;}return true;}private bool CheckLocation(InvoiceDocument doc,ITable lineItemsTable)
+{CscXDocTable cscTable=lineItemsTable.unwrap<CscXDocTable>();bool valid=false;double widthRatio=0;for(int pIndex=cscTable.StartPage;pIndex<=cscTable.EndPage;pIndex++)
+{if(pIndex>-1)
+{int pagewidth=(int)doc.Workdoc.GetPage(pIndex).Width;widthRatio=(double)cscTable[pIndex]/pagewidth;if(widthRatio>minTableWidth)valid=true;}}if(!valid)Log.Info("Generic table rejected: Covers only "+widthRatio+" of page width");return valid;}private bool CheckContent(InvoiceDocument doc,ITable lineItemsTable)
+{CscXDocTable cscTable=lineItemsTable.unwrap<CscXDocTable>();bool valid=false;for(int rowIndex=0;rowIndex<cscTable.Rows.Count;rowIndex++)
+{string value=cscTable.Rows[rowIndex].Cells[LineItemColumnNames.Total].Text;if(IsAmount(doc,value))
+valid=true;}return valid;}private bool IsAmount(InvoiceDocument doc,string text)
+{if(String.IsNullOrEmpty(text))return false;return ICAL.Framework.Util.AmountUtils.Parse(text,doc.Tolerance.NoDecimalPlaces,doc.Workdoc.Id)!=null;}}}
