@@ -1,4 +1,3 @@
-using ICAL.Helpers;
 
 namespace ICAL.ComponentAccess
 {
