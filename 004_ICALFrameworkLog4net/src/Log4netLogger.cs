@@ -51,13 +51,13 @@ namespace ICAL.Framework.Log4net
             GlobalContext.Properties["pid"] = Process.GetCurrentProcess().Id;
 
             levelMapping = new Dictionary<LoggingLevel, Level>();
-            levelMapping[LoggingLevel.Off] = Level.Off;
-            // Critical maps to Error because the mapping has no separate fatal level; Verbose maps
+            levelMapping[LoggingLevel.None] = Level.Off;
+            // Critical maps to Error because the mapping has no separate fatal level; Debug maps
             // to Debug, the lowest level the mapping uses.
             levelMapping[LoggingLevel.Critical] = Level.Error;
-            levelMapping[LoggingLevel.Warning] = Level.Warn;
-            levelMapping[LoggingLevel.Information] = Level.Info;
-            levelMapping[LoggingLevel.Verbose] = Level.Debug;
+            levelMapping[LoggingLevel.Warn] = Level.Warn;
+            levelMapping[LoggingLevel.Info] = Level.Info;
+            levelMapping[LoggingLevel.Debug] = Level.Debug;
         }
 
         private ILog logger;
@@ -286,16 +286,16 @@ namespace ICAL.Framework.Log4net
         /// <param name="logLevel">The level to log the message</param>
         public void Log(string data, LoggingLevel logLevel)
         {
-            // LoggingLevel.Off and any other value fall through and nothing is written.
+            // LoggingLevel.None and any other value fall through and nothing is written.
             switch (logLevel)
             {
-                case LoggingLevel.Information:
+                case LoggingLevel.Info:
                     Info(data);
                     break;
-                case LoggingLevel.Verbose:
+                case LoggingLevel.Debug:
                     Debug(data);
                     break;
-                case LoggingLevel.Warning:
+                case LoggingLevel.Warn:
                     Warn(data);
                     break;
                 case LoggingLevel.Critical:

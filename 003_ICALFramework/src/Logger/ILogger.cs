@@ -2,6 +2,19 @@ namespace ICAL.Framework.Logger
 {
     public interface ILogger
     {
+        #region Properties
+
+        /// <summary>
+        /// Messages above this level are dropped, in enum order None through Debug.
+        /// </summary>
+        LoggingLevel LoggingLevel { get; set; }
+
+        #endregion
+
+        #region Methods
+
+        void Log(string data, LoggingLevel logLevel);
+
         void Debug(string data);
 
         void Info(string data);
@@ -10,14 +23,13 @@ namespace ICAL.Framework.Logger
 
         void Error(string data);
 
-        LoggingLevel LoggingLevel { get; set; }
-
-        void Log(string data, LoggingLevel logLevel);
+        #endregion
     }
 
     /// <summary>
     /// Ordered from least to most verbose. Error is an alias of Critical, so both share a value and
     /// compare equal.
+    /// Higher values are more verbose; None logs nothing.
     /// </summary>
     public enum LoggingLevel
     {

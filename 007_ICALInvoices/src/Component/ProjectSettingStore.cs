@@ -415,7 +415,7 @@ namespace ICAL.Invoices.Component
                     }
                     catch (Exception e)
                     {
-                        log.Log("Unable to load " + dbSettingsTablePrefix + "GRL table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                        log.Log("Unable to load " + dbSettingsTablePrefix + "GRL table.  Message: " + e.Message, LoggingLevel.Info);
                     }
                 }
             }
@@ -558,7 +558,7 @@ namespace ICAL.Invoices.Component
                 }
                 else 
                 {
-                    log.Log("Client ID " + clientData.ClientID + " not found in the DB.", LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Client ID " + clientData.ClientID + " not found in the DB.", LoggingLevel.Info);
                 }
             }
             parms.Clear();
@@ -832,7 +832,7 @@ namespace ICAL.Invoices.Component
                 }
                 catch (Exception e)
                 {
-                    log.Log("Unable to load USER table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Unable to load USER table.  Message: " + e.Message, LoggingLevel.Info);
                 }
             }
         }
@@ -980,7 +980,7 @@ namespace ICAL.Invoices.Component
                     }
                     catch (Exception e)
                     {
-                        log.Log("Unable to load " + tableIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                        log.Log("Unable to load " + tableIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                     }
                 }
                 parms.Clear();
@@ -1018,7 +1018,7 @@ namespace ICAL.Invoices.Component
                 }
                 catch (Exception e)
                 {
-                    log.Log("Unable to load " + tableIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Unable to load " + tableIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                 }
             }
             parms.Clear();
@@ -1068,7 +1068,7 @@ namespace ICAL.Invoices.Component
                     }
                     catch (Exception e)
                     {
-                        log.Log("Unable to load " + tableIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                        log.Log("Unable to load " + tableIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                     }
                 }
                 parms.Clear();
@@ -1094,7 +1094,7 @@ namespace ICAL.Invoices.Component
                 }
                 catch (Exception e)
                 {
-                    log.Log("Unable to load " + tableIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Unable to load " + tableIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                 }
             }
             parms.Clear();
@@ -1130,7 +1130,7 @@ namespace ICAL.Invoices.Component
                     }
                     catch (Exception e)
                     {
-                        log.Log("Unable to load " + tableIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                        log.Log("Unable to load " + tableIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                     }
                 }                
             }
@@ -1175,7 +1175,7 @@ namespace ICAL.Invoices.Component
                 }
                 catch (Exception e)
                 {
-                    log.Log("Unable to load " + sectionIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Unable to load " + sectionIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                 }
 				finally
 				{
@@ -1222,7 +1222,7 @@ namespace ICAL.Invoices.Component
                 }
                 catch (Exception e)
                 {
-                    log.Log("Unable to load " + sectionIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Unable to load " + sectionIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                 }
 				finally
 				{
@@ -1367,7 +1367,7 @@ namespace ICAL.Invoices.Component
                 }
                 catch (Exception e)
                 {
-                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                 }
             }
         }
@@ -1397,7 +1397,7 @@ namespace ICAL.Invoices.Component
                 }
                 catch (Exception e)
                 {
-                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                 }
             }
         }
@@ -1427,7 +1427,7 @@ namespace ICAL.Invoices.Component
                 }
                 catch (Exception e)
                 {
-                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                 }
             }
         }
@@ -1454,7 +1454,7 @@ namespace ICAL.Invoices.Component
                 }
                 catch (Exception e)
                 {
-                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                 }
             }
         }
@@ -1516,7 +1516,7 @@ namespace ICAL.Invoices.Component
                 }
                 catch (Exception e)
                 {
-                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                 }
             }
         }
@@ -1548,7 +1548,7 @@ namespace ICAL.Invoices.Component
                 }
                 catch (Exception e)
                 {
-                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                 }
             }
             parms.Clear();
@@ -1609,7 +1609,7 @@ namespace ICAL.Invoices.Component
                 }
                 catch (Exception e)
                 {
-                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                 }
 				finally
 				{
@@ -1683,7 +1683,7 @@ namespace ICAL.Invoices.Component
                 }
                 catch (Exception e)
                 {
-                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                    log.Log("Unable to load " + TableIdentifier + " table.  Message: " + e.Message, LoggingLevel.Info);
                 }
 				finally
 				{
@@ -1730,7 +1730,7 @@ namespace ICAL.Invoices.Component
             catch
             {
                 returnString = string.Empty;
-                log.Log("Unable to find column: " + columnName, LoggingLevel.OUTPUT_LOGGING_NORMAL);
+                log.Log("Unable to find column: " + columnName, LoggingLevel.Info);
             }
             // A value that is not true or false becomes "True" only for "1". Anything else,
             // including empty, becomes "False".

@@ -94,7 +94,7 @@ namespace ICAL.Invoices.KTA
 
 		private string logDir = "c:\\InvoiceProcessingAgility\\log";
 
-		private LoggingLevel logLevel = LoggingLevel.INFO;
+		private LoggingLevel logLevel = LoggingLevel.Info;
 
 		/// <summary>The maximum count of log files for a log filename pattern.</summary>
 		private int maxLogFiles = 10;
@@ -411,7 +411,7 @@ namespace ICAL.Invoices.KTA
 		{
 			// Level NONE swaps in a NullLogger; CheckLogLevelUpdate rebuilds the real logger if a
 			// different level is set later.
-			if (logLevel == LoggingLevel.NONE)
+			if (logLevel == LoggingLevel.None)
 			{
 				this.Logger = new NullLogger();
 				return;
@@ -496,7 +496,7 @@ namespace ICAL.Invoices.KTA
 				string connectionString = null;
 				// An IPALOGLEVEL variable that is not present resets the level to INFO, unlike
 				// ReadServerVariables, which keeps the previous value.
-				LoggingLevel level = LoggingLevel.INFO;
+				LoggingLevel level = LoggingLevel.Info;
 				foreach (Agility.Sdk.Model.Variables.VariableSummary vs in vars)
 				{
 					switch (vs.Identity.Id)
@@ -566,7 +566,7 @@ namespace ICAL.Invoices.KTA
 				this.logLevel = level;
 				// A NullLogger cannot simply have its level raised, so leaving NONE builds a real
 				// logger again.
-				if (this.Logger is NullLogger && level != LoggingLevel.NONE)
+				if (this.Logger is NullLogger && level != LoggingLevel.None)
 				{
 					this.InitializeLogging();
 				}
