@@ -217,7 +217,7 @@ namespace ICAL.ComponentAccess
 		private String _lastDocId;
 		private String _lastIgnore;
 
-		static Int32 Distance(String s, String t)
+		public static Int32 Distance(String s, String t)
 		{
 			Int32 n = s.Length; // length of s
 			Int32 m = t.Length; // length of t

@@ -39,7 +39,7 @@ namespace ICAL.Framework.Util
       if (string.IsNullOrEmpty(amount))
         return 0;
 
-      return Parse(amount, new NumberParsingSettings(noDecimals ? ParserType.Amount0dec : ParserType.Number, docId, noDecimals, null, null, null)).ValueOrZero;
+      return Parse(amount, new NumberParsingSettings(noDecimals ? ParserType.NoDecimals : ParserType.GeneralNumbers, docId, noDecimals, null, null, null)).ValueOrZero;
     }
 
     public static Amount Parse(string candidate, NumberParsingSettings settings)
@@ -79,7 +79,7 @@ namespace ICAL.Framework.Util
       if (candidate == null)
         return Amount.Null;
 
-      return Parse(candidate, new NumberParsingSettings(noDecimals ? ParserType.Amount0dec : ParserType.Amount, docId, noDecimals, null, null, null));
+      return Parse(candidate, new NumberParsingSettings(noDecimals ? ParserType.NoDecimals : ParserType.Amount, docId, noDecimals, null, null, null));
     }
 
     public static string Format(string candidate, bool noDecimals, string docId)

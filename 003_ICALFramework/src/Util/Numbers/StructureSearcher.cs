@@ -24,10 +24,10 @@ namespace ICAL.Framework.Util.Numbers
         /// </summary>
         /// <param name="decimalSeparators">Separador(es) de decimales</param>
         /// <param name="fractionalPartLengths">Números de posiciones válidos de la parte fraccional</param>
-        /// <param name="allowableThousandsSeparators">Posibles separadores de millar o miles</param>
+        /// <param name="exclude">Posibles separadores de millar o miles</param>
         public StructureSearcher(string[] decimalSeparators, int[] fractionalPartLengths,
-                                 params string[] allowableThousandsSeparators)
-          : this(decimalSeparators, fractionalPartLengths, new IntegerPartChecker(allowableThousandsSeparators))
+                                 params string[] exclude)
+          : this(decimalSeparators, fractionalPartLengths, new IntegerPartChecker(exclude))
         {
         }
 

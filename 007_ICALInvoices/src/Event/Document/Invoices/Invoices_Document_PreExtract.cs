@@ -374,12 +374,11 @@ namespace ICAL.Invoices.Event.Document.Invoices
                 {
                     if (setting.HasValue)
                     {
-                        string[] aliases = StringUtils.Split(setting.GetStringValue(), ',', false);
+                        List<string> aliases = StringUtils.Split(setting.GetStringValue(), ',', false);
 
                         foreach (string alias in aliases)
                         {
-                            // Whitespace-only aliases are skipped, but the alias is added
-                            // untrimmed.
+                            // Split already trims the aliases and drops empty ones.
                             if (alias.Trim().Length > 0)
                             {
                                 settings.Add(new FormatDefinition()

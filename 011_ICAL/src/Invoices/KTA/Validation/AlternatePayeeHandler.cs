@@ -90,7 +90,7 @@ namespace ICAL.Invoices.KTA.Validation
                 if (vendorAddress != null && !String.IsNullOrEmpty(vendorAddress.PermittedPayee))
                 {
                     // Permitted payee list exists so build it
-                    string[] permittedPayees = StringUtils.Split(vendorAddress.PermittedPayee, ',', false);
+                    List<string> permittedPayees = StringUtils.Split(vendorAddress.PermittedPayee, ',', false);
                     foreach (String permittedPayee in permittedPayees)
                     {
                         // Lookup the possible payee

@@ -216,7 +216,7 @@ namespace ICAL.Invoices.KTA.Validation
             VendorAddress vendorAddr = invoiceDoc.VendorAddressField.GetAddress(invoiceDoc.VendorKey);
             if (vendorAddr != null && !string.IsNullOrEmpty(vendorAddr.PermittedPayee))
             {
-                string[] payees = StringUtils.Split(vendorAddr.PermittedPayee, ',', false);
+                List<string> payees = StringUtils.Split(vendorAddr.PermittedPayee, ',', false);
                 foreach (string payee in payees)
                 {
                     // The ID is adjusted to lookup form for the search, then back to display form
