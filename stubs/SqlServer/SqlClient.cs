@@ -97,6 +97,8 @@ namespace System.Data.SqlClient
             }
         }
 
+        protected override DbParameter CreateDbParameter() => new SqlParameter();
+
         protected override Exception Wrap(SqliteException e) => new SqlException(e);
 
         protected override StandInDataReader CreateReader(SqliteDataReader reader) => new SqlDataReader(reader);

@@ -159,7 +159,6 @@ namespace StandIn.Sqlite
 
         public override void Cancel() { }
         public override void Prepare() { }
-        protected override DbParameter CreateDbParameter() => new StandInParameter();
 
         public override int ExecuteNonQuery() => Run(c => c.ExecuteNonQuery());
 
