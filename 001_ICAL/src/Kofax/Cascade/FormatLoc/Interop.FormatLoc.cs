@@ -3,13 +3,11 @@ namespace Kofax.Cascade.FormatLoc
     using System;
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
-    using System.Security;
     
     /// <summary>
     /// The names and order fix the values 0 to 3 that the engine expects, so members must not be
     /// reordered.
     /// </summary>
-    [TypeIdentifier("DD5E81E7-C5F8-423F-8082-DA17D093457F", @"Kofax.Cascade.FormatLoc.CscFormatDefinitionType")]
     public enum CscFormatDefinitionType
     {
         RegularExpression,
@@ -20,10 +18,10 @@ namespace Kofax.Cascade.FormatLoc
 
     #region Kofax.Cascade.FormatLoc.ICscFormatLocator
     /// <summary>
-    /// Local COM type definition keyed by its GUID; dispatch ids must match the engine's own
+    /// COM type definition keyed by its GUID; dispatch ids must match the engine's own
     /// interface.
     /// </summary>
-    [ComImport, TypeIdentifier, Guid("77AB907C-364C-4FF3-B3F7-927BEAF47E05")]
+    [ComImport, Guid("77AB907C-364C-4FF3-B3F7-927BEAF47E05")]
     public interface ICscFormatLocator : ICscExtractionMethod
     {
         [DispId(111)]
@@ -31,4 +29,32 @@ namespace Kofax.Cascade.FormatLoc
     }
     
     #endregion Kofax.Cascade.FormatLoc.ICscFormatLocator
+    
+    // The types below are declared from what 001 calls, with only those members. The engine's
+    // ids for them aren't known here, so they carry no COM attributes.
+
+    #region Kofax.Cascade.FormatLoc.CscFormatLocator
+    public interface CscFormatLocator : ICscFormatLocator
+    {
+    }
+
+    public interface CscFormatDefinitions
+    {
+        int MaxGapBetweenWords { get; set; }
+        int MaxWordCount { get; set; }
+        int MaxAlternativeLength { get; set; }
+        double MaxCompareDistance { get; set; }
+        void Clear();
+        CscFormatDefinition Add(string Expression);
+    }
+
+    public interface CscFormatDefinition
+    {
+        string IgnoreChars { get; set; }
+        CscFormatDefinitionType FormatType { get; set; }
+        bool IgnoreCase { get; set; }
+        bool IgnoreBlanks { get; set; }
+    }
+
+    #endregion Kofax.Cascade.FormatLoc.CscFormatLocator
 }

@@ -3,14 +3,13 @@ namespace Kofax.Cascade.Image
     using System;
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
-    using System.Security;
     
     #region Kofax.Cascade.Image.ICscImage
     /// <summary>
     /// Only the size and resolution members are declared here; dispatch ids 3, 4, 7 and 8 must
     /// match the engine's numbering.
     /// </summary>
-    [ComImport, TypeIdentifier, Guid("60625B09-783A-4B2D-9023-75EDA32D4992")]
+    [ComImport, Guid("60625B09-783A-4B2D-9023-75EDA32D4992")]
     public interface ICscImage
     {
         [DispId(3)]
@@ -29,4 +28,14 @@ namespace Kofax.Cascade.Image
     }
 
     #endregion Kofax.Cascade.Image.ICscImage
+
+    #region Kofax.Cascade.Image.CscImage
+    /// <summary>
+    /// Declared from what 001 calls; the engine's id for it isn't known here.
+    /// </summary>
+    public interface CscImage : ICscImage
+    {
+    }
+
+    #endregion Kofax.Cascade.Image.CscImage
 }
