@@ -1,4 +1,3 @@
-using System;
 using Kofax.Cascade.Project;
 
 namespace ICAL.CascadeAccess

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using ICAL.ComponentAccess;
 using Kofax.Cascade.XDoc;
 using Kofax.Cascade.Image;
-using Kofax.Cascade.FormatLoc;
 using ICAL.CascadeAccess.Exceptions;
 
 namespace ICAL.CascadeAccess

@@ -1,7 +1,6 @@
 using System;
 using ICAL.ComponentAccess;
 using Kofax.Cascade.Project;
-using Kofax.Cascade.XDoc;
 using Kofax.Cascade.FormatLoc;
 using ICAL.CascadeAccess.Exceptions;
 using ICAL.CascadeAccess.Data;

@@ -154,6 +154,25 @@ namespace ICAL.CascadeAccess
         }
 
         /// <summary>
+        /// A column is valid when each of its cells is.
+        /// </summary>
+        public bool IsColumnValid(object columnIdentifier)
+        {
+            for (int i = 0; i < RowCount; i++)
+            {
+                if (!GetCellValidState(columnIdentifier, i))
+                    return false;
+            }
+            return true;
+        }
+
+        public void SetColumnValid(object columnIdentifier, bool valid)
+        {
+            for (int i = 0; i < RowCount; i++)
+                SetCellValidState(columnIdentifier, i, valid);
+        }
+
+        /// <summary>
         /// Removes row 0 repeatedly until the count is 0, so it ends with an empty table whatever
         /// the starting size.
         /// </summary>
