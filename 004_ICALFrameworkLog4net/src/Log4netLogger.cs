@@ -16,7 +16,7 @@ namespace ICAL.Framework.Log4net
     /// <summary>
     /// An implementation of the ILogger class that works with Log4Net
     /// </summary>
-    public class Log4netLogger : ILogger
+    public class Log4netLogger : ICAL.Framework.Logger.ILogger
     {
         public bool AdoNetAppender { get; set; }
 
