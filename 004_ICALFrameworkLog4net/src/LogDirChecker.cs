@@ -70,7 +70,7 @@ namespace ICAL.Framework.Log4net
                     // A unique name keeps the probe from clashing with real files or with other
                     // processes running the same check.
                     string filename = Guid.NewGuid().ToString();
-                    string path = logDir + @"\" + filename+ ".tmp";
+                    string path = Path.Combine(logDir, filename + ".tmp");
                     File.Create(path).Dispose();
                     File.Delete(path);
                 }
@@ -100,7 +100,7 @@ namespace ICAL.Framework.Log4net
 
             var suffixString = (tryWithoutSuffix) ? String.Empty : suffix.ToString();
 
-            string filename = logDir + @"\" + baseName + suffixString + ".log";
+            string filename = Path.Combine(logDir, baseName + suffixString + ".log");
             // At most 1000 names are tried before giving up with a logged warning and a null
             // result.
             for (int i = 0; i < 1000; i++)
@@ -124,13 +124,13 @@ namespace ICAL.Framework.Log4net
 
                         //assume existing log file is locked, go to the next one
                         suffix++;
-                        filename = logDir + @"\" + baseName + suffix + ".log";
+                        filename = Path.Combine(logDir, baseName + suffix + ".log");
                     }
                 }
                 else if (File.Exists(filename))
                 {
                     suffix++;
-                    filename = logDir + @"\" + baseName + suffix + ".log";
+                    filename = Path.Combine(logDir, baseName + suffix + ".log");
                 }
                 else
                 {
@@ -148,7 +148,7 @@ namespace ICAL.Framework.Log4net
 
                         //ignore
                         suffix++;
-                        filename = logDir + @"\" + baseName + suffix + ".log";
+                        filename = Path.Combine(logDir, baseName + suffix + ".log");
                     }
                 }
             }
