@@ -184,7 +184,13 @@ namespace StandIn.Sqlite
                 : Translate(CommandText);
             foreach (DbParameter p in input)
             {
-                command.Parameters.AddWithValue("@" + Name(p), ToSqlite(p.Value));
+                object value = ToSqlite(p.Value);
+                // A parameter's Size cuts a longer text, as the servers' clients do.
+                if (p.Size > 0 && value is string text && text.Length > p.Size)
+                {
+                    value = text.Substring(0, p.Size);
+                }
+                command.Parameters.AddWithValue("@" + Name(p), value);
             }
             try
             {
