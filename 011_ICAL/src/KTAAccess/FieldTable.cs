@@ -429,7 +429,7 @@ namespace ICAL.KTAAccess
 
 						if ((cell.Modified & Modification.Height) > 0)
 						{
-							propertyCollection.Add (new FieldSystemProperty (new FieldSystemPropertyIdentity { Name = "Heigth", Id = "0D5434EA13E643D19E84881202A74271" }, cell.Height));
+							propertyCollection.Add (new FieldSystemProperty (new FieldSystemPropertyIdentity { Name = "Height", Id = "0D5434EA13E643D19E84881202A74271" }, cell.Height));
 						}
 
 						if ((cell.Modified & Modification.PageIndex) > 0)

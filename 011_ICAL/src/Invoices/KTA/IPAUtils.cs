@@ -8,6 +8,7 @@ using ICAL.Invoices.Data;
 using ICAL.Invoices.KTA.Component;
 using ICAL.Invoices.Util;
 using ICAL.KTAAccess;
+using Document = ICAL.KTAAccess.Document;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

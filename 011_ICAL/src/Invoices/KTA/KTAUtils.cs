@@ -1,11 +1,7 @@
 using TotalAgility.Sdk;
 using Agility.Sdk.Model.Server;
-using Agility.Sdk.Model.AppManager;
-using Agility.Sdk.Agility;
 using Agility.Sdk.Model;
 using Agility.Sdk.Model.Capture;
-using Agility.Sdk.Model.Scripting;
-using Agility.Sdk.Model.Server.Roles;
 using Agility.Sdk.Model.Variables;
 using ICAL.ComponentAccess;
 

@@ -10,6 +10,7 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using ICAL.Invoices.KTA.Export.Json;
 using ICAL.KTAAccess;
+using Document = ICAL.KTAAccess.Document;
 
 namespace ICAL.Invoices.KTA.Export
 {

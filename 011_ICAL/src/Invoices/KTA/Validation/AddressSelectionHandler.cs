@@ -1,6 +1,7 @@
 using Agility.Sdk.Model.Capture;
 using ICAL.Framework.Logger;
 using ICAL.KTAAccess;
+using Document = ICAL.KTAAccess.Document;
 using TotalAgility.Sdk;
 using ICLogger = ICAL.Framework.Logger.Logger;
 
