@@ -37,7 +37,7 @@ namespace ICAL.Framework.Database
         /// The returned reader is owned by the caller, who must dispose it before issuing another
         /// command on the same connection.
         /// </summary>
-        DbDataReader ExecuteQueryConnection(string commandString, List<Object> parameters, Action<string> log = null);
+        DbDataReader ExecuteQueryConnection(string commandString, List<Object> parameters = null, Action<string> log = null);
 
         object ExecuteSimpleScalarFunction(string functionName, List<Object> parameters);
         object ExecuteScalarFunction(string commandString, List<Object> parameters);

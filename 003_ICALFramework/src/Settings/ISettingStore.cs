@@ -26,7 +26,7 @@ namespace ICAL.Framework.Settings
         /// The default is returned when the setting is absent.
         /// </summary>
         string GetStringSetting(string groupName, string keyName, string defaultValue = null);
-        bool GetBooleanSetting(string groupName, string keyName, bool defaultValue);
+        bool GetBooleanSetting(string groupName, string keyName, bool defaultValue = false);
         int GetIntSetting(string groupName, string keyName, int defaultValue);
         double GetDoubleSetting(string groupName, string keyName, double defaultValue);
 
