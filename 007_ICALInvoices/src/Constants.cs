@@ -265,5 +265,26 @@ namespace ICAL.Invoices
         /// exact unless the caller ignores case, so a lowercase "tif" would not match.
         /// </summary>
         public const string TIF = "TIF";
+
+        /// <summary>
+        /// Numbers of the ERR messages that the components raise.
+        /// </summary>
+        public static class MessageID
+        {
+            /// <summary>
+            /// A value checker lacks its table or column settings.
+            /// </summary>
+            public const int WrongRepositoryConfiguration = 8;
+
+            /// <summary>
+            /// Purchase order %PON not found.
+            /// </summary>
+            public const int PONumberNotFound = 267;
+
+            /// <summary>
+            /// Reading purchase orders via user exit is on, but no user exit reads them.
+            /// </summary>
+            public const int POReadingHandlerNotDefined = 276;
+        }
     }
 }

@@ -2,6 +2,7 @@ namespace ICAL.Invoices
 {
     using System;
     using System.Collections.Generic;
+    using Component;
     using Data;
     using Framework.Logger;
     using Util;

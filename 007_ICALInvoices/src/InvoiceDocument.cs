@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ICAL.ComponentAccess;
-using ICAL.Framework.XM.Markers;
 using ICAL.Framework.Util;
 using System.IO;
 using ICAL.Framework.Util.Numbers;
-using ICAL.Framework.Data;
 using ICAL.Invoices.Util;
 using ICAL.Invoices.Data;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Util.FieldAccess;
-using ICAL.Invoices.Extensions;
 using ICAL.Invoices.Util.AmountAccess;
 
 namespace ICAL.Invoices
@@ -611,7 +608,7 @@ namespace ICAL.Invoices
 			var text = TextUpperCase;
 			// All three flags are set together on the first read of any of them, and stay fixed
 			// until a new instance is made, as Reset does not clear them.
-			chinese = text.Contains(ApplyLanguageConversion(LanguageTranslationMode.Chinese, "票"));
+			chinese = text.Contains(ApplyLanguageConversion(LanguageTranslationMode.CJKT, "票"));
 			japenese = text.Contains("IN JPY")      // English
 				// yen currency markers
 				|| text.Contains("￥")     // full width yen
@@ -619,15 +616,15 @@ namespace ICAL.Invoices
 				// Japanese terms
 				|| text.Contains("請")
 				|| text.Contains("求")
-				|| text.Contains(ApplyLanguageConversion(LanguageTranslationMode.Chinese, "円"))
-				|| text.Contains(ApplyLanguageConversion(LanguageTranslationMode.Chinese, "￥"))
-				|| text.Contains(ApplyLanguageConversion(LanguageTranslationMode.Chinese, "請"))
-				|| text.Contains(ApplyLanguageConversion(LanguageTranslationMode.Chinese, "求"))
+				|| text.Contains(ApplyLanguageConversion(LanguageTranslationMode.CJKT, "円"))
+				|| text.Contains(ApplyLanguageConversion(LanguageTranslationMode.CJKT, "￥"))
+				|| text.Contains(ApplyLanguageConversion(LanguageTranslationMode.CJKT, "請"))
+				|| text.Contains(ApplyLanguageConversion(LanguageTranslationMode.CJKT, "求"))
 				|| text.Contains("JJJJGGGGAAAAAAAA"); // characters in a row used as placeholders for yen currency
 			korean = text.Contains("거")
 				|| text.Contains("액")
-				|| text.Contains(ApplyLanguageConversion(LanguageTranslationMode.Chinese, "거"))
-				|| text.Contains(ApplyLanguageConversion(LanguageTranslationMode.Chinese, "액"));
+				|| text.Contains(ApplyLanguageConversion(LanguageTranslationMode.CJKT, "거"))
+				|| text.Contains(ApplyLanguageConversion(LanguageTranslationMode.CJKT, "액"));
 		}
 
 		/// <summary>
@@ -663,7 +660,7 @@ namespace ICAL.Invoices
 				if (config == null || config.Active)
 				{
 					string stringValue = Workdoc.GetField(fieldName).Text;
-					return AmountUtils.Parse(stringValue, new NumberParsingSettings(Tolerance.NoDecimalPlaces ? ParserType.Integer : ParserType.Double, Workdoc.Id, Tolerance.NoDecimalPlaces)).ValueOrZero;
+					return AmountUtils.Parse(stringValue, new NumberParsingSettings(Tolerance.NoDecimalPlaces ? ParserType.NoDecimals : ParserType.Amount, Workdoc.Id, Tolerance.NoDecimalPlaces)).ValueOrZero;
 				}
 			}
 			return 0.0d;
@@ -865,7 +862,7 @@ namespace ICAL.Invoices
 		/// <param name="ignore">String containing characters to ignore</param>
 		/// <param name="separator">String containing characters to treat as separators</param>
 		/// <returns>True if matching words are found</returns>
-		public virtual bool ContainsWords(string expression, int wordCount, double distance, bool isList, string ignore = null, string separator = null)
+		public virtual bool ContainsWords(string expression, int wordCount, double distance, bool isList = false, string ignore = null, string separator = null)
 		{
 			return ctx.ComponentUtils.ContainsWords(doc, expression, wordCount, distance, isList, ignore, separator);
 		}

@@ -7,7 +7,6 @@ using ICAL.Framework.Util.Events;
 using ICAL.Framework.Util.Mapping;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Data;
-using ICAL.Invoices.Event.Field;
 using ICAL.Invoices.Util.AmountAccess;
 using ICAL.Invoices.Util.FieldAccess;
 using ICAL.Framework.Logger;
@@ -387,7 +386,7 @@ namespace ICAL.Invoices
         /// </summary>
         private void InitializeSAPComponentFactory()
         {
-            if (!sapInitialized && Settings.GetBooleanSetting("SAP", "ConnectToSAP", false) && UseSAPAssemblyType!=SAPAssemblyType.NoSAPAssembly)
+            if (!sapInitialized && Settings.GetBooleanSetting("SAP", "ConnectToSAP", false) && UseSAPAssemblyType!=SAPAssemblyType.None)
             {
                 sapInitialized = true;
                 var utils = new AssemblyUtils(Log);

@@ -53,7 +53,7 @@ namespace ICAL.Invoices.Component {
 			DBConnectionTableColumnInfo connectionInfo = null,
 			DbValueCoincidence coincidenceType = DbValueCoincidence.CaseInsensitive, int cacheDuration = 0, Func<DateTime> timeService = null) {
 			DBUtils dbUtils = new DBUtils(db, settings, projectData: projectData);
-			TextMessageLookup errorTextLookup = new TextMessageLookup(settings, "ERR", projectData: projectData, returnNew: true);
+			TextMessageLookup errorTextLookup = new TextMessageLookup(settings, "ERR", projectData: projectData, generateTextForMissingKey: true);
 			this.settings = settings;
 			this.category = category;
 			// Each connection-info field overrides the default setting key only when it is

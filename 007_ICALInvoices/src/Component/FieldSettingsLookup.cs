@@ -168,13 +168,13 @@ namespace ICAL.Invoices.Component
 				try {
 					switch(compareType.ToUpper()) {
 					case "SIMPLE":
-						format.CompareType = FormatAnalysisCompareType.Simple;
+						format.CompareType = FormatAnalysisCompareType.SimpleExpression;
 						break;
 					case "REGULAR":
-						format.CompareType = FormatAnalysisCompareType.Regular;
+						format.CompareType = FormatAnalysisCompareType.RegularExpression;
 						break;
 					case "LEVEN":
-						format.CompareType = FormatAnalysisCompareType.Leven;
+						format.CompareType = FormatAnalysisCompareType.Levenshtein;
 						break;
 					case "STRINGCOMPARE":
 						format.CompareType = FormatAnalysisCompareType.StringCompare;
@@ -189,7 +189,7 @@ namespace ICAL.Invoices.Component
 						break;
 					}
 				} catch(Exception) {
-					format.CompareType = FormatAnalysisCompareType.Simple;	// fallback - SIMPLE should always work, even if the parsing has failed
+					format.CompareType = FormatAnalysisCompareType.SimpleExpression;	// fallback - SIMPLE should always work, even if the parsing has failed
 				}
 				format.Expression = GetFieldValue(analysisProfileDict, "Format" + formatCount);
 				format.IgnoreChars = GetFieldValue(analysisProfileDict, "IgnoreCharacters" + formatCount);

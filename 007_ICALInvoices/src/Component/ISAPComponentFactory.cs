@@ -1,4 +1,3 @@
-using System.ComponentModel.Design;
 using ICAL.Invoices.Export;
 
 namespace ICAL.Invoices.Component

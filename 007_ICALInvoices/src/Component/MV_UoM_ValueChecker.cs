@@ -28,7 +28,7 @@ namespace ICAL.Invoices.Component
             // query. Without a timeService, the current local time is used.
             checker = new MVCachedChecker(new DBUtils(db, settings, projectData, null), null,
                                           category, connectionGroup, "", "",
-                                          cacheDuration, DbValueCoincidence.ByEqual,
+                                          cacheDuration, DbValueCoincidence.StrictCaseSensitive,
                                           timeService ?? (() => DateTime.Now));
         }
 

@@ -219,7 +219,7 @@ namespace ICAL.Invoices.Util
 
             var currencies = currencyLookup.GetCurrencies();
 
-            var amountNumber = AmountUtils.ParseCandidate(candidate, settings: new NumberParsingSettings(workdocId: workdoc.Id, currencies: 
+            var amountNumber = AmountUtils.ParseCandidate(candidate, settings: new NumberParsingSettings(ParserType.Amount, workdoc.Id, Currencies: 
                 currencies.Select(c => new ICAL.Framework.Util.Numbers.Currency { Alias = c.Alias, AmountPrefix = c.AmountPrefix, ISOCode = c.ISOCode, Symbol = c.Symbol }).ToList<ICurrency>()));
 
             return amountNumber.ToString();

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ICAL.Invoices.Data;
-using ICAL.Invoices.Finders;
-using ICAL.Invoices.Log;
 using ICAL.ComponentAccess;
 
 namespace ICAL.Invoices.Util
@@ -214,7 +212,7 @@ namespace ICAL.Invoices.Util
         {
             if (transliterationRequired && !string.IsNullOrEmpty(str))
             { 
-            str = ctx.ComponentUtils.ApplyLanguageConversion(LanguageTranslationMode.Utf8ToAscii, str, true);
+            str = ctx.ComponentUtils.ApplyLanguageConversion(LanguageTranslationMode.Cyrillic, str, true);
             }
             return str;
         }

@@ -1,4 +1,3 @@
-using ICAL.Framework.Localization;
 using ICAL.Framework.Logger;
 
 namespace ICAL.Invoices.Util

@@ -2,12 +2,10 @@ using System;
 using System.Data;
 using System.Data.Common;
 using ICAL.Framework.Database;
-using ICAL.Framework.Extractor;
 using ICAL.Framework.Settings;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Data;
 using ICAL.Framework.Logger;
-using ICAL.Framework.Localization;
 
 namespace ICAL.Invoices.Util
 {

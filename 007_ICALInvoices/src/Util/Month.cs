@@ -2,7 +2,6 @@ using ICAL.ComponentAccess;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Data;
-using ICAL.Invoices.Rules;
 using ICAL.Invoices.Util.FieldAccess;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using ICAL.ComponentAccess;
-using ICAL.Framework.Delegate;
 using ICAL.Framework.Settings;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Data;

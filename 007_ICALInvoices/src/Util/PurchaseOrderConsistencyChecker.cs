@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ICAL.Framework.Localization;
 using ICAL.Framework.Logger;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Component;

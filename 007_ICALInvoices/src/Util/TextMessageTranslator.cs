@@ -25,7 +25,7 @@ namespace ICAL.Invoices.Util
             // One lookup over the ERR tables serves every language; the language is chosen per
             // call to GetText.
             this.errMsgLookup = new TextMessageLookup(ctx.Settings, "ERR", ctx.ProjectData, 
-                trimTrailingZeros: true);
+                generateTextForMissingKey: true);
         }
 
         /// <summary> Gets the current language.</summary>

@@ -3,7 +3,6 @@ using ICAL.Framework.Settings;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Data;
-using ICAL.Invoices.Rules;
 using System;
 using System.Linq;
 
