@@ -23,7 +23,11 @@ namespace ICAL.Invoices.LinePairing
         /// <summary>
         /// Append new reasons with the next number instead of renumbering.
         /// </summary>
-        MissingExchangeRate = 14
+        MissingExchangeRate = 14,
+        /// <summary>
+        /// Pairing stopped on an internal error; such a result is never offered for correction.
+        /// </summary>
+        Fail = 15
     }
 
 }

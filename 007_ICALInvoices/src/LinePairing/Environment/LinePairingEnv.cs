@@ -1,7 +1,6 @@
 using ICAL.Invoices.Component;
 using ICAL.Invoices.LinePairing.Environment.LineIdentification;
 using ICAL.Framework.Logger;
-using ICAL.Invoices.Utilities;
 using System;
 using ICAL.Invoices.Data;
 

@@ -822,7 +822,7 @@ namespace ICAL.Invoices.LinePairing.Processing
                     total, tax, initialLineCount, miscCharge);
                 // The charge is flagged as unpaired only when nothing was added and an error code
                 // was already set.
-                if (ctx.LineData.Count == initialLineCount && ctx.ErrorCode != ErrorCode.None)
+                if (ctx.LineData.Count == initialLineCount && ctx.ErrorCode != ErrorCode.Successful)
                 {
                     Log("Could not identify conditions");
                     ctx.ErrorCode = ErrorCode.MiscChargesConditionLookupError;
@@ -1107,14 +1107,14 @@ namespace ICAL.Invoices.LinePairing.Processing
         {
             List<ERPLine> matchedLines = new List<ERPLine>();
 
-            ERPLine matchingMiscLine = null;
+            POLine matchingMiscLine = null;
 
             int matchingLines = 0;
             int poLineCount = 0;
 
             MiscChargesCategory matchedCat = null;
 
-            foreach (ERPLine POLine in ctx.Job.POLines)
+            foreach (POLine POLine in ctx.Job.POLines)
             {
                 poLineCount++;
 

@@ -26,6 +26,35 @@ namespace ICAL.Invoices.LinePairing.Processing.Material
         }
 
         /// <summary>
+        /// PO lines not yet matched, of the row's PO when the row names one.
+        /// </summary>
+        protected static IEnumerable<POLine> OpenLines(MaterialLinePairingCtx ctx, ProcessedLineItem row)
+        {
+            return ctx.Job.POLines.Where(line => !line.Match && row.MatchesPOKey(line.POKey));
+        }
+
+        /// <summary>
+        /// Books the row against the hits: several hits only when they are one material or text,
+        /// which the selector's multiple-line rules then split. False when nothing was selected.
+        /// </summary>
+        protected bool PairRow(MaterialLinePairingCtx ctx, ProcessedLineItem row, IEnumerable<POLine> candidates)
+        {
+            List<POLine> hits = candidates.ToList();
+            RemoveServiceLine(hits);
+            if (hits.Any(hit => !hits[0].IsSameMaterialOrText(hit)))
+            {
+                return false;
+            }
+            List<ERPLine> matchLines = SelectMatchingLines(ctx, row, hits, hits.Count > 1);
+            if (matchLines == null || matchLines.Count == 0)
+            {
+                return false;
+            }
+            CopyMatchingLines(ctx, row, matchLines, "P");
+            return true;
+        }
+
+        /// <summary>
         /// A lone hit that is a limits line is dropped so the row is not paired to it. Several hits
         /// are left unchanged.
         /// </summary>

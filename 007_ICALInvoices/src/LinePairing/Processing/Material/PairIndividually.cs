@@ -1,7 +1,6 @@
 using ICAL.Invoices.Data;
 using ICAL.Invoices.LinePairing.Data;
 using ICAL.Invoices.LinePairing.Environment;
-using ICAL.Invoices.LinePairing.Processing.Material.Data;
 using System.Collections.Generic;
 
 namespace ICAL.Invoices.LinePairing.Processing.Material

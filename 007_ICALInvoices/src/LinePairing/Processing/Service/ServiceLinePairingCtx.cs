@@ -30,7 +30,7 @@ namespace ICAL.Invoices.LinePairing.Processing.Service
                 }
             }
 
-            ReasonCode = (TotalLines == PairedLines) ? ReasonCode.LinePairingSuccessful : ReasonCode.MissingLineItemsOnPO;
+            ReasonCode = (TotalLines == PairedLines) ? ReasonCode.LinePairingSuccessful : ReasonCode.UnpairedServiceInvoice;
         }
 
         internal void UpdateStatus()

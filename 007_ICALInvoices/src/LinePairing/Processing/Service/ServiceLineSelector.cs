@@ -1,7 +1,5 @@
 using ICAL.Invoices.Data;
 using ICAL.Invoices.LinePairing.Environment;
-using ICAL.Invoices.LinePairing.Matching;
-using static ICAL.Invoices.Constants.CommonConstants;
 
 namespace ICAL.Invoices.LinePairing.Processing.Service
 {

@@ -1,6 +1,5 @@
 using ICAL.Invoices.Data;
 using ICAL.Invoices.LinePairing.Environment;
-using ICAL.Invoices.LinePairing.Exceptions;
 
 namespace ICAL.Invoices.LinePairing.Processing.Service
 {

@@ -2,7 +2,6 @@ using ICAL.Invoices.Data;
 using ICAL.Invoices.LinePairing.Data;
 using ICAL.Invoices.LinePairing.Environment;
 using ICAL.Invoices.LinePairing.Environment.LineIdentification;
-using ICAL.Invoices.LinePairing.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

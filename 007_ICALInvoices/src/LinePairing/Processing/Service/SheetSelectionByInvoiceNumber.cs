@@ -1,6 +1,5 @@
 using ICAL.Invoices.Data;
 using ICAL.Invoices.LinePairing.Environment;
-using ICAL.Invoices.LinePairing.Exceptions;
 using System;
 using System.Collections.Generic;
 
