@@ -4,10 +4,8 @@ using ICAL.ComponentAccess;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Data;
 using ICAL.Invoices.Util;
-using ICAL.Framework.Logging;
 using System.IO;
 using ICAL.Framework.Util;
-using ICAL.Interop.SAP;
 
 namespace ICAL.Invoices.Export
 {
@@ -74,7 +72,7 @@ namespace ICAL.Invoices.Export
 
             POUtils utils = new POUtils(Settings);
             List<POKey> poKeys = new List<POKey>();
-            IField field = doc.GetField(DocumentFieldName.PONumber);
+            IField field = doc.GetField(FieldNames.PONumber);
             if (field == null)
             {
                 return null;
@@ -109,9 +107,9 @@ namespace ICAL.Invoices.Export
                     }
                 }
 
-                if (doc.FieldExists(DocumentFieldName.LineItems))
+                if (doc.FieldExists(FieldNames.LineItems))
                 {
-                    ITable table = doc.GetField(DocumentFieldName.LineItems).Table;
+                    ITable table = doc.GetField(FieldNames.LineItems).Table;
                     string linePO;
                     int index = FindCellColumnIndex(LineItemColumnNames.PO, table);
 

@@ -6,11 +6,7 @@ using ICAL.Framework.Util;
 using System.IO;
 using System.Data;
 using System.Data.SqlClient;
-using ICAL.Invoices.Export.Reporting;
-using MatchingUtils;
-using ExportMapping.Data;
 using ICAL.Invoices.Util;
-using ExportMapping;
 
 namespace ICAL.Invoices.Export
 {

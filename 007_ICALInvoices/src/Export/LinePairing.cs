@@ -8,13 +8,10 @@ using System.Timers;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.LinePairing.Data;
 using System.Xml.Serialization;
-using ICAL.Framework.Data;
 using ICAL.Invoices.Util;
 using ICAL.Invoices.LinePairing.Environment;
 using ICAL.Invoices.Export.LinePairingAdapter;
 using ICAL.Framework.Settings;
-using ICAL.Invoices.Export.LinePairingAdapter.LP.Data;
-using ICAL.Invoices.Export.LinePairingAdapter.LP;
 using ICAL.Invoices.LinePairing.Processing.Material;
 
 namespace ICAL.Invoices.Export
@@ -1157,7 +1154,7 @@ namespace ICAL.Invoices.Export
                 {
                     GRLine grLine = FindGRLineBySheetNo(poLine, lineData);
 
-                    ServiceLine serviceLine = grLine.ServiceLines != null ? grLine.ServiceLines.Find(l => l.SerialNo == lineData.Serial) : null;
+                    ServiceLine serviceLine = grLine.ServiceLines != null ? grLine.ServiceLines.FirstOrDefault(l => l.SerialNo == lineData.Serial) : null;
 
                     if (serviceLine == null)
                         throw new ArgumentException("Line data does not corrospond to service lines");

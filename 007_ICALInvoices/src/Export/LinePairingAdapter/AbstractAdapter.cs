@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using ICAL.ComponentAccess;
 using ICAL.Framework.Util;
-using ICAL.Invoices.Event;
 using ICAL.Invoices.LinePairing.Data;
 using ICAL.Invoices.LinePairing.Environment;
 
