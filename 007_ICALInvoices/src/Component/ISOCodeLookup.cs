@@ -10,6 +10,11 @@ namespace ICAL.Invoices.Component
     /// </summary>
     public class ISOCodeLookup : IISOCodeLookup, IDisposable
     {
+        /// <summary>
+        /// The category (settings section) of units of measure.
+        /// </summary>
+        public const string UOM = "UOM";
+
         #region Member variables
 
         IProjectSettingStore settings;

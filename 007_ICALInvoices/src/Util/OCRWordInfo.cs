@@ -10,6 +10,13 @@ namespace ICAL.Invoices.Util
 	/// </summary>
 	public class OCRWordInfo : IPageElement
 	{
+		/// <summary>
+		/// A word that the rules make up; its members are set one by one.
+		/// </summary>
+		public OCRWordInfo()
+		{
+		}
+
 		public OCRWordInfo(int wordID, int left, int width, int top, int height, int pageIndex, string text, int wordCount, int lineIndex, double confidence, bool transliterated)
 		{
 			WordID = wordID;
@@ -43,13 +50,13 @@ namespace ICAL.Invoices.Util
 		/// </summary>
 		public int LineIndex { get; set; }
 
-		public int Left { get; private set; }
-		public int Width { get; private set; }
-		public int Top { get; private set; }
-		public int Height { get; private set; }
-		public int PageIndex { get; private set; }
-		public string Text { get; private set; }
-		public int WordCount { get; private set; }
+		public int Left { get; set; }
+		public int Width { get; set; }
+		public int Top { get; set; }
+		public int Height { get; set; }
+		public int PageIndex { get; set; }
+		public string Text { get; set; }
+		public int WordCount { get; set; }
 		public double Confidence { get; private set; }
 		public bool Transliterated { get; private set; }
 
