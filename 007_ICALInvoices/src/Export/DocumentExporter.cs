@@ -773,7 +773,7 @@ namespace ICAL.Invoices.Export
                     break;
 
                 case "BUSINESSUNIT":
-                    if (exportdoc.FieldExists("POExtension") && Settings.GetBooleanSetting("PeoplesoftPO", "JDEPO"))
+                    if (exportdoc.FieldExists("POExtension") && Settings.GetBooleanSetting("PON", "PeoplesoftPO"))
                     {
                         result =
                         exportdoc.GetFieldValue("POExtension");

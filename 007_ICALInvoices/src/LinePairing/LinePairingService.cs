@@ -41,7 +41,7 @@ namespace ICAL.Invoices.LinePairing
         /// </summary>
         public bool HandleMiscChargesForServices
         {
-            get { return env.Settings.GetBool("MSC", "HandleMiscChargesForServices", false); }
+            get { return env.Settings.GetBool("HandleMiscChargesForServices", "MSC", false); }
         }
         #endregion Public Properties
 
