@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.Linq;
+using ICAL.Invoices.Data;
+using ICAL.Invoices.LinePairing;
+using ICAL.Invoices.LinePairing.Data;
+using ICAL.Invoices.LinePairing.Environment;
+using Xunit;
+
+namespace ICAL.Tests.Invoices
+{
+    /// <summary>
+    /// The line pairing service on its own environment: invoice rows against the lines of one
+    /// purchase order, each row by the first of the row approaches that finds its line.
+    /// </summary>
+    public class LinePairingTests
+    {
+        static POLine Line(string line, string material, string description, float quantity, float price) => new POLine
+        {
+            PONumber = "4500001", POLine = line, MaterialNo = material, Description = description, UOM = "EA", ItemCategory = "0",
+            POQuantity = quantity, UnitPrice = price, PriceUnit = 1, POTotal = quantity * price, QuantityRemaining = quantity, TotalRemaining = quantity * price,
+            POKey = new POKey { PONumber = "4500001" }
+        };
+
+        static LineItemsTableRow Row(string material, string description, float quantity, float price) => new LineItemsTableRow
+        {
+            MaterialNo = material, Description = description, Quantity = quantity, UnitPrice = price, PriceUnit = 1, Total = quantity * price
+        };
+
+        static LinePairingResult Pair(params LineItemsTableRow[] rows)
+        {
+            var table = new LineItemsTable();
+            table.Rows.AddRange(rows);
+            // The PO's fourth line is not invoiced, so the PO total can't pair the invoice whole.
+            var lines = new List<POLine> { Line("10", "M-1", "STEEL BOLT M8", 10, 5), Line("20", "M-2", "FLAT WASHER", 3, 7), Line("30", "M-3", "HEX NUT ZINC PLATED M10", 4, 3), Line("40", "M-4", "SPRING LOCK", 10, 10) };
+            var doc = new Document { PONumber = "4500001", POType = "MATERIAL", AmountTotal = rows.Sum(r => r.Total) };
+            return new LinePairingService(new LinePairingEnv()).PairLines(new LinePairingJob(doc, table, lines));
+        }
+
+        [Fact]
+        public void RowsArePairedByMaterialUnitPriceAndDescription()
+        {
+            LinePairingResult result = Pair(Row("M-1", "Bolts", 10, 5), Row(null, "Washers", 3, 7), Row(null, "Hex nut zinc plated", 4, 3.1f));
+
+            Assert.Equal(ReasonCode.LinePairingSuccessful, result.ReasonCode);
+            Assert.Equal(new[] { "10", "20", "30" }, result.LineData.Select(l => l.POItem));
+            Assert.Equal(new[] { 50f, 21f, 12.4f }, result.LineData.Select(l => l.Item_Amount));
+        }
+
+        [Fact]
+        public void ARowThatNoApproachPairsIsReportedUnpaired()
+        {
+            LinePairingResult result = Pair(Row("M-1", "Bolts", 10, 5), Row(null, "Gadget", 2, 4));
+
+            Assert.Equal(ReasonCode.UnpairedMaterialInvoice, result.ReasonCode);
+            Assert.Equal(ErrorCode.Unsuccessful, result.ErrorCode);
+            Assert.Equal(1, result.PairedLines);
+            Assert.Contains(result.LineData, l => l.POItem == null && l.Item_Amount == 8);
+        }
+    }
+}
