@@ -101,6 +101,20 @@ namespace ICAL.Tests.Invoices
         }
 
         [Fact]
+        public void PositionsAreComparedAsOnA300DpiPage()
+        {
+            var doc = new InvoiceDocument(ctx, workdoc);
+            IWord nota = workdoc.GetWord(0), fiscal = workdoc.GetWord(1), total = workdoc.GetWord(3);
+
+            // The page has 200 dpi.
+            Assert.Equal(300, doc.ConvertXDistance(0, 200));
+            Assert.True(doc.PositionComparator.IsInSameLine(nota, fiscal, 0));
+            Assert.True(doc.PositionComparator.IsBelow(total, nota, 20));
+            Assert.False(doc.PositionComparator.IsBelow(fiscal, nota, 20));
+            Assert.False(doc.PositionComparator.IsSamePosition(nota, fiscal, 20));
+        }
+
+        [Fact]
         public void DatesAreWrittenInTheVerifierFormat()
         {
             var dates = new DateUtils(ctx.Settings);
