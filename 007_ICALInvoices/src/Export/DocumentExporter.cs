@@ -6,11 +6,7 @@ using ICAL.Framework.Util;
 using System.IO;
 using System.Data;
 using System.Data.SqlClient;
-using ICAL.Invoices.Export.Reporting;
-using MatchingUtils;
-using ExportMapping.Data;
 using ICAL.Invoices.Util;
-using ExportMapping;
 
 namespace ICAL.Invoices.Export
 {
@@ -777,7 +773,7 @@ namespace ICAL.Invoices.Export
                     break;
 
                 case "BUSINESSUNIT":
-                    if (exportdoc.FieldExists("POExtension") && Settings.GetBooleanSetting("PeoplesoftPO", "JDEPO"))
+                    if (exportdoc.FieldExists("POExtension") && Settings.GetBooleanSetting("PON", "PeoplesoftPO"))
                     {
                         result =
                         exportdoc.GetFieldValue("POExtension");
