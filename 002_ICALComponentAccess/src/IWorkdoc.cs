@@ -19,7 +19,7 @@ namespace ICAL.ComponentAccess
         /// <summary>
         /// When includePartial is true, words that lie only partly inside the area are included.
         /// </summary>
-        string GetTextForPageArea(int pageNo, int left, int top, int width, int height, bool includePartial);
+        string GetTextForPageArea(int pageNo, int left, int top, int width, int height, bool includePartial = false);
         /// <summary>
         /// Takes a word ID, not a position within a block.
         /// </summary>
