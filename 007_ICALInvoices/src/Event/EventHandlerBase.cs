@@ -1,4 +1,5 @@
 using ICAL.ComponentAccess;
+using ICAL.Invoices.Util.FieldAccess;
 
 
 namespace ICAL.Invoices.Event 
@@ -16,6 +17,11 @@ namespace ICAL.Invoices.Event
         public EventHandlerBase(ProjectContext ctx)
             : base(ctx)
         {
+        }
+
+        protected IFieldAccessor GetField(InvoiceDocument doc, string fieldName)
+        {
+            return doc.GetFieldAccessor(fieldName, true);
         }
     }
 }

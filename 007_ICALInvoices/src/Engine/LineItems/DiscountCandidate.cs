@@ -1,12 +1,10 @@
 using System.Globalization;
 using System.Linq;
 using ICAL.ComponentAccess;
-using ICAL.ComponentAccess.DB;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Event.Document;
 using ICAL.Invoices.Util;
 using ICAL.Invoices.Util.FieldAccess;
-using MatchingUtils.Matching;
 
 namespace ICAL.Invoices.Engine.LineItems
 {

@@ -8,9 +8,6 @@ using ICAL.Invoices.Util;
 using ICAL.Invoices.Util.FieldAccess;
 using ICAL.Invoices.Event.Field;
 using ICAL.Invoices.Data;
-using ICAL.Invoices.UI.LineItems;
-using ICAL.Framework.Util.Component;
-using ICAL.Invoices.Cfg.Projekt;
 
 namespace ICAL.Invoices.Engine.LineItems
 {

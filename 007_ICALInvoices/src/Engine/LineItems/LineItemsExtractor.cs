@@ -1,6 +1,5 @@
 using ICAL.ComponentAccess;
 using ICAL.Framework.Util;
-using ICAL.Framework.Util.Component;
 using ICAL.Invoices.Data;
 using ICAL.Invoices.Util;
 using ICAL.Invoices.Util.FieldAccess;

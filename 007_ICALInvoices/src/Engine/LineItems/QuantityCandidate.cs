@@ -1,12 +1,8 @@
 using System;
 using ICAL.ComponentAccess;
 using ICAL.Framework.Util;
-using ICAL.Invoices.Engine.Services;
-using ICAL.Invoices.Engine.Services.GeoPositioner;
-using ICAL.Invoices.Logic.Status;
 using ICAL.Invoices.Util;
 using ICAL.Invoices.Util.FieldAccess;
-using ICAL.Invoices.Util.LayoutAnalysis;
 
 namespace ICAL.Invoices.Engine.LineItems
 {

@@ -1,7 +1,6 @@
 using ICAL.ComponentAccess;
 using ICAL.Invoices.Component;
 using ICAL.Framework.Util;
-using ICAL.Events.Framework;
 using ICAL.Framework.Util.Numbers;
 using ICAL.Invoices.Data;
 
@@ -55,7 +54,7 @@ namespace ICAL.Invoices.Event.Field
 
             Tolerance tol = invoiceDoc.Tolerance;
             // The parser follows the document's decimal-place tolerance.
-            var parsingSettings = new NumberParsingSettings(tol.NoDecimalPlaces ? ParserType.NO_DEC : ParserType.DEC, invoiceDoc.Workdoc.Id, tol.NoDecimalPlaces);
+            var parsingSettings = new NumberParsingSettings(tol.NoDecimalPlaces ? ParserType.NoDecimals : ParserType.Amount, invoiceDoc.Workdoc.Id, tol.NoDecimalPlaces);
 
             Amount amount = AmountUtils.Parse(field.Text, parsingSettings); 
 

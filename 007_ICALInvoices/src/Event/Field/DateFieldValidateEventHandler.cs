@@ -3,7 +3,6 @@ using System.Globalization;
 
 using ICAL.ComponentAccess;
 using ICAL.Invoices.Component;
-using ICAL.Events.Framework;
 using ICAL.Invoices.Util;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Data;
@@ -31,7 +30,7 @@ namespace ICAL.Invoices.Event.Field
 
             string dateText = dateUtils.FormatDate(field.Text, vendorCountry, ctx.ProjectData.IsVerifier);
 
-            if (!dateUtils.IsDate(dateText))
+            if (!dateUtils.IsDate(dateText, true, false))
             {
                 isValid = false;
                 invoiceDoc.Workdoc.GetField(field.Name).Valid = false;
@@ -90,9 +89,9 @@ namespace ICAL.Invoices.Event.Field
                     dateFormat = "DDMMYYYY";
                 }
 
-                if (dateUtils.IsDate(dateText))
+                if (dateUtils.IsDate(dateText, true, false))
                 {
-                    tmp1 = DateUtils.ConvertToInternalFormat(dateText, dateFormat);
+                    tmp1 = DateUtils.ConvertToInternalFormat(dateText, dateFormat, '/');
                     // Assumes the internal format is DD?MM?YYYY, with separators at index 2 and 5,
                     // and rebuilds it as yyyyMMdd.
                     tmp2 = StringUtils.Right(tmp1, 4) + tmp1.Substring(3, 2) + tmp1.Substring(0, 2);

@@ -1,10 +1,5 @@
-using ICAL.Framework.Log;
-using ICAL.Invoices.Event.EvalFunction;
 using ICAL.Invoices.Util;
 using ICAL.Invoices.Util.FieldAccess;
-using ICAL.Pattern.Interface;
-using ICAL.Pattern.Predefined;
-using ICAL.Framework.Common;
 
 namespace ICAL.Invoices.Event.Field
 {

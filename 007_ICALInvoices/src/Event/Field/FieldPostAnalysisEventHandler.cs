@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ICAL.ComponentAccess;
-using ICAL.Framework.Common;
 
 namespace ICAL.Invoices.Event.Field
 {

@@ -6,15 +6,6 @@ using ICAL.ComponentAccess;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Util.FieldAccess;
 using ICAL.Invoices.Util;
-using ICAL.Pattern.Interface;
-using ICAL.Pattern.VersionString;
-using ICAL.Pattern.TextRange;
-using ICAL.Pattern.TextLine;
-using ICAL.Invoices.Event.EvalFunction;
-using ICAL.Framework.Log;
-using ICAL.Invoices.Event.EvalFunction.Util;
-using ICAL.Framework.Util.Component;
-using ICAL.Pattern.Word;
 
 namespace ICAL.Invoices.Event.Field
 {
@@ -158,7 +149,7 @@ namespace ICAL.Invoices.Event.Field
         /// Uses a fresh temporary list for the label matches and gives +1 weight to the value
         /// candidate closest to a match.
         /// </summary>
-        protected virtual bool NotaFiscal(ICandidateList candidates, InvoiceDocument invDoc, string expression, int wordCount, double distance, int vertical, bool isList, bool candidatesInLeftHalfOnly = false)
+        protected virtual bool NotaFiscal(ICandidateList candidates, InvoiceDocument invDoc, string expression, int wordCount, double distance, int vertical, bool isList = false, bool candidatesInLeftHalfOnly = false)
         {
             ICandidateList notaCandidates = new TempCandidateList();
             return NotaFiscal(candidates, invDoc, notaCandidates, expression, wordCount, distance, vertical, isList, candidatesInLeftHalfOnly);
@@ -364,11 +355,6 @@ namespace ICAL.Invoices.Event.Field
                     }
                 }
             }
-        }
-
-        protected IFieldAccessor GetField(InvoiceDocument doc, string fieldName)
-        {
-            return doc.GetFieldAccessor(fieldName, true);
         }
     }
 }

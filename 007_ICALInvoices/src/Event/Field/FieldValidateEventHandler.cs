@@ -1,6 +1,4 @@
 using ICAL.ComponentAccess;
-using ICAL.Framework.AppData;
-using ICAL.Framework.Calendar;
 using ICAL.Framework.Util;
 using ICAL.Framework.UserInteraction;
 using ICAL.Invoices.Data;
@@ -11,8 +9,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using ICAL.Framework.Event.Field;
-using ICAL.Invoices.Source;
-using ICAL.Invoices.Util.Zone;
 using ICAL.Framework.Util.Numbers;
 
 namespace ICAL.Invoices.Event.Field
@@ -22,6 +18,20 @@ namespace ICAL.Invoices.Event.Field
         public bool EnableAmountCrossValidation { get; set; } = true;
 
         public const string ExtractTaxIntoVATTable = "ExtractTaxIntoVATTable";
+
+        /// <summary>
+        /// Numbers of the validation messages in the ERR messages table, between the amount
+        /// messages (13 to 17) and the invoice number message (25).
+        /// </summary>
+        protected static class ValidationErrorMessage
+        {
+            public const int FieldNotValid = 18;
+            public const int AmountNotValid = 19;
+            public const int DateNotValid = 20;
+            public const int DateNotInCurrentMonth = 21;
+            public const int DateOutsideOfRange = 22;
+            public const int DateTooFarInFuture = 23;
+        }
 
         protected VendorUtils vendorUtils;
 
@@ -397,7 +407,7 @@ namespace ICAL.Invoices.Event.Field
                     var sa = itemTable.GetCellText(LineItemColumnNames.Total, i);
                     // Line totals are parsed with automatic locale detection. Rows whose total
                     // cannot be parsed add nothing to the sum and raise no error.
-                    var tempAmount = AmountUtils.Parse(sa, new NumberParsingSettings(ParserType.AutoLocale, invoiceDoc.Workdoc.Id));
+                    var tempAmount = AmountUtils.Parse(sa, new NumberParsingSettings(ParserType.Amount, invoiceDoc.Workdoc.Id));
                     if (tempAmount.HasValue)
                         lineItemSums += tempAmount.Value;
                 }
@@ -507,7 +517,7 @@ namespace ICAL.Invoices.Event.Field
 
                 // A zero amount may also mean the text did not parse. In that case the parse error
                 // message is shown instead of the generic zero-value message.
-                if (!AmountUtils.Parse(totalValue, new NumberParsingSettings(tolerance.NoDecimalPlaces ? ParserType.NoDecimals : ParserType.Standard, invoiceDoc.Workdoc.Id, tolerance.NoDecimalPlaces)).HasValue)
+                if (!AmountUtils.Parse(totalValue, new NumberParsingSettings(tolerance.NoDecimalPlaces ? ParserType.NoDecimals : ParserType.Amount, invoiceDoc.Workdoc.Id, tolerance.NoDecimalPlaces)).HasValue)
                 {
                     amountError = GetFieldErrorMessage(167, ctx.FieldNameMapping.GetExternalName("AmountTotal", false));
                 }

@@ -81,7 +81,7 @@ namespace ICAL.Invoices.Event.Field
             public EmployeeIDValidate(ProjectContext ctx)
                 : base(ctx)
             {
-                this.vendorUtils = new Util.VendorUtils(this.Settings);
+                this.vendorUtils = new ICAL.Invoices.Util.VendorUtils(this.Settings);
             }
 
             /// <summary>
@@ -602,7 +602,7 @@ namespace ICAL.Invoices.Event.Field
                     var parsedCurrentAmount = AmountUtils.Parse(
                         currentAmount,
                         new NumberParsingSettings(
-                            tolerance.NoDecimalPlaces ? ParserType.LocaleAware : ParserType.McsNumberSettings,
+                            tolerance.NoDecimalPlaces ? ParserType.NoDecimals : ParserType.Amount,
                             invoiceDoc.Workdoc.Id,
                             tolerance.NoDecimalPlaces));
 
@@ -613,7 +613,7 @@ namespace ICAL.Invoices.Event.Field
                         var vatAmount = AmountUtils.Parse(
                         lineItemsField.GetCellText(LineItemColumnNames.VATAmount, i),
                         new NumberParsingSettings(
-                            tolerance.NoDecimalPlaces ? ParserType.LocaleAware : ParserType.McsNumberSettings,
+                            tolerance.NoDecimalPlaces ? ParserType.NoDecimals : ParserType.Amount,
                             invoiceDoc.Workdoc.Id,
                             tolerance.NoDecimalPlaces));
 
@@ -974,7 +974,7 @@ namespace ICAL.Invoices.Event.Field
                 {
                     // The setting is a percentage and candidate weights are fractions, so a
                     // setting of 80 rejects a best candidate that weighs less than 0.8.
-                    double confidence = this.Settings.GetDoubleSetting("NUM", "InvoiceNumberConfidence");
+                    double confidence = this.Settings.GetDoubleSetting("NUM", "InvoiceNumberConfidence", 0);
                     // A setting of zero or below, or a field with no candidates, turns the
                     // confidence check off.
                     if (confidence > 0 && field.Candidates.Count > 0)

@@ -1,7 +1,6 @@
 using ICAL.ComponentAccess;
 using ICAL.Invoices.Component;
 using ICAL.Framework.Util;
-using ICAL.Events.Framework;
 using ICAL.Invoices.Data;
 
 

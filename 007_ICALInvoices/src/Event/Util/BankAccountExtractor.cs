@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 
-using ICAL.Framework.Component;
 using ICAL.Framework.Util;
 using ICAL.ComponentAccess;
 using ICAL.Invoices.Component;
@@ -82,14 +81,14 @@ namespace ICAL.Invoices.Event.Util
                             if (!string.IsNullOrEmpty(invoiceCurrency) && parts[2].IndexOf(invoiceCurrency.ToUpper()) > -1)
                             {
                                 //bank details matches currency on invoice, try to confirm account number 
-                                if (componentUtils.ContainsWords(doc.Workdoc, parts[0], 7, definiteAccept: null) || (doc.Workdoc.Text.IndexOf(parts[0]) > -1))
+                                if (componentUtils.ContainsWords(doc.Workdoc, parts[0], 7, 0.28) || (doc.Workdoc.Text.IndexOf(parts[0]) > -1))
                                 {
                                     bankAccountField.Text = parts[0];
                                     bankAccountCodeField.Text = parts[2];
                                     break;
                                 }
                             }
-                            else if (accountCurrencyNotRequired && (defaultBankAccount == null) && string.IsNullOrEmpty(parts[2]) && (componentUtils.ContainsWords(doc.Workdoc, parts[0], 7, definiteAccept: null) || (doc.Workdoc.Text.IndexOf(parts[0]) > -1)))
+                            else if (accountCurrencyNotRequired && (defaultBankAccount == null) && string.IsNullOrEmpty(parts[2]) && (componentUtils.ContainsWords(doc.Workdoc, parts[0], 7, 0.28) || (doc.Workdoc.Text.IndexOf(parts[0]) > -1)))
                             {
                                 defaultBankAccount = parts[0];
                                 defaultBankAccountCode = parts[2];

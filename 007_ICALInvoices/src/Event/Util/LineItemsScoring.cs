@@ -1,6 +1,8 @@
 using ICAL.ComponentAccess;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Util.FieldAccess;
+using ICAL.Invoices.Data;
+using ICAL.Invoices.Util.AmountAccess;
 using ICAL.Framework.Util;
 using System;
 
@@ -55,16 +57,16 @@ namespace ICAL.Invoices.Event.Util
                 return 0.0;
             }
 
-            IFieldAccessor vatField = doc.VATTable;
-            IFieldAccessorAmounts amountsAccessor = doc.AmountFieldAccessor;
+            IVATTable vatField = doc.VATTable;
+            IAmountFieldAccessor amountsAccessor = doc.AmountFieldAccessor;
             double netAmount = amountsAccessor.NetAmount;
             double taxAmount = amountsAccessor.TaxAmount;
             double total = GetFieldValueAsAmount(doc, amountsAccessor.Total);
 
             double freight = GetFieldValueAsAmount(doc, amountsAccessor.Freight);
-            double withholdingTax = GetFieldValueAsAmount(doc, doc.GetFieldAccessor("AmountWithholdingTax", asRequired: true));
+            double withholdingTax = GetFieldValueAsAmount(doc, doc.GetFieldAccessor("AmountWithholdingTax", true));
             double discount = GetFieldValueAsAmount(doc, amountsAccessor.Discount);
-            double otherAmounts = GetFieldValueAsAmount(doc, doc.GetFieldAccessor("AmountMisc", asRequired: true));
+            double otherAmounts = GetFieldValueAsAmount(doc, doc.GetFieldAccessor("AmountMisc", true));
             // Line totals are compared with both the net amount and with total minus tax, freight
             // and other amounts, plus withholding tax and discount.
             double compareSumAmount = total - taxAmount - freight - otherAmounts + withholdingTax + discount;

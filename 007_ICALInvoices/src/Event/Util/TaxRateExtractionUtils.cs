@@ -3,8 +3,6 @@ using ICAL.Framework.Util;
 using ICAL.Framework.Util.Numbers;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Util.FieldAccess;
-using ICAL.Invoices.Util.MatchingUtilsExt;
-using ICAL.Invoices.Util.TextDerivation;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

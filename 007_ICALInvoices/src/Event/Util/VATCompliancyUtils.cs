@@ -171,7 +171,7 @@ namespace ICAL.Invoices.Event.Util
 
                 // Also matches without the first two characters, so a number stored with a country
                 // prefix is found when printed without it.
-                if (isPix || textUpper.IndexOf(vatRegNo) > -1 || textUpper.IndexOf(StringUtils.Right(vatRegNo, vatRegNo.Length - 2)) > -1 || invDoc.ContainsWords(vatRegNo, 5, definiteAccept: null))
+                if (isPix || textUpper.IndexOf(vatRegNo) > -1 || textUpper.IndexOf(StringUtils.Right(vatRegNo, vatRegNo.Length - 2)) > -1 || invDoc.ContainsWords(vatRegNo, 5, 0.28))
                 {
                     //Add country to help improve accuracy? Remember not all VATRegNo are numeric
                     if (StringUtils.IsNumeric(vatRegNo) && country != null)

@@ -53,7 +53,7 @@ namespace ICAL.Invoices.Event.Document.Invoices
         /// pairing each with the IGNORECHARACTERS entry of the same key; every definition gets the
         /// same compare type. Returns empty settings when no FORMAT entry exists.
         /// </summary>
-        private FormatAnalysisSettings GetFormatAnalysisSettings(string name, FormatAnalysisCompareType compareType = FormatAnalysisCompareType.RegEx)
+        private FormatAnalysisSettings GetFormatAnalysisSettings(string name, FormatAnalysisCompareType compareType = FormatAnalysisCompareType.RegularExpression)
         {
             FormatAnalysisSettings settings = new FormatAnalysisSettings();
 
@@ -141,7 +141,7 @@ namespace ICAL.Invoices.Event.Document.Invoices
 
         private void UpdateFormatAnalysisBillToName()
         {
-            FormatAnalysisSettings settings = GetFormatAnalysisSettings("BTO", FormatAnalysisCompareType.Soundex);
+            FormatAnalysisSettings settings = GetFormatAnalysisSettings("BTO", FormatAnalysisCompareType.Levenshtein);
 
             settings.UseRegions = true;
             settings.UseFirstPage = true;
@@ -169,7 +169,7 @@ namespace ICAL.Invoices.Event.Document.Invoices
 
         private void UpdateFormatAnalysisDocumentType()
         {
-            FormatAnalysisSettings settings = GetFormatAnalysisSettings("DTY", FormatAnalysisCompareType.Soundex);
+            FormatAnalysisSettings settings = GetFormatAnalysisSettings("DTY", FormatAnalysisCompareType.Levenshtein);
 
             settings.UseRegions = true;
             settings.UseFirstPage = true;
@@ -268,7 +268,7 @@ namespace ICAL.Invoices.Event.Document.Invoices
             {
                 Expression = format,
                 IgnoreChars = ignoreCharacters,
-                CompareType = FormatAnalysisCompareType.RegEx
+                CompareType = FormatAnalysisCompareType.RegularExpression
             });
 
             // The negative variant keeps "-" out of the ignored characters so the minus sign
@@ -277,7 +277,7 @@ namespace ICAL.Invoices.Event.Document.Invoices
             {
                 Expression = "-" + format,
                 IgnoreChars = ignoreCharacters.Replace("-", ""),
-                CompareType = FormatAnalysisCompareType.RegEx
+                CompareType = FormatAnalysisCompareType.RegularExpression
             });
 
             // For each known currency, four extra patterns allow the ISO code or any amount prefix
@@ -289,14 +289,14 @@ namespace ICAL.Invoices.Event.Document.Invoices
                 {
                     Expression = format + currency.ISOCode,
                     IgnoreChars = ignoreCharacters,
-                    CompareType = FormatAnalysisCompareType.RegEx
+                    CompareType = FormatAnalysisCompareType.RegularExpression
                 });
 
                 settings.Add(new FormatDefinition()
                 {
                     Expression = currency.ISOCode + format,
                     IgnoreChars = ignoreCharacters,
-                    CompareType = FormatAnalysisCompareType.RegEx
+                    CompareType = FormatAnalysisCompareType.RegularExpression
                 });
 
                 if (currency.AmountPrefix != null)
@@ -307,14 +307,14 @@ namespace ICAL.Invoices.Event.Document.Invoices
                         {
                             Expression = format + prefix,
                             IgnoreChars = ignoreCharacters,
-                            CompareType = FormatAnalysisCompareType.RegEx
+                            CompareType = FormatAnalysisCompareType.RegularExpression
                         });
 
                         settings.Add(new FormatDefinition()
                         {
                             Expression = prefix + format,
                             IgnoreChars = ignoreCharacters,
-                            CompareType = FormatAnalysisCompareType.RegEx
+                            CompareType = FormatAnalysisCompareType.RegularExpression
                         });
                     }
                 }
@@ -362,7 +362,7 @@ namespace ICAL.Invoices.Event.Document.Invoices
                         settings.Add(new FormatDefinition()
                         {
                             Expression = setting.GetStringValue(),
-                            CompareType = FormatAnalysisCompareType.RegEx
+                            CompareType = FormatAnalysisCompareType.RegularExpression
                         });
                     }
                 }
@@ -384,7 +384,7 @@ namespace ICAL.Invoices.Event.Document.Invoices
                                 settings.Add(new FormatDefinition()
                                 {
                                     Expression = alias,
-                                    CompareType = FormatAnalysisCompareType.RegEx
+                                    CompareType = FormatAnalysisCompareType.RegularExpression
                                 });
                             }
                         }
@@ -470,7 +470,7 @@ namespace ICAL.Invoices.Event.Document.Invoices
                                 {
                                     Expression = formatDefinition.Context,
                                     IgnoreChars = formatDefinition.IgnoreCharacters,
-                                    CompareType = FormatAnalysisCompareType.Soundex
+                                    CompareType = FormatAnalysisCompareType.Levenshtein
                                 });
                             }
                         }

@@ -6,7 +6,6 @@ using System.Linq;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Util;
 using ICAL.ComponentAccess;
-using ICAL.Framework.LogInfo;
 using ICAL.Framework.Util.Numbers;
 using ICAL.Framework.Util;
 

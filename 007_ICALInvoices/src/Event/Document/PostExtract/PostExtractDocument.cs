@@ -1,10 +1,8 @@
 #region
 
 using ICAL.ComponentAccess;
-using ICAL.ComponentAccess.Event;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Util;
-using MatchingUtils.Matching;
 
 #endregion
 

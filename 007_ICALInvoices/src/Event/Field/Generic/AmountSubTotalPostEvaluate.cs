@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using ICAL.ComponentAccess;
-using ICAL.Framework.Event.ComponentAccess;
 using ICAL.Framework.Event.Field;
 using ICAL.Framework.Util;
 using ICAL.Framework.Util.Numbers;
@@ -144,8 +143,8 @@ namespace ICAL.Invoices.Event.Field.Generic
             // found. With none, or with several of either, no aggregate is written.
             if (taxable.Count == 1 && nonTaxable.Count == 1)
             {
-                Amount ta = AmountUtils.Parse(taxable[0].Text, new NumberParsingSettings(ParserType.Generic, doc.Workdoc.Id));
-                Amount nta = AmountUtils.Parse(nonTaxable[0].Text, new NumberParsingSettings(ParserType.Generic, doc.Workdoc.Id));
+                Amount ta = AmountUtils.Parse(taxable[0].Text, new NumberParsingSettings(ParserType.GeneralNumbers, doc.Workdoc.Id));
+                Amount nta = AmountUtils.Parse(nonTaxable[0].Text, new NumberParsingSettings(ParserType.GeneralNumbers, doc.Workdoc.Id));
 
                 // Both amounts must parse and be positive. A missing or zero part leaves
                 // AggregateSubTotal unset rather than recording just one half.

@@ -1,7 +1,5 @@
 using ICAL.ComponentAccess;
 using ICAL.Framework.Event.Field;
-using ICAL.Framework.Event.Processing;
-using ICAL.Framework.Processing;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Util;
 using ICAL.Invoices.Util.FieldAccess;
@@ -32,7 +30,7 @@ namespace ICAL.Invoices.Event.Field.Generic
 			this.candidateCleaner = new CandidateCleaner(ctx.CurrencyLookup);
 			// The yen sign is converted through the language conversion when utilities exist, so
 			// that it matches the OCR text form used by CheckForLongAmount.
-			this.yen = ctx.ComponentUtils != null ? ctx.ComponentUtils.ApplyLanguageConversion(LanguageTranslationMode.Anywhere, "円", true) : "円";
+			this.yen = ctx.ComponentUtils != null ? ctx.ComponentUtils.ApplyLanguageConversion(LanguageTranslationMode.CJKT, "円", true) : "円";
 		}
 
 		#endregion Public Constructors
@@ -51,9 +49,9 @@ namespace ICAL.Invoices.Event.Field.Generic
 			// This is the bonus given to the chosen best amount at the end. It is 0.3 by default
 			// and is lowered only when no tax, subtotal or freight field gives a page to prefer.
 			double preferredPageRange = 0.3;
-			var amountTaxNode = GetField(doc, InvoiceField.AmountTax.Name);
-			var amountSubtotalNode = GetField(doc, InvoiceField.AmountSubtotal.Name);
-			var amountFreightNode = GetField(doc, InvoiceField.AmountFreightPrepaidAndAdded.Name);
+			var amountTaxNode = GetField(doc, FieldNames.AmountTax);
+			var amountSubtotalNode = GetField(doc, FieldNames.AmountSubtotal);
+			var amountFreightNode = GetField(doc, FieldNames.AmountFreightPrepaidAndAdded);
 			double dblSubtotal = 0, dblTax = 0;
 			// Both subtotal and tax must be set for the sum check. A value that fails to parse
 			// becomes 0, which later disables the check.
@@ -1960,7 +1958,7 @@ namespace ICAL.Invoices.Event.Field.Generic
 						{
 							if (hasWordBefore4 && cc.WordBeforeCandidate4.Matches("TTTTFFFFDDDDCCCC"))
 							{
-								IFieldAccessor taxField = GetField(doc, InvoiceField.AmountTax.Name);
+								IFieldAccessor taxField = GetField(doc, FieldNames.AmountTax);
 								if (taxField != null && !string.IsNullOrEmpty(taxField.Text))
 								{
 									ICAL.Framework.Util.Numbers.Amount taxAmount = ICAL.Framework.Util.AmountUtils.Parse(taxField.Text, true, pworkdoc.Id);

@@ -1,15 +1,12 @@
 using ICAL.Framework.Event.Field;
 using ICAL.ComponentAccess;
-using ICAL.Framework.Recognition;
 using ICAL.Framework.Util;
 
 
 using ICAL.Framework;
-using ICAL.Invoices.Matching;
 using ICAL.Invoices.Data;
 using ICAL.Framework.Event;
 using MatchingUtils;
-using ICAL.Framework.Configuration;
 
 namespace ICAL.Invoices.Event.Field.Generic
 {

@@ -1,5 +1,4 @@
 using ICAL.Framework;
-using ICAL.Framework.Logging;
 using ICAL.ComponentAccess;
 using ICAL.Framework.Event.Field;
 

@@ -3,18 +3,13 @@ using System.Linq;
 
 using ICAL.Framework.Event.Field;
 using ICAL.ComponentAccess;
-using ICAL.Framework.Recognition;
 using ICAL.Framework.Util;
 
 
 using ICAL.Framework;
-using ICAL.Invoices.Matching;
 using ICAL.Invoices.Data;
 using ICAL.Framework.Event;
 using MatchingUtils;
-using ICAL.Framework.Configuration;
-using ICAL.Invoices.Data.Definition;
-using ICAL.Framework.Logging;
 
 namespace ICAL.Invoices.Event.Field.Generic
 {

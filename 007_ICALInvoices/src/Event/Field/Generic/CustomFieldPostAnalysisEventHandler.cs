@@ -3,7 +3,6 @@ using System;
 using ICAL.Framework.Event.Field;
 using ICAL.ComponentAccess;
 using ICAL.Framework.Event;
-using ICAL.Framework.Configuration;
 
 namespace ICAL.Invoices.Event.Field.Generic
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using ICAL.ComponentAccess;
 
 using ICAL.Invoices.Util;
-using ICAL.Invoices.Util.Dictionaries;
 
 using ICAL.Framework.Util;
 using ICAL.Framework.Event.Field;

@@ -4,7 +4,6 @@ using System.Linq;
 using ICAL.ComponentAccess;
 
 using ICAL.Invoices.Util;
-using ICAL.Invoices.Util.Dictionaries;
 
 using ICAL.Invoices.Data;
 

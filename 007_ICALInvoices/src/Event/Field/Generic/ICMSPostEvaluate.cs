@@ -3,7 +3,6 @@ using System;
 using ICAL.ComponentAccess;
 
 using ICAL.Framework.Event.Field;
-using ICAL.Framework.Util.Component;
 
 using ICAL.Invoices.Util;
 

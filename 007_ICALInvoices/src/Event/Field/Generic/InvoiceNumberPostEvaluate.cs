@@ -6,7 +6,6 @@ using ICAL.Invoices.Util;
 using ICAL.Framework.Event.Field;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Data;
-using ICAL.Invoices.Settings;
 
 namespace ICAL.Invoices.Event.Field.Generic
 {

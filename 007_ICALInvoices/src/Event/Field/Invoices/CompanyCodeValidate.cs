@@ -1,4 +1,3 @@
-using Log = ICAL.Invoices.Util.Log;
 using IWorkdoc = ICAL.ComponentAccess.IWorkdoc;
 using IField = ICAL.ComponentAccess.IField;
 using ITextContainer = ICAL.ComponentAccess.ITextContainer;

@@ -1,8 +1,6 @@
 using System;
 
 using ICAL.Framework.Util;
-using Log = ICAL.Invoices.Util.Log;
-using Settings = ICAL.Invoices.Util.Settings;
 using IWorkdoc = ICAL.ComponentAccess.IWorkdoc;
 using IField = ICAL.ComponentAccess.IField;
 using ITextContainer = ICAL.ComponentAccess.ITextContainer;

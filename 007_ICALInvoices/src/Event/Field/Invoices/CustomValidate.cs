@@ -1,7 +1,5 @@
-using Log = ICAL.Invoices.Util.Log;
 using IWorkdoc = ICAL.ComponentAccess.IWorkdoc;
 using IField = ICAL.ComponentAccess.IField;
-using Settings = ICAL.Invoices.Util.Settings;
 using System.Collections.Generic;
 
 namespace ICAL.Invoices.Event.Field.Invoices

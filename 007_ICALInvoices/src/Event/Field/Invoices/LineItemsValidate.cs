@@ -48,7 +48,7 @@ namespace ICAL.Invoices.Event.Field.Invoices
             // UnitPrice and VATAmount.
             this.defaultAmountParser = (text, noDecimals, docId, s) =>
                 AmountUtils.Parse(text,
-                    new NumberParsingSettings(noDecimals ? ParserType.Raw : ParserType.Canonical, docId, noDecimals));
+                    new NumberParsingSettings(noDecimals ? ParserType.NoDecimals : ParserType.Amount, docId, noDecimals));
 
             // Quantity parses integers only unless decimals are suppressed, and falls back to the
             // row's Total text as its default. PriceUnit text is first mapped to a number by
@@ -58,14 +58,14 @@ namespace ICAL.Invoices.Event.Field.Invoices
                 LineItemColumnNames.Quantity,
                 (text, noDecimals, docId, sample)
                     => AmountUtils.Parse(text,
-                        new NumberParsingSettings(noDecimals ? ParserType.Raw : ParserType.IntOnly, docId, noDecimals,
-                            defaultValue: sample()))
+                        new NumberParsingSettings(noDecimals ? ParserType.NoDecimals : ParserType.Quantity, docId, noDecimals,
+                            Sample: sample()))
             },
             {
                 LineItemColumnNames.PriceUnit,
                 (text, noDecimals, docId, sample)
                     => AmountUtils.Parse(this.FormatPriceUnit(docId, text),
-                        new NumberParsingSettings(noDecimals ? ParserType.Raw : ParserType.Canonical, docId))
+                        new NumberParsingSettings(noDecimals ? ParserType.NoDecimals : ParserType.Amount, docId))
             },
             {
                 LineItemColumnNames.Discount,

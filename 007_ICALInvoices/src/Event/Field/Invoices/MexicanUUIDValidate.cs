@@ -17,9 +17,7 @@ namespace ICAL.Invoices.Event.Field.Invoices
         public override void PreValidate(IWorkdoc workdoc, IField field, ref bool valid)
         {
             PreValidate(workdoc, field, ref valid,
-                validatedDocField: true,
-                enableLineItemVATPreValidation: false,
-                validateFieldsOnPreValidation: null);
+                true, false, null);
         }
 
         public void Validate(IWorkdoc workdoc, IField field, ref bool valid, IUIContext uiContext = null)

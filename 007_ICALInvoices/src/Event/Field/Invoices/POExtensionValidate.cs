@@ -25,7 +25,7 @@ namespace ICAL.Invoices.Event.Field.Invoices
             // Outside verification the field is left as entered and valid is never changed.
             if (ctx.ProjectData.IsVerifier)
             {
-                ICAL.Invoices.Event.Field.Invoices.InvoiceDocument idoc = new ICAL.Invoices.Event.Field.Invoices.InvoiceDocument(ctx, workdoc);
+                ICAL.Invoices.InvoiceDocument idoc = new ICAL.Invoices.InvoiceDocument(ctx, workdoc);
                 // Checks this field against the "PONumber" field through the base validation, with
                 // the final flag false.
                 Validate(idoc, "PONumber", uiContext, false);

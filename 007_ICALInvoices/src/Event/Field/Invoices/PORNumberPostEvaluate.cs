@@ -4,10 +4,8 @@ using ICAL.Invoices.Data;
 
 using ICAL.Framework.Event.Field;
 using ICAL.ComponentAccess;
-using ICAL.Framework.Exceptions;
 using ICAL.Framework.UserInteraction;
 using ICAL.Invoices.Component;
-using ICAL.Invoices.UserInteraction;
 using ICAL.Invoices.Util;
 
 namespace ICAL.Invoices.Event.Field.Invoices

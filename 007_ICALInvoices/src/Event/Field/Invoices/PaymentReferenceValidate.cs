@@ -25,7 +25,7 @@ namespace ICAL.Invoices.Event.Field.Invoices
 
         public void Validate(IWorkdoc workdoc, IField field, ref bool valid, IUIContext uiContext = null)
         {
-            ICAL.Invoices.Event.Field.Invoices.InvoiceDocument idoc = new ICAL.Invoices.Event.Field.Invoices.InvoiceDocument(ctx, workdoc);
+            ICAL.Invoices.InvoiceDocument idoc = new ICAL.Invoices.InvoiceDocument(ctx, workdoc);
             ValidateWithFieldSettings(field, idoc, ref valid); // this may set valid = false
         }
 

@@ -10,7 +10,6 @@ using ICAL.Framework.Event.Field;
 using ICAL.Framework.UserInteraction;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Util;
-using ICAL.Framework.Exceptions;
 
 namespace ICAL.Invoices.Event.Field.Invoices
 {
@@ -315,7 +314,7 @@ namespace ICAL.Invoices.Event.Field.Invoices
                     // A second address that scores at least as high makes the choice ambiguous,
                     // unless its adjusted ID is listed as a permitted payee of the first address.
                     if (VendorUtils.ValidateVendorInfo(doc, secondaddress) >= vendorSearchScore &&
-                        !StringUtils.IsValueInList(vendorAddress.PermittedPayee, vendorUtils.AdjustVendorID(secondaddress.ID)))
+                        !StringUtils.IsValueInList(vendorAddress.PermittedPayee, vendorUtils.AdjustVendorID(secondaddress.ID, false)))
                     {
                         MarkVendorIDInvalidWithoutResetFields(doc, 34, ref valid);
                         return;
