@@ -11,9 +11,84 @@ namespace ICAL.Invoices.Event.Field
     using ICAL.Framework.Util;
     using ICAL.Framework.Util.Numbers;
     using ICAL.Invoices.Data;
+    using ICAL.Invoices.Component;
+    using ICAL.Invoices.Util;
 
     namespace Invoices
     {
+        /// <summary>
+        /// This class implements the field post analysis event handler for the <i>ACCOUNTNUMBER</i> field.
+        /// </summary>
+        /// <remarks>
+        /// An account number holds digits, so candidates without any, and page numbers, are dropped.
+        /// </remarks>
+        public class AccountNumberPostAnalysis : FieldPostAnalysisEventHandler, IFieldPostAnalysisEventHandler
+        {
+            /// <summary>
+            /// Initializes a new instance of the <see cref="AccountNumberPostAnalysis"/> class.
+            /// </summary>
+            /// <param name="ctx">The context.</param>
+            public AccountNumberPostAnalysis(ProjectContext ctx)
+                : base(ctx)
+            {
+            }
+
+            public void PostAnalysis(IWorkdoc workdoc, ICandidateList candidateList)
+            {
+                this.RemoveNoNumberCandidates(candidateList);
+            }
+        }
+
+        /// <summary>
+        /// This class implements the field post analysis event handler for the <i>DELIVERYNOTE</i> field.
+        /// </summary>
+        /// <remarks>
+        /// A delivery note number holds digits, so candidates without any, and page numbers, are dropped.
+        /// </remarks>
+        public class DeliveryNotePostAnalysis : FieldPostAnalysisEventHandler, IFieldPostAnalysisEventHandler
+        {
+            /// <summary>
+            /// Initializes a new instance of the <see cref="DeliveryNotePostAnalysis"/> class.
+            /// </summary>
+            /// <param name="ctx">The context.</param>
+            public DeliveryNotePostAnalysis(ProjectContext ctx)
+                : base(ctx)
+            {
+            }
+
+            public void PostAnalysis(IWorkdoc workdoc, ICandidateList candidateList)
+            {
+                this.RemoveNoNumberCandidates(candidateList);
+            }
+        }
+
+        /// <summary>
+        /// This class implements the field post analysis event handler for the <i>DOCUMENTTYPE</i> field.
+        /// </summary>
+        /// <remarks>
+        /// The field's candidates are the words that the DTY format definitions find, the markers of a
+        /// credit note; each one is given the value it stands for, CREDIT, which the validation accepts.
+        /// </remarks>
+        public class DocumentTypePostAnalysis : FieldPostAnalysisEventHandler, IFieldPostAnalysisEventHandler
+        {
+            /// <summary>
+            /// Initializes a new instance of the <see cref="DocumentTypePostAnalysis"/> class.
+            /// </summary>
+            /// <param name="ctx">The context.</param>
+            public DocumentTypePostAnalysis(ProjectContext ctx)
+                : base(ctx)
+            {
+            }
+
+            public void PostAnalysis(IWorkdoc workdoc, ICandidateList candidateList)
+            {
+                for (int i = 0; candidateList != null && i < candidateList.Count; i++)
+                {
+                    candidateList[i].Text = Constants.DOCTYPE_CREDIT;
+                }
+            }
+        }
+
         /// <summary>
         /// This class implements the field validation event handler for the <i>DUEDATE</i> field.
         /// </summary>
@@ -887,6 +962,29 @@ namespace ICAL.Invoices.Event.Field
         }
 
         /// <summary>
+        /// This class implements the field post analysis event handler for the <i>INVOICENUMBER</i> field.
+        /// </summary>
+        /// <remarks>
+        /// An invoice number holds digits, so candidates without any, and page numbers, are dropped.
+        /// </remarks>
+        public class InvoiceNumberPostAnalysis : FieldPostAnalysisEventHandler, IFieldPostAnalysisEventHandler
+        {
+            /// <summary>
+            /// Initializes a new instance of the <see cref="InvoiceNumberPostAnalysis"/> class.
+            /// </summary>
+            /// <param name="ctx">The context.</param>
+            public InvoiceNumberPostAnalysis(ProjectContext ctx)
+                : base(ctx)
+            {
+            }
+
+            public void PostAnalysis(IWorkdoc workdoc, ICandidateList candidateList)
+            {
+                this.RemoveNoNumberCandidates(candidateList);
+            }
+        }
+
+        /// <summary>
         /// This class implements the field validation event handler for the <i>INVOICENUMBER</i> field.
         /// </summary>
         /// <remarks>
@@ -1095,6 +1193,356 @@ namespace ICAL.Invoices.Event.Field
 
             /// <summary>
             /// Validates the <i>ISRRETENTION</i> or <i>INCOMETAX</i> field.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            /// <param name="uiContext">The user interaction context.</param>
+            public void Validate(IWorkdoc workdoc, IField field, ref bool valid, IUIContext uiContext = null)
+            {
+                var doc = new InvoiceDocument(this.ctx, workdoc);
+
+                this.ValidateWithFieldSettings(field, doc, ref valid);
+            }
+        }
+
+        /// <summary>
+        /// This class implements the field validation event handler for the <i>PONUMBER</i> field.
+        /// </summary>
+        /// <remarks>
+        /// It uses the common implementation as base implementation for the <see cref="TextFieldValidateEventHandler"/> class
+        /// and further applies additional predefined settings.
+        /// A number that passes is looked up as a purchase order; one that is not found makes the field invalid.
+        /// </remarks>
+        public class PONumberValidate : TextFieldValidateEventHandler, IFieldValidateEventHandler
+        {
+            /// <summary>
+            /// Initializes a new instance of the <see cref="PONumberValidate" /> class.
+            /// </summary>
+            /// <param name="ctx">The context.</param>
+            public PONumberValidate(ProjectContext ctx)
+                : base(ctx)
+            {
+            }
+
+            /// <summary>
+            /// PreValidate field validation.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            public override void PreValidate(IWorkdoc workdoc, IField field, ref bool valid)
+            {
+                this.PreValidate(workdoc, field, ref valid, false, true);
+            }
+
+            /// <summary>
+            /// Validates the <i>PONUMBER</i> field.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            /// <param name="uiContext">The user interaction context.</param>
+            public void Validate(IWorkdoc workdoc, IField field, ref bool valid, IUIContext uiContext = null)
+            {
+                var doc = new InvoiceDocument(this.ctx, workdoc);
+
+                this.ValidateWithFieldSettings(field, doc, ref valid);
+
+                // The purchase order is read only for a value that passed the field settings and
+                // when a lookup is configured (PON ValidateFromDB or ValidateFromSAP).
+                PurchaseOrder po = null;
+                workdoc.SetStorageFieldValue(StorageFieldNames.TmpDuplicatePO, string.Empty);
+                var key = valid && this.ctx.PurchaseOrderLookupValidation != null ? new POUtils(this.Settings).BuildPOKey(field.Text, doc) : null;
+                if (key != null)
+                {
+                    try
+                    {
+                        po = this.ctx.PurchaseOrderLookupValidation.GetPurchaseOrder(doc, key, false);
+                        if (po != null)
+                        {
+                            workdoc.SetStorageFieldValue(StorageFieldNames.POReleaseFlag, po.ReleaseFlag);
+                        }
+                    }
+                    catch (DuplicatePOException)
+                    {
+                        // A number that is not unique leaves the field valid; line pairing and
+                        // the vendor validation read the marker.
+                        workdoc.SetStorageFieldValue(StorageFieldNames.TmpDuplicatePO, Constants.X);
+                    }
+                    catch (ICAL.Framework.ICALException e)
+                    {
+                        valid = false;
+                        field.Valid = false;
+                        field.ErrorDescription = e.Message;
+                        this.Log.Error("PO Number Validate: " + e.Message);
+                    }
+                }
+
+                if (this.ctx.UserExits.PONumberValidate != null)
+                {
+                    this.ctx.UserExits.PONumberValidate(field, workdoc, ref valid, po);
+                }
+            }
+        }
+
+        /// <summary>
+        /// This class implements the field validation event handler for the <i>PORNUMBER</i> field.
+        /// </summary>
+        /// <remarks>
+        /// It uses the common implementation as base implementation for the <see cref="TextFieldValidateEventHandler"/> class
+        /// and further applies additional predefined settings.
+        /// </remarks>
+        public class PORNumberValidate : TextFieldValidateEventHandler, IFieldValidateEventHandler
+        {
+            /// <summary>
+            /// Initializes a new instance of the <see cref="PORNumberValidate" /> class.
+            /// </summary>
+            /// <param name="ctx">The context.</param>
+            public PORNumberValidate(ProjectContext ctx)
+                : base(ctx)
+            {
+            }
+
+            /// <summary>
+            /// PreValidate field validation.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            public override void PreValidate(IWorkdoc workdoc, IField field, ref bool valid)
+            {
+                this.PreValidate(workdoc, field, ref valid, false, true);
+            }
+
+            /// <summary>
+            /// Validates the <i>PORNUMBER</i> field.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            /// <param name="uiContext">The user interaction context.</param>
+            public void Validate(IWorkdoc workdoc, IField field, ref bool valid, IUIContext uiContext = null)
+            {
+                var doc = new InvoiceDocument(this.ctx, workdoc);
+
+                this.ValidateWithFieldSettings(field, doc, ref valid);
+            }
+        }
+
+        /// <summary>
+        /// This class implements the field validation event handler for the <i>PORSUBSCRIBERNO</i> field.
+        /// </summary>
+        /// <remarks>
+        /// It uses the common implementation as base implementation for the <see cref="TextFieldValidateEventHandler"/> class
+        /// and further applies additional predefined settings.
+        /// </remarks>
+        public class PORSubscriberNoValidate : TextFieldValidateEventHandler, IFieldValidateEventHandler
+        {
+            /// <summary>
+            /// Initializes a new instance of the <see cref="PORSubscriberNoValidate" /> class.
+            /// </summary>
+            /// <param name="ctx">The context.</param>
+            public PORSubscriberNoValidate(ProjectContext ctx)
+                : base(ctx)
+            {
+            }
+
+            /// <summary>
+            /// PreValidate field validation.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            public override void PreValidate(IWorkdoc workdoc, IField field, ref bool valid)
+            {
+                this.PreValidate(workdoc, field, ref valid, false, true);
+            }
+
+            /// <summary>
+            /// Validates the <i>PORSUBSCRIBERNO</i> field.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            /// <param name="uiContext">The user interaction context.</param>
+            public void Validate(IWorkdoc workdoc, IField field, ref bool valid, IUIContext uiContext = null)
+            {
+                var doc = new InvoiceDocument(this.ctx, workdoc);
+
+                this.ValidateWithFieldSettings(field, doc, ref valid);
+            }
+        }
+
+        /// <summary>
+        /// This class implements the field validation event handler for the <i>POTYPE</i> field.
+        /// </summary>
+        /// <remarks>
+        /// It uses the common implementation as base implementation for the <see cref="TextFieldValidateEventHandler"/> class
+        /// and further applies additional predefined settings.
+        /// An empty type is accepted, as on an invoice without purchase order.
+        /// </remarks>
+        public class POTypeValidate : TextFieldValidateEventHandler, IFieldValidateEventHandler
+        {
+            /// <summary>
+            /// Represents the allowed values "MATERIAL" and "SERVICE".
+            /// </summary>
+            private readonly List<string> allowedValues = new List<string> { Constants.POTYPE_MATERIAL, Constants.SERVICE };
+
+            /// <summary>
+            /// Initializes a new instance of the <see cref="POTypeValidate" /> class.
+            /// </summary>
+            /// <param name="ctx">The context.</param>
+            public POTypeValidate(ProjectContext ctx)
+                : base(ctx)
+            {
+            }
+
+            /// <summary>
+            /// PreValidate field validation.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            public override void PreValidate(IWorkdoc workdoc, IField field, ref bool valid)
+            {
+                this.PreValidate(workdoc, field, ref valid, false, true, this.allowedValues);
+            }
+
+            /// <summary>
+            /// Validates the <i>POTYPE</i> field.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            /// <param name="uiContext">The user interaction context.</param>
+            public void Validate(IWorkdoc workdoc, IField field, ref bool valid, IUIContext uiContext = null)
+            {
+                var doc = new InvoiceDocument(this.ctx, workdoc);
+
+                this.ValidateWithFieldSettings(field, doc, ref valid);
+            }
+        }
+
+        /// <summary>
+        /// This class implements the field validation event handler for the <i>PST</i> field.
+        /// </summary>
+        /// <remarks>
+        /// It uses the common implementation as base implementation for the <see cref="AmountFieldValidateEventHandler"/> class
+        /// and further applies additional predefined settings.
+        /// </remarks>
+        public class PSTValidate : AmountFieldValidateEventHandler, IFieldValidateEventHandler
+        {
+            /// <summary>
+            /// Initializes a new instance of the <see cref="PSTValidate" /> class.
+            /// </summary>
+            /// <param name="ctx">The context.</param>
+            public PSTValidate(ProjectContext ctx)
+                : base(ctx)
+            {
+            }
+
+            /// <summary>
+            /// PreValidate field validation.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            public override void PreValidate(IWorkdoc workdoc, IField field, ref bool valid)
+            {
+                this.PreValidate(workdoc, field, ref valid, true, false);
+            }
+
+            /// <summary>
+            /// Validates the <i>PST</i> field.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            /// <param name="uiContext">The user interaction context.</param>
+            public void Validate(IWorkdoc workdoc, IField field, ref bool valid, IUIContext uiContext = null)
+            {
+                var doc = new InvoiceDocument(this.ctx, workdoc);
+
+                this.ValidateWithFieldSettings(field, doc, ref valid);
+            }
+        }
+
+        /// <summary>
+        /// This class implements the field validation event handler for the <i>VENDORVATREGNO</i> field.
+        /// </summary>
+        /// <remarks>
+        /// It uses the common implementation as base implementation for the <see cref="TextFieldValidateEventHandler"/> class
+        /// and further applies additional predefined settings.
+        /// </remarks>
+        public class VendorVATRegNoValidate : TextFieldValidateEventHandler, IFieldValidateEventHandler
+        {
+            /// <summary>
+            /// Initializes a new instance of the <see cref="VendorVATRegNoValidate" /> class.
+            /// </summary>
+            /// <param name="ctx">The context.</param>
+            public VendorVATRegNoValidate(ProjectContext ctx)
+                : base(ctx)
+            {
+            }
+
+            /// <summary>
+            /// PreValidate field validation.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            public override void PreValidate(IWorkdoc workdoc, IField field, ref bool valid)
+            {
+                this.PreValidate(workdoc, field, ref valid, true, false);
+            }
+
+            /// <summary>
+            /// Validates the <i>VENDORVATREGNO</i> field.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            /// <param name="uiContext">The user interaction context.</param>
+            public void Validate(IWorkdoc workdoc, IField field, ref bool valid, IUIContext uiContext = null)
+            {
+                var doc = new InvoiceDocument(this.ctx, workdoc);
+
+                this.ValidateWithFieldSettings(field, doc, ref valid);
+            }
+        }
+
+        /// <summary>
+        /// This class implements the field validation event handler for the <i>YOURREF</i> field.
+        /// </summary>
+        /// <remarks>
+        /// It uses the common implementation as base implementation for the <see cref="TextFieldValidateEventHandler"/> class
+        /// and further applies additional predefined settings.
+        /// </remarks>
+        public class YourRefValidate : TextFieldValidateEventHandler, IFieldValidateEventHandler
+        {
+            /// <summary>
+            /// Initializes a new instance of the <see cref="YourRefValidate" /> class.
+            /// </summary>
+            /// <param name="ctx">The context.</param>
+            public YourRefValidate(ProjectContext ctx)
+                : base(ctx)
+            {
+            }
+
+            /// <summary>
+            /// PreValidate field validation.
+            /// </summary>
+            /// <param name="workdoc">The workdoc.</param>
+            /// <param name="field">The field.</param>
+            /// <param name="valid">if set to <c>true</c> [valid].</param>
+            public override void PreValidate(IWorkdoc workdoc, IField field, ref bool valid)
+            {
+                this.PreValidate(workdoc, field, ref valid, false, true);
+            }
+
+            /// <summary>
+            /// Validates the <i>YOURREF</i> field.
             /// </summary>
             /// <param name="workdoc">The workdoc.</param>
             /// <param name="field">The field.</param>
