@@ -13,7 +13,7 @@ namespace ICAL.Invoices.Event.Field.Generic
 	/// size and number format, then boosts one best candidate per page preference. It may also
 	/// assign DocumentType (CREDIT) or Currency (HUF) as a side effect.
 	/// </summary>
-	public class AmountTotalPostEvaluate : FieldPostEvaluateEventHandler
+	public class AmountTotalPostEvaluate : FieldPostEvaluateEventHandler, IFieldPostEvaluateEventHandler
 	{
 		#region Private Fields
 
