@@ -34,6 +34,7 @@ namespace ICAL.Tests.Invoices
         public readonly ComponentFactory Factory = new ComponentFactory();
         public readonly VendorSearch Vendors = new VendorSearch();
         public IWorkdoc Workdoc;
+        public PostExtractRules Rules;
 
         public Capture()
         {
@@ -113,7 +114,7 @@ namespace ICAL.Tests.Invoices
         protected override void RegisterEventHandlers()
         {
             RegisterDocumentPreExtractEventHandler(new Invoices_Document_PreExtract(ctx));
-            RegisterDocumentPostExtractEventHandler(new PostExtractRules(ctx));
+            RegisterDocumentPostExtractEventHandler(Rules = new PostExtractRules(ctx));
             RegisterFieldPostAnalysisEventHandler("InvoiceNumber", new InvoiceNumberPostAnalysis(ctx));
             RegisterFieldPostAnalysisEventHandler("InvoiceDateSoftTag", new InvoiceDateSoftTagPostAnalysis(ctx));
             RegisterFieldPostAnalysisEventHandler("VendorVATRegNo", new VendorVATRegNoPostAnalysis(ctx));
@@ -177,6 +178,7 @@ namespace ICAL.Tests.Invoices
         {
             public readonly List<VendorAddress> Addresses = new List<VendorAddress>();
             public IWorkdoc Workdoc;
+        public PostExtractRules Rules;
             public string SearchText;
 
             public IAddressSearchField GetAddressSearchField(IWorkdoc doc) => this;

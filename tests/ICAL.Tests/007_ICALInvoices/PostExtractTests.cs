@@ -1,0 +1,103 @@
+using ICAL.ComponentAccess;
+using Xunit;
+
+namespace ICAL.Tests.Invoices
+{
+    /// <summary>
+    /// The post-extract rules of 007 on extraction.json, after the fields were evaluated; where a
+    /// test sets a field first, it stands for what the evaluation got wrong.
+    /// </summary>
+    public class PostExtractTests
+    {
+        readonly Capture capture = new Capture();
+
+        string Field(string name) => capture.Workdoc.GetField(name).Text;
+
+        void Evaluate()
+        {
+            capture.Load();
+            capture.Document_PreExtract(capture.Workdoc);
+            foreach (string name in Capture.Fields)
+            {
+                capture.Evaluate(name);
+            }
+        }
+
+        [Fact]
+        public void TheRulesSettleVendorCurrencyAndAmounts()
+        {
+            capture.Extract();
+
+            // Of the vendor search's candidates, the one whose zip, name, street and VAT number are
+            // on the page.
+            Assert.Equal("1001", capture.Rules.VendorAddress?.ID);
+            Assert.Equal(new[] { "EUR", "119.00", "100.00", "19.00", "" }, new[] { Field("Currency"), Field("AmountTotal"), Field("AmountSubtotal"), Field("AmountTax"), Field("DocumentType") });
+        }
+
+        [Fact]
+        public void TaxAndSubtotalAreFoundByTheTaxRateWhenTheEvaluationMixedThemUp()
+        {
+            Evaluate();
+            // The subtotal read as tax, the total as subtotal.
+            capture.Workdoc.GetField("AmountTax").Text = "100.00";
+            capture.Workdoc.GetField("AmountSubtotal").Text = "119.00";
+
+            capture.Document_PostExtract(capture.Workdoc);
+
+            // 19.00 is 19% of 119.00 gross; 119.00 - 19.00 leaves the subtotal 100.00.
+            Assert.Equal(new[] { "19.00", "100.00" }, new[] { Field("AmountTax"), Field("AmountSubtotal") });
+        }
+
+        [Fact]
+        public void ANegativeTotalMakesACreditNote()
+        {
+            Evaluate();
+            capture.Workdoc.GetField("AmountTotal").Text = "-119.00";
+
+            capture.Document_PostExtract(capture.Workdoc);
+
+            Assert.Equal("CREDIT", Field("DocumentType"));
+        }
+
+        [Fact]
+        public void AMissingInvoiceDateIsTakenFromTheInvoiceNumbersLine()
+        {
+            Evaluate();
+            capture.Workdoc.GetField("InvoiceDate").Text = "";
+
+            capture.Document_PostExtract(capture.Workdoc);
+
+            Assert.Equal("15.03.2024", Field("InvoiceDate"));
+        }
+
+        [Fact]
+        public void TheVendorIsSearchedInTheTextAroundTheBillToName()
+        {
+            capture.Db.Exec("UPDATE BRWVND SET UseBillToBasedVendorExtraction = 1");
+            capture.Extract();
+
+            // The sender's header above the bill-to block and the footer, not the table.
+            Assert.Contains("ACME Trading GmbH", capture.Vendors.SearchText);
+            Assert.Contains("DE89370400440532013000", capture.Vendors.SearchText);
+            Assert.DoesNotContain("Widgets", capture.Vendors.SearchText);
+        }
+
+        [Fact]
+        public void TheCurrencyIsResolvedToItsISOCode()
+        {
+            capture.Db.Exec("INSERT INTO BRWCurrency (IndexID, ISOCode, Alias, AmountPrefix, Symbol, Country, ToleranceGroup) VALUES (3, 'USD', 'DOLLAR', 'US', '$', 'US', 1), (4, 'CAD', '', 'C', '$', 'CA', 1)");
+            Evaluate();
+            capture.Workdoc.GetField("Currency").Text = "€";
+            capture.Document_PostExtract(capture.Workdoc);
+            Assert.Equal("EUR", Field("Currency"));
+
+            // A dollar sign names two currencies: it decides nothing, the vendor's will.
+            capture.Workdoc.GetField("Currency").Text = "$";
+            capture.Workdoc.GetCandidateList("Currency").Clear();
+            capture.Workdoc.GetField("Currency").Candidates.Clear();
+            capture.Document_PostExtract(capture.Workdoc);
+            Assert.Equal("", Field("Currency"));
+            Assert.True(capture.Context.GetDocumentData(capture.Workdoc).DollarFound);
+        }
+    }
+}
