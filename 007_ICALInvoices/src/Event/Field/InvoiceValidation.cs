@@ -1428,10 +1428,9 @@ namespace ICAL.Invoices.Event.Field
         /// This class implements the field validation event handler for the <i>PST</i> field.
         /// </summary>
         /// <remarks>
-        /// It uses the common implementation as base implementation for the <see cref="AmountFieldValidateEventHandler"/> class
-        /// and further applies additional predefined settings.
+        /// The provincial sales tax is validated as the harmonized one, <see cref="HSTValidate"/>.
         /// </remarks>
-        public class PSTValidate : AmountFieldValidateEventHandler, IFieldValidateEventHandler
+        public class PSTValidate : HSTValidate
         {
             /// <summary>
             /// Initializes a new instance of the <see cref="PSTValidate" /> class.
@@ -1440,31 +1439,6 @@ namespace ICAL.Invoices.Event.Field
             public PSTValidate(ProjectContext ctx)
                 : base(ctx)
             {
-            }
-
-            /// <summary>
-            /// PreValidate field validation.
-            /// </summary>
-            /// <param name="workdoc">The workdoc.</param>
-            /// <param name="field">The field.</param>
-            /// <param name="valid">if set to <c>true</c> [valid].</param>
-            public override void PreValidate(IWorkdoc workdoc, IField field, ref bool valid)
-            {
-                this.PreValidate(workdoc, field, ref valid, true, false);
-            }
-
-            /// <summary>
-            /// Validates the <i>PST</i> field.
-            /// </summary>
-            /// <param name="workdoc">The workdoc.</param>
-            /// <param name="field">The field.</param>
-            /// <param name="valid">if set to <c>true</c> [valid].</param>
-            /// <param name="uiContext">The user interaction context.</param>
-            public void Validate(IWorkdoc workdoc, IField field, ref bool valid, IUIContext uiContext = null)
-            {
-                var doc = new InvoiceDocument(this.ctx, workdoc);
-
-                this.ValidateWithFieldSettings(field, doc, ref valid);
             }
         }
 

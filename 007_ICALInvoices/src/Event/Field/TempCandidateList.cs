@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using ICAL.ComponentAccess;
@@ -62,33 +61,16 @@ namespace ICAL.Invoices.Event.Field
             public string Text { get; set; } = string.Empty;
             public double Weight { get; set; }
             public int WordCount => words.Count;
-            public int Top { get; private set; }
-            public int Left { get; private set; }
-            public int Width { get; private set; }
-            public int Height { get; private set; }
-            public int PageIndex { get; private set; }
+            public int Top => words.Count == 0 ? 0 : words.Min(w => w.Top);
+            public int Left => words.Count == 0 ? 0 : words.Min(w => w.Left);
+            public int Width => words.Count == 0 ? 0 : words.Max(w => w.Left + w.Width) - Left;
+            public int Height => words.Count == 0 ? 0 : words.Max(w => w.Top + w.Height) - Top;
+            public int PageIndex => words.Count == 0 ? 0 : words[0].PageIndex;
 
-            public void AppendWord(IWord word)
-            {
-                if (words.Count == 0)
-                {
-                    Left = word.Left;
-                    Top = word.Top;
-                    Width = word.Width;
-                    Height = word.Height;
-                    PageIndex = word.PageIndex;
-                }
-                else
-                {
-                    int right = Math.Max(Left + Width, word.Left + word.Width);
-                    int bottom = Math.Max(Top + Height, word.Top + word.Height);
-                    Left = Math.Min(Left, word.Left);
-                    Top = Math.Min(Top, word.Top);
-                    Width = right - Left;
-                    Height = bottom - Top;
-                }
-                words.Add(word);
-            }
+            /// <summary>
+            /// The box is the one around the words.
+            /// </summary>
+            public void AppendWord(IWord word) => words.Add(word);
 
             public int GetWordID(int idx) => words[idx].ID;
             public IWord GetWord(int idx) => words[idx];
