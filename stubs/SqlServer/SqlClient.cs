@@ -43,6 +43,7 @@ namespace System.Data.SqlClient
         private static readonly Regex Top = new Regex(@"^(\s*SELECT\s+(DISTINCT\s+)?)TOP\s*\(?\s*(\d+)\s*\)?", RegexOptions.IgnoreCase);
         private static readonly Regex DateDiff = new Regex(@"DATEDIFF\s*\(\s*(\w+)\s*,", RegexOptions.IgnoreCase);
         private static readonly Regex Execute = new Regex(@"^\s*EXEC(UTE)?\s+([\w.]+)\s*(.*?);?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex OuterAggregate = new Regex(@"(?<=\bWHERE\s+)((MIN|MAX|SUM|AVG|COUNT)\s*\(\s*\w+\.\w+\s*\))", RegexOptions.IgnoreCase);
 
         public SqlCommand() { }
 
@@ -64,7 +65,8 @@ namespace System.Data.SqlClient
         /// <summary>
         /// GETDATE() is a function of the connection; DATEDIFF's unit becomes text; TOP n becomes
         /// LIMIT n; EXECUTE proc @0,@1 reads the view proc, its arguments filtering its first
-        /// columns in order.
+        /// columns in order. A subquery's WHERE that starts with an aggregate of the outer query,
+        /// MIN(c.ProfileID), gets it as a scalar (SELECT MIN(c.ProfileID)), the form SQLite takes.
         /// </summary>
         protected override string Translate(string sql)
         {
@@ -77,6 +79,7 @@ namespace System.Data.SqlClient
                 return arguments.Count == 0 ? view : view + " WHERE " + string.Join(" AND ", columns.Select((c, i) => "\"" + c + "\" = " + arguments[i]));
             }
             sql = DateDiff.Replace(sql, "DATEDIFF('$1',");
+            sql = OuterAggregate.Replace(sql, "(SELECT $1)");
             Match top = Top.Match(sql);
             if (top.Success)
             {

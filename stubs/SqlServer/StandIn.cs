@@ -37,6 +37,13 @@ namespace StandIn.Sqlite
         {
             Inner = new SqliteConnection("Data Source=" + Database);
             Inner.Open();
+            // Write-ahead logging lets one connection commit while another still reads, as the
+            // servers allow (SQLite's default journal locks the whole file for the reader).
+            using (var wal = Inner.CreateCommand())
+            {
+                wal.CommandText = "PRAGMA journal_mode=WAL";
+                wal.ExecuteNonQuery();
+            }
             Inner.CreateFunction("GETDATE", () => DateTime.Now);
             Inner.CreateFunction("SYSDATE", () => DateTime.Now);
             Inner.CreateFunction<string, object, object, long>("DATEDIFF", DateDiff);
@@ -205,12 +212,13 @@ namespace StandIn.Sqlite
         private static string Name(DbParameter p) => p.ParameterName.TrimStart('@', ':');
 
         /// <summary>
-        /// A stored procedure is read from the view of its name; each input parameter filters the
-        /// column of its own name.
+        /// A stored procedure is read from the view of its name, quoted, so that a package's
+        /// procedure (PACKAGE.PROCEDURE) is one name; each input parameter filters the column of
+        /// its own name.
         /// </summary>
         protected static string ReadView(string name, IList<string> columns)
         {
-            string sql = "SELECT * FROM " + name;
+            string sql = "SELECT * FROM \"" + name + "\"";
             if (columns.Count > 0)
             {
                 sql += " WHERE " + string.Join(" AND ", columns.Select(c => "\"" + c + "\" = @" + c));
