@@ -585,6 +585,7 @@ CREATE TABLE BRWEXP (
     GenericPDFunction NVARCHAR(255),
     IncludeCandidateInfo BIT DEFAULT 0,
     LateArchiveViaPD BIT DEFAULT 0,
+    MarkviewConnectionGroup INT DEFAULT -1,
     OCRXMLHeader NVARCHAR(255),
     OUTPUTCSVFILE BIT DEFAULT 0,
     OutputOCRXMLFile BIT DEFAULT 0,
@@ -933,6 +934,53 @@ CREATE TABLE BRWGRLines (
     QuantityInvoiced FLOAT,
     TotalInvoiced FLOAT,
     PartitionID NVARCHAR(50)
+);
+
+-- Address master data that the MarkView imports of ICAL.Invoices.KTA.MarkView write (vendors and
+-- employees per partition, keyed by IndexID "<partition>-<id>") and the address search and the
+-- address table dump read.
+
+CREATE TABLE BRWVendorMaster (
+    IndexID NVARCHAR(255),
+    PartitionID INT,
+    ID NVARCHAR(255),
+    SiteID NVARCHAR(255),
+    Name NVARCHAR(255),
+    Address1 NVARCHAR(255),
+    Address2 NVARCHAR(255),
+    City NVARCHAR(255),
+    Zip NVARCHAR(255),
+    State NVARCHAR(255),
+    Country NVARCHAR(255),
+    Currency NVARCHAR(255),
+    TaxID1 NVARCHAR(255),
+    VatRegNo NVARCHAR(255),
+    TelNo NVARCHAR(255),
+    CompanyCodes NVARCHAR(255),
+    UtilityFlag NVARCHAR(255),
+    ExternalVendorID NVARCHAR(255)
+);
+
+CREATE TABLE BRWEmployeeMaster (
+    IndexID NVARCHAR(255),
+    PartitionID INT,
+    ID NVARCHAR(255),
+    Name NVARCHAR(255),
+    Address1 NVARCHAR(255),
+    Address2 NVARCHAR(255),
+    City NVARCHAR(255),
+    Zip NVARCHAR(255),
+    State NVARCHAR(255),
+    Country NVARCHAR(255),
+    TelNo NVARCHAR(255),
+    TaxID1 NVARCHAR(255),
+    TaxID2 NVARCHAR(255)
+);
+
+CREATE TABLE BRWCompanyAddressMaster (
+    CompanyCode NVARCHAR(255),
+    Name NVARCHAR(255),
+    Address NVARCHAR(1000)
 );
 
 -- Written by the database logger of ICAL.Framework.Log4net.
