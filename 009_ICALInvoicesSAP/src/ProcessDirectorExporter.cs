@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using ICAL.Invoices.Export;
 using ICAL.Invoices.Data;
-using ICAL.Invoices.Actions.LinePairing;
 using ICAL.Invoices.Util;
 using SAP.Middleware.Connector;
 using ICAL.Framework.SAP;

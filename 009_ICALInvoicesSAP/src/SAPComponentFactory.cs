@@ -1,5 +1,4 @@
 using ICAL.Framework.SAP;
-using ICAL.Framework.Data.Encrypton;
 using ICAL.Invoices.Export;
 using ICAL.Invoices.Component;
 using System.Runtime.CompilerServices;

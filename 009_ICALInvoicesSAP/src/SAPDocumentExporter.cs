@@ -9,7 +9,7 @@ namespace ICAL.Invoices.SAP
     using ICAL.Invoices.Export;
     using ICAL.Invoices.LinePairing;
     using ICAL.Invoices.Util;
-    using SAP.Middleware.Connector;
+    using global::SAP.Middleware.Connector;
 
     public class SAPDocumentExporter : DocumentExporter
     {
@@ -72,7 +72,7 @@ namespace ICAL.Invoices.SAP
                 doc.Error = this.errorMessageLookup.GetText(199);
             }
 
-            if (((doc.LinePairingResult != null) && (doc.LinePairingResult.ErrorCode != ErrorCode.None))
+            if (((doc.LinePairingResult != null) && (doc.LinePairingResult.ErrorCode != ErrorCode.Successful))
                 && string.IsNullOrEmpty(doc.Error))
             {
                 doc.Error = this.errorMessageLookup.GetText(31);
@@ -82,7 +82,7 @@ namespace ICAL.Invoices.SAP
             // no error. A missing pairing result therefore always leads to parking.
             var post = !this.ctx.Settings.GetBooleanSetting("SAP", "AlwaysParkInvoice", false) &&
                 string.IsNullOrEmpty(doc.Error) && 
-                ((doc.LinePairingResult != null) && (doc.LinePairingResult.ErrorCode == ErrorCode.None));
+                ((doc.LinePairingResult != null) && (doc.LinePairingResult.ErrorCode == ErrorCode.Successful));
 
             try
             {

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using ICAL.Framework.Util.Mapping;
-using ICAL.Invoices.Messaging;
 using SAP.Middleware.Connector;
 
 namespace ICAL.Invoices.SAP
@@ -156,7 +155,7 @@ namespace ICAL.Invoices.SAP
                 }
 
                 po.Zterm = poHeader.GetString("PMNTTRMS");
-                po.OrderVendor = vendorUtils.AdjustVendorID(poHeader.GetString("VENDOR"));
+                po.OrderVendor = vendorUtils.AdjustVendorID(poHeader.GetString("VENDOR"), true);
 
                 invoiceCurrency = poHeader.GetString("CURRENCY");
                 poCurrency = doc.GetFieldValue("Currency");
@@ -749,7 +748,7 @@ namespace ICAL.Invoices.SAP
                             // row for the same line becomes a copy of the service line. Each copy
                             // gets the next item number and takes its quantity and value from that
                             // row.
-                            if (servLine.MultiAccountAssignment != MultipleAccountAssignment.SingleSet)
+                            if (servLine.MultiAccountAssignment != MultipleAccountAssignment.None)
                             {
                                 extCount++;
                                 if (extCount > 1)

@@ -10,6 +10,25 @@ namespace ICAL.Invoices.Util
         /// </summary>
         const int DEFAULTERROR = -1;
 
+        /// <summary>
+        /// The steps of the SAP components (009), set before each step so that a failure tells
+        /// which one failed; connecting and getting a function are also the numbers of their ERR
+        /// messages.
+        /// </summary>
+        public const int ERROR_SAP_RFC_FUNCTION_INVOCATION = 1;
+        public const int ERROR_NO_SAP_CONNECTION = 2;
+        public const int ERROR_SAP_RFC_FUNCTION_READ_PROBLEM = 52;
+        public const int SAPCallOne = ERROR_SAP_RFC_FUNCTION_INVOCATION;
+        public const int SAPConnect = ERROR_NO_SAP_CONNECTION;
+        public const int SAPConfigurationRFCReadTableFunctionNameProblem = ERROR_SAP_RFC_FUNCTION_READ_PROBLEM;
+        public const int SAPCallRoot = 3;
+        public const int SAPCallObjIns = 4;
+        public const int SAPCallRelCre = 5;
+        public const int SAPCallArchcreate = 6;
+        public const int SAPCommitTransaction = 7;
+        public const int SAPRollbackTransaction = 8;
+        public const int CopyImageToStorageDirectory = 9;
+
         private int errorNumber;        // holds if workdoc has pushed errors on to a field
 
         /// <summary>
