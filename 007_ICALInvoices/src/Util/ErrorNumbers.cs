@@ -13,12 +13,12 @@ namespace ICAL.Invoices.Util
         /// <summary>
         /// The steps of the SAP components (009), set before each step so that a failure tells
         /// which one failed; connecting and getting a function are also the numbers of their ERR
-        /// messages.
+        /// messages. SAPArchiver and SAPCompanyDataLookup write the same steps as numbers.
         /// </summary>
-        public const int ERROR_SAP_RFC_FUNCTION_INVOCATION = 1;
         public const int ERROR_NO_SAP_CONNECTION = 2;
+        public const int ERROR_SAP_RFC_FUNCTION_INVOCATION = 50;
         public const int ERROR_SAP_RFC_FUNCTION_READ_PROBLEM = 52;
-        public const int SAPCallOne = ERROR_SAP_RFC_FUNCTION_INVOCATION;
+        public const int SAPCallOne = 1;
         public const int SAPConnect = ERROR_NO_SAP_CONNECTION;
         public const int SAPConfigurationRFCReadTableFunctionNameProblem = ERROR_SAP_RFC_FUNCTION_READ_PROBLEM;
         public const int SAPCallRoot = 3;
