@@ -12,6 +12,7 @@ namespace ICAL.Tests.FrameworkSAP
     /// 006's connection over the stand-in SAP system of PRD.json beside this file: the SAP settings
     /// name its folder (ApplicationServer) and the system (SystemName).
     /// </summary>
+    [Collection("SAP connector")]
     public class SAPConnectionTests
     {
         private class SapSettings : SettingStore
