@@ -1,5 +1,4 @@
 using ICAL.Framework;
-using ICAL.Framework.Data;
 using ICAL.Framework.Settings;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Data;

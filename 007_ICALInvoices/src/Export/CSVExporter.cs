@@ -3,12 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Text;
 using System.Globalization;
-using ICAL.Component;
 using ICAL.ComponentAccess;
-using ICAL.Framework.Exceptions;
-using ICAL.Framework.Interfaces;
-using ICAL.Framework.Logging;
-using ICAL.Framework.Specification;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Util;
 using ICAL.Invoices.Data;
@@ -123,7 +118,7 @@ namespace ICAL.Invoices.Export
                 string index = i.ToString();
                 bool output = GetCSVBoolSetting("OUTPUTFILE", index);
                 string invoiceType = GetCSVStringSetting("INVOICETYPE", index, "");
-                String docInvoiceType = doc.GetFieldValue(DocumentFieldName.InvoiceType);
+                String docInvoiceType = doc.GetFieldValue(FieldNames.InvoiceType);
 
                 // An empty INVOICETYPE matches every document. "NPO" in the setting matches the
                 // document value "NON-PO".
@@ -202,9 +197,9 @@ namespace ICAL.Invoices.Export
             for (int i = 0, n = GetDocumentCount(doc.Workdoc); i < n; i++)
             {
                 IWorkdoc workdoc = GetDocument(doc.Workdoc, i);
-                if (workdoc.FieldExists(DocumentFieldName.InvoiceType))
+                if (workdoc.FieldExists(FieldNames.InvoiceType))
                 {
-                    if (((ITextContainer)workdoc.GetField(DocumentFieldName.InvoiceType)).Text == "PO")
+                    if (((ITextContainer)workdoc.GetField(FieldNames.InvoiceType)).Text == "PO")
                     {
                         poDocs++;
                         if (IsBatchCompleted(workdoc))
@@ -212,7 +207,7 @@ namespace ICAL.Invoices.Export
                             poLeftover++;
                         }
                     }
-                    if (((ITextContainer)workdoc.GetField(DocumentFieldName.InvoiceType)).Text == "NON-PO")
+                    if (((ITextContainer)workdoc.GetField(FieldNames.InvoiceType)).Text == "NON-PO")
                     {
                         ndocs++;
                         if (IsBatchCompleted(workdoc))
@@ -223,7 +218,7 @@ namespace ICAL.Invoices.Export
                 }
                 // This tests the exported document's base class, not the looped document. So for
                 // any non-invoice export, every document in the batch counts as completed.
-                if (IsBatchCompleted(workdoc) || doc.BaseClass != DocumentClassName.INVOICES) // non-invoice doc. considering complete
+                if (IsBatchCompleted(workdoc) || doc.BaseClass != DocumentClassNames.INVOICES) // non-invoice doc. considering complete
                 {
                     compTotalDocs++;
                 }
@@ -231,9 +226,9 @@ namespace ICAL.Invoices.Export
 
             // A document whose type does not match the entry's INVOICETYPE never closes the file.
             // With no INVOICETYPE set, the batch-wide count decides.
-            if ((((ITextContainer)doc.Workdoc.GetField(DocumentFieldName.InvoiceType)).Text == "PO" &&
+            if ((((ITextContainer)doc.Workdoc.GetField(FieldNames.InvoiceType)).Text == "PO" &&
                 GetCSVStringSetting("INVOICETYPE", fileIndex, "") == "PO" && poLeftover >= (poDocs - 1))  ||
-                (((ITextContainer)doc.Workdoc.GetField(DocumentFieldName.InvoiceType)).Text == "NON-PO" &&
+                (((ITextContainer)doc.Workdoc.GetField(FieldNames.InvoiceType)).Text == "NON-PO" &&
                 GetCSVStringSetting("INVOICETYPE", fileIndex, "") == "NPO" && ndLeftover >= (ndocs - 1)) ||
                 (compTotalDocs >= (GetDocumentCount(doc.Workdoc) - 1) && string.IsNullOrEmpty(GetCSVStringSetting("INVOICETYPE", fileIndex, ""))))
             {
@@ -340,7 +335,7 @@ namespace ICAL.Invoices.Export
             builder.Replace("<%BNM>", GetStorageFieldValue("BatchName", doc));
             builder.Replace("<%SDT>", FormatDate(doc, GetStorageFieldValue("ScanDate", doc), fileIndex));
             builder.Replace("<%LNK>", doc.DocLink);
-            builder.Replace("<%EID>", doc.GetFieldValue(DocumentFieldName.EmployeeID, string.Empty));
+            builder.Replace("<%EID>", doc.GetFieldValue(FieldNames.EmployeeID, string.Empty));
 
             string employeeFirstName = string.Empty;
             string employeeLastName = string.Empty;
@@ -359,12 +354,12 @@ namespace ICAL.Invoices.Export
 
             builder.Replace("<%EFN>", employeeFirstName);
             builder.Replace("<%ELN>", employeeLastName);
-            builder.Replace("<%DTP>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.DocumentType, string.Empty), DocumentFieldName.DocumentType));
-            builder.Replace("<%ITP>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.InvoiceType, string.Empty), DocumentFieldName.InvoiceType));
-            builder.Replace("<%IDT>", this.FormatDate(doc, doc.GetFieldValue(DocumentFieldName.InvoiceDate, string.Empty), fileIndex));
-            builder.Replace("<%INO>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.InvoiceNumber, string.Empty), DocumentFieldName.InvoiceNumber));
-            builder.Replace("<%TOT>", FormatAmountForExport(doc.Total, DocumentFieldName.AmountTotal));
-            builder.Replace("<%PON>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.PONumber, string.Empty), DocumentFieldName.PONumber));
+            builder.Replace("<%DTP>", FormatTextForExport(doc.GetFieldValue(FieldNames.DocumentType, string.Empty), FieldNames.DocumentType));
+            builder.Replace("<%ITP>", FormatTextForExport(doc.GetFieldValue(FieldNames.InvoiceType, string.Empty), FieldNames.InvoiceType));
+            builder.Replace("<%IDT>", this.FormatDate(doc, doc.GetFieldValue(FieldNames.InvoiceDate, string.Empty), fileIndex));
+            builder.Replace("<%INO>", FormatTextForExport(doc.GetFieldValue(FieldNames.InvoiceNumber, string.Empty), FieldNames.InvoiceNumber));
+            builder.Replace("<%TOT>", FormatAmountForExport(doc.Total, FieldNames.AmountTotal));
+            builder.Replace("<%PON>", FormatTextForExport(doc.GetFieldValue(FieldNames.PONumber, string.Empty), FieldNames.PONumber));
             builder.Replace("<%URN>", GetStorageFieldValue("URN", doc));
 
             string verifVendorID = string.Empty;
@@ -378,8 +373,8 @@ namespace ICAL.Invoices.Export
             // don't write vendor id or alt payee if vendor is invalid.
             if (!doc.IsSetVendorToValid)
             {
-                verifVendorID = doc.GetFieldValue(DocumentFieldName.VendorID);
-                verifSiteID = doc.GetFieldValue(DocumentFieldName.SiteID);
+                verifVendorID = doc.GetFieldValue(FieldNames.VendorID);
+                verifSiteID = doc.GetFieldValue(FieldNames.SiteID);
                 verifInternalVendorID = GetStorageFieldValue("InternalVendorID", doc);
 
                 if (doc.VendorAddress != null)
@@ -389,7 +384,7 @@ namespace ICAL.Invoices.Export
 
                 if (doc.HasAlternativePayee)
                 {
-                    alternatePayee = doc.GetFieldValue(DocumentFieldName.AlternatePayee);
+                    alternatePayee = doc.GetFieldValue(FieldNames.AlternatePayee);
                 }
             }
 
@@ -399,11 +394,11 @@ namespace ICAL.Invoices.Export
             builder.Replace("<%VNM>", verifVendorName);
             builder.Replace("<%ALT>", alternatePayee);
 
-            builder.Replace("<%TAX>", FormatAmountForExport(doc.Tax, DocumentFieldName.AmountTax));
-            builder.Replace("<%CUR>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.Currency, string.Empty), DocumentFieldName.Currency));
-            builder.Replace("<%PST>", FormatAmountForExport(doc.PST, DocumentFieldName.PST));
-            builder.Replace("<%HST>", FormatAmountForExport(doc.HST, DocumentFieldName.HST));
-            builder.Replace("<%ICM>", FormatAmountForExport(doc.ICMS, DocumentFieldName.ICMS));
+            builder.Replace("<%TAX>", FormatAmountForExport(doc.Tax, FieldNames.AmountTax));
+            builder.Replace("<%CUR>", FormatTextForExport(doc.GetFieldValue(FieldNames.Currency, string.Empty), FieldNames.Currency));
+            builder.Replace("<%PST>", FormatAmountForExport(doc.PST, FieldNames.PST));
+            builder.Replace("<%HST>", FormatAmountForExport(doc.HST, FieldNames.HST));
+            builder.Replace("<%ICM>", FormatAmountForExport(doc.ICMS, FieldNames.ICMS));
             double freightCost = 0;
             // With line pairing on, freight comes from the unplanned delivery cost. Otherwise it
             // is read from the freight field text.
@@ -413,55 +408,55 @@ namespace ICAL.Invoices.Export
             }
             else
             {
-                freightCost = StringUtils.ToDouble(doc.GetField(DocumentFieldName.AmountFreightPrepaidAndAdded).Text);
+                freightCost = StringUtils.ToDouble(doc.GetField(FieldNames.AmountFreightPrepaidAndAdded).Text);
             }
-            builder.Replace("<%FRT>", FormatAmountForExport(freightCost, DocumentFieldName.AmountFreightPrepaidAndAdded));
-            builder.Replace("<%BTO>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.BillToName, string.Empty), DocumentFieldName.BillToName));
-            builder.Replace("<%CCO>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.CompanyCode, string.Empty), DocumentFieldName.CompanyCode));
-            builder.Replace("<%WTX>", FormatAmountForExport(doc.WHTax, DocumentFieldName.AmountWithholdingTax));
-            builder.Replace("<%ISR>", FormatAmountForExport(doc.ISR, DocumentFieldName.ISRRetention));
-            builder.Replace("<%MSC>", FormatAmountForExport(StringUtils.ToDouble(doc.GetFieldValue(DocumentFieldName.AmountMisc, string.Empty)), DocumentFieldName.AmountMisc));
-            builder.Replace("<%DCT>", FormatAmountForExport(StringUtils.ToDouble(doc.GetFieldValue(DocumentFieldName.AmountDiscount, string.Empty)), DocumentFieldName.AmountDiscount));
-            builder.Replace("<%POR>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.PORNumber, string.Empty), DocumentFieldName.PORNumber));
-            builder.Replace("<%PSN>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.PORSubscriberNo, string.Empty), DocumentFieldName.PORSubscriberNo));
-            builder.Replace("<%KID>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.PaymentReference, string.Empty), DocumentFieldName.PaymentReference));
-            builder.Replace("<%ACC>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.AccountNumber, string.Empty), DocumentFieldName.AccountNumber));
-            builder.Replace("<%BAC>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.BankAccount, string.Empty), DocumentFieldName.BankAccount));
-            builder.Replace("<%BCD>", doc.GetFieldValue(DocumentFieldName.BankAccountCode, string.Empty));
-            builder.Replace("<%EXC>", FormatAmountForExport(StringUtils.ToDouble(this.CalculateExchangeRate(doc)), DocumentFieldName.ExchangeRate));
-            builder.Replace("<%IVR>", doc.GetFieldValue(DocumentFieldName.InvalidReason, string.Empty));
+            builder.Replace("<%FRT>", FormatAmountForExport(freightCost, FieldNames.AmountFreightPrepaidAndAdded));
+            builder.Replace("<%BTO>", FormatTextForExport(doc.GetFieldValue(FieldNames.BillToName, string.Empty), FieldNames.BillToName));
+            builder.Replace("<%CCO>", FormatTextForExport(doc.GetFieldValue(FieldNames.CompanyCode, string.Empty), FieldNames.CompanyCode));
+            builder.Replace("<%WTX>", FormatAmountForExport(doc.WHTax, FieldNames.AmountWithholdingTax));
+            builder.Replace("<%ISR>", FormatAmountForExport(doc.ISR, FieldNames.ISRRetention));
+            builder.Replace("<%MSC>", FormatAmountForExport(StringUtils.ToDouble(doc.GetFieldValue(FieldNames.AmountMisc, string.Empty)), FieldNames.AmountMisc));
+            builder.Replace("<%DCT>", FormatAmountForExport(StringUtils.ToDouble(doc.GetFieldValue(FieldNames.AmountDiscount, string.Empty)), FieldNames.AmountDiscount));
+            builder.Replace("<%POR>", FormatTextForExport(doc.GetFieldValue(FieldNames.PORNumber, string.Empty), FieldNames.PORNumber));
+            builder.Replace("<%PSN>", FormatTextForExport(doc.GetFieldValue(FieldNames.PORSubscriberNo, string.Empty), FieldNames.PORSubscriberNo));
+            builder.Replace("<%KID>", FormatTextForExport(doc.GetFieldValue(FieldNames.PaymentReference, string.Empty), FieldNames.PaymentReference));
+            builder.Replace("<%ACC>", FormatTextForExport(doc.GetFieldValue(FieldNames.AccountNumber, string.Empty), FieldNames.AccountNumber));
+            builder.Replace("<%BAC>", FormatTextForExport(doc.GetFieldValue(FieldNames.BankAccount, string.Empty), FieldNames.BankAccount));
+            builder.Replace("<%BCD>", doc.GetFieldValue(FieldNames.BankAccountCode, string.Empty));
+            builder.Replace("<%EXC>", FormatAmountForExport(StringUtils.ToDouble(this.CalculateExchangeRate(doc)), FieldNames.ExchangeRate));
+            builder.Replace("<%IVR>", doc.GetFieldValue(FieldNames.InvalidReason, string.Empty));
             builder.Replace("<%ICD>", doc.InvalidReason == null ? "" : doc.InvalidReason.ExportCode);
             builder.Replace("<%ERP>", GetStorageFieldValue("ERPDOCNO", doc));
 
             string erpPO = string.Empty;
             string bulletPO = string.Empty;
-            if (doc.FieldExists(DocumentFieldName.POExtension))
+            if (doc.FieldExists(FieldNames.POExtension))
             {
                 // JDEPO takes precedence. The extension goes to <%BSU> only when JDEPO is not
                 // "YES".
                 if (Settings.GetStringSetting("PON", "JDEPO") == "YES")
                 {
-                    erpPO = doc.GetFieldValue(DocumentFieldName.POExtension);
+                    erpPO = doc.GetFieldValue(FieldNames.POExtension);
                 }
                 else if (Settings.GetStringSetting("PON", "PeoplesoftPO") == "YES")
                 {
-                    bulletPO = doc.GetFieldValue(DocumentFieldName.POExtension);
+                    bulletPO = doc.GetFieldValue(FieldNames.POExtension);
                 }
             }
             builder.Replace("<%EPT>", erpPO);
             builder.Replace("<%BSU>", bulletPO);
             string deliveryNotes = this.GetDeliveryNotes(doc);
             builder.Replace("<%DEL>", deliveryNotes == null ? "" : deliveryNotes);
-            builder.Replace("<%DUE>", FormatDate(doc, doc.GetFieldValue(DocumentFieldName.DueDate, string.Empty), fileIndex));
-            builder.Replace("<%DLD>", FormatDate(doc, doc.GetFieldValue(DocumentFieldName.DeliveryDate, string.Empty), fileIndex));
-            builder.Replace("<%IBN>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.IBAN, string.Empty), DocumentFieldName.IBAN));
-            builder.Replace("<%BIC>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.BIC, string.Empty), DocumentFieldName.BIC));
-            builder.Replace("<%REF>", FormatTextForExport(doc.GetFieldValue(DocumentFieldName.YourRef, string.Empty), DocumentFieldName.YourRef));
-            builder.Replace("<%CNC>", doc.GetFieldValue(DocumentFieldName.InvoiceCodeCN, string.Empty));
-            builder.Replace("<%CNP>", doc.GetFieldValue(DocumentFieldName.PasswordCN, string.Empty));
-            builder.Replace("<%VVT>", doc.GetFieldValue(DocumentFieldName.VendorVATRegNo, string.Empty));
-            builder.Replace("<%BVT>", doc.GetFieldValue(DocumentFieldName.BillToVATRegNo, string.Empty));
-            builder.Replace("<%MXU>", doc.GetFieldValue(DocumentFieldName.MexicanUUID, string.Empty));
+            builder.Replace("<%DUE>", FormatDate(doc, doc.GetFieldValue(FieldNames.DueDate, string.Empty), fileIndex));
+            builder.Replace("<%DLD>", FormatDate(doc, doc.GetFieldValue(FieldNames.DeliveryDate, string.Empty), fileIndex));
+            builder.Replace("<%IBN>", FormatTextForExport(doc.GetFieldValue(FieldNames.IBAN, string.Empty), FieldNames.IBAN));
+            builder.Replace("<%BIC>", FormatTextForExport(doc.GetFieldValue(FieldNames.BIC, string.Empty), FieldNames.BIC));
+            builder.Replace("<%REF>", FormatTextForExport(doc.GetFieldValue(FieldNames.YourRef, string.Empty), FieldNames.YourRef));
+            builder.Replace("<%CNC>", doc.GetFieldValue(FieldNames.InvoiceCodeCN, string.Empty));
+            builder.Replace("<%CNP>", doc.GetFieldValue(FieldNames.PasswordCN, string.Empty));
+            builder.Replace("<%VVT>", doc.GetFieldValue(FieldNames.VendorVATRegNo, string.Empty));
+            builder.Replace("<%BVT>", doc.GetFieldValue(FieldNames.BillToVATRegNo, string.Empty));
+            builder.Replace("<%MXU>", doc.GetFieldValue(FieldNames.MexicanUUID, string.Empty));
 
             Log.Debug("Line = " + builder.Text);
             // Cleaning happens before the user exit, so the exit sees, and may alter, the final

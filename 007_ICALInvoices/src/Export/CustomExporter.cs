@@ -2,7 +2,6 @@ using System;
 using ICAL.ComponentAccess;
 using ICAL.Invoices.Util;
 using ICAL.Invoices.Data;
-using ICAL.Framework.Logging;
 using ICAL.Framework.Settings;
 using ICAL.Framework.Util;
 

@@ -1,4 +1,3 @@
-using ICAL.Framework.Log;
 using ICAL.Framework.Database;
 using System;
 using System.Collections.Generic;

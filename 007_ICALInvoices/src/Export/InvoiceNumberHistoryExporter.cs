@@ -1,14 +1,9 @@
 using System;
 using ICAL.ComponentAccess;
-using ICAL.Framework.Exceptions;
-using ICAL.Framework.Interfaces;
-using ICAL.Framework.Logging;
 using ICAL.Framework.Settings;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Data;
-using ICAL.Invoices.Data.PODS;
 using ICAL.Invoices.Util;
-using PODS = ICAL.Invoices.Data.PODS;
 
 namespace ICAL.Invoices.Export
 {
@@ -36,13 +31,13 @@ namespace ICAL.Invoices.Export
         {
             if (Enabled
                 && doc.CheckExport(ExportType)
-                && doc.GetFieldValue(DocumentFieldName.InvoiceNumber, null) != null
-                && doc.GetFieldValue(DocumentFieldName.DocumentType, null) != null)
+                && doc.GetFieldValue(FieldNames.InvoiceNumber, null) != null
+                && doc.GetFieldValue(FieldNames.DocumentType, null) != null)
             {
-                if (doc.GetFieldValue(DocumentFieldName.VendorID, null) != null
+                if (doc.GetFieldValue(FieldNames.VendorID, null) != null
                     || !string.IsNullOrEmpty(doc.Workdoc.GetStorageFieldValue("InternalVendorID")))
                 {
-                    if (doc.InvalidReason == null || (doc.InvalidReason.RuleID != ExceptionRulesList.SETVENDORTOVALID && doc.InvalidReason.RuleID != "SETVENDORANDPOTOVALID"))
+                    if (doc.InvalidReason == null || (doc.InvalidReason.RuleID != InvalidReasonType.SetVendorToValid && doc.InvalidReason.RuleID != "SETVENDORANDPOTOVALID"))
                     {
                         this.Export(doc, path);
                         doc.UpdateExportStatus(ExportType);
@@ -57,9 +52,9 @@ namespace ICAL.Invoices.Export
             String vendorID = doc.Workdoc.GetStorageFieldValue("InternalVendorID");
             if (String.IsNullOrEmpty(vendorID))
             {
-                vendorID = doc.GetFieldValue(DocumentFieldName.VendorID, null);
+                vendorID = doc.GetFieldValue(FieldNames.VendorID, null);
             }
-            ctx.InvoiceNumberHistory.Add(doc.GetFieldValue(DocumentFieldName.InvoiceNumber, null), vendorID, doc.GetFieldValue(DocumentFieldName.DocumentType, null));
+            ctx.InvoiceNumberHistory.Add(doc.GetFieldValue(FieldNames.InvoiceNumber, null), vendorID, doc.GetFieldValue(FieldNames.DocumentType, null));
         }
     }
 }

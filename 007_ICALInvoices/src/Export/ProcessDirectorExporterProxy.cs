@@ -1,6 +1,4 @@
-using ICAL.Framework.Interfaces;
 using ICAL.Framework.Settings;
-using ICAL.Interop.SAP;
 
 namespace ICAL.Invoices.Export
 {

@@ -1,4 +1,3 @@
-using ICAL.Framework.Log;
 using ICAL.Invoices;
 using ICAL.Invoices.Util;
 

@@ -1,4 +1,3 @@
-using ICAL.Framework.Log;
 using ICAL.Framework.Util;
 
 using ICAL.Invoices;
