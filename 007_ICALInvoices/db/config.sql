@@ -585,6 +585,8 @@ CREATE TABLE BRWEXP (
     GenericPDFunction NVARCHAR(255),
     IncludeCandidateInfo BIT DEFAULT 0,
     LateArchiveViaPD BIT DEFAULT 0,
+    OCRXMLFileKey NVARCHAR(255),
+    OCRXMLFileType NVARCHAR(255),
     OCRXMLHeader NVARCHAR(255),
     OUTPUTCSVFILE BIT DEFAULT 0,
     OutputOCRXMLFile BIT DEFAULT 0,
@@ -603,6 +605,8 @@ CREATE TABLE BRWEXP (
     UseGenericPDFunction BIT DEFAULT 0,
     XMLEncodingHeader NVARCHAR(255),
     XMLFileHeader NVARCHAR(255),
+    XMLFileName NVARCHAR(255),
+    XMLFileType NVARCHAR(255),
     XMLGLLinesHeader NVARCHAR(255),
     XMLGLLinesTag NVARCHAR(255),
     XMLInvoiceHeader NVARCHAR(255),
@@ -683,14 +687,23 @@ CREATE TABLE BRWUOMType (
 CREATE TABLE BRWCSV (
     EXPProfileID INT,
     IndexID INT,
-    OutputFile NVARCHAR(255),
-    OutputImage NVARCHAR(255),
-    CombinedFilePerBatch NVARCHAR(255),
+    OutputFile BIT DEFAULT 0,
+    OutputImage BIT DEFAULT 0,
+    CombinedFilePerBatch BIT DEFAULT 0,
     InvoiceType NVARCHAR(255),
     FilePrefix NVARCHAR(255),
     FileName NVARCHAR(255),
     FileType NVARCHAR(255),
-    FilePath NVARCHAR(255)
+    FilePath NVARCHAR(255),
+    FormatLine1 NVARCHAR(255),
+    FormatLine2 NVARCHAR(255),
+    FormatLine3 NVARCHAR(255),
+    FormatLine4 NVARCHAR(255),
+    FormatLine5 NVARCHAR(255),
+    LineItem NVARCHAR(255),
+    Separator NVARCHAR(255),
+    DateFormat NVARCHAR(255),
+    DateSeparator NVARCHAR(255)
 );
 
 CREATE TABLE BRWEXPGL (
@@ -933,6 +946,60 @@ CREATE TABLE BRWGRLines (
     QuantityInvoiced FLOAT,
     TotalInvoiced FLOAT,
     PartitionID NVARCHAR(50)
+);
+
+-- Written by DBExporter: the tables that EXP.DBHEADERTABLE, DBLineItemsTable, DBTaxTable and
+-- DBGLItemsTable name (upper-cased by the exporter), keyed by EXP.DBHeaderKey and numbered by the
+-- line, tax and GL keys; the other columns are those BRWEXPHeader, BRWEXPLines, BRWEXPTax and
+-- BRWEXPGL map their fields to.
+
+CREATE TABLE EXPORTHEADER (
+    DocKey NVARCHAR(255),
+    DocumentType NVARCHAR(50),
+    InvoiceType NVARCHAR(50),
+    InvoiceNumber NVARCHAR(50),
+    InvoiceDate NVARCHAR(50),
+    VendorID NVARCHAR(50),
+    CompanyCode NVARCHAR(50),
+    PONumber NVARCHAR(50),
+    Currency NVARCHAR(3),
+    AmountTotal NVARCHAR(50),
+    AmountTax NVARCHAR(50),
+    DocumentLink NVARCHAR(255),
+    Status NVARCHAR(50)
+);
+
+CREATE TABLE EXPORTLINES (
+    DocKey NVARCHAR(255),
+    LineNo NVARCHAR(50),
+    PONumber NVARCHAR(50),
+    POLine NVARCHAR(50),
+    MaterialNo NVARCHAR(50),
+    Description NVARCHAR(100),
+    Quantity NVARCHAR(50),
+    UOM NVARCHAR(50),
+    UnitPrice NVARCHAR(50),
+    Total NVARCHAR(50),
+    TaxCode NVARCHAR(50)
+);
+
+CREATE TABLE EXPORTTAX (
+    DocKey NVARCHAR(255),
+    TaxLine NVARCHAR(50),
+    TaxCode NVARCHAR(50),
+    TaxRate NVARCHAR(50),
+    TaxableAmount NVARCHAR(50),
+    TaxAmount NVARCHAR(50)
+);
+
+CREATE TABLE EXPORTGL (
+    DocKey NVARCHAR(255),
+    GLLine NVARCHAR(50),
+    GLAccount NVARCHAR(50),
+    CompanyCode NVARCHAR(50),
+    CostCenter NVARCHAR(50),
+    TaxCode NVARCHAR(50),
+    Total NVARCHAR(50)
 );
 
 -- Written by the database logger of ICAL.Framework.Log4net.
