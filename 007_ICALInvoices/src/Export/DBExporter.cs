@@ -69,8 +69,8 @@ namespace ICAL.Invoices.Export
       }
       else
       {
-        string temp = (!string.IsNullOrEmpty(file) && file.Contains("\\"))
-         ? file.Substring(file.LastIndexOf("\\") + 1) : file;
+        string temp = (!string.IsNullOrEmpty(file) && file.Contains(System.IO.Path.DirectorySeparatorChar))
+         ? file.Substring(file.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1) : file;
 
         // Only the last dot is cut, so "a.b.pdf" gives "a.b".
         key = (!string.IsNullOrEmpty(temp) && temp.Contains("."))

@@ -30,14 +30,15 @@ namespace ICAL.Invoices.Export
                 throw new ExportException(GetErrorMessage(85));
             }
 
-            if (!path.EndsWith("\\"))
+            if (!path.EndsWith(Path.DirectorySeparatorChar))
             {
-                path = path + "\\";
+                path = path + Path.DirectorySeparatorChar;
             }
 
-            // The trailing backslash added just above is removed before checking whether the
+            // The trailing separator added just above is removed before checking whether the
             // folder exists. A missing folder raises error 90, and a null or empty path raises
-            // error 85. The normalised path, with a trailing "\\", is handed back through ref.
+            // error 85. The normalised path, with a trailing separator ("\\" on Windows), is
+            // handed back through ref.
             if (!Directory.Exists(path.Substring(0, path.Length - 1)))
             {
                 throw new ExportException(GetErrorMessage(90));
