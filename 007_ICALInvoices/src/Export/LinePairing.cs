@@ -505,6 +505,8 @@ namespace ICAL.Invoices.Export
 
             /// tag as copied to prevent duplication
             matchLine.CopiedToLineData = true;
+            // A line pairing did not use is available ("A"), as CopyConditionData marks its lines.
+            lineData.PairingResultType = "A";
             return lineData;
         }
 
