@@ -56,5 +56,16 @@ namespace ICAL.Tests.Invoices
             Assert.Equal(1, result.PairedLines);
             Assert.Contains(result.LineData, l => l.POItem == null && l.Item_Amount == 8);
         }
+
+        [Fact]
+        public void TheOneRowLeftIsPairedWithTheOnePOLineLeftOpen()
+        {
+            // No approach pairs the fourth row (other text, other price); it is the only row left.
+            LinePairingResult result = Pair(Row("M-1", "Bolts", 10, 5), Row(null, "Washers", 3, 7), Row(null, "Hex nut zinc plated", 4, 3.1f), Row(null, "Gadget", 10, 9.5f));
+
+            Assert.Equal(ReasonCode.LinePairingSuccessful, result.ReasonCode);
+            Assert.Equal(new[] { "10", "20", "30", "40" }, result.LineData.Select(l => l.POItem));
+            Assert.Equal(95f, result.LineData[3].Item_Amount);
+        }
     }
 }
