@@ -451,22 +451,31 @@ CREATE TABLE BRWSAP (
     AlwaysParkFI BIT DEFAULT 0,
     AlwaysParkInvoice BIT DEFAULT 0,
     AlwaysSendWithholdingTax BIT DEFAULT 0,
+    ApplicationServer NVARCHAR(255),
     ArchiveAsPDF BIT DEFAULT 0,
     ARCHIVETOURL BIT DEFAULT 0,
     ArchiveViaSAP BIT DEFAULT 0,
     BreakOutMMAndFIForReporting BIT DEFAULT 0,
+    Client NVARCHAR(255),
     CompanyLookUp NVARCHAR(255),
     ConnectToSAP BIT DEFAULT 0,
+    ConvertWBSElements BIT DEFAULT 0,
     CreateLinkToExternalArchive BIT DEFAULT 0,
     CreateSAPDocuments BIT DEFAULT 0,
     DestinationArchive NVARCHAR(255),
+    EncryptedPassword NVARCHAR(255),
     EntrySheetLookup NVARCHAR(255),
     FB60InvoicePark NVARCHAR(255),
     FICreditDocType NVARCHAR(255),
     FICREDITOBJECT NVARCHAR(255),
     FIInvoiceDocType NVARCHAR(255),
     FIINVOICEOBJECT NVARCHAR(255),
+    GroupName NVARCHAR(255),
+    InvoicePark NVARCHAR(255),
+    InvoicePost NVARCHAR(255),
+    Language NVARCHAR(255),
     LogSAPExport BIT DEFAULT 0,
+    MessageServer NVARCHAR(255),
     MMCreditDocType NVARCHAR(255),
     MMCREDITOBJECT NVARCHAR(255),
     MMInvoiceDocType NVARCHAR(255),
@@ -475,10 +484,14 @@ CREATE TABLE BRWSAP (
     ParkInvoice BIT DEFAULT 0,
     ParkMMIfDownpayment BIT DEFAULT 0,
     ParkWithLines BIT DEFAULT 0,
+    Password NVARCHAR(255),
     POLOOKUP NVARCHAR(255),
     ReadEntrySheet BIT DEFAULT 0,
     RFCReadTableFunction NVARCHAR(255),
     SAPArchivingFunction NVARCHAR(255),
+    SystemName NVARCHAR(255),
+    SystemNumber NVARCHAR(255),
+    UserID NVARCHAR(255),
     ValidFiscalMarkupConditions NVARCHAR(255)
 );
 
@@ -587,6 +600,9 @@ CREATE TABLE BRWEXP (
     GenericPDFunction NVARCHAR(255),
     IncludeCandidateInfo BIT DEFAULT 0,
     LateArchiveViaPD BIT DEFAULT 0,
+    MarkviewConnectionGroup INT DEFAULT -1,
+    OCRXMLFileKey NVARCHAR(255),
+    OCRXMLFileType NVARCHAR(255),
     OCRXMLHeader NVARCHAR(255),
     OUTPUTCSVFILE BIT DEFAULT 0,
     OutputOCRXMLFile BIT DEFAULT 0,
@@ -605,6 +621,8 @@ CREATE TABLE BRWEXP (
     UseGenericPDFunction BIT DEFAULT 0,
     XMLEncodingHeader NVARCHAR(255),
     XMLFileHeader NVARCHAR(255),
+    XMLFileName NVARCHAR(255),
+    XMLFileType NVARCHAR(255),
     XMLGLLinesHeader NVARCHAR(255),
     XMLGLLinesTag NVARCHAR(255),
     XMLInvoiceHeader NVARCHAR(255),
@@ -685,14 +703,23 @@ CREATE TABLE BRWUOMType (
 CREATE TABLE BRWCSV (
     EXPProfileID INT,
     IndexID INT,
-    OutputFile NVARCHAR(255),
-    OutputImage NVARCHAR(255),
-    CombinedFilePerBatch NVARCHAR(255),
+    OutputFile BIT DEFAULT 0,
+    OutputImage BIT DEFAULT 0,
+    CombinedFilePerBatch BIT DEFAULT 0,
     InvoiceType NVARCHAR(255),
     FilePrefix NVARCHAR(255),
     FileName NVARCHAR(255),
     FileType NVARCHAR(255),
-    FilePath NVARCHAR(255)
+    FilePath NVARCHAR(255),
+    FormatLine1 NVARCHAR(255),
+    FormatLine2 NVARCHAR(255),
+    FormatLine3 NVARCHAR(255),
+    FormatLine4 NVARCHAR(255),
+    FormatLine5 NVARCHAR(255),
+    LineItem NVARCHAR(255),
+    Separator NVARCHAR(255),
+    DateFormat NVARCHAR(255),
+    DateSeparator NVARCHAR(255)
 );
 
 CREATE TABLE BRWEXPGL (
@@ -935,6 +962,107 @@ CREATE TABLE BRWGRLines (
     QuantityInvoiced FLOAT,
     TotalInvoiced FLOAT,
     PartitionID NVARCHAR(50)
+);
+
+-- Address master data that the MarkView imports of ICAL.Invoices.KTA.MarkView write (vendors and
+-- employees per partition, keyed by IndexID "<partition>-<id>") and the address search and the
+-- address table dump read.
+
+CREATE TABLE BRWVendorMaster (
+    IndexID NVARCHAR(255),
+    PartitionID INT,
+    ID NVARCHAR(255),
+    SiteID NVARCHAR(255),
+    Name NVARCHAR(255),
+    Address1 NVARCHAR(255),
+    Address2 NVARCHAR(255),
+    City NVARCHAR(255),
+    Zip NVARCHAR(255),
+    State NVARCHAR(255),
+    Country NVARCHAR(255),
+    Currency NVARCHAR(255),
+    TaxID1 NVARCHAR(255),
+    VatRegNo NVARCHAR(255),
+    TelNo NVARCHAR(255),
+    CompanyCodes NVARCHAR(255),
+    UtilityFlag NVARCHAR(255),
+    ExternalVendorID NVARCHAR(255)
+);
+
+CREATE TABLE BRWEmployeeMaster (
+    IndexID NVARCHAR(255),
+    PartitionID INT,
+    ID NVARCHAR(255),
+    Name NVARCHAR(255),
+    Address1 NVARCHAR(255),
+    Address2 NVARCHAR(255),
+    City NVARCHAR(255),
+    Zip NVARCHAR(255),
+    State NVARCHAR(255),
+    Country NVARCHAR(255),
+    TelNo NVARCHAR(255),
+    TaxID1 NVARCHAR(255),
+    TaxID2 NVARCHAR(255)
+);
+
+CREATE TABLE BRWCompanyAddressMaster (
+    CompanyCode NVARCHAR(255),
+    Name NVARCHAR(255),
+    Address NVARCHAR(1000)
+);
+
+-- Written by DBExporter: the tables that EXP.DBHEADERTABLE, DBLineItemsTable, DBTaxTable and
+-- DBGLItemsTable name (upper-cased by the exporter), keyed by EXP.DBHeaderKey and numbered by the
+-- line, tax and GL keys; the other columns are those BRWEXPHeader, BRWEXPLines, BRWEXPTax and
+-- BRWEXPGL map their fields to.
+
+CREATE TABLE EXPORTHEADER (
+    DocKey NVARCHAR(255),
+    DocumentType NVARCHAR(50),
+    InvoiceType NVARCHAR(50),
+    InvoiceNumber NVARCHAR(50),
+    InvoiceDate NVARCHAR(50),
+    VendorID NVARCHAR(50),
+    CompanyCode NVARCHAR(50),
+    PONumber NVARCHAR(50),
+    Currency NVARCHAR(3),
+    AmountTotal NVARCHAR(50),
+    AmountTax NVARCHAR(50),
+    DocumentLink NVARCHAR(255),
+    Status NVARCHAR(50)
+);
+
+CREATE TABLE EXPORTLINES (
+    DocKey NVARCHAR(255),
+    LineNo NVARCHAR(50),
+    PONumber NVARCHAR(50),
+    POLine NVARCHAR(50),
+    MaterialNo NVARCHAR(50),
+    Description NVARCHAR(100),
+    Quantity NVARCHAR(50),
+    UOM NVARCHAR(50),
+    UnitPrice NVARCHAR(50),
+    Total NVARCHAR(50),
+    TaxCode NVARCHAR(50)
+);
+
+CREATE TABLE EXPORTTAX (
+    DocKey NVARCHAR(255),
+    TaxLine NVARCHAR(50),
+    TaxCode NVARCHAR(50),
+    TaxRate NVARCHAR(50),
+    TaxableAmount NVARCHAR(50),
+    TaxAmount NVARCHAR(50)
+);
+
+CREATE TABLE EXPORTGL (
+    DocKey NVARCHAR(255),
+    GLLine NVARCHAR(50),
+    GLAccount NVARCHAR(50),
+    CompanyCode NVARCHAR(50),
+    CostCenter NVARCHAR(50),
+    TaxCode NVARCHAR(50),
+    Total NVARCHAR(50)
 );
 
 -- Written by the database logger of ICAL.Framework.Log4net.
