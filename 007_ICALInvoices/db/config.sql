@@ -980,13 +980,30 @@ CREATE TABLE BRWVendorMaster (
     Zip NVARCHAR(255),
     State NVARCHAR(255),
     Country NVARCHAR(255),
+    POBox NVARCHAR(255),
+    POBoxZip NVARCHAR(255),
+    EUMember NVARCHAR(255),
     Currency NVARCHAR(255),
     TaxID1 NVARCHAR(255),
+    TaxID2 NVARCHAR(255),
     VatRegNo NVARCHAR(255),
+    TaxJurCode NVARCHAR(255),
     TelNo NVARCHAR(255),
+    InvoiceType NVARCHAR(255),
+    PaymentMethods NVARCHAR(255),
+    BankDetails NVARCHAR(255),
+    WithholdingTaxDetails NVARCHAR(255),
     CompanyCodes NVARCHAR(255),
     UtilityFlag NVARCHAR(255),
-    ExternalVendorID NVARCHAR(255)
+    PORSubscriberNo NVARCHAR(255),
+    ExternalVendorID NVARCHAR(255),
+    ExternalSiteID NVARCHAR(255),
+    VendorAccountGroup NVARCHAR(255),
+    AlternatePayee NVARCHAR(255),
+    PermittedPayee NVARCHAR(255),
+    SiretID NVARCHAR(255),
+    VendorIdentifier NVARCHAR(255),
+    InterCompany BIT DEFAULT 0
 );
 
 CREATE TABLE BRWEmployeeMaster (

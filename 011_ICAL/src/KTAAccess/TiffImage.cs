@@ -23,7 +23,7 @@ namespace ICAL.KTAAccess
         {
             // GDI+ keeps reading from the source stream while the image lives, so the caller must
             // keep tiffStream open for as long as this instance is used.
-            bitmap = Image.FromStream(tiffStream) as Bitmap;
+            bitmap = System.Drawing.Image.FromStream(tiffStream) as Bitmap;
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace ICAL.KTAAccess
         /// <param name="tiffStream">the tiff with all the pages</param>
         public static TiffImage[] FromStream(System.IO.Stream tiffStream)
         {
-            Bitmap bm = Image.FromStream(tiffStream) as Bitmap;
+            Bitmap bm = System.Drawing.Image.FromStream(tiffStream) as Bitmap;
 
             // Counts pages only. A single-page file gives 1, so the early returns below cover it.
             int c = bm.GetFrameCount(System.Drawing.Imaging.FrameDimension.Page);

@@ -17,7 +17,6 @@ using System.Linq;
 using System.Text;
 using TotalAgility.Sdk;
 using ICAL.ComponentAccess;
-using ICLogger = ICAL.Framework.Logger.Logger;
 
 namespace ICAL.Invoices.KTA
 {

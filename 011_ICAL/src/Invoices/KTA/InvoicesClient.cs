@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 
 namespace ICAL.Invoices.KTA {
+  using LinePairing = ICAL.Invoices.Export.LinePairing;
   /// <remarks>
   /// This class contains configuration that is dependent on the process that uses it. Since we may potentially
   /// have different processes using this component (the regular documents and configuration are independent

@@ -261,7 +261,7 @@ namespace ICAL.Invoices.KTA
 
 			// These static ProjectContext flags apply to all project contexts in the process, not
 			// only to this instance.
-			ProjectContext.UseSAPAssemblyType = SAPAssemblyType.IsaUsedForLogonChecksum;
+			ProjectContext.UseSAPAssemblyType = SAPAssemblyType.Net40;
 			ProjectContext.DeactivateFieldSettingsByConstraints = false;
 
 			ComponentUtils.XValuePDFDetection = "PDFWithTextLayer";
@@ -460,12 +460,12 @@ namespace ICAL.Invoices.KTA
 						if (logDirPath != null)
 						{
 							// logDirPath contains the correct directory and the filename prefix
-							this.Logger = new Log4netLogger(logDirPath, logLevel, maxLogFiles, exclusiveLocking: true, componentName: "IPA");
+							this.Logger = new Log4netLogger(logDirPath, logLevel, maxLogFiles, exclusiveLock: true, loggerName: "IPA");
 						}
 					}
 					else
 					{
-						this.Logger = new Log4netLogger(Path.Combine(logDir, logFilenamePrefix + ".log"), logLevel, maxLogFiles, exclusiveLocking: false, componentName: "IPA");
+						this.Logger = new Log4netLogger(Path.Combine(logDir, logFilenamePrefix + ".log"), logLevel, maxLogFiles, exclusiveLock: false, loggerName: "IPA");
 					}
 				}
 			}

@@ -392,7 +392,7 @@ namespace ICAL.Invoices.KTA.Export
         {
             var jobService = new JobService();
             // Assumes the workdoc is a Document; any other type causes a null reference here.
-            string sessionId = (((InvoiceDocument)doc).Workdoc as Document).SessionId;
+            string sessionId = (((InvoiceDocument)doc).Workdoc as ICAL.KTAAccess.Document).SessionId;
             jobService.CreateJob(sessionId, processIdentity, jobInit);
         }
 

@@ -6,7 +6,6 @@ using ICAL.ComponentAccess;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Data;
-using ICAL.Invoices.Document;
 using ICAL.Invoices.KTA.Export;
 using ICAL.Invoices.Util;
 using ICAL.KTAAccess;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Data;
-using ICAL.Invoices.Document;
 using ICAL.Invoices.KTA.Export;
 using ICAL.Invoices.LinePairing;
 using ICAL.KTAAccess;
@@ -80,15 +79,15 @@ namespace ICAL.Invoices.KTA.LinePairingCorrection
                     linePairing.UpdateAccountAssignments(ktaReviewDocument);
                 }
 
-                // No unpaired lines clears any error. Otherwise only a NoError code is replaced,
+                // No unpaired lines clears any error. Otherwise only a Successful code is replaced,
                 // so an existing specific error is kept.
                 if (ktaReviewDocument.LinePairingResult.UnpairedLines == 0)
                 {
-                    ktaReviewDocument.LinePairingResult.ErrorCode = ErrorCode.NoError;
+                    ktaReviewDocument.LinePairingResult.ErrorCode = ErrorCode.Successful;
                 }
-                else if (ktaReviewDocument.LinePairingResult.ErrorCode == ErrorCode.NoError)
+                else if (ktaReviewDocument.LinePairingResult.ErrorCode == ErrorCode.Successful)
                 {
-                    ktaReviewDocument.LinePairingResult.ErrorCode = ErrorCode.UnpairedLines;
+                    ktaReviewDocument.LinePairingResult.ErrorCode = ErrorCode.Unsuccessful;
                 }
 
                 ktaReviewDocument.SaveLinePairingData();

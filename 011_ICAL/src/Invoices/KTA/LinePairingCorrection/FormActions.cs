@@ -3,7 +3,6 @@ using System;
 using TotalAgility.Sdk;
 using Agility.Sdk.Model.Activities;
 using ICAL.Framework.Settings;
-using ICAL.Invoices.Document;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Util;
 using Agility.Sdk.Model.Server;

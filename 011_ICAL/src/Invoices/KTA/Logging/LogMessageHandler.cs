@@ -5,7 +5,6 @@ using System.Data.Common;
 using ICAL.Invoices.Component;
 using ICAL.Framework.Database;
 using ICAL.Framework.Settings;
-using ICAL.Invoices.Report;
 
 namespace ICAL.Invoices.KTA.Logging {
 

@@ -5,7 +5,6 @@ using Agility.Sdk.Model.Server;
 using ICAL.Invoices.Component;
 using ICAL.Framework.Database;
 using ICAL.Framework.Util;
-using ICAL.Invoices.Document;
 using ICAL.Framework.Log4net;
 
 namespace ICAL.Invoices.KTA.Logging {

@@ -3,7 +3,6 @@ using ICAL.Framework.Logger;
 using ICAL.KTAAccess;
 using Document = ICAL.KTAAccess.Document;
 using TotalAgility.Sdk;
-using ICLogger = ICAL.Framework.Logger.Logger;
 
 namespace ICAL.Invoices.KTA.Validation
 {

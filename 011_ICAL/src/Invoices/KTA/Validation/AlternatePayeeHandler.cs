@@ -10,7 +10,6 @@ using System.Text;
 using System.Threading;
 using TotalAgility.Sdk;
 using ICAL.ComponentAccess;
-using ICLogger = ICAL.Framework.Logger.Logger;
 
 namespace ICAL.Invoices.KTA.Validation
 {

@@ -249,7 +249,7 @@ namespace ICAL.Invoices.KTA.Validation
                 Logger.Debug("Writing decision request: " + uiContext.DecisionRequests[0].MessageText);
 
                 doc.SetStorageFieldValue("IPA.Dialog.", "DecisionType",
-                                          (uiContext.DecisionRequests[0].Type == DecisionType.Confirmation) ? "YesNo" : "OkCancel");
+                                          (uiContext.DecisionRequests[0].Type == DecisionType.YesNo) ? "YesNo" : "OkCancel");
 
                 doc.SetStorageFieldValue("IPA.Dialog.", "MessageText", uiContext.DecisionRequests[0].MessageText);
                 doc.SetStorageFieldValue("IPA.Dialog.", "Field", uiContext.DecisionRequests[0].FieldName);
@@ -600,7 +600,7 @@ namespace ICAL.Invoices.KTA.Validation
             foreach (IField field in doc.GetCachedFields())
             {
                 // A cached field that is not a Field gives null here and throws on the next line.
-                Field ewiField = field as Field;
+                ICAL.KTAAccess.Field ewiField = field as ICAL.KTAAccess.Field;
 
                 if (ewiField.StatusValuesModified)
                 {

@@ -1,6 +1,5 @@
 using ICAL.ComponentAccess;
 using ICAL.Framework.Event.Field;
-using ICAL.Framework.Exceptions;
 using ICAL.Framework.Settings;
 using ICAL.Framework.UserInteraction;
 using ICAL.Invoices.Data;

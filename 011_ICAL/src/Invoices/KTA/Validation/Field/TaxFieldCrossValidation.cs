@@ -1,5 +1,4 @@
 using System;
-using ICAL.Framework.Exceptions;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Data;
 using ICAL.Invoices.Event;
