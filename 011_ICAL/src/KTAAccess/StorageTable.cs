@@ -107,7 +107,7 @@ namespace ICAL.KTAAccess
             }
             // Only rows are saved; the xValue field is not updated, so XValue still returns the
             // text from before the commit.
-            this.documentService.SaveTextExtension(this.sessionId, null, this.documentId, this.name, xValueBuilder.ToString());
+            this.documentService.SaveTextExtension(this.sessionId, null, this.documentId, "XValue." + this.name, xValueBuilder.ToString());
         }
 
         private string xValue;
