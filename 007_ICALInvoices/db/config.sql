@@ -19,10 +19,16 @@ CREATE TABLE BRWGRL (
 );
 
 CREATE TABLE BRWIMP (
+    BATCHNAME NVARCHAR(255),
     ClientID NVARCHAR(255),
+    COMPANYCODE NVARCHAR(255),
     DATEFORMAT NVARCHAR(255),
+    DESTINATIONARCHIVE NVARCHAR(255),
+    LANGUAGEID NVARCHAR(255),
     PRIORITYFLAGYES NVARCHAR(255),
-    Separator NVARCHAR(255)
+    SCANDATE NVARCHAR(255),
+    Separator NVARCHAR(255),
+    URN NVARCHAR(255)
 );
 
 CREATE TABLE BRWREP (
@@ -1082,9 +1088,11 @@ CREATE TABLE EXPORTGL (
     Total NVARCHAR(50)
 );
 
--- Written by the database logger of ICAL.Framework.Log4net.
+-- Written by the database logger of ICAL.Framework.Log4net, paged and purged by the log activities
+-- of ICAL.Invoices.KTA; Id numbers the rows on SQL Server (on the stand-in the writer gives it).
 
 CREATE TABLE Log (
+    Id INT IDENTITY(1,1),
     Date DATETIME,
     Thread NVARCHAR(255),
     Level NVARCHAR(50),
