@@ -44,6 +44,7 @@ namespace System.Data.SqlClient
         private static readonly Regex DateDiff = new Regex(@"DATEDIFF\s*\(\s*(\w+)\s*,", RegexOptions.IgnoreCase);
         private static readonly Regex Execute = new Regex(@"^\s*EXEC(UTE)?\s+([\w.]+)\s*(.*?);?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex OuterAggregate = new Regex(@"(?<=\bWHERE\s+)((MIN|MAX|SUM|AVG|COUNT)\s*\(\s*\w+\.\w+\s*\))", RegexOptions.IgnoreCase);
+        private static readonly Regex NumberBeforeKeyword = new Regex(@"(?<![\w.])(\d+(\.\d+)?)(?=(AND|OR|ORDER)\b)", RegexOptions.IgnoreCase);
 
         public SqlCommand() { }
 
@@ -66,7 +67,9 @@ namespace System.Data.SqlClient
         /// GETDATE() is a function of the connection; DATEDIFF's unit becomes text; TOP n becomes
         /// LIMIT n; EXECUTE proc @0,@1 reads the view proc, its arguments filtering its first
         /// columns in order. A subquery's WHERE that starts with an aggregate of the outer query,
-        /// MIN(c.ProfileID), gets it as a scalar (SELECT MIN(c.ProfileID)), the form SQLite takes.
+        /// MIN(c.ProfileID), gets it as a scalar (SELECT MIN(c.ProfileID)), the form SQLite takes. A
+        /// number that runs straight on into AND, OR or ORDER ("0AND") is parted from it, as T-SQL
+        /// reads it.
         /// </summary>
         protected override string Translate(string sql)
         {
@@ -80,6 +83,7 @@ namespace System.Data.SqlClient
             }
             sql = DateDiff.Replace(sql, "DATEDIFF('$1',");
             sql = OuterAggregate.Replace(sql, "(SELECT $1)");
+            sql = NumberBeforeKeyword.Replace(sql, "$1 ");
             Match top = Top.Match(sql);
             if (top.Success)
             {
@@ -123,6 +127,9 @@ namespace System.Data.SqlClient
     public class SqlDataReader : StandInDataReader
     {
         internal SqlDataReader(SqliteDataReader reader) : base(reader) { }
+
+        /// <summary>The column's type as SQL Server names it: lower case, without size ("bit", "nvarchar").</summary>
+        public override string GetDataTypeName(int ordinal) => base.GetDataTypeName(ordinal).Split('(', ' ')[0].ToLowerInvariant();
     }
 
     public sealed class SqlTransaction : StandInTransaction
