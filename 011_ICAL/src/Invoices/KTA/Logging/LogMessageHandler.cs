@@ -92,8 +92,8 @@ namespace ICAL.Invoices.KTA.Logging {
         }
 
         /// <summary>
-        /// ROW_NUMBER starts at 1, so with PageNo 0 and PageSize 25 the window is RowNum 0 to 24
-        /// and returns 24 rows. Later pages return 25.
+        /// ROW_NUMBER starts at 1, so with PageNo 0 and PageSize 25 the window is RowNum 1 to 25;
+        /// every page returns PageSize rows.
         /// </summary>
         private string BuildSelectStatement(LogMessageFilter filter) {
             int rowOffset = filter.PageNo * filter.PageSize;
@@ -107,8 +107,8 @@ namespace ICAL.Invoices.KTA.Logging {
             selectStatement.Append(") AS RowConstrainedResult ");
             // No space is appended after the number, so the next fragment runs straight on (for
             // example "0AND").
-            selectStatement.Append("WHERE RowNum >= " + rowOffset);
-            selectStatement.Append("AND RowNum < " + rowEnd);
+            selectStatement.Append("WHERE RowNum > " + rowOffset);
+            selectStatement.Append("AND RowNum <= " + rowEnd);
             selectStatement.Append("ORDER BY RowNum");
 
             return selectStatement.ToString();
