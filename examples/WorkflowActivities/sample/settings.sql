@@ -25,19 +25,21 @@ INSERT INTO BRWFLD (ProfileID, ClassName, FieldName, VerifierLabel, FieldType, D
     (10, 'INVOICES', 'AmountSubtotal', 'Net amount', 'Amount', 2, 0, 0),
     (10, 'INVOICES', 'AmountTax', 'Tax amount', 'Amount', 2, 0, 0),
     (10, 'INVOICES', 'AmountTotal', 'Total', 'Amount', 2, 0, 0),
-    (10, 'INVOICES', 'LineItems', 'Line items', 'Table', 0, 0, 0),
-    (10, 'INVOICES', 'LineItems.PO', 'PO', 'Text', 0, 0, 0),
+    (10, 'INVOICES', 'LineItems', 'Line items', 'Table', 0, 0, 0);
+-- The line items' columns; a line may leave its number, material, discount, tax amount and category empty.
+INSERT INTO BRWFLD (ProfileID, ClassName, FieldName, VerifierLabel, FieldType, DecimalPlaces, RequiredInRTS, RequiredInVerifier) VALUES
+    (10, 'INVOICES', 'LineItems.PO', 'PO', 'Text', 0, 1, 1),
     (10, 'INVOICES', 'LineItems.Line', 'Line', 'Text', 0, 0, 0),
     (10, 'INVOICES', 'LineItems.MaterialNo', 'MaterialNo', 'Text', 0, 0, 0),
-    (10, 'INVOICES', 'LineItems.Description', 'Description', 'Text', 0, 0, 0),
-    (10, 'INVOICES', 'LineItems.Quantity', 'Quantity', 'Amount', 0, 0, 0),
-    (10, 'INVOICES', 'LineItems.UOM', 'UOM', 'Text', 0, 0, 0),
-    (10, 'INVOICES', 'LineItems.PriceUnit', 'PriceUnit', 'Amount', 0, 0, 0),
-    (10, 'INVOICES', 'LineItems.UnitPrice', 'UnitPrice', 'Amount', 2, 0, 0),
+    (10, 'INVOICES', 'LineItems.Description', 'Description', 'Text', 0, 1, 1),
+    (10, 'INVOICES', 'LineItems.Quantity', 'Quantity', 'Amount', 0, 1, 1),
+    (10, 'INVOICES', 'LineItems.UOM', 'UOM', 'Text', 0, 1, 1),
+    (10, 'INVOICES', 'LineItems.PriceUnit', 'PriceUnit', 'Amount', 0, 1, 1),
+    (10, 'INVOICES', 'LineItems.UnitPrice', 'UnitPrice', 'Amount', 2, 1, 1),
     (10, 'INVOICES', 'LineItems.Discount', 'Discount', 'Amount', 2, 0, 0),
-    (10, 'INVOICES', 'LineItems.VATRate', 'VATRate', 'Amount', 2, 0, 0),
+    (10, 'INVOICES', 'LineItems.VATRate', 'VATRate', 'Amount', 2, 1, 1),
     (10, 'INVOICES', 'LineItems.VATAmount', 'VATAmount', 'Amount', 2, 0, 0),
-    (10, 'INVOICES', 'LineItems.Total', 'Total', 'Amount', 2, 0, 0),
+    (10, 'INVOICES', 'LineItems.Total', 'Total', 'Amount', 2, 1, 1),
     (10, 'INVOICES', 'LineItems.Category', 'Category', 'Text', 0, 0, 0);
 
 INSERT INTO BRWFLD (ProfileID, ClassName, FieldName, VerifierLabel, FieldType, RequiredInRTS, RequiredInVerifier) VALUES (10, 'INVOICES', 'AlternatePayee', 'Alternate payee', 'Text', 0, 0);
