@@ -7,7 +7,7 @@ INSERT INTO BRWGRL (ClientName, SQLCONNECTIONGROUP, ActivateVendorFiltering, Act
 INSERT INTO BRWIMP (ClientID, BATCHNAME, COMPANYCODE, SCANDATE, URN, DATEFORMAT, Separator) VALUES ('Component1', 'Component2', 'Component3', 'Component4', 'Component5', 'DDMMYYYY', '_');
 INSERT INTO BRWCLIENT (ClientID, ProfileID, ExportProfileID, ClientName, InstructionsProfileID, VendorPartition, EmployeePartition) VALUES (1, 10, 100, 'ACME', 10, 1, 1);
 INSERT INTO BRWINSTR (ProfileID, Instructions) VALUES (10, 'Check the vendor and the totals against the purchase order');
-INSERT INTO BRWDAT (ProfileID, VerifierFormat) VALUES (10, 'DDMMYYYY');
+INSERT INTO BRWDAT (ProfileID, VerifierFormat) VALUES (10, 'MMDDYYYY');
 INSERT INTO BRWVND (ProfileID, AlphNumSiteSeparator, CheckForAlternatePayees) VALUES (10, '-', 1);
 INSERT INTO BRWTOL (IndexID, HeaderTolerance, TableRowTolerance, TaxTolerance) VALUES (1, 0.01, 0.02, 0.5);
 INSERT INTO BRWCurrency (IndexID, ISOCode, Alias, Symbol, Country, ToleranceGroup) VALUES (1, 'EUR', 'EURO', '€', 'DE', 1);
