@@ -18,9 +18,7 @@ using ICAL.Invoices.Util;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Util.AmountAccess;
 using ICAL.CascadeAccess.Data;
-using ICAL.CascadeAccess.Io;
 using Kofax.Cascade.Project;
-using Kofax.Cascade.DocumentDefinition;
 
 namespace ICAL.Invoices.TD
 {
@@ -40,7 +38,7 @@ namespace ICAL.Invoices.TD
         /// </summary>
         static TDInvoicesSolution()
         {
-            ProjectContext.UseSAPAssemblyType = SAPAssemblyType.ACAL30_1350;
+            ProjectContext.UseSAPAssemblyType = SAPAssemblyType.Net40;
             ProjectContext.DeactivateFieldSettingsByConstraints = false;
             DocumentClassNames.InvoicesCN = "InvoicesCN";
             Document.ReadFileNameFromXValue = "Filename";

@@ -2,7 +2,6 @@ using System;
 using Kofax.Cascade.DBLoc;
 using Kofax.Cascade.Project;
 using Kofax.Cascade.XDoc;
-using Kofax.Cascade.XDoc.XMarkup;
 using ICAL.Framework.Logger;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Data;

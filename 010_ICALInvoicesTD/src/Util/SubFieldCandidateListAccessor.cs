@@ -3,7 +3,6 @@ using ICAL.ComponentAccess;
 using Kofax.Cascade.XDoc;
 using ICAL.CascadeAccess.Exceptions;
 using ICAL.Invoices.Util.FieldAccess;
-using ICAL.CascadeAccess.Base;
 using ICAL.CascadeAccess;
 using System.Collections.Generic;
 

@@ -21,6 +21,6 @@ return;ICandidate candidateBest;candidateBest=candidateBest=fieldAccessor.BestCa
 {candidateBest.Text=text;}}}private string FindClosest(List<FormatDefinition> formatDefs,string candidateText)
 {string closestExpression=null;int closestDist=9999;string comparableText=candidateText.ToUpper();foreach(FormatDefinition formatDef in formatDefs)
 {if(formatDef.Expression.Equals(candidateText,System.StringComparison.CurrentCultureIgnoreCase))
-{return candidateText;}if(formatDef.CompareType==FormatAnalysisCompareType.LevenshteinDistance)
+{return candidateText;}if(formatDef.CompareType==FormatAnalysisCompareType.Levenshtein)
 {int dist=StringUtils.LevenshteinDistance(formatDef.Expression.ToUpper(),comparableText);if(closestExpression==null||dist<closestDist )
 {closestExpression=formatDef.Expression;closestDist=dist;}}}return closestExpression;}}}

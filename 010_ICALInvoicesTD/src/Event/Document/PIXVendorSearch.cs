@@ -1,18 +1,12 @@
 using System.Text;
 using ICAL.ComponentAccess;
 using ICAL.CascadeAccess;
-using ICAL.CascadeAccess.Tasks;
-using ICAL.Framework.Log;
 using ICAL.Framework.Settings;
 using ICAL.Framework.Util.Numbers;
-using ICAL.Framework.Util.PixLogging;
 using ICAL.Invoices.Event.Document;
 using ICAL.Invoices.Event.Document.PostExtract;
 using ICAL.Invoices.Util.FieldAccess;
-using ICAL.Invoices.Util.Vendors;
-using ICAL.Invoices.Util.Database;
 using ICAL.Invoices.Data;
-using MasterData.Client;
 using Kofax.Cascade.Project;
 using Kofax.Cascade.XDoc;
 

@@ -3,8 +3,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System;
 using ICAL.Invoices.Event;
-using ICAL.Invoices.Util.Settings;
-using ICAL.Framework.Util.Communication.Serializing;
 using ICAL.ComponentAccess;
 using ICAL.Invoices.Event.Document;
 using ICAL.Invoices.Event.Document.PostExtract;
@@ -41,7 +39,7 @@ namespace ICAL.Invoices.TD.Event.Document
                 // The hash is taken after writing, so it matches the stored snapshot.
                 // Encoding.Default depends on the machine's code page, so the same text can hash
                 // differently on other systems.
-                var hash = hasher.ComputeHash (Encoding.Default.GetBytes (xdoc.XValues[KeySettingsTable]));
+                var hash = hasher.ComputeHash (Encoding.Default.GetBytes (xdoc.XValues.get_ItemByName(KeySettingsTable).Value));
                 // BitConverter gives a hex string with dashes, 59 characters for the 20-byte SHA1.
                 xdoc.XValues.get_ItemByName(KeySettingsHash).Value = BitConverter.ToString (hash);
                 xdoc.XValues.get_ItemByName(KeySettingsHash).MustSynchronize = true;

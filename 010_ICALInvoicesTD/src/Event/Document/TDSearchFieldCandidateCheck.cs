@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 
-using ICAL.Framework.Events;
 using ICAL.Invoices.Data;
 using ICAL.Invoices.Event;
 using ICAL.Invoices.Event.Document;
