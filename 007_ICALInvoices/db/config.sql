@@ -104,6 +104,14 @@ CREATE TABLE BRWASE (
     IndexID INT,
     Class NVARCHAR(255),
     FieldName NVARCHAR(255),
+    PageZoneATop INT DEFAULT 0,
+    PageZoneALeft INT DEFAULT 0,
+    PageZoneAWidth INT DEFAULT 0,
+    PageZoneAHeight INT DEFAULT 0,
+    PageZoneBTop INT DEFAULT 0,
+    PageZoneBLeft INT DEFAULT 0,
+    PageZoneBWidth INT DEFAULT 0,
+    PageZoneBHeight INT DEFAULT 0,
     FirstPageOnly NVARCHAR(255)
 );
 
