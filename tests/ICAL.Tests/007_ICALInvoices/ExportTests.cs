@@ -177,7 +177,7 @@ namespace ICAL.Tests.Invoices
         {
             ExportDocument doc = Prepared();
 
-            new KTAStyleCSVExporter(ctx).Execute(doc, folder);
+            new ICAL.Invoices.KTA.Export.CSVExporter(ctx).Execute(doc, folder);
             new XMLExporter(ctx).Execute(doc, folder);
 
             // The file is named after the document's file; the available PO line is left out.
@@ -279,21 +279,6 @@ namespace ICAL.Tests.Invoices
             new InvoiceNumberHistoryExporter(ctx).Execute(new ExportDocument(ctx, workdoc), folder);
 
             Assert.Empty(ctx.InvoiceNumberHistory.GetInvoiceNumbers("V100", "INVOICE", 10));
-        }
-
-        /// <summary>
-        /// The workflow host's CSV exporter (011 KTA.Export.CSVExporter): each document is a batch
-        /// of its own.
-        /// </summary>
-        class KTAStyleCSVExporter : ICAL.Invoices.Export.CSVExporter
-        {
-            public KTAStyleCSVExporter(ProjectContext ctx) : base(ctx) { }
-            public override bool Enabled => Settings.GetBooleanSetting("EXP", "OUTPUTCSVFILE", false);
-            public override bool CombinedPerBatchSupported => false;
-            public override string GetBatchFileName(IWorkdoc doc) => null;
-            public override IWorkdoc GetDocument(IWorkdoc doc, int docindex) => doc;
-            public override int GetDocumentCount(IWorkdoc doc) => 1;
-            public override bool IsBatchCompleted(IWorkdoc doc) => true;
         }
     }
 }
