@@ -115,9 +115,6 @@ namespace StandIn.Sqlite
         public override object Value { get; set; }
         public override int Size { get; set; }
         public override void ResetDbType() => DbType = DbType.String;
-
-        /// <summary>The name without its client's prefix (@ or :).</summary>
-        internal string BareName => ParameterName.TrimStart('@', ':');
     }
 
     public class StandInParameterCollection : DbParameterCollection
