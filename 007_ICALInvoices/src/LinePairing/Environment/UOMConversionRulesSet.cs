@@ -1,30 +1,10 @@
-using ICAL.Invoices.Data;
-using System.Collections.Generic;
-
 namespace ICAL.Invoices.LinePairing.Environment
 {
-    public class UOMConversionRulesSet : ICAL.Invoices.Component.IUOMConversionRulesSet
+    /// <summary>
+    /// The environment's own rule set until the caller replaces it: it holds no rules, so every
+    /// lookup finds none, as NullUOMConversionRuleSet.
+    /// </summary>
+    public class UOMConversionRulesSet : ICAL.Invoices.Component.NullUOMConversionRuleSet
     {
-        /// <summary>
-        /// Keyed by material and unit; a later rule for the same pair replaces the earlier one.
-        /// </summary>
-        public void Add(UOMConversionRule rule)
-        {
-            rules[Key(rule.Material, rule.UOM)] = rule;
-        }
-
-        /// <summary>
-        /// Returns null when no rule converts the unit of this material.
-        /// </summary>
-        public UOMConversionRule GetUOMConversionRule(string material, string UOM)
-        {
-            UOMConversionRule rule = null;
-            rules.TryGetValue(Key(material, UOM), out rule);
-            return rule;
-        }
-
-        private static string Key(string material, string uom) => material + "|" + uom;
-
-        private Dictionary<string, UOMConversionRule> rules = new Dictionary<string, UOMConversionRule>();
     }
 }
