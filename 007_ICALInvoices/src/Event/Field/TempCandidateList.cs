@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ICAL.ComponentAccess;
+using ICAL.Invoices.Engine.LineItems;
 
 namespace ICAL.Invoices.Event.Field
 {
@@ -35,7 +36,7 @@ namespace ICAL.Invoices.Event.Field
             {
                 candidate.AppendWord(word);
             }
-            candidate.Text = string.Join(" ", words.Select(w => w.Text));
+            candidate.Text = WordUtils.GetText(words);
             candidates.Add(candidate);
             return candidates.Count - 1;
         }
