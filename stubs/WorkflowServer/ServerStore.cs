@@ -229,6 +229,15 @@ namespace StandIn.WorkflowServer
         public List<StoredAlternative> Alternatives { get; set; } = new List<StoredAlternative>();
         public StoredTable Table { get; set; }
 
+        internal StoredTable ExistingTable()
+        {
+            if (Table == null)
+            {
+                throw new ArgumentException("Field " + Name + " is not a table");
+            }
+            return Table;
+        }
+
         internal override object Get(string property)
         {
             if (property.StartsWith("Table") && Table == null)

@@ -104,11 +104,7 @@ namespace TotalAgility.Sdk
             {
                 return field;
             }
-            if (field.Table == null)
-            {
-                throw new ArgumentException("Field " + field.Name + " is not a table");
-            }
-            return field.Table.Rows[identity.TableRow][identity.TableColumn];
+            return field.ExistingTable().Rows[identity.TableRow][identity.TableColumn];
         }
 
         public void UpdateDocumentFieldValue(string sessionId, object reportingData, string documentId, RuntimeField field)
@@ -145,28 +141,18 @@ namespace TotalAgility.Sdk
         /// <summary>Inserts an empty row at the position, or at the end for -1.</summary>
         public void InsertTableFieldRow(string sessionId, object reportingData, string documentId, string tableFieldName, int position)
         {
-            StoredTable table = Table(documentId, tableFieldName);
+            StoredTable table = Store.Document(documentId).ExistingField(tableFieldName).ExistingTable();
             List<StoredValue> row = table.Columns.Select(c => new StoredValue { Value = "" }).ToList();
             table.Rows.Insert(position < 0 ? table.Rows.Count : position, row);
         }
 
         public void DeleteTableFieldRow(string sessionId, object reportingData, string documentId, string tableFieldName, RowIndexCollection rows)
         {
-            StoredTable table = Table(documentId, tableFieldName);
+            StoredTable table = Store.Document(documentId).ExistingField(tableFieldName).ExistingTable();
             foreach (int index in rows.Select(r => r.Index).Distinct().OrderByDescending(i => i))
             {
                 table.Rows.RemoveAt(index);
             }
-        }
-
-        static StoredTable Table(string documentId, string tableFieldName)
-        {
-            StoredField field = Store.Document(documentId).ExistingField(tableFieldName);
-            if (field.Table == null)
-            {
-                throw new ArgumentException("Field " + tableFieldName + " is not a table");
-            }
-            return field.Table;
         }
 
         /// <summary>The field's first alternatives, at most maxCount; none for a field the document lacks.</summary>
