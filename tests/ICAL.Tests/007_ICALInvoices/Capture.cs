@@ -178,7 +178,6 @@ namespace ICAL.Tests.Invoices
         {
             public readonly List<VendorAddress> Addresses = new List<VendorAddress>();
             public IWorkdoc Workdoc;
-        public PostExtractRules Rules;
             public string SearchText;
 
             public IAddressSearchField GetAddressSearchField(IWorkdoc doc) => this;
