@@ -10,8 +10,7 @@ namespace ICAL.Tests.Framework
     {
         private static IDatabaseConnection Connect()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "ical-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            string folder = Directory.CreateTempSubdirectory().FullName;
             var factory = new DatabaseConnectionFactory();
             IDatabaseConnection db = factory.GetDatabaseConnection("Provider=SQLOLEDB;Data Source=" + folder + ";Initial Catalog=test.db;User Id=sa;Password=x");
             db.ExecuteNonQueryConnection("CREATE TABLE Vendor (ID INT, Name NVARCHAR(50), Created DATETIME)", null);

@@ -10,13 +10,6 @@ namespace ICAL.Tests.Log4net
 {
     public class Log4netLoggerTests
     {
-        private static string NewFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "ical-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         private static List<string> Column(IDatabaseConnection db, string column)
         {
             var values = new List<string>();
@@ -33,7 +26,7 @@ namespace ICAL.Tests.Log4net
         [Fact]
         public void FileLoggerWritesThePatternAndDropsMessagesAboveItsLevel()
         {
-            string file = Path.Combine(NewFolder(), "IPA.log");
+            string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "IPA.log");
             var logger = new Log4netLogger(file, LoggingLevel.Warn, 3, loggerName: "FileTest");
             logger.Error("disk full");
             logger.Info("started");
@@ -53,7 +46,7 @@ namespace ICAL.Tests.Log4net
         [Fact]
         public void DatabaseLoggerWritesRowsIntoTheLogTable()
         {
-            string folder = NewFolder();
+            string folder = Directory.CreateTempSubdirectory().FullName;
             using (var db = new DatabaseConnectionFactory().GetDatabaseConnection("Provider=SQLOLEDB;Data Source=" + folder + ";Initial Catalog=config.db"))
             {
                 db.ExecuteNonQueryConnection("CREATE TABLE Log (Id INTEGER PRIMARY KEY, [Date] DATETIME, [Thread] NVARCHAR(255), [Level] NVARCHAR(50), [Logger] NVARCHAR(255), [Message] NVARCHAR(4000), [Exception] NVARCHAR(2000))", null);
@@ -76,7 +69,7 @@ namespace ICAL.Tests.Log4net
         [Fact]
         public void PurgeRemovesOnlyRowsOlderThanMaxAgeHours()
         {
-            string connectionString = "Provider=SQLOLEDB;Data Source=" + NewFolder() + ";Initial Catalog=config.db";
+            string connectionString = "Provider=SQLOLEDB;Data Source=" + Directory.CreateTempSubdirectory().FullName + ";Initial Catalog=config.db";
             var factory = new DatabaseConnectionFactory();
             using (var db = factory.GetDatabaseConnection(connectionString))
             {

@@ -7,12 +7,10 @@ namespace ICAL.Tests.Log4net
 {
     public class LogDirCheckerTests
     {
-        private static string NewFolder() => Path.Combine(Path.GetTempPath(), "ical-tests", Guid.NewGuid().ToString("N"));
-
         [Fact]
         public void CheckCreatesTheFolderAndReportsOneItCannotMake()
         {
-            string folder = NewFolder();
+            string folder = Path.Combine(Directory.CreateTempSubdirectory().FullName, "logs");
             string file = Path.Combine(folder, "file");
             var eventLog = new StringWriter();
             TextWriter standardError = Console.Error;
@@ -38,8 +36,7 @@ namespace ICAL.Tests.Log4net
         [Fact]
         public void ExclusiveFilenameSkipsRecentFilesAndReusesIdleOnes()
         {
-            string folder = NewFolder();
-            Directory.CreateDirectory(folder);
+            string folder = Directory.CreateTempSubdirectory().FullName;
 
             string first = LogDirChecker.GetExclusiveFilename(folder, "IPA", true);
             string second = LogDirChecker.GetExclusiveFilename(folder, "IPA", true);

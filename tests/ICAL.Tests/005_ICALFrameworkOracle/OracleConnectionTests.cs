@@ -11,13 +11,6 @@ namespace ICAL.Tests.Oracle
 {
     public class OracleConnectionTests
     {
-        private static string NewFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "ical-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         private static IDatabaseConnection Connect(string dataSource)
         {
             IDatabaseConnection db = new DatabaseConnectionFactory().GetDatabaseConnection("Provider=OraOLEDB.Oracle;Data Source=" + dataSource + ";User Id=scott;Password=tiger");
@@ -45,7 +38,7 @@ namespace ICAL.Tests.Oracle
         [Fact]
         public void TheFactoryLoadsTheOracleProviderByNameForAnOracleConnectionString()
         {
-            string folder = NewFolder();
+            string folder = Directory.CreateTempSubdirectory().FullName;
             using (var db = Connect("(DESCRIPTION=(ADDRESS=(PROTOCOL=TCP)(HOST=" + folder + ")(PORT=1521))(CONNECT_DATA=(SERVICE_NAME=ora.db)))"))
             {
                 Assert.IsType<OracleDatabaseConnection>(db);
@@ -56,7 +49,7 @@ namespace ICAL.Tests.Oracle
         [Fact]
         public void QueriesScalarsAndStoredProceduresRun()
         {
-            using (var db = Connect(Path.Combine(NewFolder(), "ora.db")))
+            using (var db = Connect(Path.Combine(Directory.CreateTempSubdirectory().FullName, "ora.db")))
             {
                 db.ExecuteNonQueryConnection("CREATE VIEW GET_PO_LINES AS SELECT * FROM PO", null);
                 var parameters = new List<DbParameter> { db.BuildDbParameter("PONumber", DbType.String, 20, ParameterDirection.Input, "4500002") };
@@ -70,7 +63,7 @@ namespace ICAL.Tests.Oracle
         [Fact]
         public void CommandsRunInTheOpenTransaction()
         {
-            using (var db = Connect(Path.Combine(NewFolder(), "ora.db")))
+            using (var db = Connect(Path.Combine(Directory.CreateTempSubdirectory().FullName, "ora.db")))
             {
                 Assert.True(db.BeginTrans());
                 db.ExecuteNonQueryTransConnection("DELETE FROM PO WHERE PONumber = @0", new List<object> { "4500002" });

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using ICAL.Framework.Database;
@@ -18,8 +17,7 @@ namespace ICAL.Tests.Invoices
 
         public ConfigDb()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "ical-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            string folder = Directory.CreateTempSubdirectory().FullName;
             ConnectionString = "Data Source=" + folder + ";Initial Catalog=config.db";
             ConfigDatabase.Create(ConnectionString);
 

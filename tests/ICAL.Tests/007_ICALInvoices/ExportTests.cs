@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -25,12 +24,11 @@ namespace ICAL.Tests.Invoices
     {
         readonly ConfigDb db = new ConfigDb();
         readonly IWorkdoc workdoc = new ComponentFactory().GetWorkdoc(Loader.LoadDocument(Path.Combine("007_ICALInvoices", "export.json")));
-        readonly string folder = Path.Combine(Path.GetTempPath(), "ical-tests", Guid.NewGuid().ToString("N"));
+        readonly string folder = Directory.CreateTempSubdirectory().FullName;
         readonly ProjectContext ctx = new ProjectContext();
 
         public ExportTests()
         {
-            Directory.CreateDirectory(folder);
             db.Exec("INSERT INTO BRWERR (MessageID, LanguageID, Message) VALUES (90, 'EN', 'Export folder not found'), (99, 'EN', 'All PO lines are used or deleted')");
             db.Exec("INSERT INTO BRWPOHeader (PONumber, VendorID, CompanyCode, Currency, Status) VALUES ('4500001', 'V100', '1000', 'EUR', 'OPEN')");
             // The fourth line is not invoiced, so the PO total can't pair the invoice whole.

@@ -32,8 +32,7 @@ namespace ICAL.Tests.MarkView
 
         public MarkViewImportTests()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "ical-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            string folder = Directory.CreateTempSubdirectory().FullName;
             markView = "Provider=OraOLEDB.Oracle;Data Source=" + Path.Combine(folder, "mv.db");
             ConfigDatabase.Create(markView, Path.Combine(AppContext.BaseDirectory, "markview.sql"));
 

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using CaptureEngine;
@@ -95,13 +94,6 @@ namespace ICAL.Tests.TD
         public static string XValue(CscXDocument xdoc, string key)
         {
             return xdoc.XValues.get_ItemExists(key) ? xdoc.XValues.get_ItemByName(key).Value : null;
-        }
-
-        public static string NewFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "ical-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
         }
 
         /// <summary>

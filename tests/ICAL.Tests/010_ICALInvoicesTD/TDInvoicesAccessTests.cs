@@ -36,14 +36,14 @@ namespace ICAL.Tests.TD
             Assert.Equal(new[] { 1.0, 0.4, 1 }, new[] { vendorRegions[0].Width, vendorRegions[0].Height, vendorRegions[0].ActivePages });
             Assert.Equal(255, ((XRegions)host.Project.Classes["Invoices"].LocatorList["DB_Employee"].LocatorRegions).Regions[0].ActivePages);
             // A connection string whose database can't be reached stops the start.
-            Assert.Throws<RepositoryLookupException>(() => new TDInvoicesAccess().Initialize(host.Project, "Data Source=" + Path.Combine(NewFolder(), "none") + ";Initial Catalog=config.db", null));
+            Assert.Throws<RepositoryLookupException>(() => new TDInvoicesAccess().Initialize(host.Project, "Data Source=" + Path.Combine(Directory.CreateTempSubdirectory().FullName, "none") + ";Initial Catalog=config.db", null));
         }
 
         [Fact]
         public void C2_LogWritesToTheConfiguredFileAndLogTable()
         {
             var host = new TDHost().Initialize();
-            string folder = NewFolder();
+            string folder = Directory.CreateTempSubdirectory().FullName;
 
             host.Access.ConfigureLogging(folder, "INFO", 2);
             host.Access.Log("script started");
@@ -100,7 +100,7 @@ namespace ICAL.Tests.TD
             Assert.Equal(new[] { "7-70002" }, Enumerable.Range(0, found.Count).Select(i => vendors.GetRecordData64(found[i].RecID64)[0]));
 
             // A vendor locator that the document lacks is logged and its filter skipped.
-            string folder = NewFolder();
+            string folder = Directory.CreateTempSubdirectory().FullName;
             host.Access.ConfigureLogging(folder, "INFO");
             host.Access.RegisterFieldNameMapping("VendorASSA", "DB_Nowhere");
             host.Access.DocumentBeforeExtract(Load());

@@ -13,13 +13,9 @@ namespace ICAL.Tests.KTA
     /// </summary>
     public class ExportActionTests : ActivityTests
     {
-        readonly string folder;
+        readonly string folder = Directory.CreateTempSubdirectory().FullName;
 
-        public ExportActionTests(WorkflowServer server) : base(server)
-        {
-            folder = Path.Combine(server.Folder, Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-        }
+        public ExportActionTests(WorkflowServer server) : base(server) { }
 
         // W11
         [Fact]

@@ -29,12 +29,11 @@ namespace ICAL.Tests.KTA
     public class WorkflowServer
     {
         public ConfigDb Db { get; } = new ConfigDb();
-        public string Folder { get; } = Path.Combine(Path.GetTempPath(), "ical-tests", Guid.NewGuid().ToString("N"));
+        public string Folder { get; } = Directory.CreateTempSubdirectory().FullName;
         public string MarkView { get; }
 
         public WorkflowServer()
         {
-            Directory.CreateDirectory(Folder);
             MarkView = "Provider=OraOLEDB.Oracle;Data Source=" + Path.Combine(Folder, "mv.db");
             ConfigDatabase.Create(MarkView, Path.Combine(AppContext.BaseDirectory, "markview.sql"));
             Db.Exec("INSERT INTO BRWSQL (IndexID, ConnectionString) VALUES (2, @0)", MarkView);
