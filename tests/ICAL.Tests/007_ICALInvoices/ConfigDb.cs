@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using ICAL.Framework.Database;
 using ICAL.Invoices;
 using ICAL.Invoices.Db;
@@ -14,6 +16,11 @@ namespace ICAL.Tests.Invoices
     public class ConfigDb
     {
         public string ConnectionString { get; }
+
+        /// <summary>
+        /// The MarkView database that AddMarkView made.
+        /// </summary>
+        public string MarkView { get; private set; }
 
         public ConfigDb()
         {
@@ -54,6 +61,43 @@ namespace ICAL.Tests.Invoices
             using (IDatabaseConnection db = new DatabaseConnectionFactory().GetDatabaseConnection(ConnectionString))
             {
                 return db.ExecuteNonQueryConnection(sql, new List<object>(parameters));
+            }
+        }
+
+        /// <summary>
+        /// The rows of a query on this database, or on that of the connection string, each row's
+        /// values joined by "|".
+        /// </summary>
+        public List<string> Rows(string sql, string connectionString = null)
+        {
+            using (IDatabaseConnection db = new DatabaseConnectionFactory().GetDatabaseConnection(connectionString ?? ConnectionString))
+            using (var reader = db.ExecuteQueryConnection(sql))
+            {
+                var rows = new List<string>();
+                while (reader.Read())
+                {
+                    rows.Add(string.Join("|", Enumerable.Range(0, reader.FieldCount).Select(i => reader[i].ToString())));
+                }
+                return rows;
+            }
+        }
+
+        /// <summary>
+        /// A MarkView database made from 008's schema on the Oracle stand-in, which connection
+        /// group 2 points at.
+        /// </summary>
+        public void AddMarkView()
+        {
+            MarkView = "Provider=OraOLEDB.Oracle;Data Source=" + Path.Combine(Directory.CreateTempSubdirectory().FullName, "mv.db");
+            ConfigDatabase.Create(MarkView, Path.Combine(AppContext.BaseDirectory, "markview.sql"));
+            Exec("INSERT INTO BRWSQL (IndexID, ConnectionString) VALUES (2, @0)", MarkView);
+        }
+
+        public void MarkViewExec(string sql)
+        {
+            using (IDatabaseConnection db = new DatabaseConnectionFactory().GetDatabaseConnection(MarkView))
+            {
+                db.ExecuteNonQueryConnection(sql, null);
             }
         }
 

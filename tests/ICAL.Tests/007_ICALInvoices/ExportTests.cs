@@ -5,7 +5,6 @@ using System.Text;
 using CaptureEngine;
 using ICAL.CascadeAccess;
 using ICAL.ComponentAccess;
-using ICAL.Framework.Database;
 using ICAL.Invoices;
 using ICAL.Invoices.Data;
 using ICAL.Invoices.Export;
@@ -76,18 +75,6 @@ namespace ICAL.Tests.Invoices
             new PrepareDocumentExport(ctx).Execute(doc, folder);
             new SetDocLink(ctx).Execute(doc, folder);
             return doc;
-        }
-
-        List<string[]> Rows(string sql)
-        {
-            var rows = new List<string[]>();
-            using (IDatabaseConnection connection = new DatabaseConnectionFactory().GetDatabaseConnection(db.ConnectionString))
-            using (var reader = connection.ExecuteQueryConnection(sql, new List<object>()))
-            {
-                while (reader.Read())
-                    rows.Add(Enumerable.Range(0, reader.FieldCount).Select(i => reader.GetValue(i).ToString()).ToArray());
-            }
-            return rows;
         }
 
         [Fact]
@@ -227,22 +214,22 @@ namespace ICAL.Tests.Invoices
 
             exporter.Execute(doc, folder);
 
-            Assert.Equal(new[] { "INV-4711", "INV-4711", "03052024", "V100", "4500001", "111.15", "NEW" }, Rows("SELECT DocKey, InvoiceNumber, InvoiceDate, VendorID, PONumber, AmountTotal, Status FROM EXPORTHEADER").Single());
+            Assert.Equal("INV-4711|INV-4711|03052024|V100|4500001|111.15|NEW", db.Rows("SELECT DocKey, InvoiceNumber, InvoiceDate, VendorID, PONumber, AmountTotal, Status FROM EXPORTHEADER").Single());
             Assert.Equal(new[] { "1|10|M-1|10.00|50.00|V1", "2|20|M-2|3.00|21.00|V1", "3|30|M-3|4.00|12.40|V1" },
-                Rows("SELECT LineNo, POLine, MaterialNo, Quantity, Total, TaxCode FROM EXPORTLINES WHERE DocKey = 'INV-4711' ORDER BY LineNo").Select(r => string.Join("|", r)));
-            Assert.Equal(new[] { "1", "V1", "17.75" }, Rows("SELECT TaxLine, TaxCode, TaxAmount FROM EXPORTTAX WHERE DocKey = 'INV-4711'").Single());
-            Assert.Equal(new[] { "1", "400100", "CC1", "10.00" }, Rows("SELECT GLLine, GLAccount, CostCenter, Total FROM EXPORTGL WHERE DocKey = 'INV-4711'").Single());
+                db.Rows("SELECT LineNo, POLine, MaterialNo, Quantity, Total, TaxCode FROM EXPORTLINES WHERE DocKey = 'INV-4711' ORDER BY LineNo"));
+            Assert.Equal("1|V1|17.75", db.Rows("SELECT TaxLine, TaxCode, TaxAmount FROM EXPORTTAX WHERE DocKey = 'INV-4711'").Single());
+            Assert.Equal("1|400100|CC1|10.00", db.Rows("SELECT GLLine, GLAccount, CostCenter, Total FROM EXPORTGL WHERE DocKey = 'INV-4711'").Single());
 
             // Exported once, the document is skipped; exported again on request, its rows are
             // replaced.
             db.Exec("UPDATE EXPORTHEADER SET Status = 'POSTED'");
             exporter.Execute(doc, folder);
-            Assert.Equal("POSTED", Rows("SELECT Status FROM EXPORTHEADER").Single()[0]);
+            Assert.Equal("POSTED", db.Rows("SELECT Status FROM EXPORTHEADER").Single());
             db.Exec("UPDATE BRWEXP SET RedoAllExports = 1");
             ctx.Settings.LoadSettings(workdoc);
             exporter.Execute(doc, folder);
-            Assert.Equal("NEW", Rows("SELECT Status FROM EXPORTHEADER").Single()[0]);
-            Assert.Equal(3, Rows("SELECT * FROM EXPORTLINES").Count);
+            Assert.Equal("NEW", db.Rows("SELECT Status FROM EXPORTHEADER").Single());
+            Assert.Equal(3, db.Rows("SELECT * FROM EXPORTLINES").Count);
         }
 
         [Fact]
@@ -254,7 +241,7 @@ namespace ICAL.Tests.Invoices
 
             var refused = Assert.Throws<ExportException>(() => new DBExporter(ctx).Execute(Prepared(), folder));
             Assert.Equal("No header key (EN063)", refused.Message);
-            Assert.Empty(Rows("SELECT * FROM EXPORTHEADER"));
+            Assert.Empty(db.Rows("SELECT * FROM EXPORTHEADER"));
         }
 
         [Fact]

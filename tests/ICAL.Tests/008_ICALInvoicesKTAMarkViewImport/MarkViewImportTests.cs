@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Linq;
 using ICAL.ComponentAccess;
 using ICAL.Framework.Database;
 using ICAL.Framework.Logger;
@@ -10,7 +8,6 @@ using ICAL.Framework.Util;
 using ICAL.Invoices;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Connector;
-using ICAL.Invoices.Db;
 using ICAL.Invoices.Export;
 using ICAL.Invoices.KTA.MarkView.Export;
 using ICAL.Invoices.KTA.MarkView.Import;
@@ -28,15 +25,10 @@ namespace ICAL.Tests.MarkView
     public class MarkViewImportTests
     {
         readonly ConfigDb db = new ConfigDb();
-        readonly string markView;
 
         public MarkViewImportTests()
         {
-            string folder = Directory.CreateTempSubdirectory().FullName;
-            markView = "Provider=OraOLEDB.Oracle;Data Source=" + Path.Combine(folder, "mv.db");
-            ConfigDatabase.Create(markView, Path.Combine(AppContext.BaseDirectory, "markview.sql"));
-
-            db.Exec("INSERT INTO BRWSQL (IndexID, ConnectionString) VALUES (2, @0)", markView);
+            db.AddMarkView();
             db.Exec("INSERT INTO BRWEXP (EXPProfileID, ExportToMarkview, MarkviewConnectionGroup) VALUES (100, 1, 2)");
             db.Exec("UPDATE BRWCLIENT SET EmployeePartition = 3 WHERE ClientID = 1");
             db.Exec("INSERT INTO BRWVND (ProfileID, AlphNumSiteSeparator) VALUES (10, '-')");
@@ -52,61 +44,39 @@ namespace ICAL.Tests.MarkView
             return new T { Logger = new NullLogger(), DatabaseConnectionFactory = factory, Settings = settings };
         }
 
-        void MarkViewExec(string sql)
-        {
-            using (IDatabaseConnection mv = new DatabaseConnectionFactory().GetDatabaseConnection(markView))
-            {
-                mv.ExecuteNonQueryConnection(sql, null);
-            }
-        }
-
-        List<string> Rows(string sql, string connectionString = null)
-        {
-            using (IDatabaseConnection connection = new DatabaseConnectionFactory().GetDatabaseConnection(connectionString ?? db.ConnectionString))
-            using (var reader = connection.ExecuteQueryConnection(sql))
-            {
-                var rows = new List<string>();
-                while (reader.Read())
-                {
-                    rows.Add(string.Join("|", Enumerable.Range(0, reader.FieldCount).Select(i => reader[i].ToString())));
-                }
-                return rows;
-            }
-        }
-
         [Fact]
         public void VendorSitesAreInsertedUpdatedAndDeletedInTheirPartition()
         {
             db.Exec("INSERT INTO BRWVendorMaster (IndexID, PartitionID, ID, SiteID, Name) VALUES ('7-120-45', 7, '120', '45', 'Old name'), ('7-999-1', 7, '999', '1', 'Gone'), ('8-5-1', 8, '5', '1', 'Other partition')");
-            MarkViewExec("INSERT INTO MV_VENDOR_SITE (VENDORID, VENDORSITEID, NAME, CITY, COUNTRY, INVOICECURRENCYCODE, ERPORGID, VENDORNUMBER) VALUES " +
+            db.MarkViewExec("INSERT INTO MV_VENDOR_SITE (VENDORID, VENDORSITEID, NAME, CITY, COUNTRY, INVOICECURRENCYCODE, ERPORGID, VENDORNUMBER) VALUES " +
                          "('120', '45', 'Acme Supplies', 'Springfield', 'US', 'USD', '101', 'V-120'), ('130', '1', 'Bolt Ltd', 'Leeds', 'GB', 'GBP', '102', 'V-130')");
 
             Import<VendorImport>().UpdateVendors();
 
             Assert.Equal(new List<string> { "7-120-45|7|120|45|Acme Supplies|Springfield|US|USD|101|V-120", "7-130-1|7|130|1|Bolt Ltd|Leeds|GB|GBP|102|V-130", "8-5-1|8|5|1|Other partition|||||" },
-                Rows("SELECT IndexID, PartitionID, ID, SiteID, Name, City, Country, Currency, CompanyCodes, ExternalVendorID FROM BRWVendorMaster ORDER BY IndexID"));
+                db.Rows("SELECT IndexID, PartitionID, ID, SiteID, Name, City, Country, Currency, CompanyCodes, ExternalVendorID FROM BRWVendorMaster ORDER BY IndexID"));
         }
 
         [Fact]
         public void EmployeesAreImportedIntoTheEmployeePartition()
         {
-            MarkViewExec("INSERT INTO MV_EMPLOYEE (EMPLOYEEID, NAME, ADDRESSLINE1, CITY, POSTALCODE, COUNTRY) VALUES ('4711', 'Jane Doe', '1 High Street', 'Leeds', 'LS1 1AA', 'GB')");
+            db.MarkViewExec("INSERT INTO MV_EMPLOYEE (EMPLOYEEID, NAME, ADDRESSLINE1, CITY, POSTALCODE, COUNTRY) VALUES ('4711', 'Jane Doe', '1 High Street', 'Leeds', 'LS1 1AA', 'GB')");
 
             Import<EmployeeImport>().UpdateEmployees();
 
             Assert.Equal(new List<string> { "3-4711|3|4711|Jane Doe|1 High Street|Leeds|LS1 1AA|GB" },
-                Rows("SELECT IndexID, PartitionID, ID, Name, Address1, City, Zip, Country FROM BRWEmployeeMaster"));
+                db.Rows("SELECT IndexID, PartitionID, ID, Name, Address1, City, Zip, Country FROM BRWEmployeeMaster"));
         }
 
         [Fact]
         public void CompaniesAreImportedWithTheirAddressOnOneLine()
         {
-            MarkViewExec("INSERT INTO MV_COMPANY (ERPORGID, NAME, ADDRESSLINE1, CITY, REGION, POSTALCODE, COUNTRY) VALUES ('101', 'Acme Corp', '100 Main Road', 'Springfield', 'IL', '62701', 'US')");
+            db.MarkViewExec("INSERT INTO MV_COMPANY (ERPORGID, NAME, ADDRESSLINE1, CITY, REGION, POSTALCODE, COUNTRY) VALUES ('101', 'Acme Corp', '100 Main Road', 'Springfield', 'IL', '62701', 'US')");
 
             Import<CompanyImport>().UpdateCompanies();
 
             Assert.Equal(new List<string> { "101|Acme Corp|100 Main Road, Springfield, IL, 62701, US" },
-                Rows("SELECT CompanyCode, Name, Address FROM BRWCompanyAddressMaster"));
+                db.Rows("SELECT CompanyCode, Name, Address FROM BRWCompanyAddressMaster"));
         }
 
         [Fact]
@@ -117,7 +87,7 @@ namespace ICAL.Tests.MarkView
 
             var e = Assert.Throws<RepositoryLookupException>(() => Import<CompanyImport>().UpdateCompanies());
             Assert.Equal("No connection string for connection group (EN009) 5", e.Message);
-            Assert.Equal(new List<string> { "101|Kept" }, Rows("SELECT CompanyCode, Name FROM BRWCompanyAddressMaster"));
+            Assert.Equal(new List<string> { "101|Kept" }, db.Rows("SELECT CompanyCode, Name FROM BRWCompanyAddressMaster"));
         }
 
         [Fact]
@@ -134,7 +104,7 @@ namespace ICAL.Tests.MarkView
             exporter.Export(new ExportDocument(ctx, workdoc), debugFolder);
             exporter.Export(new ExportDocument(ctx, workdoc), null);
 
-            Assert.Equal(new List<string> { "doc-007|EUR|1190.00" }, Rows("SELECT DOCUMENTID, CURRENCY, AMOUNTTOTAL FROM MV_IPA_INVOICE", markView));
+            Assert.Equal(new List<string> { "doc-007|EUR|1190.00" }, db.Rows("SELECT DOCUMENTID, CURRENCY, AMOUNTTOTAL FROM MV_IPA_INVOICE", db.MarkView));
             Assert.Contains("CURRENCY=EUR", File.ReadAllLines(Path.Combine(debugFolder, "MarkViewExport.txt")));
         }
     }

@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using CaptureEngine;
-using ICAL.Framework.Database;
 using ICAL.Invoices;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Custom;
@@ -53,14 +51,7 @@ namespace ICAL.Tests.TD
             host.Access.Log("document done");
 
             Assert.Matches("Started ExtractionProcess(.|\n)*script started(.|\n)*document done", ReadLogs(folder));
-            var messages = new List<string>();
-            using (IDatabaseConnection db = new DatabaseConnectionFactory().GetDatabaseConnection(host.Db.ConnectionString))
-            using (var reader = db.ExecuteQueryConnection("SELECT Message FROM Log WHERE Logger = 'IPA'", null))
-            {
-                while (reader.Read())
-                    messages.Add(reader.GetString(0));
-            }
-            Assert.Equal(new[] { "Started ExtractionProcess", "document done" }, messages);
+            Assert.Equal(new[] { "Started ExtractionProcess", "document done" }, host.Db.Rows("SELECT Message FROM Log WHERE Logger = 'IPA'"));
         }
 
         [Fact]

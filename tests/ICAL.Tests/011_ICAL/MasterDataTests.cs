@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using ICAL.Framework.Database;
 using ICAL.Invoices.KTA.Component;
 using ICAL.Invoices.KTA.Connector.MarkView;
 using ICAL.Invoices.KTA.Logging;
@@ -22,31 +21,23 @@ namespace ICAL.Tests.KTA
 
         public MasterDataTests(WorkflowServer server) : base(server) { }
 
-        void MarkViewExec(string sql)
-        {
-            using (IDatabaseConnection db = new DatabaseConnectionFactory().GetDatabaseConnection(server.MarkView))
-            {
-                db.ExecuteNonQueryConnection(sql, null);
-            }
-        }
-
         // W12
         [Fact]
         public void MarkViewsVendorSitesCompaniesAndEmployeesAreImportedByName()
         {
-            MarkViewExec("DELETE FROM MV_VENDOR_SITE");
-            MarkViewExec("INSERT INTO MV_VENDOR_SITE (VENDORID, VENDORSITEID, NAME, CITY, COUNTRY, INVOICECURRENCYCODE, ERPORGID) VALUES ('300300', 'MUC', 'Isar Tools KG', 'Munich', 'DE', 'EUR', '1000')");
-            MarkViewExec("DELETE FROM MV_COMPANY");
-            MarkViewExec("INSERT INTO MV_COMPANY (ERPORGID, NAME, ADDRESSLINE1, CITY) VALUES ('1000', 'ACME Deutschland', 'Industriestrasse 1', 'Bremen')");
+            server.Db.MarkViewExec("DELETE FROM MV_VENDOR_SITE");
+            server.Db.MarkViewExec("INSERT INTO MV_VENDOR_SITE (VENDORID, VENDORSITEID, NAME, CITY, COUNTRY, INVOICECURRENCYCODE, ERPORGID) VALUES ('300300', 'MUC', 'Isar Tools KG', 'Munich', 'DE', 'EUR', '1000')");
+            server.Db.MarkViewExec("DELETE FROM MV_COMPANY");
+            server.Db.MarkViewExec("INSERT INTO MV_COMPANY (ERPORGID, NAME, ADDRESSLINE1, CITY) VALUES ('1000', 'ACME Deutschland', 'Industriestrasse 1', 'Bremen')");
 
             new MarkViewVendorImport().UpdateVendors(session);
             new MarkViewCompanyImport().UpdateCompanies(session);
             new MarkViewEmployeeImport().UpdateEmployees(session);
 
-            Assert.Equal(new List<string> { "9-300300-MUC|Isar Tools KG|Munich" }, server.Rows("SELECT IndexID, Name, City FROM BRWVendorMaster WHERE PartitionID = 9"));
+            Assert.Equal(new List<string> { "9-300300-MUC|Isar Tools KG|Munich" }, server.Db.Rows("SELECT IndexID, Name, City FROM BRWVendorMaster WHERE PartitionID = 9"));
             // Client 1's partition does not send to MarkView and keeps its vendors.
-            Assert.Equal(2, server.Rows("SELECT IndexID FROM BRWVendorMaster WHERE PartitionID = 7").Count);
-            Assert.Equal(new List<string> { "1000|ACME Deutschland|Industriestrasse 1, Bremen" }, server.Rows("SELECT CompanyCode, Name, Address FROM BRWCompanyAddressMaster"));
+            Assert.Equal(2, server.Db.Rows("SELECT IndexID FROM BRWVendorMaster WHERE PartitionID = 7").Count);
+            Assert.Equal(new List<string> { "1000|ACME Deutschland|Industriestrasse 1, Bremen" }, server.Db.Rows("SELECT CompanyCode, Name, Address FROM BRWCompanyAddressMaster"));
         }
 
         [Fact]
@@ -104,7 +95,7 @@ namespace ICAL.Tests.KTA
 
             new LogMessagePurge().PurgeDBLogMessages(session);
 
-            Assert.Equal(new List<string> { "new" }, server.Rows("SELECT Message FROM Log WHERE Logger = '" + logger + "'"));
+            Assert.Equal(new List<string> { "new" }, server.Db.Rows("SELECT Message FROM Log WHERE Logger = '" + logger + "'"));
         }
     }
 }

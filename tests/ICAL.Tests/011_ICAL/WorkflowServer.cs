@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ICAL.Framework.Database;
-using ICAL.Invoices.Db;
 using ICAL.Invoices.KTA.Validation;
 using ICAL.Tests.Invoices;
 using StandIn.WorkflowServer;
@@ -30,13 +27,10 @@ namespace ICAL.Tests.KTA
     {
         public ConfigDb Db { get; } = new ConfigDb();
         public string Folder { get; } = Directory.CreateTempSubdirectory().FullName;
-        public string MarkView { get; }
 
         public WorkflowServer()
         {
-            MarkView = "Provider=OraOLEDB.Oracle;Data Source=" + Path.Combine(Folder, "mv.db");
-            ConfigDatabase.Create(MarkView, Path.Combine(AppContext.BaseDirectory, "markview.sql"));
-            Db.Exec("INSERT INTO BRWSQL (IndexID, ConnectionString) VALUES (2, @0)", MarkView);
+            Db.AddMarkView();
             Db.Exec("UPDATE BRWGRL SET ActivateVendorFiltering = 1");
             Db.Exec("UPDATE BRWIMP SET BATCHNAME = 'Component1', SCANDATE = 'Component3', URN = 'Component4', DATEFORMAT = 'DDMMYYYY'");
             Db.Exec("UPDATE BRWCLIENT SET InstructionsProfileID = 10, ForceVerify = 0 WHERE ClientID = 1");
@@ -91,20 +85,6 @@ namespace ICAL.Tests.KTA
             store.ServerVariables.Add(new StoredVariable { Id = "IPALOGLEVEL", Value = "ERROR" });
             store.FieldValidation = new DocumentFieldValidator().ValidateFields;
             return store;
-        }
-
-        public List<string> Rows(string sql, string connectionString = null)
-        {
-            using (IDatabaseConnection db = new DatabaseConnectionFactory().GetDatabaseConnection(connectionString ?? Db.ConnectionString))
-            using (var reader = db.ExecuteQueryConnection(sql, new List<object>()))
-            {
-                var rows = new List<string>();
-                while (reader.Read())
-                {
-                    rows.Add(string.Join("|", Enumerable.Range(0, reader.FieldCount).Select(i => reader[i].ToString())));
-                }
-                return rows;
-            }
         }
     }
 
