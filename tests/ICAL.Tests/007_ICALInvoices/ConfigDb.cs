@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using ICAL.ComponentAccess;
 using ICAL.Framework.Database;
 using ICAL.Invoices;
 using ICAL.Invoices.Db;
@@ -109,6 +110,18 @@ namespace ICAL.Tests.Invoices
             var ctx = new ProjectContext();
             ctx.Settings.ConfigDBConnectionString = ConnectionString;
             ctx.Settings.LoadSettings(clientId);
+            return ctx;
+        }
+
+        /// <summary>
+        /// A project context whose settings are loaded for the document's client, as the capture
+        /// script loads them.
+        /// </summary>
+        public ProjectContext Context(IWorkdoc workdoc)
+        {
+            var ctx = new ProjectContext();
+            ctx.Settings.ConfigDBConnectionString = ConnectionString;
+            ctx.Settings.LoadSettings(workdoc);
             return ctx;
         }
     }

@@ -24,7 +24,7 @@ namespace ICAL.Tests.Invoices
         readonly ConfigDb db = new ConfigDb();
         readonly IWorkdoc workdoc = new ComponentFactory().GetWorkdoc(Loader.LoadDocument(Path.Combine("007_ICALInvoices", "export.json")));
         readonly string folder = Directory.CreateTempSubdirectory().FullName;
-        readonly ProjectContext ctx = new ProjectContext();
+        readonly ProjectContext ctx;
 
         public ExportTests()
         {
@@ -55,8 +55,7 @@ namespace ICAL.Tests.Invoices
                 db.Exec("INSERT INTO BRWEXPTax (EXPProfileID, FieldName, DBColumnName, XMLTag) VALUES (200, @0, @0, @0)", field);
             foreach (string field in new[] { "GLAccount", "CostCenter", "Total" })
                 db.Exec("INSERT INTO BRWEXPGL (EXPProfileID, FieldName, DBColumnName, XMLTag) VALUES (200, @0, @0, @0)", field);
-            ctx.Settings.ConfigDBConnectionString = db.ConnectionString;
-            ctx.Settings.LoadSettings(workdoc);
+            ctx = db.Context(workdoc);
         }
 
         ExportDocument Paired()

@@ -13,15 +13,14 @@ namespace ICAL.Tests.Invoices
     public class InvoiceDocumentTests
     {
         readonly ConfigDb db = new ConfigDb();
-        readonly ProjectContext ctx = new ProjectContext();
+        readonly ProjectContext ctx;
         readonly IWorkdoc workdoc = ProjectContextTests.Document();
 
         public InvoiceDocumentTests()
         {
             db.Exec("INSERT INTO BRWIVRType (IndexID, RuleID, VerifierDisplay, ExportCode) VALUES (1, 'SETVENDORTOVALID', 'VENDOR UNKNOWN', 'V'), (2, 'SETPOTOVALID', 'PO UNKNOWN', 'P')");
             db.Exec("INSERT INTO BRWDAT (ProfileID, MMDDCountries, VERIFIERFORMAT) VALUES (20, 'US', 'YYYYMMDD')");
-            ctx.Settings.ConfigDBConnectionString = db.ConnectionString;
-            ctx.Settings.LoadSettings(workdoc);
+            ctx = db.Context(workdoc);
         }
 
         [Fact]

@@ -80,9 +80,7 @@ namespace ICAL.Tests.Invoices
         public void SettingsTravelWithTheDocument()
         {
             var doc = Document();
-            var ctx = new ProjectContext();
-            ctx.Settings.ConfigDBConnectionString = db.ConnectionString;
-            ctx.Settings.LoadSettings(doc);
+            var ctx = db.Context(doc);
             ctx.Settings.WriteStoreToStorageTable(doc);
 
             // Another process reads the store back from the document; the connection string comes

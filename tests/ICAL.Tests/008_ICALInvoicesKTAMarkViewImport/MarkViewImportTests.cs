@@ -5,7 +5,6 @@ using ICAL.ComponentAccess;
 using ICAL.Framework.Database;
 using ICAL.Framework.Logger;
 using ICAL.Framework.Util;
-using ICAL.Invoices;
 using ICAL.Invoices.Component;
 using ICAL.Invoices.Connector;
 using ICAL.Invoices.Export;
@@ -94,10 +93,8 @@ namespace ICAL.Tests.MarkView
         public void AnInvoiceIsSentToMarkViewAndLoggedToTheDebugFolder()
         {
             db.Exec("INSERT INTO BRWEXP (EXPProfileID, ExportToMarkview, MarkviewConnectionGroup) VALUES (200, 1, 2)");
-            var ctx = new ProjectContext();
             var workdoc = ProjectContextTests.Document();
-            ctx.Settings.ConfigDBConnectionString = db.ConnectionString;
-            ctx.Settings.LoadSettings(workdoc);
+            var ctx = db.Context(workdoc);
             string debugFolder = Directory.CreateTempSubdirectory().FullName;
 
             DocumentExporter exporter = new MarkViewExporterFactory().Create(ctx);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using ICAL.ComponentAccess;
-using ICAL.Invoices;
 using ICAL.Invoices.Data;
 using ICAL.Invoices.Export;
 using ICAL.Invoices.LinePairing;
@@ -25,9 +24,7 @@ namespace ICAL.Tests.InvoicesSAP
         ExportDocument Export(string invoiceNumber)
         {
             workdoc.GetField("InvoiceNumber").Text = invoiceNumber;
-            var ctx = new ProjectContext();
-            ctx.Settings.ConfigDBConnectionString = db.ConnectionString;
-            ctx.Settings.LoadSettings(workdoc);
+            var ctx = db.Context(workdoc);
             var doc = new ExportDocument(ctx, workdoc);
             var line = new LineData { InvoiceDocItem = 1, PONumber = "4500000001", POItem = "00010", Item_Amount = 25, Quantity = 50, POUnit = "EA", TaxCode = "V1", PairingResultType = "P" };
             doc.LinePairingResult = new LinePairingResult { LineData = new List<LineData> { line }, ErrorCode = ErrorCode.Successful };
