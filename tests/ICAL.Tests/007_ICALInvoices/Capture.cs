@@ -59,9 +59,10 @@ namespace ICAL.Tests.Invoices
         }
 
         /// <summary>
-        /// Runs the script's steps on the document, up to and including the post-extract rules.
+        /// Runs the script's steps on the document up to the post-extract rules: before extraction,
+        /// then each field's evaluation.
         /// </summary>
-        public IWorkdoc Extract(string file = "extraction.json")
+        public IWorkdoc EvaluateFields(string file = "extraction.json")
         {
             Load(file);
             Document_PreExtract(Workdoc);
@@ -69,6 +70,15 @@ namespace ICAL.Tests.Invoices
             {
                 Evaluate(name);
             }
+            return Workdoc;
+        }
+
+        /// <summary>
+        /// Runs the script's steps on the document, up to and including the post-extract rules.
+        /// </summary>
+        public IWorkdoc Extract(string file = "extraction.json")
+        {
+            EvaluateFields(file);
             Document_PostExtract(Workdoc);
             return Workdoc;
         }

@@ -13,16 +13,6 @@ namespace ICAL.Tests.Invoices
 
         string Field(string name) => capture.Workdoc.GetField(name).Text;
 
-        void Evaluate()
-        {
-            capture.Load();
-            capture.Document_PreExtract(capture.Workdoc);
-            foreach (string name in Capture.Fields)
-            {
-                capture.Evaluate(name);
-            }
-        }
-
         [Fact]
         public void TheRulesSettleVendorCurrencyAndAmounts()
         {
@@ -37,7 +27,7 @@ namespace ICAL.Tests.Invoices
         [Fact]
         public void TaxAndSubtotalAreFoundByTheTaxRateWhenTheEvaluationMixedThemUp()
         {
-            Evaluate();
+            capture.EvaluateFields();
             // The subtotal read as tax, the total as subtotal.
             capture.Workdoc.GetField("AmountTax").Text = "100.00";
             capture.Workdoc.GetField("AmountSubtotal").Text = "119.00";
@@ -51,7 +41,7 @@ namespace ICAL.Tests.Invoices
         [Fact]
         public void ANegativeTotalMakesACreditNote()
         {
-            Evaluate();
+            capture.EvaluateFields();
             capture.Workdoc.GetField("AmountTotal").Text = "-119.00";
 
             capture.Document_PostExtract(capture.Workdoc);
@@ -62,7 +52,7 @@ namespace ICAL.Tests.Invoices
         [Fact]
         public void AMissingInvoiceDateIsTakenFromTheInvoiceNumbersLine()
         {
-            Evaluate();
+            capture.EvaluateFields();
             capture.Workdoc.GetField("InvoiceDate").Text = "";
 
             capture.Document_PostExtract(capture.Workdoc);
@@ -86,7 +76,7 @@ namespace ICAL.Tests.Invoices
         public void TheCurrencyIsResolvedToItsISOCode()
         {
             capture.Db.Exec("INSERT INTO BRWCurrency (IndexID, ISOCode, Alias, AmountPrefix, Symbol, Country, ToleranceGroup) VALUES (3, 'USD', 'DOLLAR', 'US', '$', 'US', 1), (4, 'CAD', '', 'C', '$', 'CA', 1)");
-            Evaluate();
+            capture.EvaluateFields();
             capture.Workdoc.GetField("Currency").Text = "€";
             capture.Document_PostExtract(capture.Workdoc);
             Assert.Equal("EUR", Field("Currency"));
