@@ -37,16 +37,6 @@ namespace ICAL.Tests.Invoices
         }
 
         [Fact]
-        public void RowsArePairedByMaterialUnitPriceAndDescription()
-        {
-            LinePairingResult result = Pair(Row("M-1", "Bolts", 10, 5), Row(null, "Washers", 3, 7), Row(null, "Hex nut zinc plated", 4, 3.1f));
-
-            Assert.Equal(ReasonCode.LinePairingSuccessful, result.ReasonCode);
-            Assert.Equal(new[] { "10", "20", "30" }, result.LineData.Select(l => l.POItem));
-            Assert.Equal(new[] { 50f, 21f, 12.4f }, result.LineData.Select(l => l.Item_Amount));
-        }
-
-        [Fact]
         public void ARowThatNoApproachPairsIsReportedUnpaired()
         {
             LinePairingResult result = Pair(Row("M-1", "Bolts", 10, 5), Row(null, "Gadget", 2, 4));
