@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using ICAL.ComponentAccess;
 using ICAL.Framework.Database;
 using ICAL.Invoices;
 using ICAL.Invoices.Db;
@@ -16,10 +18,14 @@ namespace ICAL.Tests.Invoices
     {
         public string ConnectionString { get; }
 
+        /// <summary>
+        /// The MarkView database that AddMarkView made.
+        /// </summary>
+        public string MarkView { get; private set; }
+
         public ConfigDb()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "ical-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            string folder = Directory.CreateTempSubdirectory().FullName;
             ConnectionString = "Data Source=" + folder + ";Initial Catalog=config.db";
             ConfigDatabase.Create(ConnectionString);
 
@@ -60,6 +66,43 @@ namespace ICAL.Tests.Invoices
         }
 
         /// <summary>
+        /// The rows of a query on this database, or on that of the connection string, each row's
+        /// values joined by "|".
+        /// </summary>
+        public List<string> Rows(string sql, string connectionString = null)
+        {
+            using (IDatabaseConnection db = new DatabaseConnectionFactory().GetDatabaseConnection(connectionString ?? ConnectionString))
+            using (var reader = db.ExecuteQueryConnection(sql))
+            {
+                var rows = new List<string>();
+                while (reader.Read())
+                {
+                    rows.Add(string.Join("|", Enumerable.Range(0, reader.FieldCount).Select(i => reader[i].ToString())));
+                }
+                return rows;
+            }
+        }
+
+        /// <summary>
+        /// A MarkView database made from 008's schema on the Oracle stand-in, which connection
+        /// group 2 points at.
+        /// </summary>
+        public void AddMarkView()
+        {
+            MarkView = "Provider=OraOLEDB.Oracle;Data Source=" + Path.Combine(Directory.CreateTempSubdirectory().FullName, "mv.db");
+            ConfigDatabase.Create(MarkView, Path.Combine(AppContext.BaseDirectory, "markview.sql"));
+            Exec("INSERT INTO BRWSQL (IndexID, ConnectionString) VALUES (2, @0)", MarkView);
+        }
+
+        public void MarkViewExec(string sql)
+        {
+            using (IDatabaseConnection db = new DatabaseConnectionFactory().GetDatabaseConnection(MarkView))
+            {
+                db.ExecuteNonQueryConnection(sql, null);
+            }
+        }
+
+        /// <summary>
         /// A project context whose settings are loaded for the client, as a host loads them.
         /// </summary>
         public ProjectContext Context(int clientId)
@@ -67,6 +110,18 @@ namespace ICAL.Tests.Invoices
             var ctx = new ProjectContext();
             ctx.Settings.ConfigDBConnectionString = ConnectionString;
             ctx.Settings.LoadSettings(clientId);
+            return ctx;
+        }
+
+        /// <summary>
+        /// A project context whose settings are loaded for the document's client, as the capture
+        /// script loads them.
+        /// </summary>
+        public ProjectContext Context(IWorkdoc workdoc)
+        {
+            var ctx = new ProjectContext();
+            ctx.Settings.ConfigDBConnectionString = ConnectionString;
+            ctx.Settings.LoadSettings(workdoc);
             return ctx;
         }
     }
