@@ -78,7 +78,7 @@ namespace ICAL.Invoices.TD
             {
                 configConnectionString = AesCryptoProvider.Decrypt(configConnectionString);
             }
-            solution.Initialize(wrappedProject, configConnectionString, configPassword);
+            solution.Initialize(wrappedProject, configConnectionString, configPassword, isVerifier);
         }
 
         /// <summary>

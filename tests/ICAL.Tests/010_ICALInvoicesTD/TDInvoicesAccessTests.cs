@@ -35,6 +35,10 @@ namespace ICAL.Tests.TD
             Assert.Equal(255, ((XRegions)host.Project.Classes["Invoices"].LocatorList["DB_Employee"].LocatorRegions).Regions[0].ActivePages);
             // A connection string whose database can't be reached stops the start.
             Assert.Throws<RepositoryLookupException>(() => new TDInvoicesAccess().Initialize(host.Project, "Data Source=" + Path.Combine(Directory.CreateTempSubdirectory().FullName, "none") + ";Initial Catalog=config.db", null));
+            // The verifier's script initializes the solution as the verifier.
+            var verifier = new TDInvoicesSolution();
+            new TDInvoicesAccess(verifier).Initialize(host.Project, host.Db.ConnectionString, null, true);
+            Assert.True(verifier.IsVerifier);
         }
 
         [Fact]
