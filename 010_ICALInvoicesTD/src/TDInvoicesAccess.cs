@@ -1,6 +1,7 @@
 using ICAL.CascadeAccess;
 using ICAL.ComponentAccess;
 using ICAL.Framework;
+using ICAL.Framework.Database;
 using ICAL.Framework.Settings;
 using ICAL.Framework.Util;
 using ICAL.Invoices.Util;
@@ -227,11 +228,11 @@ namespace ICAL.Invoices.TD
         }
 
         /// <summary>
-        /// The connection string is ignored. The answer comes only from the environment.
+        /// True when the connection string names an Azure SQL database (database.windows.net).
         /// </summary>
         public bool IsAzure(string connectionString)
         {
-            return EnvironmentUtils.IsAzure;
+            return SqlDatabaseConnection.IsAzureDatabase(connectionString);
         }
 
         private void SetXValue(ICscXDocument xdoc, string key, string value, bool persist)

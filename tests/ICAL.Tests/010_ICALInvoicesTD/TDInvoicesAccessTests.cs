@@ -216,7 +216,8 @@ namespace ICAL.Tests.TD
             found.SubFields.Create("IndexID").Text = "7-70003";
             found.SubFields.Create("Country").Text = "us";
             Assert.True(host.Access.IsMMDDVendor(xdoc));
-            Assert.False(host.Access.IsAzure("Server=tcp:ical.database.windows.net;Initial Catalog=config"));
+            Assert.True(host.Access.IsAzure("Server=tcp:ical.database.windows.net,1433;Initial Catalog=config"));
+            Assert.False(host.Access.IsAzure(host.Db.ConnectionString));
         }
     }
 }
