@@ -28,10 +28,9 @@ namespace ICAL.Framework.Log4net
                 return this.level;
             }
 
-            // Only the log4net logger's level is changed here; the level field keeps the value
-            // given to the constructor, so the getter can disagree after a set.
             set
             {
+                this.level = value;
                 ((log4net.Repository.Hierarchy.Logger)logger.Logger).Level = levelMapping[value];
             }
         }

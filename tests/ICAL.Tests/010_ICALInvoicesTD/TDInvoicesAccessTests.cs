@@ -219,5 +219,23 @@ namespace ICAL.Tests.TD
             Assert.True(host.Access.IsAzure("Server=tcp:ical.database.windows.net,1433;Initial Catalog=config"));
             Assert.False(host.Access.IsAzure(host.Db.ConnectionString));
         }
+
+        [Fact]
+        public void C11_EachDocumentLogsAtItsOwnLevel()
+        {
+            var host = new TDHost().Initialize();
+            string folder = Directory.CreateTempSubdirectory().FullName;
+            host.Access.ConfigureLogging(folder, "INFO");
+            foreach (string level in new[] { "DEBUG", "INFO" })
+            {
+                XDocument xdoc = Load();
+                xdoc.XValues.Add("IPALoggingLevel", level, false);
+                host.Access.Log("document at " + level);
+                host.Access.DocumentBeforeExtract(xdoc);
+            }
+            string[] logs = ReadLogs(folder).Split("document at INFO");
+            Assert.Contains("DEBUG |", logs[0]);
+            Assert.DoesNotContain("DEBUG |", logs[1]);
+        }
     }
 }
