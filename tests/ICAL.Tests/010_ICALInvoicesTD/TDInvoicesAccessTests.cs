@@ -237,5 +237,14 @@ namespace ICAL.Tests.TD
             Assert.Contains("DEBUG |", logs[0]);
             Assert.DoesNotContain("DEBUG |", logs[1]);
         }
+
+        [Fact]
+        public void C12_InvoiceTypeIsReadFromTheFileName()
+        {
+            var host = new TDHost();
+            host.Db.Exec("UPDATE BRWIMP SET INVOICETYPE = 'Component1'");
+            host.Db.Exec("UPDATE BRWITY SET POVALUE = 'SCAN'");
+            Assert.Equal("PO", Texts(host.Initialize().Extract(Load()), "FL_InvoiceType")[0]);
+        }
     }
 }
