@@ -1,5 +1,6 @@
 using ICAL.Framework.Logger;
 using System;
+using System.IO;
 using System.Reflection;
 
 namespace ICAL.Framework.Util
@@ -25,7 +26,14 @@ namespace ICAL.Framework.Util
       {
         try
         {
-          if (tryLoadFromCurrentAssembly)
+          loadedAssembly = Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, new AssemblyName(assemblyName).Name + ".dll"));
+        }
+        catch (Exception)
+        {
+        }
+        try
+        {
+          if (loadedAssembly == null && tryLoadFromCurrentAssembly)
           {
             t = Assembly.GetAssembly(GetType()).GetType(typeName);
             if (t != null)
