@@ -35,6 +35,10 @@ namespace ICAL.Tests.TD
             Assert.Equal(255, ((XRegions)host.Project.Classes["Invoices"].LocatorList["DB_Employee"].LocatorRegions).Regions[0].ActivePages);
             // A connection string whose database can't be reached stops the start.
             Assert.Throws<RepositoryLookupException>(() => new TDInvoicesAccess().Initialize(host.Project, "Data Source=" + Path.Combine(Directory.CreateTempSubdirectory().FullName, "none") + ";Initial Catalog=config.db", null));
+            // The verifier's script initializes the solution as the verifier.
+            var verifier = new TDInvoicesSolution();
+            new TDInvoicesAccess(verifier).Initialize(host.Project, host.Db.ConnectionString, null, true);
+            Assert.True(verifier.IsVerifier);
         }
 
         [Fact]
@@ -212,7 +216,35 @@ namespace ICAL.Tests.TD
             found.SubFields.Create("IndexID").Text = "7-70003";
             found.SubFields.Create("Country").Text = "us";
             Assert.True(host.Access.IsMMDDVendor(xdoc));
-            Assert.False(host.Access.IsAzure("Server=tcp:ical.database.windows.net;Initial Catalog=config"));
+            Assert.True(host.Access.IsAzure("Server=tcp:ical.database.windows.net,1433;Initial Catalog=config"));
+            Assert.False(host.Access.IsAzure(host.Db.ConnectionString));
+        }
+
+        [Fact]
+        public void C11_EachDocumentLogsAtItsOwnLevel()
+        {
+            var host = new TDHost().Initialize();
+            string folder = Directory.CreateTempSubdirectory().FullName;
+            host.Access.ConfigureLogging(folder, "INFO");
+            foreach (string level in new[] { "DEBUG", "INFO" })
+            {
+                XDocument xdoc = Load();
+                xdoc.XValues.Add("IPALoggingLevel", level, false);
+                host.Access.Log("document at " + level);
+                host.Access.DocumentBeforeExtract(xdoc);
+            }
+            string[] logs = ReadLogs(folder).Split("document at INFO");
+            Assert.Contains("DEBUG |", logs[0]);
+            Assert.DoesNotContain("DEBUG |", logs[1]);
+        }
+
+        [Fact]
+        public void C12_InvoiceTypeIsReadFromTheFileName()
+        {
+            var host = new TDHost();
+            host.Db.Exec("UPDATE BRWIMP SET INVOICETYPE = 'Component1'");
+            host.Db.Exec("UPDATE BRWITY SET POVALUE = 'SCAN'");
+            Assert.Equal("PO", Texts(host.Initialize().Extract(Load()), "FL_InvoiceType")[0]);
         }
     }
 }
