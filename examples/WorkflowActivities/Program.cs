@@ -256,6 +256,7 @@ namespace WorkflowActivities
             Console.WriteLine("without the unallocated line: balanced " + data.Balanced + ", " + data.ErrorMessage);
             Console.WriteLine("post correction: " + new DocumentUpdate().PostLinePairingCorection(Session, doc));
             PrintPairing(doc);
+            PrintExtensions(doc, "XValue.TaxData");
         }
 
         /// <summary>The pairing activity, then the export into the folder, as the workflow runs them.</summary>

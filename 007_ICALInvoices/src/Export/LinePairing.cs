@@ -561,7 +561,8 @@ namespace ICAL.Invoices.Export
                 string payAsBilledTaxCode = string.Empty;
                 double unPlanDelTax = 0;
 
-                foreach (LineData lineData in doc.LinePairingResult.LineData)
+                // Available PO lines ("A") were never billed, so the tax counts none of them.
+                foreach (LineData lineData in doc.LinePairingResult.LineData.Where(l => l.PairingResultType != "A"))
                 {
                     if (string.IsNullOrEmpty(lineData.TaxCode))
                     {
@@ -736,9 +737,9 @@ namespace ICAL.Invoices.Export
                 }
 
                 // The short-pay matches are counted per matching jurisdiction code, not per line.
-                // Short pay is set only when that count equals the number of lines and the invoice
-                // carries tax.
-                if (shortPayIfTaxCount == doc.LinePairingResult.LineData.Count && taxFromInv > 0)
+                // Short pay is set only when that count equals the number of lines counted above and
+                // the invoice carries tax.
+                if (shortPayIfTaxCount == doc.LinePairingResult.LineData.Count(l => l.PairingResultType != "A") && taxFromInv > 0)
                 {
                     doc.ShortPay = true;
                     Log.Info("Short pay tax...");

@@ -102,6 +102,8 @@ namespace ICAL.Tests.KTA
 
             Assert.Equal(new[] { "P1", "P2", "P3", "A0", "A0" }, Pairing("DOC2")["LineData"].Select(l => (string)l["PairingResultType"] + l["InvoiceDocItem"]));
             Assert.Equal(ErrorCode.Successful, (ErrorCode)(int)Pairing("DOC2")["ErrorCode"]);
+            // The tax counts the three billed lines, not the available PO lines 30 and 40.
+            Assert.Equal(19.19, (double)JArray.Parse(Extension("DOC2", "TaxData")).Single()["TaxAmount"], 2);
         }
 
         [Fact]
