@@ -364,8 +364,9 @@ namespace ICAL.Invoices.Export
             nvc = false;
 
             // Both GetInternalName and the ToUpper call rely on a non-null result. Every case
-            // label below is upper-case to match.
-            fieldName = ctx.FieldNameMapping.GetInternalName(fieldName).ToUpper();
+            // label below is upper-case to match; a value is read under its internal name.
+            string internalName = ctx.FieldNameMapping.GetInternalName(fieldName);
+            fieldName = internalName.ToUpper();
 
             switch (fieldName)
             {
@@ -485,14 +486,14 @@ namespace ICAL.Invoices.Export
                 case "TAXRATE2":
                 case "TAXRATE3":
                 case "TAXRATE4":
-                    result = FormatAmountForExport(StringUtils.ToDouble(exportdoc.GetFieldValue(fieldName)), fieldName);
+                    result = FormatAmountForExport(StringUtils.ToDouble(exportdoc.GetFieldValue(internalName)), internalName);
                     break;
 
                 case "TAXAMOUNT1":
                 case "TAXAMOUNT2":
                 case "TAXAMOUNT3":
                 case "TAXAMOUNT4":
-                    result = FormatAmountForExport(StringUtils.ToDouble(exportdoc.GetFieldValue(fieldName)), fieldName);
+                    result = FormatAmountForExport(StringUtils.ToDouble(exportdoc.GetFieldValue(internalName)), internalName);
                     break;
                 case "WITHHOLDINGTAX":
                     result =
@@ -873,6 +874,7 @@ namespace ICAL.Invoices.Export
                     break;
 
                 case "NETAMOUNT":
+                case "AMOUNTSUBTOTAL":
                     result =
                     FormatAmountForExport(exportdoc.NetAmount,
                         "AmountSubtotal");

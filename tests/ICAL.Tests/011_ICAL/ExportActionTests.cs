@@ -30,7 +30,10 @@ namespace ICAL.Tests.KTA
             Assert.Equal(new[] { "B0815_1_12032026_URN77.CSV", "B0815_1_12032026_URN77.pdf", "B0815_1_12032026_URN77.XML", "URN77.json" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
             Assert.Equal(new[] { "4711,100100,4500001,99.25", "L,1,10,50.00", "L,2,20,21.00", "L,3,30,12.40" }, File.ReadAllLines(Path.Combine(folder, "B0815_1_12032026_URN77.CSV"), Encoding.Unicode).Where(l => l.Trim().Length > 0));
             Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "011_ICAL", "invoice.pdf")), File.ReadAllBytes(Path.Combine(folder, "B0815_1_12032026_URN77.pdf")));
-            Assert.Contains("\"Name\":\"InvoiceNumber\",\"Text\":\"4711\"", File.ReadAllText(Path.Combine(folder, "URN77.json")));
+            string json = File.ReadAllText(Path.Combine(folder, "URN77.json"));
+            Assert.Contains("\"Name\":\"InvoiceNumber\",\"Text\":\"4711\"", json);
+            Assert.Contains("\"Name\":\"NetAmount1\",\"Text\":\"83.40\",\"Export\":\"83.40\"", json);
+            Assert.Contains("\"Name\":\"TaxRate1\",\"Text\":\"19\",\"Export\":\"19.00\"", json);
         }
 
         [Fact]
