@@ -84,6 +84,11 @@ namespace ICAL.Tests.KTA
             Assert.Equal(new[] { "*", "0", "1" }, first.ThreadIds.Select(t => t.Value).OrderBy(t => t));
             Assert.Empty(second.Messages);
             Assert.Equal("ERROR", first.Messages[0].Level);
+
+            // The five rows fill one page of five exactly: no second page.
+            LogMessageResult full = handler.GetLogMessages(session, new LogMessageFilter { Logger = logger, MinLevel = "WARN", PageSize = 5 });
+            Assert.Equal(1, full.NumPages);
+            Assert.False(full.NextEnabled);
         }
 
         [Fact]

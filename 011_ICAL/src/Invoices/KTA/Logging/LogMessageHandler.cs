@@ -28,14 +28,14 @@ namespace ICAL.Invoices.KTA.Logging {
                     }
                 }
 
-                // NumPages always counts one extra page when count is an exact multiple. Example:
-                // 50 rows, PageSize 25 gives 3 pages, and page 2 comes back empty.
+                // NumPages counts the pages that hold rows, one when there are none. Example: 50
+                // rows, PageSize 25 gives 2 pages, 51 rows give 3.
                 LogMessageResult result = new LogMessageResult() {
-                    NumPages = (count / filter.PageSize) + 1,
+                    NumPages = (Math.Max(count - 1, 0) / filter.PageSize) + 1,
                     Messages = new List<LogMessage>(),
                     PageNo = filter.PageNo,
                     PreviousEnabled = filter.PageNo > 0,
-                    NextEnabled = filter.PageNo < ((count / filter.PageSize) + 1) - 1,
+                    NextEnabled = filter.PageNo < ((Math.Max(count - 1, 0) / filter.PageSize) + 1) - 1,
                     ThreadIds = new List<Option>()
                 };
 
