@@ -1097,7 +1097,7 @@ CREATE TABLE EXPORTGL (
 );
 
 -- Written by the database logger of ICAL.Framework.Log4net, paged and purged by the log activities
--- of ICAL.Invoices.KTA; Id numbers the rows on SQL Server (on the stand-in the writer gives it).
+-- of ICAL.Invoices.KTA; Id numbers the rows.
 
 CREATE TABLE Log (
     Id INT IDENTITY(1,1),

@@ -45,6 +45,7 @@ namespace System.Data.SqlClient
         private static readonly Regex Execute = new Regex(@"^\s*EXEC(UTE)?\s+([\w.]+)\s*(.*?);?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex OuterAggregate = new Regex(@"(?<=\bWHERE\s+)((MIN|MAX|SUM|AVG|COUNT)\s*\(\s*\w+\.\w+\s*\))", RegexOptions.IgnoreCase);
         private static readonly Regex NumberBeforeKeyword = new Regex(@"(?<![\w.])(\d+(\.\d+)?)(?=(AND|OR|ORDER)\b)", RegexOptions.IgnoreCase);
+        private static readonly Regex Identity = new Regex(@"\bINT\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)", RegexOptions.IgnoreCase);
 
         public SqlCommand() { }
 
@@ -69,7 +70,8 @@ namespace System.Data.SqlClient
         /// columns in order. A subquery's WHERE that starts with an aggregate of the outer query,
         /// MIN(c.ProfileID), gets it as a scalar (SELECT MIN(c.ProfileID)), the form SQLite takes. A
         /// number that runs straight on into AND, OR or ORDER ("0AND") is parted from it, as T-SQL
-        /// reads it.
+        /// reads it. A column INT IDENTITY(1,1) becomes INTEGER PRIMARY KEY AUTOINCREMENT, which
+        /// numbers the rows from 1 as SQL Server does.
         /// </summary>
         protected override string Translate(string sql)
         {
@@ -84,6 +86,7 @@ namespace System.Data.SqlClient
             sql = DateDiff.Replace(sql, "DATEDIFF('$1',");
             sql = OuterAggregate.Replace(sql, "(SELECT $1)");
             sql = NumberBeforeKeyword.Replace(sql, "$1 ");
+            sql = Identity.Replace(sql, "INTEGER PRIMARY KEY AUTOINCREMENT");
             Match top = Top.Match(sql);
             if (top.Success)
             {

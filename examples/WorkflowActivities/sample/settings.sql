@@ -84,8 +84,8 @@ INSERT INTO BRWEXPHeader (EXPProfileID, FieldName, XMLTag) VALUES (100, 'Invoice
 INSERT INTO BRWEXPLines (EXPProfileID, FieldName, XMLTag) VALUES (100, 'POLine', 'POLine'), (100, 'Quantity', 'Quantity'), (100, 'Total', 'Total');
 INSERT INTO BRWCUS (SettingKey, SettingType, SettingValue) VALUES ('ExportJson', 'Boolean', 'True');
 
-INSERT INTO Log (Id, Date, Thread, Level, Logger, Message) VALUES
-    (1, '2026-03-12 08:00:01', '7', 'INFO', 'IPA', 'Export DOC0'),
-    (2, '2026-03-12 08:00:02', '7', 'DEBUG', 'IPA', 'Create new client instance for client id 1'),
-    (3, '2026-03-12 08:00:03', '9', 'ERROR', 'IPA', 'Export of document DOC0 failed: Export folder not found'),
-    (4, '2026-03-12 08:00:04', '9', 'WARN', 'IPA', 'No field settings for AMOUNTTOTAL');
+INSERT INTO Log (Date, Thread, Level, Logger, Message) VALUES
+    ('2026-03-12 08:00:01', '7', 'INFO', 'IPA', 'Export DOC0'),
+    ('2026-03-12 08:00:02', '7', 'DEBUG', 'IPA', 'Create new client instance for client id 1'),
+    ('2026-03-12 08:00:03', '9', 'ERROR', 'IPA', 'Export of document DOC0 failed: Export folder not found'),
+    ('2026-03-12 08:00:04', '9', 'WARN', 'IPA', 'No field settings for AMOUNTTOTAL');

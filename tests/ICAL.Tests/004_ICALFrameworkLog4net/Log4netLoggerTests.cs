@@ -49,7 +49,7 @@ namespace ICAL.Tests.Log4net
             string folder = Directory.CreateTempSubdirectory().FullName;
             using (var db = new DatabaseConnectionFactory().GetDatabaseConnection("Provider=SQLOLEDB;Data Source=" + folder + ";Initial Catalog=config.db"))
             {
-                db.ExecuteNonQueryConnection("CREATE TABLE Log (Id INTEGER PRIMARY KEY, [Date] DATETIME, [Thread] NVARCHAR(255), [Level] NVARCHAR(50), [Logger] NVARCHAR(255), [Message] NVARCHAR(4000), [Exception] NVARCHAR(2000))", null);
+                db.ExecuteNonQueryConnection("CREATE TABLE Log (Id INT IDENTITY(1,1), [Date] DATETIME, [Thread] NVARCHAR(255), [Level] NVARCHAR(50), [Logger] NVARCHAR(255), [Message] NVARCHAR(4000), [Exception] NVARCHAR(2000))", null);
 
                 var logger = new Log4netLogger("Data Source=" + folder + ";Initial Catalog=config.db", LoggingLevel.Info, "IPA.T1");
                 logger.Info("export done");
@@ -58,6 +58,7 @@ namespace ICAL.Tests.Log4net
                 Assert.True(logger.AdoNetAppender);
                 logger.Close();
 
+                Assert.Equal(new List<string> { "1", "2" }, Column(db, "Id"));
                 Assert.Equal(new List<string> { "INFO", "ERROR" }, Column(db, "Level"));
                 Assert.Equal(new List<string> { "IPA.T1", "IPA.T1" }, Column(db, "Logger"));
                 Assert.Equal("export done", Column(db, "Message")[0]);

@@ -48,8 +48,7 @@ namespace ICAL.Tests.Invoices
                      "VALUES (@0, 1, 1, 'BRWTaxDetermination', 'BRWPlant', 'Plant', 'Country', 'State', 'TaxJurCode')", profile);
                 Exec("INSERT INTO BRWMSC (ProfileID, ValidateFromDB, DBTableName) VALUES (@0, 1, 'BRWMiscAccounts')", profile);
                 Exec("INSERT INTO BRWUOM (ProfileID, DBTableName, DBMaterialNo, DBExternalUOM, DBBaseUOM, DBNumerator, DBDenominator) VALUES (@0, 'BRWUOMConversion', 'MaterialNo', 'ExternalUOM', 'BaseUOM', 'Numerator', 'Denominator')", profile);
-                // SQLite numbers a table's rows itself, in rowid; on SQL Server RecID does it.
-                Exec("INSERT INTO BRWNUM (ProfileID, DBTableName, InvoiceNumber, VendorID, DocumentType, RecID, MaxRecords) VALUES (@0, 'BRWInvoiceNumbers', 'InvoiceNumber', 'VendorID', 'DocumentType', 'rowid', '2')", profile);
+                Exec("INSERT INTO BRWNUM (ProfileID, DBTableName, InvoiceNumber, VendorID, DocumentType, RecID, MaxRecords) VALUES (@0, 'BRWInvoiceNumbers', 'InvoiceNumber', 'VendorID', 'DocumentType', 'RecID', '2')", profile);
                 Exec("INSERT INTO BRWPON (ProfileID, ValidateFromDB, DBTableName, DBPO, DBVendorID, DBCompanyCode, DBCurrency, DBStatus, DBDocType) VALUES (@0, 1, 'BRWPOHeader', 'PONumber', 'VendorID', 'CompanyCode', 'Currency', 'Status', 'DocType')", profile);
                 Exec("INSERT INTO BRWLPR (ProfileID, ConvertQuantityFromDB, GetPOLinesFromDB, DBTableName, DBPO, DBLine, DBDescription, DBPOQuantity, DBMaterialNo, DBUnitPrice, DBUOM, DBPriceUnit, DBPOTotal, DBTotalQuantityDelivered, DBTotalValueDelivered, DBTotalQuantityInvoiced, DBTotalValueInvoiced, DBCompanyCode, DBGRIVFlag) " +
                      "VALUES (@0, 1, 1, 'BRWPOLines', 'PONumber', 'LineNo', 'Description', 'Quantity', 'MaterialNo', 'UnitPrice', 'UOM', 'PriceUnit', 'Total', 'QuantityDelivered', 'ValueDelivered', 'QuantityInvoiced', 'ValueInvoiced', 'CompanyCode', 'GRIV')", profile);
