@@ -66,7 +66,7 @@ namespace ICAL.Tests.KTA
 
             string clientId = utils.ExtractClientIDFromFilename(session, fileName);
             FileImportData data = ingestion.GetFileImportData(session, clientId, fileName);
-            ingestion.WriteTextExtensions(session, "DOC2", new InitialTextExtensions { ClientID = clientId, BatchName = data.BatchName, ScanDate = "2026-03-12 10:15", URN = data.URN, FileName = fileName });
+            ingestion.WriteTextExtensions(session, "DOC2", new InitialTextExtensions { ClientID = clientId, BatchName = data.BatchName, ScanDate = data.ScanDate, URN = data.URN, FileName = fileName });
 
             Assert.Equal("1", clientId);
             Assert.Equal(new[] { "B0815", "12/03/2026", "URN77" }, new[] { data.BatchName, data.ScanDate, data.URN });
@@ -83,6 +83,9 @@ namespace ICAL.Tests.KTA
 
             Assert.Equal("14/03/2026", utils.FormatXValueAsDate(session, "DOC1", "XValue.ScanDate"));
             Assert.Equal("14/03/2026", Extension("DOC1", "ScanDate"));
+            // A date already in the verifier format (DDMMYYYY) keeps its day and month.
+            store.Documents[0].TextExtensions["XValue.ScanDate"] = "05/03/2026";
+            Assert.Equal("05/03/2026", utils.FormatXValueAsDate(session, "DOC1", "XValue.ScanDate"));
             Assert.False(utils.GetFieldSettings(session, "DOC1", "NoSuchField").Active);
             Assert.Equal("AMOUNT", utils.GetFieldSettings(session, "DOC1", "Total").FieldType);
         }

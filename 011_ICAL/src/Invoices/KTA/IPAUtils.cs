@@ -208,8 +208,11 @@ namespace ICAL.Invoices.KTA
                     }
 
 
-                    // Parse date with different formats (to be locale independent)
+                    // Parse date with different formats (to be locale independent). A date already
+                    // in the verifier format keeps its day and month, so with DDMMYYYY "d/M/yyyy"
+                    // is tried first.
                     string[] formats = new string[] {
+                        client.ProjectContext.Settings.GetStringSetting("DAT", "VERIFIERFORMAT", "MMDDYYYY").ToUpper() == "DDMMYYYY" ? "d/M/yyyy" : "M/d/yyyy",
                         "M/d/yyyy", "M.d.yyyy", "M-d-yyyy",
                         "d/M/yyyy", "d.M.yyyy", "d-M-yyyy",
                         "yyyy/M/d", "yyyy.M.d", "yyyy-M-d",
@@ -223,7 +226,7 @@ namespace ICAL.Invoices.KTA
                         "d/M-yy", "dd.MM.yyyy",
                     };
 
-                    // The first format that parses wins, so month-first beats day-first:
+                    // The first format that parses wins, so otherwise month-first beats day-first:
                     // "03/04/2024" is read as 4 March, not 3 April.
                     foreach (string format in formats)
                     {

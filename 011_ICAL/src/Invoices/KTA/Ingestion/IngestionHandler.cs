@@ -112,9 +112,11 @@ namespace ICAL.Invoices.KTA.Ingestion
 
                 // Formats are tried in order and the first match wins, so month-first beats
                 // day-first for ambiguous dates: "03/04/2023" is read as March 4th. Moving entries
-                // changes results.
+                // changes results. A date already in the verifier format keeps its day and month,
+                // so with DDMMYYYY "d/M/yyyy" is tried first.
                 string[] formats = new string[]
                 {
+                    settings.GetStringSetting("DAT", "VERIFIERFORMAT", "MMDDYYYY").ToUpper() == "DDMMYYYY" ? "d/M/yyyy" : "M/d/yyyy",
                     "M/d/yyyy", "M.d.yyyy", "M-d-yyyy",
                     "d/M/yyyy", "d.M.yyyy", "d-M-yyyy",
                     "yyyy/M/d", "yyyy.M.d", "yyyy-M-d",
