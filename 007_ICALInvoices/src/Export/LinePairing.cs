@@ -562,7 +562,8 @@ namespace ICAL.Invoices.Export
                 double unPlanDelTax = 0;
 
                 // Available PO lines ("A") were never billed, so the tax counts none of them.
-                foreach (LineData lineData in doc.LinePairingResult.LineData.Where(l => l.PairingResultType != "A"))
+                List<LineData> billedLines = doc.LinePairingResult.LineData.Where(l => l.PairingResultType != "A").ToList();
+                foreach (LineData lineData in billedLines)
                 {
                     if (string.IsNullOrEmpty(lineData.TaxCode))
                     {
@@ -739,7 +740,7 @@ namespace ICAL.Invoices.Export
                 // The short-pay matches are counted per matching jurisdiction code, not per line.
                 // Short pay is set only when that count equals the number of lines counted above and
                 // the invoice carries tax.
-                if (shortPayIfTaxCount == doc.LinePairingResult.LineData.Count(l => l.PairingResultType != "A") && taxFromInv > 0)
+                if (shortPayIfTaxCount == billedLines.Count && taxFromInv > 0)
                 {
                     doc.ShortPay = true;
                     Log.Info("Short pay tax...");

@@ -30,12 +30,13 @@ namespace ICAL.Invoices.KTA.Logging {
 
                 // NumPages counts the pages that hold rows, one when there are none. Example: 50
                 // rows, PageSize 25 gives 2 pages, 51 rows give 3.
+                int numPages = (Math.Max(count - 1, 0) / filter.PageSize) + 1;
                 LogMessageResult result = new LogMessageResult() {
-                    NumPages = (Math.Max(count - 1, 0) / filter.PageSize) + 1,
+                    NumPages = numPages,
                     Messages = new List<LogMessage>(),
                     PageNo = filter.PageNo,
                     PreviousEnabled = filter.PageNo > 0,
-                    NextEnabled = filter.PageNo < ((Math.Max(count - 1, 0) / filter.PageSize) + 1) - 1,
+                    NextEnabled = filter.PageNo < numPages - 1,
                     ThreadIds = new List<Option>()
                 };
 
