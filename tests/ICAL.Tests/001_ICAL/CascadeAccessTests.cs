@@ -91,6 +91,17 @@ namespace ICAL.Tests.CascadeAccess
         }
 
         [Fact]
+        public void SettingACellErrorByColumnNameKeepsTheCellInPlace()
+        {
+            ITable table = doc.GetCandidateList("LineItems").Table;
+
+            table.SetCellErrorDescription("Total", 0, "Total differs");
+
+            Assert.Equal("Total differs", table.GetCellErrorDescription("Total", 0));
+            Assert.Equal(1000, table.GetCellLocation("Total", 0).Top);
+        }
+
+        [Fact]
         public void WordSearchToleratesAnOcrSlip()
         {
             IComponentUtils utils = factory.GetComponentUtils();

@@ -89,8 +89,6 @@ namespace ICAL.CascadeAccess
             {
                 string cellName = cellIdentifier as string;
                 CscXDocTable.Rows[rowIndex].Cells[cellName].ErrorDescription = value;
-                // The string branch also sets the cell Top to 10; the int branch does not.
-                CscXDocTable.Rows[rowIndex].Cells[cellName].Top = 10;
                 return;
             }
             else if (cellIdentifier is int)
