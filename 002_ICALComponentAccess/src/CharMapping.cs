@@ -63,7 +63,7 @@ namespace ICAL.ComponentAccess
             mapping[208] = 'D';
             mapping[209] = 'N';
             mapping[210] = 'O';
-            mapping[211] = 'U';
+            mapping[211] = 'O';
             mapping[212] = 'O';
             mapping[213] = 'O';
             mapping[214] = 'O';
@@ -94,7 +94,7 @@ namespace ICAL.ComponentAccess
             mapping[240] = 'D';
             mapping[241] = 'N';
             mapping[242] = 'O';
-            mapping[243] = 'u';
+            mapping[243] = 'o';
             mapping[244] = 'O';
             mapping[245] = 'O';
             mapping[246] = 'o';
@@ -138,8 +138,8 @@ namespace ICAL.ComponentAccess
             mapping[283] = 'e';
             mapping[284] = 'G';
             mapping[285] = 'G';
-            mapping[286] = 'Q';
-            mapping[287] = 'q';
+            mapping[286] = 'G';
+            mapping[287] = 'g';
             mapping[288] = 'G';
             mapping[289] = 'G';
             mapping[290] = 'G';
@@ -157,7 +157,7 @@ namespace ICAL.ComponentAccess
             mapping[302] = 'I';
             mapping[303] = 'I';
             mapping[304] = 'I';
-            mapping[305] = 'e';
+            mapping[305] = 'I';
             mapping[306] = 'L';
             mapping[307] = 'L';
             mapping[308] = 'J';
@@ -173,8 +173,8 @@ namespace ICAL.ComponentAccess
             mapping[318] = 'L';
             mapping[319] = 'L';
             mapping[320] = 'L';
-            mapping[321] = 'V';
-            mapping[322] = 'v';
+            mapping[321] = 'L';
+            mapping[322] = 'l';
             mapping[323] = 'N';
             mapping[324] = 'n';
             mapping[325] = 'N';

@@ -187,6 +187,15 @@ namespace ICAL.Tests.CascadeAccess
         }
 
         [Fact]
+        public void LanguageConversionFoldsAccentedLatinLettersToTheirOwnBaseLetter()
+        {
+            IComponentUtils utils = factory.GetComponentUtils();
+            Assert.Equal("RAZEM DO ZAPLATY", utils.ApplyLanguageConversion(LanguageTranslationMode.Cyrillic, "Razem do zapłaty"));
+            Assert.Equal("RESOLUCION", utils.ApplyLanguageConversion(LanguageTranslationMode.Cyrillic, "Resolución"));
+            Assert.Equal("FATURA TUTARI", utils.ApplyLanguageConversion(LanguageTranslationMode.Cyrillic, "Fatura tutarı"));
+        }
+
+        [Fact]
         public void ProjectClassesAndDatabaseLocatorRegions()
         {
             XProject engineProject = Loader.LoadProject(Path.Combine("001_ICAL", "project.json"));
