@@ -88,8 +88,7 @@ namespace ICAL.ComponentAccess
 				for (Int32 wordIdx = 0; wordIdx < numWords; wordIdx++)
 				{
 					Int32 wordRef = line.GetWordID(wordIdx);
-					// Negative IDs leave a null slot, which the matching loop below dereferences
-					// as it stands.
+					// Negative IDs leave a null slot, which the matching loop below leaves out.
 					if (wordRef > -1)
 					{
 						var wordInfo = doc.GetWord(wordRef);
@@ -106,7 +105,7 @@ namespace ICAL.ComponentAccess
 				}
 			}
 
-			var words = _lines[lineIdx];
+			var words = Array.FindAll(_lines[lineIdx], w => w != null);
 			foreach (var expression in expressions)
 			{
 				// Length window for candidates. Example: a 10-character expression at 0.3 gives 4,
