@@ -77,10 +77,7 @@ namespace ICAL.Framework.Database
         /// </summary>
         /// <param name="procName">Name of the stored procedure</param>
         /// <param name="parameters">Parameters of the procedure in proper orders</param>
-        public virtual DbDataReader ExecuteStoredProcedure(string procName, List<DbParameter> parameters, Action<string, string> log = null)
-        {
-            return this.ExecuteStoredProcedure(procName, parameters, null);
-        }
+        public abstract DbDataReader ExecuteStoredProcedure(string procName, List<DbParameter> parameters, Action<string, string> log = null);
 
         #region Dispose Stuff
 
