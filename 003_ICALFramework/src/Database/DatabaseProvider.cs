@@ -46,7 +46,7 @@ namespace ICAL.Framework.Database
                 connectionString = rPassword.Replace(connectionString, "Password=" + unencryptedPassword + ";");
             }
 
-            var rProvider = new Regex(@"Provider\s*=(.*?)[;|$]", RegexOptions.IgnoreCase);
+            var rProvider = new Regex(@"Provider\s*=(.*?)(;|$)", RegexOptions.IgnoreCase);
             // A null connection string throws here when no password is given.
             connectionString = rProvider.Replace(connectionString.Trim(), "");
 
