@@ -245,28 +245,37 @@ namespace ICAL.Framework.Database
                             }
                         }
 
-                        dbCommand.Prepare();
-
-                        if (log != null)
+                        try
                         {
-                            var sb = string.Empty;
-                            foreach (var p in logParams)
+                            dbCommand.Prepare();
+
+                            if (log != null)
                             {
-                                // This produces e.g. "@Id: 5, @Name: null", with the trailing
-                                // separator removed below. The text is empty when there are no
-                                // parameters.
-                                sb += p.Key + ": " + (p.Value?.ToString() ?? "null") + ", ";
+                                var sb = string.Empty;
+                                foreach (var p in logParams)
+                                {
+                                    // This produces e.g. "@Id: 5, @Name: null", with the trailing
+                                    // separator removed below. The text is empty when there are no
+                                    // parameters.
+                                    sb += p.Key + ": " + (p.Value?.ToString() ?? "null") + ", ";
+                                }
+
+                                if (sb.EndsWith(", ")) sb = sb.Remove(sb.Length - 2);
+
+                                log(dbCommand.CommandText, sb);
                             }
 
-                            if (sb.EndsWith(", ")) sb = sb.Remove(sb.Length - 2);
-
-                            log(dbCommand.CommandText, sb);
+                            // The command is disposed when the using block ends, but the connection
+                            // stays open so the returned reader can be read. The caller owns the
+                            // reader.
+                            return dbCommand.ExecuteReader();
                         }
-
-                        // The command is disposed when the using block ends, but the connection
-                        // stays open so the returned reader can be read. The caller owns the
-                        // reader.
-                        return dbCommand.ExecuteReader();
+                        catch
+                        {
+                            // Release the caller's parameters so a later attempt can add them again.
+                            dbCommand.Parameters.Clear();
+                            throw;
+                        }
                     }
                 }
                 catch (Exception exception)
