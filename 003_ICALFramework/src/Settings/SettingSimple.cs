@@ -109,9 +109,9 @@ namespace ICAL.Framework.Settings
         public double GetDoubleValue()
         {
             Double result = 0;
-            // Uses the invariant culture and only a decimal point: "1.5" parses, but "-1", "1,000"
-            // and "1e3" fail.
-            if (!Double.TryParse(value, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out result))
+            // Uses the invariant culture with a decimal point, leading sign and surrounding whitespace:
+            // "1.5" and "-1" parse, but "1,000" and "1e3" fail.
+            if (!Double.TryParse(value, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign | NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite, CultureInfo.InvariantCulture, out result))
             {
                 throw new InvalidCastException("The value of SettingSimple cannot be cast to double type.");
             }
