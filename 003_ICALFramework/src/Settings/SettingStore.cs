@@ -459,11 +459,11 @@ namespace ICAL.Framework.Settings
                 {
                     // A line with zero values is never produced by the parser, but if it were, it
                     // would be ignored here.
-                    if (parsedIni.values.Count == 1)
+                    if (parsedIni.values.Count == 1 && !parsedIni.isList)
                     {
                         AddSettingToStore(parsedIni.groupName, parsedIni.keyName, new SettingSimple(parsedIni.values[0]));
                     }
-                    else if (parsedIni.values.Count > 1)
+                    else if (parsedIni.values.Count > 1 || parsedIni.isList)
                     {
                         IList<ISettingSimple> theList = new List<ISettingSimple>();
                         foreach (var value in parsedIni.values)
@@ -553,7 +553,7 @@ namespace ICAL.Framework.Settings
                         {
                             valuesList.Add(value.Trim());
                         }
-                        return new ParsedIni(groupName, keyName, index, valuesList);
+                        return new ParsedIni(groupName, keyName, index, valuesList) { isList = true };
                     default:
                         return new ParsedIni(groupName, keyName, index, new List<string>(){splitInp[1].Trim()});
                 }
@@ -635,6 +635,7 @@ namespace ICAL.Framework.Settings
         public string keyName { get; set; }
         public string index { get; set; }
         public List<string> values { get; set; }
+        public bool isList { get; set; }
 
         public ParsedIni(string groupName, string keyName, string index, List<string> values)
         {
