@@ -89,13 +89,15 @@ namespace ICAL.Framework.UserInteraction
 				decisionRequests.Remove(dup);
 			}
 
-			// After removing a same-key request, the new one is added only if no other request for
-			// its field remains; otherwise it is dropped and false is returned.
+			// After removing a same-key request, the new one is added; if another request for
+			// its field remains, that request is replaced and false is returned.
 			if (decisionRequests.Find(delegate (IUserDecisionRequest r) { return r.FieldName == request.FieldName; }) == null)
 			{
 				decisionRequests.Add(request);
 				return true;
 			}
+			RemoveDecisionRequestsForField(request.FieldName);
+			decisionRequests.Add(request);
 			return false;
 		}
 
