@@ -21,7 +21,7 @@ namespace ICAL.Framework.Util.Numbers
             // CAD has no symbol or alias, so it can only be matched through its ISO code.
             basicCurrencies.Add(new Currency{ ISOCode = "CAD" });
             // версия GBP
-            basicCurrencies.Add(new Currency { Symbol = new[] { "£" } });
+            basicCurrencies.Add(new Currency { Symbol = new[] { "£" }, ISOCode = "GBP" });
         }
 
         protected readonly List<INumberParsingRule> modifyingRules = new List<INumberParsingRule>();
