@@ -107,7 +107,7 @@ namespace ICAL.Framework.Util.Numbers
                 // Only the number of currencies is hashed, matching Equals, which compares counts,
                 // not contents.
                 hashCode = (hashCode * 397) ^ (Currencies != null ? Currencies.Count.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (Sample != null ? Sample.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ (!string.IsNullOrEmpty(Sample) ? Sample.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (DocId != null ? DocId.GetHashCode() : 0);
                 return hashCode;
             }
@@ -138,10 +138,11 @@ namespace ICAL.Framework.Util.Numbers
                             // Currency lists match on count alone, so two different lists of the
                             // same length are equal.
                             return
-                                 (this.Currencies == null && other.Currencies == null)
+                                 string.Equals(this.DocId, other.DocId) &&
+                                 ((this.Currencies == null && other.Currencies == null)
                                  ||
                                  (this.Currencies != null && other.Currencies != null &&
-                                  this.Currencies.Count == other.Currencies.Count);
+                                  this.Currencies.Count == other.Currencies.Count));
                         }
                     }
                 }
