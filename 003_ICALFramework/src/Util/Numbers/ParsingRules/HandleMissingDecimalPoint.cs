@@ -21,8 +21,8 @@ namespace ICAL.Framework.Util.Numbers.ParsingRules
                 }
 
                 // Four groups with a "-" sign at one end. A trailing "-" is rotated to the front
-                // so the group order matches the leading-sign layout, but the space is not
-                // replaced in that case.
+                // so the group order matches the leading-sign layout, and the space is then
+                // replaced in that case as well.
                 if(amount.NumericGroups.Count == 4)
                 {
                     if(amount.NumericGroups.First().Separator && amount.NumericGroups.First().Word == "-")
@@ -47,6 +47,8 @@ namespace ICAL.Framework.Util.Numbers.ParsingRules
                         amount.NumericGroups[2] = amount.NumericGroups[1];
                         amount.NumericGroups[1] = amount.NumericGroups[0];
                         amount.NumericGroups[0] = group;
+                        amount.NumericGroups[2].Word = decimalSeparator;
+                        return;
                     }
                 }
             }
