@@ -43,7 +43,7 @@ namespace ICAL.Framework.Util.Numbers.ParsingRules
         /// <returns>true: si los dígitos de archivo son una parte entera verificada.</returns>
         public bool Check(List<AmountBuilder.Group> numericGroups)
         {
-            if(numericGroups == null)
+            if(numericGroups == null || numericGroups.Count == 0)
             {
                 return false;
             }
