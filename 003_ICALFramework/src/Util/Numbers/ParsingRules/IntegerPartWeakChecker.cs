@@ -73,9 +73,9 @@ namespace ICAL.Framework.Util.Numbers.ParsingRules
             }
 
             // The first-group test looks at the original groups, not the re-split ones, so a
-            // leading non-numeric group fails even if it was dropped from the join. Last() would
-            // throw if nothing was kept.
-            bool match = splittedGroups.Last().Numeric && numericGroups.First().Numeric;
+            // leading non-numeric group fails even if it was dropped from the join. If nothing
+            // was kept, there is no match.
+            bool match = splittedGroups.Count > 0 && splittedGroups.Last().Numeric && numericGroups.First().Numeric;
             string thousandsSeparator = null;
             for(int index = splittedGroups.Count - 1; index >= 0 & match; index--)
             {
