@@ -28,15 +28,15 @@ namespace ICAL.Framework.Log4net
 
             // Creating an event source needs administrative rights; failure is ignored, and the
             // later WriteEntry calls depend on the source existing.
-            if(!EventLog.SourceExists(EventLogSource))
+            try
             {
-                //ensure the event source exists
-                try
+                if(!EventLog.SourceExists(EventLogSource))
                 {
+                    //ensure the event source exists
                     EventLog.CreateEventSource(EventLogSource, "Application");
                 }
-                catch { }
             }
+            catch { }
 
             var processInformation = "\r\n\r\nProcess: " + Process.GetCurrentProcess().ProcessName;
 
@@ -56,7 +56,7 @@ namespace ICAL.Framework.Log4net
                 }
                 catch(Exception ex)
                 {
-                    EventLog.WriteEntry(EventLogSource, "Unable to create directory for logging: " + logDir + "\r\nUnable to write log files." + processInformation + "\r\n\r\n" + ex.ToString(), EventLogEntryType.Warning, 100);
+                    WriteWarning("Unable to create directory for logging: " + logDir + "\r\nUnable to write log files." + processInformation + "\r\n\r\n" + ex.ToString(), 100);
                     return false;
                 }
 
@@ -76,12 +76,21 @@ namespace ICAL.Framework.Log4net
                 }
                 catch(Exception ex)
                 {
-                    EventLog.WriteEntry(EventLogSource, "Unable to write to directory for logging: " + logDir + "\r\nUnable to write log files." + processInformation + "\r\n\r\n" + ex.ToString(), EventLogEntryType.Warning, 101);
+                    WriteWarning("Unable to write to directory for logging: " + logDir + "\r\nUnable to write log files." + processInformation + "\r\n\r\n" + ex.ToString(), 101);
                     return false;
                 }
 
                 return true;
             }
+        }
+
+        private static void WriteWarning(string message, int eventId)
+        {
+            try
+            {
+                EventLog.WriteEntry(EventLogSource, message, EventLogEntryType.Warning, eventId);
+            }
+            catch { }
         }
 
         /// <summary>
@@ -161,7 +170,7 @@ namespace ICAL.Framework.Log4net
             if (lastErrorEncountered != null)
                 errorString.Append(lastErrorEncountered.ToString());
 
-            EventLog.WriteEntry(EventLogSource, errorString.ToString(), EventLogEntryType.Warning, 102);
+            WriteWarning(errorString.ToString(), 102);
             return null;
         }
     }
