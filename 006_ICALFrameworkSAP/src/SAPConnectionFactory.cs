@@ -32,6 +32,7 @@ namespace ICAL.Framework.SAP {
     /// configuration, which every factory feeds.
     /// </summary>
     static private SAPConnectionInfo sapConnectionInfo = null;
+    static private readonly object sapConnectionInfoLock = new object();
     
     /// <summary>
     /// Gets or sets the password decrypt.
@@ -182,7 +183,9 @@ namespace ICAL.Framework.SAP {
       if (!isSAPConnectionAlive) {
         RfcConfigParameters sapConfigInfo = ReadConfigurationFromSettings(destinationName);
         //Add/Modify the destination with configuration parameters
-        sapConnectionInfo.AddModifyDestinations(destinationName, sapConfigInfo);
+        lock (sapConnectionInfoLock) {
+          sapConnectionInfo.AddModifyDestinations(destinationName, sapConfigInfo);
+        }
         //Retrieve the nw destination with the configuration info 
         RfcDestination sapDestination = GetDestination(destinationName);
         if (sapDestination != null) {
