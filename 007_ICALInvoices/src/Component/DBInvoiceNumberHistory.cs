@@ -291,10 +291,9 @@ namespace ICAL.Invoices.Component
                 {
                     List<object> sqlParameters = new List<object>();
                     sqlParameters.Add(vendorId);
-                    // The count filters on the aliased document type, while the delete and insert
-                    // below use the raw documentType; when an alias is configured these can refer
-                    // to different rows.
-                    sqlParameters.Add(documentTypeParam);
+                    // The count filters on the same raw documentType that the delete and insert
+                    // below use, so all three refer to the same rows.
+                    sqlParameters.Add(documentType);
 
                     //Determine how many Invoice Numbers are for this Vendor ID
                     string sqlQuery = "SELECT COUNT(1) AS CNT FROM " +

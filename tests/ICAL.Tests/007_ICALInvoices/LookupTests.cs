@@ -134,5 +134,19 @@ namespace ICAL.Tests.Invoices
             history.Add("INV 102", "V1", "INVOICE");
             Assert.Equal(new[] { "INV101", "INV102" }, history.GetInvoiceNumbers("V1", "INVOICE", 10).OrderBy(n => n));
         }
+
+        [Fact]
+        public void InvoiceNumberHistoryKeepsTheNewestRecordsWhenTheDocumentTypeHasAnAlias()
+        {
+            db.Exec("UPDATE BRWNUM SET INVOICEALIAS = 'RE'");
+            var ctx = db.Context(1);
+            IInvoiceNumberHistory history = ctx.InvoiceNumberHistory;
+
+            // The numbers are stored under INVOICE; NUM.MaxRecords is 2.
+            history.Add("INV 100", "V1", "INVOICE");
+            history.Add("INV 101", "V1", "INVOICE");
+            history.Add("INV 102", "V1", "INVOICE");
+            Assert.Equal(new[] { "INV101", "INV102" }, history.GetInvoiceNumbers("V1", "INVOICE", 10).OrderBy(n => n));
+        }
     }
 }
