@@ -347,7 +347,7 @@ namespace ICAL.Invoices.Component
 			{
 				// The switch uses the internal name, so it matches even when the project names the
 				// field differently.
-				switch(fs.FieldNameInternal.ToUpper())
+				switch((fs.FieldNameInternal ?? String.Empty).ToUpper())
 				{
 				case "GST":
 				case "HST":
@@ -366,7 +366,8 @@ namespace ICAL.Invoices.Component
 					break;
 				case "ALTERNATEPAYEE":
 					// deactivate AlternatePayee field if there is no VendorID
-					if (!GetFieldSettings("VendorID").Active)
+					var vendorIdSettings = GetFieldSettings("VendorID");
+					if (vendorIdSettings == null || !vendorIdSettings.Active)
 						fs.Active = false;
 					break;
 				}

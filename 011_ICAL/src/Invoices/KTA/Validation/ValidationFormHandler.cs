@@ -169,7 +169,7 @@ namespace ICAL.Invoices.KTA.Validation
                 meta.VendorPartition = client.ProjectContext.Settings.ClientData.VendorPartition.ToString();
                 meta.ProfileId = client.ProjectContext.Settings.ClientData.ProfileID;
                 meta.AlternatePayeeActive = lookup.GetFieldSettings("AlternatePayee").Active;
-                meta.VendorIDActive = lookup.GetFieldSettings("VendorID").Active;
+                meta.VendorIDActive = lookup.GetFieldSettings("VendorID")?.Active ?? false;
                 meta.EmployeeIDActive = lookup.GetFieldSettings("EmployeeID").Active;
                 meta.PONumberActive = lookup.GetFieldSettings("PONumber").Active;
                 string storageVal = doc.GetStorageFieldValue("PIXDOCUMENT");
