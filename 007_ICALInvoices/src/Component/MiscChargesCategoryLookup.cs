@@ -48,15 +48,15 @@ namespace ICAL.Invoices.Component
             if (cache != null)
                 return cache;
 
-            // Assigned before reading, so a missing MSC configuration is cached as an empty list
+            // Assigned to the cache only once built, so a missing MSC configuration is cached as an empty list
             // until the next ClearCache.
-            cache = new List<MiscChargesCategory>();
+            List<MiscChargesCategory> built = new List<MiscChargesCategory>();
 
             // read Dictionary of properties using MSC as codeCategory
             IDictionary<string, IDictionary<string, ISettingSimple>> dict = GetDictionary();
 
             if (dict == null || dict.Count == 0)
-                return cache;
+                return cache = built;
             else
             {
                 MiscChargesCategory mscCharges;
@@ -85,10 +85,10 @@ namespace ICAL.Invoices.Component
                     mscCharges.Type = GetStringValue(dict["TYPE"], id);
                     mscCharges.ValidConditions = GetListValue(dict["VALIDCONDITIONS"], id);
 
-                    cache.Add(mscCharges);
+                    built.Add(mscCharges);
                 }
 
-                return cache;
+                return cache = built;
             }
         }
         
