@@ -188,6 +188,7 @@ namespace ICAL.Invoices.Component
             // previousClientID. With no document, FLD and the profile groups that hang off it are
             // not loaded.
             LoadProcessingSettings(null);
+            previousClientID = -1;
 			OnSettingsLoaded();
         }
 
