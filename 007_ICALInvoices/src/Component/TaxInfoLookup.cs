@@ -101,6 +101,8 @@ namespace ICAL.Invoices.Component
                             {
                                 while (dr.Read())
                                 {
+                                    vendorId = taxCountry = shipTo = shipFrom = materialNo = materialGroup = taxCode = null;
+                                    percentage = 0;
                                     int ordinal = dr.GetOrdinal("VENDORID");
                                     if (!dr.IsDBNull(ordinal))
                                     {
