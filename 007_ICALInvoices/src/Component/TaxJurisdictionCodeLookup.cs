@@ -40,13 +40,14 @@ namespace ICAL.Invoices.Component
                 return cache;
             }
 
-            // Assigned before filling, so when no TAXCODE entries exist an empty list is cached
+            // Cached only once filled, so when no TAXCODE entries exist an empty list is cached
             // and returned.
-            cache = new List<TaxJurisdictionCode>();
+            List<TaxJurisdictionCode> result = new List<TaxJurisdictionCode>();
             IDictionary<string, IDictionary<string, ISettingSimple>> dict = GetDictionary();
 
             if (dict == null || dict.Count == 0)
             {
+                cache = result;
                 return cache;
             }
 
@@ -66,9 +67,10 @@ namespace ICAL.Invoices.Component
                 taxJurCode.ShipToStates = GetListValue(dict["SHIPTOSTATE"], taxCode);
                 taxJurCode.ShortPayIfTax = GetBooleanValue(dict["SHORTPAYIFTAX"], taxCode);
                 taxJurCode.VendorStates = GetListValue(dict["VENDORSTATE"], taxCode);
-                cache.Add(taxJurCode);
+                result.Add(taxJurCode);
             }
 
+            cache = result;
             return cache;
         }
 
@@ -146,7 +148,7 @@ namespace ICAL.Invoices.Component
             ISettingSimple setting = null;
             // A missing key gives null instead of a KeyNotFoundException, which lets callers fall
             // back to defaults.
-            if (dict.TryGetValue(property, out setting))
+            if (dict != null && dict.TryGetValue(property, out setting))
             {
                 return setting;
             }
