@@ -199,13 +199,13 @@ namespace ICAL.Invoices.Engine.LineItems
           }
         }
         //check for digit(s) after 2nd
-        if (indexLast < line.WordCount - 2)
+        if (indexLast < line.WordCount - 1)
         {
           var maxDist = avgWordSpace + 10;
 
           var index = indexLast + 1;
           IWord nextword = line.GetWord(index);
-          while (index < line.WordCount - 2 && (separators.Contains(nextword.Text) || nextword.Text == string.Empty))
+          while (index < line.WordCount - 1 && (separators.Contains(nextword.Text) || nextword.Text == string.Empty))
           {
             index++;
             maxDist += avgWordSpace + nextword.Width;
