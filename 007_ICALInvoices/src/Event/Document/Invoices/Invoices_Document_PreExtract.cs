@@ -79,10 +79,9 @@ namespace ICAL.Invoices.Event.Document.Invoices
                             Expression = setting.GetStringValue()
                         };
 
-                        // ignoreCharacters is used without a null check, unlike formatDefinitions,
-                        // so a FORMAT list requires an IGNORECHARACTERS setting to exist, even an
-                        // empty one.
-                        if (ignoreCharacters.ContainsKey(key))
+                        // The IGNORECHARACTERS setting is optional; without it no ignore characters
+                        // are set for the definition.
+                        if (ignoreCharacters != null && ignoreCharacters.ContainsKey(key))
                         {
                             formatDefinition.IgnoreChars = ignoreCharacters[key].GetStringValue();
                         }
