@@ -174,15 +174,14 @@ namespace ICAL.Invoices.Event.Document.Invoices
                                     {
                                         // If the compliance setting allows a missing bill-to
                                         // number, the field is cleared of errors and validity
-                                        // depends on the local amount or exchange rate. This
-                                        // overwrites "valid" rather than combining with it, so an
-                                        // earlier vendor error can be reset to true.
+                                        // depends on the local amount or exchange rate. An
+                                        // earlier vendor error keeps the document invalid.
                                         if (vatCompliancyCheck.CheckVATCompliance(companyCode, true, false))
                                         {
                                             invoiceBillToVATRegNoField.Valid = true;
                                             invoiceBillToVATRegNoField.ErrorDescription = "";
 
-                                            valid = CheckForLocalCurrencyOrExchangeRate(doc);
+                                            valid = CheckForLocalCurrencyOrExchangeRate(doc) && invoiceVendorVATRegNoField.Valid;
                                         }
                                         else
                                         {
