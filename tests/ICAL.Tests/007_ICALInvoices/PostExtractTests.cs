@@ -39,6 +39,21 @@ namespace ICAL.Tests.Invoices
         }
 
         [Fact]
+        public void ATaxClearedAsImplausibleIsDerivedFromTotalMinusSubtotal()
+        {
+            // 19% is no configured rate here, so no tax candidate is found by its rate.
+            capture.Db.Exec("UPDATE BRWTAXCONFIG SET PrimaryRates = '7' WHERE ProfileID = 10");
+            capture.EvaluateFields();
+            // More than 75% of the total 119.00: the tax is cleared as implausible.
+            capture.Workdoc.GetField("AmountTax").Text = "95.00";
+
+            capture.Document_PostExtract(capture.Workdoc);
+
+            // 119.00 - 100.00, the candidate on the VAT line.
+            Assert.Equal("19.00", Field("AmountTax"));
+        }
+
+        [Fact]
         public void ANegativeTotalMakesACreditNote()
         {
             capture.EvaluateFields();

@@ -228,6 +228,11 @@ namespace ICAL.Invoices.Event.Document.PostExtract
 
             // With no usable tax, tax is derived as total minus subtotal; e.g. 121.00 - 100.00 =
             // 21.00, then a candidate with that value and a tax word on its line is selected.
+            // A tax that the checks above cleared counts as no tax.
+            if (hasTaxAmount && !amountFieldTax.IsSet())
+            {
+                tax = null;
+            }
             if (subtotal > 0 && totaltax > 0 && (tax == 0 || !tax.HasValue) && subtotal < totaltax)
             {
                 finalTax = totaltax - subtotal;
