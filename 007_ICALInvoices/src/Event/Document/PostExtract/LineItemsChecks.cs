@@ -119,7 +119,7 @@ namespace ICAL.Invoices.Event.Document.PostExtract
                 // first-page row span.
                 CheckTable(table, ref firstPageStart, ref firstPageEnd);
             }
-            else if (genericTable.RowCount > 0)
+            else if (genericTable != null && genericTable.RowCount > 0)
             {
                 Log.Debug("Copy generic table to LineItems");
                 doc.Workdoc.SetStorageFieldValue("LineItemsSource", "Generic");
@@ -193,6 +193,8 @@ namespace ICAL.Invoices.Event.Document.PostExtract
             // Otherwise, we'll zero it out since there is not enough information to easily derive the tax.
             double calcTax = 0.0;
             bool taxSelected = false;
+            bool rowsUseVATRate = false;
+            bool rowsUseVATAmount = false;
 
             // Bug 17476
             if ((table.RowCount > 0 && !fieldTax.IsSet()) || StringUtils.ToDouble(fieldTax.Text) == 0.0)
@@ -206,6 +208,12 @@ namespace ICAL.Invoices.Event.Document.PostExtract
 
                     if(!string.IsNullOrEmpty(rowVATRate) && !string.IsNullOrEmpty(rowLineAmt))
                     {
+                        if (rowsUseVATAmount)
+                        {
+                            calcTax = 0.0;
+                            break;
+                        }
+                        rowsUseVATRate = true;
                         // Example: line 200.00 at "19%" adds 38.00.
                         calcTax = calcTax + StringUtils.ToDouble(rowLineAmt) * (StringUtils.ToDouble(rowVATRate.Replace("%", "")) / 100.0);
                     }
@@ -213,7 +221,15 @@ namespace ICAL.Invoices.Event.Document.PostExtract
                     {
                         double vatAmt = AmountUtils.Convert(rowVATAmt, doc.Workdoc.Id, doc.Tolerance.NoDecimalPlaces);
                         if(vatAmt > 0.0)
+                        {
+                            if (rowsUseVATRate || (rowsUseVATAmount && !AmountUtils.AreEqual(calcTax, vatAmt)))
+                            {
+                                calcTax = 0.0;
+                                break;
+                            }
                             calcTax = vatAmt;
+                            rowsUseVATAmount = true;
+                        }
                     }
                     else
                     {
@@ -353,9 +369,9 @@ namespace ICAL.Invoices.Event.Document.PostExtract
                 {
                     for (int i = (table.RowCount - 1); i >= 0; i--)
                     {
-                        // The page after the break is kept as rowPageIdx, so only rows on later
-                        // pages are deleted.
-                        if (table.GetRowLocation(i).PageIndex > rowPageIdx)
+                        // The page after the break is kept as rowPageIdx, so rows on that page
+                        // and later pages are deleted.
+                        if (table.GetRowLocation(i).PageIndex >= rowPageIdx)
                             table.DeleteRow(i);
                     }
                 }
@@ -378,7 +394,7 @@ namespace ICAL.Invoices.Event.Document.PostExtract
         {
             // For Chinese classes, rows are counted instead of scored, and the scripted table must
             // not be null here.
-            if (doc.ChineseClass && genericTable.RowCount > 0)
+            if (doc.ChineseClass && genericTable != null && genericTable.RowCount > 0)
             {
                 if (scriptTable.RowCount == 1)
                 {
