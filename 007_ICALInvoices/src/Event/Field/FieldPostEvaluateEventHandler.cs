@@ -99,10 +99,9 @@ namespace ICAL.Invoices.Event.Field
                 ITextBlock docLine = doc.Workdoc.GetTextLine(lineIndex);
                 int wordID = candidate.GetWordID(0);
                 int wordLineIndex = -1;
-                // The bound stops the search three words before the end of the line, so a year
-                // near the end of its line is never widened. wordLineIndex points at the word
-                // after the year.
-                for (int i = 0; i < docLine.WordCount - 3; i++)
+                // The search covers the whole line. wordLineIndex points at the word after the
+                // year.
+                for (int i = 0; i < docLine.WordCount; i++)
                 {
                     if (docLine.GetWordID(i) == wordID)
                     {
@@ -114,8 +113,8 @@ namespace ICAL.Invoices.Event.Field
                 {
                     int appendCount = 0;
 
-                    // The last word of the line is never appended.
-                    for (int i = wordLineIndex; i < docLine.WordCount - 1; i++)
+                    // Words up to and including the last word of the line may be appended.
+                    for (int i = wordLineIndex; i < docLine.WordCount; i++)
                     {
                         IWord w = docLine.GetWord(i);
                         string upper = w.Text.ToUpper();
