@@ -63,5 +63,17 @@ namespace ICAL.Tests.Invoices
             Assert.Equal("EUR", capture.Workdoc.GetField("Currency").Text);
             Assert.Equal("This value does not exist (EN032)", capture.Validate("Currency", "XYZ"));
         }
+
+        [Fact]
+        public void InTheVerifierAnAmountThatIsNoNumberKeepsItsTextThroughTheCrossCheck()
+        {
+            capture.IsVerifier = true;
+            capture.Context.Settings.LoadSettings(capture.Workdoc);
+            capture.Workdoc.GetField("PST").Text = "12,3,4";
+
+            capture.Validate("AmountTotal", "119.00");
+
+            Assert.Equal("12,3,4", capture.Workdoc.GetField("PST").Text);
+        }
     }
 }

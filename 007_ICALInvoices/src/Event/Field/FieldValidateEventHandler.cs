@@ -206,7 +206,7 @@ namespace ICAL.Invoices.Event.Field
                     {
                         if (fs.SubstringStartPos > 1)
                         {
-                            for (var i = fs.SubstringStartPos - 1; i >= 0; i -= 1)
+                            for (var i = fs.SubstringStartPos - 2; i >= 0; i -= 1)
                             {
                                 textContainer.Remove(i, 1);
                             }
@@ -698,8 +698,9 @@ namespace ICAL.Invoices.Event.Field
                 {
                     textToFormat = invoiceDoc.GetFieldValue(fieldName, null);
                     // The stored text is rewritten to the parsed value's string form, so the
-                    // displayed amount is normalized.
-                    textToFormat = AmountUtils.Parse(textToFormat, noDecimalPlaces, invoiceDoc.Workdoc.Id).ToString();
+                    // displayed amount is normalized. Text that does not parse is kept as it is.
+                    var amount = AmountUtils.Parse(textToFormat, noDecimalPlaces, invoiceDoc.Workdoc.Id);
+                    textToFormat = amount.HasValue ? amount.ToString() : textToFormat ?? string.Empty;
                     invoiceDoc.GetField(fieldName).Text = textToFormat;
                     invoiceDoc.GetField(fieldName).Valid = isValid;
                     invoiceDoc.GetField(fieldName).ErrorDescription = errMessage;
