@@ -1439,7 +1439,7 @@ namespace ICAL.Invoices.Event.Field.Generic
 							IWord wLineWord = tb.GetWord(j);
 							if (wLineWord.Text == "," || wLineWord.Text.IsDigits() && wLineWord.Text.Length < 4)
 							{
-								oCandidate.AppendWord(pWorkdoc.GetWord(j));
+								oCandidate.AppendWord(wLineWord);
 								oCandidate.Insert(oCandidate.Text.Length, wLineWord.Text);
 							}
 							else if(j > targetWord)
