@@ -182,7 +182,7 @@ namespace ICAL.Invoices.Event.Field.Generic
                         candidate.Weight += 0.7;
                         // "VERSAND" counts as shipping unless it belongs to a phrase ending in
                         // "LIEFERUNG" three words back.
-                        if (word3BeforeResult && candidateContext.WordBeforeCandidate3.Text != "LIEFERUNG")
+                        if (!word3BeforeResult || candidateContext.WordBeforeCandidate3.Text != "LIEFERUNG")
                             shipDateReferenced = true;
                     }
                     else if (candidateContext.WordBeforeCandidate2.Text == "ERFOLGTE")
