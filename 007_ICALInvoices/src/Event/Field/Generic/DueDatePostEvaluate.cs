@@ -319,7 +319,7 @@ namespace ICAL.Invoices.Event.Field.Generic
 
             // The prefixes are checked in the original text, which never got the cleaning done in
             // PostEvaluate. Only FALLIGAM earns a bonus, because it already says "due on". The
-            // spelling with an umlaut is not handled here.
+            // spelling with an umlaut is handled the same way.
             texttag = candidate.Text.ToUpper();
             if (texttag.Left(5) == "ISTAM")
             {
@@ -329,7 +329,7 @@ namespace ICAL.Invoices.Event.Field.Generic
             {
                 candidate.Remove(0, 6);
             }
-            else if (texttag.Left(8) == "FALLIGAM")
+            else if (texttag.Left(8) == "FALLIGAM" || texttag.Left(8) == "FÄLLIGAM")
             {
                 candidate.Remove(0, 8);
                 candidate.Weight = candidate.Weight + 0.7;
