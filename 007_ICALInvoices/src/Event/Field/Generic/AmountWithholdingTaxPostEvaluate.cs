@@ -33,7 +33,7 @@ namespace ICAL.Invoices.Event.Field.Generic
 
             // Inconsistency is read from both lists having the same count; the index bounds check
             // keeps a stale or unset index (-1) from throwing.
-            if ((candidateList.Count == candidateListFreightAddControl.Count) && 
+            if (candidateListFreightAddControl != null && (candidateList.Count == candidateListFreightAddControl.Count) && 
                 (data.CandidateIdxAmountWithholdingTax > -1) &&
                 (data.CandidateIdxAmountWithholdingTax < candidateList.Count))
             {

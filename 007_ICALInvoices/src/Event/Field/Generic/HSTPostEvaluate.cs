@@ -40,7 +40,7 @@ namespace ICAL.Invoices.Event.Field.Generic
 
             // The stored index is trusted only when this list lines up one to one with the freight
             // candidate list, so that the same index points to the same position on the page.
-            if (candidateList.Count == candidateList1.Count && documentData.CandidateIdxHST > -1)
+            if (candidateList1 != null && candidateList.Count == candidateList1.Count && documentData.CandidateIdxHST > -1)
             {
                 if (documentData.CandidateIdxHST < candidateList.Count) // Avoid error if idx is out of bounds (documentData.CandidateIdxHST can occasionally be > candidateList.Count)
                 {

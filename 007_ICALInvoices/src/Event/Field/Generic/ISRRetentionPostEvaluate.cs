@@ -29,7 +29,7 @@ namespace ICAL.Invoices.Event.Field.Generic
             // The stored index is only used when this list has as many candidates as the freight
             // list, and only if it falls inside the list. An index of -1 or a shorter list leaves
             // all weights unchanged.
-            if (candidateList.Count == freightList.Count &&
+            if (freightList != null && candidateList.Count == freightList.Count &&
                 documentData.CandidateIdxISRRetention > -1 &&
                 documentData.CandidateIdxISRRetention < candidateList.Count)
             {

@@ -28,7 +28,7 @@ namespace ICAL.Invoices.Event.Field.Generic
 
             // The stored index is only used when the candidate count matches the freight list and
             // the index is within range.
-            if (candidateList.Count == freightList.Count &&
+            if (freightList != null && candidateList.Count == freightList.Count &&
                 documentData.CandidateIdxPST > -1 &&
                 documentData.CandidateIdxPST < candidateList.Count)
             {
