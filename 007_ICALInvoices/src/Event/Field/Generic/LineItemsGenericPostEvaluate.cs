@@ -120,13 +120,15 @@ namespace ICAL.Invoices.Event.Field.Generic
                         {
                             table.SetCellText(LineItemColumnNames.UOM, rowIndex, unitPriceParts[2]);
                         }
+                        //the first part contains the unitprice
+                        table.SetCellText(LineItemColumnNames.UnitPrice, rowIndex, unitPriceParts[0]);
                     }
                     else if (StringUtils.IsNumeric(unitPriceParts[2], false))
                     {
                         table.SetCellText(LineItemColumnNames.PriceUnit, rowIndex, unitPriceParts[2]);
+                        //the middle part contains the unitprice
+                        table.SetCellText(LineItemColumnNames.UnitPrice, rowIndex, unitPriceParts[1]);
                     }
-                    //the middle part contains the unitprice
-                    table.SetCellText(LineItemColumnNames.UnitPrice, rowIndex, unitPriceParts[1]);
                 }
             }
         }
@@ -148,10 +150,9 @@ namespace ICAL.Invoices.Event.Field.Generic
                     //set it as only quantity
                     if (table.GetCellText(LineItemColumnNames.Description, rowIndex) != null)
                     {
-                        // The rest after the leading number is written into Quantity here. The
-                        // next statement then replaces it with the number alone, so only the
-                        // number remains.
-                        table.SetCellText(LineItemColumnNames.Quantity, rowIndex, quantity.Replace(quantityParts[0], "").Trim());
+                        // The rest after the leading number is written into UOM here. The
+                        // next statement then sets Quantity to the number alone.
+                        table.SetCellText(LineItemColumnNames.UOM, rowIndex, quantity.Replace(quantityParts[0], "").Trim());
                     }
                     table.GetCellTextContainer(LineItemColumnNames.Quantity, rowIndex).Text = quantityParts[0];
                 }
@@ -300,9 +301,9 @@ namespace ICAL.Invoices.Event.Field.Generic
                         }
                         else
                         {
-                            // UnitPrice is already set, so the first amount is kept as the total
-                            // and the second amount is dropped.
-                            table.SetCellText(LineItemColumnNames.Total, rowIndex, totalPriceAmountSplit[0]);
+                            // UnitPrice is already set, so the second amount is kept as the total
+                            // and the first amount is dropped.
+                            table.SetCellText(LineItemColumnNames.Total, rowIndex, totalPriceAmountSplit[1]);
                         }
                     }
                     else if (AmountUtils.IsAmount(totalPriceAmountSplit[0]) && !AmountUtils.IsAmount(totalPriceAmountSplit[1]) && StringUtils.IsNumeric(totalPriceAmountSplit[1], false))
