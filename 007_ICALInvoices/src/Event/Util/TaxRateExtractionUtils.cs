@@ -56,20 +56,24 @@ namespace ICAL.Invoices.Event.Util
             return -1;
         }
 
-        private bool ContainsRate(string key, double taxRate)
+        private bool ContainsRate(string key, ref double taxRate)
         {
             foreach (string rateString in StringUtils.Split(Settings.GetStringSetting("TAX", key, ""), ','))
             {
-                // A configured rate matches within 0.1, so 19 matches 19.05 as well.
+                // A configured rate matches within 0.1, so 19 matches 19.05 as well; the
+                // configured rate is then the one searched for.
                 if (Math.Abs(StringUtils.ToDouble(rateString) - taxRate) <= 0.1)
+                {
+                    taxRate = StringUtils.ToDouble(rateString);
                     return true;
+                }
             }
             return false;
         }
         public int FindTaxRateOnDocument(InvoiceDocument doc, IFieldAccessor taxField, double taxRate)
         {
             // A zero rate, or one not configured in either list, is never searched for.
-            if (taxRate == 0.0 || (!ContainsRate(KeyPrimaryTaxRates, taxRate) && !ContainsRate(KeySecondaryTaxRates, taxRate)))
+            if (taxRate == 0.0 || (!ContainsRate(KeyPrimaryTaxRates, ref taxRate) && !ContainsRate(KeySecondaryTaxRates, ref taxRate)))
             {
                 return -1;
             }
@@ -77,18 +81,21 @@ namespace ICAL.Invoices.Event.Util
             string delimString = "~";
             StringBuilder sb = new StringBuilder();
 
-            // Rounded to a whole number, so 7.5 becomes "8"; variants "8", "8.0", "8.00", "8,0"
-            // and "8,00" are searched, each delimited by "~".
-            string taxRateText = taxRate.ToString("0", CultureInfo.InvariantCulture);
+            // Written with up to two decimal places, so 7.5 stays "7.5"; for 8 the variants "8",
+            // "8.0", "8.00", "8,0" and "8,00" are searched, for 7.5 "7.5", "7.50", "7,5" and
+            // "7,50", each delimited by "~".
+            string taxRateText = taxRate.ToString("0.##", CultureInfo.InvariantCulture);
+            string oneDecimalText = taxRate.ToString("0.0#", CultureInfo.InvariantCulture);
+            string twoDecimalsText = taxRate.ToString("0.00", CultureInfo.InvariantCulture);
             sb.Append(taxRateText);
             sb.Append(delimString);
-            sb.Append(taxRateText + ".0");
+            sb.Append(oneDecimalText);
             sb.Append(delimString);
-            sb.Append(taxRateText + ".00");
+            sb.Append(twoDecimalsText);
             sb.Append(delimString);
-            sb.Append(taxRateText + ",0");
+            sb.Append(oneDecimalText.Replace('.', ','));
             sb.Append(delimString);
-            sb.Append(taxRateText + ",00");
+            sb.Append(twoDecimalsText.Replace('.', ','));
             sb.Append(delimString);
 
             List<WordMatch> matches = doc.FindMatchingWords(sb.ToString(), 2, 0.13, true, "%", delimString);
