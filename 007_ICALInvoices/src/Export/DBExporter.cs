@@ -283,9 +283,9 @@ namespace ICAL.Invoices.Export
               }
             }
             
-            // The GL block checks the line items key rather than the GL key, but the insert writes
-            // the GL key column from DBGLItemsKey.
-            if (!string.IsNullOrEmpty(gltable) && !string.IsNullOrEmpty(headerkey) && !string.IsNullOrEmpty(linekey) && doc.GLData != null && doc.GLData.Count>0)
+            // The GL block checks the GL key, which the insert writes to the GL key column from
+            // DBGLItemsKey.
+            if (!string.IsNullOrEmpty(gltable) && !string.IsNullOrEmpty(headerkey) && !string.IsNullOrEmpty(Settings.GetStringSetting("EXP", "DBGLItemsKey", null)) && doc.GLData != null && doc.GLData.Count>0)
             {
               List<object> deleteparams = new List<object>();
               deleteparams.Add(docKey);
@@ -352,7 +352,7 @@ namespace ICAL.Invoices.Export
         }
         else
         {
-          keyvalues = keyvalues + k + "=" + placeholder + ",";
+          keyvalues = keyvalues + Settings.GetDictionarySetting("EXPHEADER", "DBCOLUMNNAME")[k].GetStringValue() + "=" + placeholder + ",";
         }
         index++;
       }

@@ -232,6 +232,19 @@ namespace ICAL.Tests.Invoices
         }
 
         [Fact]
+        public void AnUpdateExportWritesEachHeaderFieldToItsMappedColumn()
+        {
+            db.Exec("UPDATE BRWEXP SET DBHeaderOperation = 'Update'");
+            db.Exec("INSERT INTO BRWEXPHeader (EXPProfileID, FieldName, DBColumnName, XMLTag) VALUES (200, 'Tax', 'AmountTax', 'AmountTax')");
+            db.Exec("INSERT INTO EXPORTHEADER (DocKey, Status) VALUES ('INV-4711', 'POSTED')");
+            ctx.Settings.LoadSettings(workdoc);
+
+            new DBExporter(ctx).Execute(Prepared(), folder);
+
+            Assert.Equal("INV-4711|INV-4711|V100|17.75|NEW", db.Rows("SELECT DocKey, InvoiceNumber, VendorID, AmountTax, Status FROM EXPORTHEADER").Single());
+        }
+
+        [Fact]
         public void ADBExportWithoutItsHeaderKeyIsRefused()
         {
             db.Exec("INSERT INTO BRWERR (MessageID, LanguageID, Message) VALUES (63, 'EN', 'No header key')");
