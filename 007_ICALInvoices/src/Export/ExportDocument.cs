@@ -478,9 +478,9 @@ namespace ICAL.Invoices.Export
 
             job.CompanyData = companyData;
 
-            // job.CompanyData is null when the company lookup threw or found nothing, and this
-            // dereference would then fail.
-            var itemOne = ctx.TaxInfoLookup.GetTaxTable(job.CompanyData.Country, this.Workdoc, Settings.ClientData);
+            // job.CompanyData is null when the company lookup threw or found nothing, and the
+            // country is then passed as null.
+            var itemOne = ctx.TaxInfoLookup.GetTaxTable(job.CompanyData != null ? job.CompanyData.Country : null, this.Workdoc, Settings.ClientData);
             job.TaxInfo = itemOne != null ? itemOne.ToArray() : null;
 
             if ( PO != null )
@@ -595,8 +595,8 @@ namespace ICAL.Invoices.Export
                                         }
                                     }
                                     // Unit price is recomputed from the reduced amount; a quantity
-                                    // of 0 would divide by zero and yield infinity or NaN.
-                                    ld.UnitPrice = ld.Quantity != 1 ? amount / ld.Quantity : amount;
+                                    // of 0 takes the amount itself.
+                                    ld.UnitPrice = ld.Quantity != 1 && ld.Quantity != 0 ? amount / ld.Quantity : amount;
                                 }
 
                                 ld.Item_Amount = amount;
@@ -955,9 +955,9 @@ namespace ICAL.Invoices.Export
         private double? CalculateExhangeRate()
         {
             double? rate = new double?();
-            // Without an ExchangeRate field, but with LocalVATAmount, the result is null and no
+            // Without both the ExchangeRate and the LocalVATAmount field, the result is null and no
             // ratio is computed.
-            if ( !this.FieldExists("ExchangeRate") && this.FieldExists("LocalVATAmount") )
+            if ( !this.FieldExists("ExchangeRate") && !this.FieldExists("LocalVATAmount") )
             {
                 return rate;
             }
