@@ -755,10 +755,10 @@ namespace ICAL.Invoices.Export
                         unPlanDelTax = doc.UnplannedDeliveryCost * (totTaxRate / 100); // UnPlannedDelCost * taxRatePctg
                     }
 
-                    // The tax check fails when either the computed tax alone or the computed tax
-                    // plus the tax on the unplanned delivery cost differs from the billed tax by
+                    // The tax check fails when both the computed tax alone and the computed tax
+                    // plus the tax on the unplanned delivery cost differ from the billed tax by
                     // more than the tax tolerance.
-                    if (Math.Abs(taxFromInv - nonTotalAmount) > tolerance || Math.Abs(taxFromInv - (nonTotalAmount + unPlanDelTax)) > tolerance)
+                    if (Math.Abs(taxFromInv - nonTotalAmount) > tolerance && Math.Abs(taxFromInv - (nonTotalAmount + unPlanDelTax)) > tolerance)
                     {
                         doc.Error = errorMessageLookup.GetText(54); // Tax amount doesn't match with billed tax amount.
                         return taxData;

@@ -157,6 +157,20 @@ namespace ICAL.Tests.Invoices
         }
 
         [Fact]
+        public void ABilledTaxThatIncludesTheTaxOfTheUnplannedDeliveryCostPassesTheTaxCheck()
+        {
+            db.Exec("UPDATE BRWMSCCategory SET AlwaysBookToGLAccount = 0, AlwaysBookToUnplanned = 1");
+            db.Exec("UPDATE BRWTAXCONFIG SET ValidateTaxAmount = 1 WHERE ProfileID = 20");
+            ctx.Settings.LoadSettings(workdoc);
+
+            ExportDocument doc = Paired();
+
+            // 19% of the lines' 83.40 and of the 10.00 freight is the billed 17.75.
+            Assert.True(string.IsNullOrEmpty(doc.Error), doc.Error);
+            Assert.Equal(15.85, doc.TaxData.Single().TaxAmount, 2);
+        }
+
+        [Fact]
         public void CsvAndXmlFilesAreWrittenToTheExportFolder()
         {
             ExportDocument doc = Prepared();
