@@ -155,7 +155,7 @@ namespace ICAL.Invoices.Export
             }
 
             // output the fields
-            if (doc.Workdoc.FieldCount - 1 > 0)
+            if (doc.Workdoc.FieldCount > 0)
             {
                 XmlNode fieldsNode = xmlDoc.CreateElement("Fields");
                 docNode.AppendChild(fieldsNode);
