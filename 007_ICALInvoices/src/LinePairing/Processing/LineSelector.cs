@@ -232,7 +232,7 @@ namespace ICAL.Invoices.LinePairing.Processing
 
                     var poMatchMet = samePOConditionMet && candidate.IsSameLine(docPOLineNo);
 
-                    var samePOLConditionMet = string.IsNullOrEmpty(candidate.POLine)
+                    var samePOLConditionMet = docPO == null
                                               && (candidate.IsSamePO(topDocPO) && candidate.IsSameLine(topDocPOLineNo) ||
                                                   candidate.IsSamePO(bottomDocPO) && candidate.IsSameLine(bottomDocPOLineNo));
 
@@ -377,7 +377,7 @@ namespace ICAL.Invoices.LinePairing.Processing
                         {
                             LogPOLineAmended(candidate, "MTGQ");
 
-                            var totalForLine = lineTotal * (candidate.POQuantity / quantity);
+                            var totalForLine = lineTotal * (candidate.QuantityRemaining / quantity);
 
                             var singleHitLines = Single(ctx, totalForLine, unitPrice, candidate.QuantityRemaining, priceUnit, uom, candidate, tableRow);
 
@@ -618,8 +618,6 @@ namespace ICAL.Invoices.LinePairing.Processing
                 {
                     LogGRLineSelected(prospect, DeliveryNoteNeeded ? backedUpon + "DN" : backedUpon);
 
-                    prospect.Match = true;
-                    prospect.CopiedToLineData = true;
                     lines.Add(prospect);
                 }
                 else
@@ -627,6 +625,12 @@ namespace ICAL.Invoices.LinePairing.Processing
                     Log("GR " + prospect.RefDocNo + ": delivery note " + prospect.DeliveryNoteNumber + " cannot be found");
                     return new List<GRLine>();
                 }
+            }
+
+            foreach (var line in lines)
+            {
+                line.Match = true;
+                line.CopiedToLineData = true;
             }
 
             return lines;
