@@ -57,5 +57,20 @@ namespace ICAL.Tests.Invoices
             Assert.Equal(new[] { "10", "20", "30", "40" }, result.LineData.Select(l => l.POItem));
             Assert.Equal(95f, result.LineData[3].Item_Amount);
         }
+
+        [Fact]
+        public void TwoRowsOfEqualAmountArePairedOneToOneWithTwoPOLinesOfThatAmount()
+        {
+            // No row approach pairs either row (no material, other price, other text).
+            var table = new LineItemsTable();
+            table.Rows.AddRange(new[] { Row(null, "Gadget", 2, 25), Row(null, "Gizmo", 4, 12.5f) });
+            var lines = new List<POLine> { Line("10", "M-1", "STEEL BOLT M8", 10, 5), Line("20", "M-2", "FLAT WASHER", 25, 2), Line("40", "M-4", "SPRING LOCK", 10, 10) };
+            var doc = new Document { PONumber = "4500001", POType = "MATERIAL", AmountTotal = 100 };
+
+            LinePairingResult result = new LinePairingService(new LinePairingEnv()).PairLines(new LinePairingJob(doc, table, lines));
+
+            Assert.Equal(new[] { "10", "20" }, result.LineData.Select(l => l.POItem));
+            Assert.Equal(new[] { 50f, 50f }, result.LineData.Select(l => l.Item_Amount));
+        }
     }
 }

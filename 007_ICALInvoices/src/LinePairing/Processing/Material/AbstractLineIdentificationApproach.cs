@@ -453,12 +453,12 @@ namespace ICAL.Invoices.LinePairing.Processing.Material
                                 foreach (ERPLine match in matchLines)
                                 {
                                     var copiedLineData = Utility.LineDataUtils.CopyLineData(ctx, match, row.Data, ctx.ProcessedDocument.Tax, ctx.Job.Document.POType, row.TaxPc, taxCodeResolver, "P");
-                                    row.Data.Line = "X";
+                                    row.Data.Line = match.POLine;
                                     match.CopiedToLineData = true;
                                     ctx.Add(copiedLineData);
                                     ClosePOLine(match.ParentPOLine, copiedLineData, ctx.LineData);
                                 }
-                                continue;
+                                break;
                             }
                             // Set only when the selector found nothing for a PO line whose amount
                             // matched.
