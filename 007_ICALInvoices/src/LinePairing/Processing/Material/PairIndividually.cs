@@ -43,7 +43,7 @@ namespace ICAL.Invoices.LinePairing.Processing.Material
                 // without a category are marked failed.
                 if (lineItem.Data.Total <= 0 || !string.IsNullOrEmpty(lineItem.Data.Category))
                 {
-                    if (lineItem.Data.Total < 0 && lineItem.Data.Category == null)
+                    if (lineItem.Data.Total < 0 && string.IsNullOrEmpty(lineItem.Data.Category))
                     {
                         this.Log("Failed - negative value line item");
                         ctx.AllLinesPaired = false;

@@ -122,9 +122,8 @@ namespace ICAL.Invoices.LinePairing.Processing.Service
             {
                 var value = row.Data.Total;
 
-                // A row with a category counts as a misc charge and is skipped. Only a null
-                // category lets a negative row fail; an empty-string category with a negative
-                // total is skipped as not relevant.
+                // A row with a category counts as a misc charge and is skipped. A negative row
+                // without a category, null or empty, fails.
                 if (!string.IsNullOrEmpty(row.Data.Category))
                 {
                     value = 0;
@@ -132,7 +131,7 @@ namespace ICAL.Invoices.LinePairing.Processing.Service
 
                 if (value <= 0f)
                 {
-                    if (value < 0f && row.Data.Category == null)
+                    if (value < 0f && string.IsNullOrEmpty(row.Data.Category))
                     {
                         Log("Failed - negative value line item");
                         row.Data.Line = "X";
