@@ -72,5 +72,19 @@ namespace ICAL.Tests.Invoices
             Assert.Equal(new[] { "10", "20" }, result.LineData.Select(l => l.POItem));
             Assert.Equal(new[] { 50f, 50f }, result.LineData.Select(l => l.Item_Amount));
         }
+
+        [Fact]
+        public void AServicePOWithoutLinesIsReportedUnsuccessful()
+        {
+            var env = new LinePairingEnv();
+            ((Settings)env.Settings).Add("DoLinePairingForService", "1", "LPR");
+            var table = new LineItemsTable();
+            table.Rows.Add(Row(null, "Consulting", 1, 500));
+            var doc = new Document { PONumber = "4500001", POType = "SERVICE", AmountTotal = 500 };
+
+            LinePairingResult result = new LinePairingService(env).PairLines(new LinePairingJob(doc, table, new List<POLine>()));
+
+            Assert.Equal(ErrorCode.Unsuccessful, result.ErrorCode);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using ICAL.Invoices.Data;
 using ICAL.Invoices.LinePairing.Environment;
 
@@ -46,8 +47,17 @@ namespace ICAL.Invoices.LinePairing.Processing.Service
                 return ctx;
             }
 
+            if (!job.POLines.Any())
+            {
+                Log("PO has no lines");
+                ctx.ErrorCode = ErrorCode.Unsuccessful;
+                ctx.UpdateStatus();
+
+                return ctx;
+            }
+
             // The pairing approach is chosen from the first PO line's item category only; an empty
-            // POLines list throws here.
+            // POLines list is marked unsuccessful above.
             string itemCategory = job.POLines[0].ItemCategory;
             // Category 9 without GR-based invoice verification is routed to the limits approach as
             // if it were category 1.
