@@ -177,15 +177,13 @@ namespace ICAL.Invoices.LinePairing.Processing.Service
         }
 
         /// <summary>
-        /// Re-selects sheets by the document's own invoice number, not by any reference or sheet
-        /// number a user exit supplied. Every match is posted at its full remaining value.
+        /// Every given hit with value left is posted at its full remaining value.
         /// </summary>
-        private void MiraOnSheetValues(ServiceLinePairingCtx ctx, float serviceValue)
+        private void MiraOnSheetValues(ServiceLinePairingCtx ctx, float serviceValue, List<GRLine> hitLines)
         {
-            var invoiceNumber = LinePairingBase.FormatTextToAZ09(ctx.Job.Document.InvoiceNumber);
-            foreach (GRLine line in ctx.Job.GRLines)
+            foreach (GRLine line in hitLines)
             {
-                if (line.TotalRemaining > 0 && (invoiceNumber == LinePairingBase.FormatTextToAZ09(line.DeliveryNoteNumber)))
+                if (line.TotalRemaining > 0)
                 {
                     if (!line.SRIVEnabled)
                     {
@@ -245,7 +243,7 @@ namespace ICAL.Invoices.LinePairing.Processing.Service
 
             if (hitLines != null && hitLines.Count > 1 && Math.Abs(ctx.TotalSheetValue - ctx.ServiceValue) < 0.001)
             {
-                MiraOnSheetValues(ctx, ctx.ServiceValue);
+                MiraOnSheetValues(ctx, ctx.ServiceValue, hitLines);
                 return true;
             }
 
