@@ -552,9 +552,10 @@ namespace ICAL.Invoices.Util
             {
                 string pattern = seqSettings.Pattern;
                 string word = EliminatePunctuation(currentWord.Text, seqSettings.EliminatePunctuation);
+                StringComparison comparison = seqSettings.IgnoreCase ? StringComparison.InvariantCultureIgnoreCase : StringComparison.InvariantCulture;
 
                 // A quick check on the last character, made before any words are joined.
-                if (!string.IsNullOrEmpty(word) && word[word.Length - 1] == pattern[pattern.Length - 1])
+                if (!string.IsNullOrEmpty(word) && string.Compare(word, word.Length - 1, pattern, pattern.Length - 1, 1, comparison) == 0)
                 {
                     string val = string.Empty;
                     for (int i = currenntInd; i >= 0; i--)
@@ -576,7 +577,7 @@ namespace ICAL.Invoices.Util
                         }
                         // The joined text must stay a suffix of the pattern, otherwise no further
                         // word to the left could complete it.
-                        if (!pattern.EndsWith(val))
+                        if (!pattern.EndsWith(val, comparison))
                         {
                             break;
                         }
