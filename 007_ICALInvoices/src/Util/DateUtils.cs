@@ -226,8 +226,8 @@ namespace ICAL.Invoices.Util
 				format = "DDMMYYYY";
 			}
 			// The verifier format decides which part is the day. The yyyy-MM-dd shape is split on
-			// '-' and treated the same way.
-			string internalDate = ConvertToInternalFormat(temp, format, '/');
+			// '-' and always read as year-first.
+			string internalDate = ConvertToInternalFormat(temp, temp.Contains("-") ? "YYYYMMDD" : format, '/');
 			day = StringUtils.ToInt(StringUtils.Left(internalDate, 2), 0);
 			month = StringUtils.ToInt(internalDate.Substring(3, 2), 0);
 			year = StringUtils.ToInt(StringUtils.Right(internalDate, 4), 0);
@@ -717,11 +717,10 @@ namespace ICAL.Invoices.Util
 							candidateString = StringUtils.Left(candidateString, 4) + "." + StringUtils.Right(candidateString, candidateString.Length - 5);
 						}
 
-						// This inserts at index 8, not 7, so the character at 7 is kept and the
-						// one at 8 is replaced.
+						// This replaces the separator at index 7.
 						if (candidateString.Substring(7, 1) == "^" || candidateString.Substring(7, 1) == ",")
 						{
-							candidateString = StringUtils.Left(candidateString, 8) + "." + StringUtils.Right(candidateString, candidateString.Length - 9);
+							candidateString = StringUtils.Left(candidateString, 7) + "." + StringUtils.Right(candidateString, candidateString.Length - 8);
 						}
 
 					}
@@ -1234,7 +1233,7 @@ namespace ICAL.Invoices.Util
 
 		new Month("February", 2, 29, new []{"FEB", "ФЕВ", "FE8R", "FEV", "FÉVRIER", "FEE", "LUTY", "UNOR", "VASARIO", "VEEB" , "K/PH", "KHUMPHPHPHMNTC", "กุมภาพันธ์", "HELM", "ก/พ/" }),
 
-		new Month("March", 3, 31, new []{"MARS", "MARZ", "MÄRZ", "MRZ", "MARC", "MARÇO", "MART", "MARE", "MAART", "BR'EZEN" ,"KOVO", "MAAL", "MIINPHKHM", "MII/KH", "ปีนาคม", "มีนาคม", "МАР", "มี/ค/"}, new Dictionary<string, string>(){ { "MAR", "MARR" } }),
+		new Month("March", 3, 31, new []{"MARS", "MARZ", "MÄRZ", "MRZ", "MARC", "MARÇO", "MART", "MARE", "MAART", "BR'EZEN" ,"KOVO", "MAAL", "MIINPHKHM", "MII/KH", "ปีนาคม", "มีนาคม", "МАР", "มี/ค/", "MAR"}, new Dictionary<string, string>(){ { "MAR", "MARR" } }),
 
 		new Month("April", 4, 30, new []{"APR", "AVR", "KWIE", "DUBEN", "BALAN" , "EM/Y", "EMSPHYN", "เมษายน", "АПР", "HUHI", "เม/ย/" }, new Dictionary<string, string>(){ { "ABR", "DEK" } }),
 

@@ -122,5 +122,14 @@ namespace ICAL.Tests.Invoices
             Assert.Equal("2024-03-05", dates.FormatDate("05/03/24"));
             Assert.Equal("2024-02-31", dates.FormatDate("31.02.2024"));
         }
+
+        [Fact]
+        public void AnEnglishMonthAbbreviationAndAMisreadSeparatorAreConverted()
+        {
+            var dates = new DateUtils(ctx.Settings);
+
+            Assert.Equal("2024-03-05", dates.FormatDate("5 MAR 2024"));
+            Assert.Equal("2024-03-05", dates.FormatDate("2024.03,05"));
+        }
     }
 }
