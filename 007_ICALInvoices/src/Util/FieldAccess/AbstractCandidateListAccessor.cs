@@ -175,7 +175,7 @@ namespace ICAL.Invoices.Util.FieldAccess
                 ICandidate candidate = candidateList[i];
 
                 double weight = candidate.Weight;
-                if (weight > minWeight) 
+                if (weight > minWeight && weight != 0.1) // 0.1 marks a forbidden candidate
                 {
                     if (bestCandidate == null || weight > bestCandidate.Weight)
                     {
@@ -190,8 +190,7 @@ namespace ICAL.Invoices.Util.FieldAccess
         /// </summary>
         public void ClearValue()
         {
-            // Sets every weight to 0.1, which SelectCandidate treats as forbidden. With the
-            // default minWeight of 0, ResolveBest can still pick these candidates later.
+            // Sets every weight to 0.1, which SelectCandidate and ResolveBest treat as forbidden.
             for (int i = 0; i < candidateList.Count; i++)
             {
                 candidateList[i].Weight = 0.1; // non null weight
