@@ -128,9 +128,16 @@ namespace ICAL.Invoices.Util.FieldAccess
         /// <param name="source">The fieldAccessor Source</param>
         public virtual void CopyFrom(IFieldAccessor source)
         {
-            // The source must be a FieldAccessor. Any other accessor makes this null and throws
-            // below.
-            IField sourceField = (source as FieldAccessor).Field;
+            // The source must be a FieldAccessor to match a candidate location. Any other accessor
+            // simply has its text assigned.
+            FieldAccessor sourceAccessor = source as FieldAccessor;
+            if (sourceAccessor == null)
+            {
+                Field.Text = source.Text;
+                return;
+            }
+
+            IField sourceField = sourceAccessor.Field;
 
             // search for cell location
             for (int i = 0; i < source.Candidates.Count; i++)
