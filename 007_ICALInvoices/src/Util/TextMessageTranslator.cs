@@ -130,7 +130,7 @@ namespace ICAL.Invoices.Util
                 {
                     // The source-language template locates where each % parameter sits in the
                     // original message, so its value can be copied into the translated text.
-                    translatedMessage = ReplaceParameters(sourceTemplate, message, translatedMessage);
+                    translatedMessage = ReplaceParameters(sourceTemplate, originalText, translatedMessage);
                 }
                 
                 return translatedMessage;
