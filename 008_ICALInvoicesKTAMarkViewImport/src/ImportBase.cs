@@ -266,9 +266,9 @@ namespace ICAL.Invoices.KTA.MarkView.Import
             List<object> sqlParams = null;
             if (!string.IsNullOrEmpty(PartitionColumnName))
             {
-                // The filter always names PartitionID, whatever column PartitionColumnName gives.
-                // PartitionColumnName only decides whether a filter is added at all.
-                sql += " WHERE PartitionID = @0;";
+                // The filter names the column given by PartitionColumnName.
+                // PartitionColumnName also decides whether a filter is added at all.
+                sql += $" WHERE {PartitionColumnName} = @0;";
                 sqlParams = new List<object> { PartitionValue };
             }
             var destTable = new DataTable(IpaTableName);
