@@ -47,8 +47,8 @@ namespace ICAL.Invoices.KTA.MarkView.Import
         }
 
         /// <summary>
-        /// Runs one Synchronize for each partition and connection group pair. A negative value in
-        /// any row stops all later rows too, because the method returns instead of skipping.
+        /// Runs one Synchronize for each partition and connection group pair. A row with a negative
+        /// value is skipped and the later rows still run.
         /// </summary>
         public void UpdateVendors()
         {
@@ -68,15 +68,15 @@ GROUP BY c.VendorPartition, e.MarkviewConnectionGroup
                     {
                         _vendorPartitionId = reader.GetInt32(0);
                         var sqlConnectionGroup = reader.GetInt32(1);
-                        // GetString throws when the separator column is null.
-                        _alphaNumSiteSeparator = reader.GetString(2);
+                        // A null separator column is read as an empty separator.
+                        _alphaNumSiteSeparator = reader.IsDBNull(2) ? string.Empty : reader.GetString(2);
                         Logger.Info($"Start UpdateVendors(vendorPartitionId: {_vendorPartitionId}, sqlConnectionGroup: {sqlConnectionGroup}, alphaNumSiteSeparator: {_alphaNumSiteSeparator})");
                         using (var logger = new TimeLogger(Logger, $"UpdateVendors(vendorPartitionId: {_vendorPartitionId}, sqlConnectionGroup: {sqlConnectionGroup}, alphaNumSiteSeparator: {_alphaNumSiteSeparator})"))
                         {
                             if (_vendorPartitionId < 0 || sqlConnectionGroup < 0)
                             {
                                 Logger.Info($"Not configured to run.");
-                                return;
+                                continue;
                             }
 
                             Synchronize(profileGroupName, sqlConnectionGroup);

@@ -57,6 +57,18 @@ namespace ICAL.Tests.MarkView
         }
 
         [Fact]
+        public void APartitionNotConfiguredIsSkippedAndTheNextOneIsImported()
+        {
+            db.Exec("INSERT INTO BRWEXP (EXPProfileID, ExportToMarkview, MarkviewConnectionGroup) VALUES (200, 1, 2)");
+            db.Exec("UPDATE BRWCLIENT SET VendorPartition = -1 WHERE ClientID = 2");
+            db.MarkViewExec("INSERT INTO MV_VENDOR_SITE (VENDORID, VENDORSITEID, NAME) VALUES ('120', '45', 'Acme Supplies')");
+
+            Import<VendorImport>().UpdateVendors();
+
+            Assert.Equal(new List<string> { "7-120-45|7" }, db.Rows("SELECT IndexID, PartitionID FROM BRWVendorMaster"));
+        }
+
+        [Fact]
         public void EmployeesAreImportedIntoTheEmployeePartition()
         {
             db.MarkViewExec("INSERT INTO MV_EMPLOYEE (EMPLOYEEID, NAME, ADDRESSLINE1, CITY, POSTALCODE, COUNTRY) VALUES ('4711', 'Jane Doe', '1 High Street', 'Leeds', 'LS1 1AA', 'GB')");
