@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using ICAL.Invoices.Export;
 using ICAL.Invoices.Data;
@@ -603,7 +604,7 @@ namespace ICAL.Invoices.SAP
 					{
 						hdr.SetValue("DOC_DATE", dateParts[2] + dateParts[1] + dateParts[0]);
 					}
-					hdr.SetValue("GROSS_AMOUNT", doc.Total.ToString());
+					hdr.SetValue("GROSS_AMOUNT", doc.Total.ToString(CultureInfo.InvariantCulture));
 
 					if(doc.PO == null)
 					{

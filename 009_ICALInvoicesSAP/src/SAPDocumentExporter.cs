@@ -52,6 +52,8 @@ namespace ICAL.Invoices.SAP
 
         public override void Export(ExportDocument doc, string path)
         {
+            this.whTax = null;
+
             // checking error texts for export to SAP...
             if ((((InvoiceDocument)doc).InvalidReason != null) && 
                 (((InvoiceDocument)doc).InvalidReason.RuleID == "SETPOTOVALID" 
@@ -93,7 +95,7 @@ namespace ICAL.Invoices.SAP
                 // order vendor, or when vendor and PO were both made valid. docNumber then stays
                 // null and the failure branch below runs.
                 if (((doc as InvoiceDocument).InvalidReason == null) ||
-                    (((doc as InvoiceDocument).InvalidReason.RuleID != "SETVENDORTOVALID" || !string.IsNullOrEmpty(doc.PO.OrderVendor)) &&
+                    (((doc as InvoiceDocument).InvalidReason.RuleID != "SETVENDORTOVALID" || (doc.PO != null && !string.IsNullOrEmpty(doc.PO.OrderVendor))) &&
                     (doc as InvoiceDocument).InvalidReason.RuleID != "SETVENDORANDPOTOVALID"))
                 {
                     docNumber = this.CreateSAPDocument(doc, post, true, true);
@@ -304,7 +306,7 @@ namespace ICAL.Invoices.SAP
                 hd.SetValue("REF_DOC_NO", ((InvoiceDocument)doc).GetFieldValue("InvoiceNumber"));
                 hd.SetValue("PAYMT_REF", ((InvoiceDocument)doc).GetFieldValue("PaymentReference"));
                 hd.SetValue("DOC_DATE", this.GetFormattedInvoiceDate(doc));
-                hd.SetValue("GROSS_AMOUNT", doc.Total.ToString());
+                hd.SetValue("GROSS_AMOUNT", doc.Total.ToString(CultureInfo.InvariantCulture));
                 if (doc.PO == null)
                 {
                     hd.SetValue("PMNTTRMS", "");
@@ -433,8 +435,8 @@ namespace ICAL.Invoices.SAP
                     }
 
                     // SAP.Connect loop: WITHTAXDATA
-                    List<WithholdingTax> whTax = this.ReadWithholdingTaxData(doc, companyCode);
-                    if (whTax.Count > 0)
+                    List<WithholdingTax> whTax = this.whTax ?? new List<WithholdingTax>();
+                    if (whTax.Count == 1)
                     {
                         var i = 0;
                         foreach (WithholdingTax taxLine in whTax)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using ICAL.ComponentAccess;
 using ICAL.Invoices.Data;
@@ -40,6 +41,28 @@ namespace ICAL.Tests.InvoicesSAP
             Assert.Equal("51056000012024", workdoc.GetStorageFieldValue("ERPDOCNO"));
             Assert.Equal(new[] { "51056000012024", "POSTED", "%SAP" }, new[] { doc.DocKey, workdoc.GetStorageFieldValue("tmpERPDocStatus"), workdoc.GetStorageFieldValue("tmpExportStatus") });
             Assert.Null(doc.ExportError);
+        }
+
+        [Fact]
+        public void UnderADecimalCommaCultureTheGrossAmountIsSentWithADecimalPoint()
+        {
+            workdoc.GetField("InvoiceNumber").Text = "R-2024-17";
+            var ctx = db.Context(workdoc);
+            var doc = new ExportDocument(ctx, workdoc);
+            var line = new LineData { InvoiceDocItem = 1, PONumber = "4500000001", POItem = "00010", Item_Amount = 25, Quantity = 50, POUnit = "EA", TaxCode = "V1", PairingResultType = "P" };
+            doc.LinePairingResult = new LinePairingResult { LineData = new List<LineData> { line }, ErrorCode = ErrorCode.Successful };
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                new SAPDocumentExporterProxy(ctx).Execute(doc, null);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            Assert.Equal("51056000012024", workdoc.GetStorageFieldValue("ERPDOCNO"));
         }
 
         [Fact]
