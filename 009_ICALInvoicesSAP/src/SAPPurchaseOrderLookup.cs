@@ -1003,7 +1003,7 @@ namespace ICAL.Invoices.SAP
                 cData.Vendor = GetFieldValue(queryFields[4], result);
                 // The amounts come back as text in the WA row and are parsed with the invariant
                 // culture. A blank or non-numeric field throws here.
-                cData.POTotal = float.Parse(GetFieldValue(queryFields[5], result), CultureInfo.InvariantCulture);
+                cData.POTotal = float.Parse(GetFieldValue(queryFields[5], result), NumberStyles.Float | NumberStyles.AllowThousands | NumberStyles.AllowTrailingSign, CultureInfo.InvariantCulture);
                 if (invoiceCurrency != poCurrency && invoiceCurrency == localCurrency)
                 {
                     // The condition value is converted with the PO exchange rate only when the
