@@ -6,6 +6,7 @@ using ICAL.Invoices.Data;
 using ICAL.Invoices.Util;
 using SAP.Middleware.Connector;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -139,7 +140,7 @@ namespace ICAL.Invoices.SAP
                             continue;
                         }
 
-                        if (Math.Abs(Convert.ToDouble(SALDV) + Convert.ToDouble(SOLLL) - Convert.ToDouble(HABNL)) != 0)
+                        if (Math.Abs(ParseAmount(SALDV) + ParseAmount(SOLLL) - ParseAmount(HABNL)) != 0)
                         {
                             foundDownpayment = true;
                             break;
@@ -381,6 +382,12 @@ namespace ICAL.Invoices.SAP
             }
 
             return vendorNumber.ToString();
+        }
+
+        private static decimal ParseAmount(string text)
+        {
+            // Amounts come as invariant text and may carry a trailing sign, e.g. 100.00-
+            return decimal.Parse(text, NumberStyles.Number, CultureInfo.InvariantCulture);
         }
 
         private static string EscapeQuotes(string text)
