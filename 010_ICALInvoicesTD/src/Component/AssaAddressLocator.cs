@@ -302,7 +302,7 @@ namespace ICAL.Invoices.TD.Component
             CscXDocField results = (CscXDocField)db.AssociativeSearch.SearchText(searchText, 0);
 
             // Refresh the alternative list
-            alternativeList = new Alternatives { CscXDocFieldAlternatives = results.Alternatives };
+            alternativeList = new Alternatives { CscXDocFieldAlternatives = field.Alternatives };
 
             for (int i = 0; i < results.Alternatives.Count; ++i)
             {
