@@ -27,8 +27,7 @@ namespace ICAL.Invoices.TD.Event.Document
 
         public PIXVATFieldsCorrection(ProjectContext ctx) : base (ctx)
         {
-            // An instance keeps the codes of the previous document when the next one has no code
-            // token.
+            // Both keys are added once; their values are cleared for each document.
             fieldsWithValues.Add(billToCountryCode, string.Empty);
             fieldsWithValues.Add(vendorCountryCode, string.Empty);
         }
@@ -52,6 +51,9 @@ namespace ICAL.Invoices.TD.Event.Document
             catch (Exception) 
             {
             }
+
+            fieldsWithValues[billToCountryCode] = string.Empty;
+            fieldsWithValues[vendorCountryCode] = string.Empty;
 
             foreach (var token in fieldValues.Split('|'))
             {
