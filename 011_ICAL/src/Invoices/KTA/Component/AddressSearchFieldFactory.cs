@@ -57,8 +57,13 @@ namespace ICAL.Invoices.KTA.Component
             else
             {
                 // The shared cache replaces the field's own cache. If the factory was given no
-                // cache, the field's cache is set to null.
-                return new VendorAddressSearchField(Settings, Log, FieldNameMapping, DbConnectionFactory, UserExitRegistry, doc) { VendorAddressCache = VendorAddressCache };
+                // cache, the field keeps its own cache.
+                var vendorField = new VendorAddressSearchField(Settings, Log, FieldNameMapping, DbConnectionFactory, UserExitRegistry, doc);
+                if (VendorAddressCache != null)
+                {
+                    vendorField.VendorAddressCache = VendorAddressCache;
+                }
+                return vendorField;
             }
         }
     }
