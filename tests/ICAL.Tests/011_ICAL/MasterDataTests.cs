@@ -64,6 +64,23 @@ namespace ICAL.Tests.KTA
             Assert.Contains(lines, l => l.StartsWith("7-200200;") && l.EndsWith(";1"));
         }
 
+        [Fact]
+        public void ANullBitColumnIsDumpedAsAnEmptyValue()
+        {
+            server.Db.Exec("UPDATE BRWVendorMaster SET InterCompany = NULL WHERE IndexID = '7-200200'");
+            try
+            {
+                new AddressTableDump().WriteCSVFiles(session);
+            }
+            finally
+            {
+                server.Db.Exec("UPDATE BRWVendorMaster SET InterCompany = 1 WHERE IndexID = '7-200200'");
+            }
+
+            string[] lines = Encoding.Unicode.GetString(store.Assets.Single(a => a.Name == "VendorASE.csv").Data).TrimStart('\uFEFF').Split(Environment.NewLine);
+            Assert.Contains(lines, l => l.StartsWith("7-200200;") && l.EndsWith(";"));
+        }
+
         // W13
         [Fact]
         public void TheLogIsReadInPagesFromTheChosenLevelUp()

@@ -138,7 +138,7 @@ namespace ICAL.Invoices.KTA.Component
                                 }
 
                                 string value;
-                                if (reader.GetDataTypeName(i) == "bit")
+                                if (reader.GetDataTypeName(i) == "bit" && !reader.IsDBNull(i))
                                 {
                                     // bit is stored as boolean by the database provider
                                     value = reader.GetBoolean(i) ? "1" : "0";
