@@ -95,6 +95,8 @@ namespace ICAL.Invoices.Util
             var sb = new DbConnectionStringBuilder { ConnectionString = connectionString };
             if (sb.ContainsKey("password"))
                 sb["password"] = "*****";
+            if (sb.ContainsKey("pwd"))
+                sb["pwd"] = "*****";
             if (sb.ContainsKey("user"))
                 sb["user"] = "*****";
             if (sb.ContainsKey("userid"))

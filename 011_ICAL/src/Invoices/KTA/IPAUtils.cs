@@ -261,8 +261,8 @@ namespace ICAL.Invoices.KTA
         }
 
         /// <summary>
-        /// Masks every Password entry; spaces are ignored for matching, so "Password = x" is masked
-        /// too, but the check is case-sensitive.
+        /// Masks every Password or Pwd entry; spaces are ignored for matching, so "Password = x" is
+        /// masked too, but the check of Password is case-sensitive.
         /// </summary>
         public string ReplacePassword(string sessionId, string connectionString)
         {
@@ -271,7 +271,7 @@ namespace ICAL.Invoices.KTA
             {
                 // Leading and inner spaces are stripped only for the test; the entry is replaced
                 // wholesale.
-                if (adList[i].Trim().Replace(" ", "").StartsWith("Password="))
+                if (adList[i].Trim().Replace(" ", "").StartsWith("Password=") || adList[i].Trim().Replace(" ", "").StartsWith("Pwd=", StringComparison.OrdinalIgnoreCase))
                 {
                     adList[i] = "Password=*****";
                 }

@@ -60,10 +60,9 @@ namespace ICAL.Invoices.KTA.Configuration
                     string[] cs = SplitConnectionString(connectionString);
                     for (int i = 0; i < cs.Length; i++)
                     {
-                        // Matches any entry whose trimmed, lower-cased key starts with "password",
-                        // so "PASSWORD = x" and "Pwd..." are handled differently: the first is
-                        // masked, the second is not.
-                        if (cs[i].ToLower().Trim().StartsWith("password"))
+                        // Matches any entry whose trimmed, lower-cased key starts with "password"
+                        // or "pwd", so both "PASSWORD = x" and "Pwd..." are masked.
+                        if (cs[i].ToLower().Trim().StartsWith("password") || cs[i].ToLower().Trim().StartsWith("pwd"))
                         {
                             cs[i] = "Password=" + MaskedPassword;
                         }
@@ -163,7 +162,7 @@ namespace ICAL.Invoices.KTA.Configuration
                             // as it stands.
                             for (int j = 0; j < csNow.Length; j++)
                             {
-                                if (csNow[j].ToLower().Trim().StartsWith("password"))
+                                if (csNow[j].ToLower().Trim().StartsWith("password") || csNow[j].ToLower().Trim().StartsWith("pwd"))
                                 {
                                     cs[i] = csNow[j];
                                 }
