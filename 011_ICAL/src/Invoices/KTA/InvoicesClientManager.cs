@@ -494,6 +494,7 @@ namespace ICAL.Invoices.KTA
 				variablesFilter.ServerIdentity = new Agility.Sdk.Model.Server.ServerIdentity() { Id = serverConfig.ServerId };
 				Agility.Sdk.Model.Variables.VariableSummaryCollection vars = serverService.GetServerVariables(sessionId, variablesFilter);
 				string connectionString = null;
+				string password = null;
 				// An IPALOGLEVEL variable that is not present resets the level to INFO, unlike
 				// ReadServerVariables, which keeps the previous value.
 				LoggingLevel level = LoggingLevel.Info;
@@ -511,6 +512,9 @@ namespace ICAL.Invoices.KTA
 								}
 							}
 							break;
+						case "IPADATABASEPASSWORD":
+							password = vs.Value as string;
+							break;
 						case "IPALOGLEVEL":
 							string levelString = vs.Value as string;
 							level = LogUtils.ToLoggingLevel(levelString);
@@ -518,9 +522,13 @@ namespace ICAL.Invoices.KTA
 					}
 				}
 
-				// Only the connection string and the log level are refreshed; the password, user
-				// exit, log directory and file count are read once at initialization.
+				// Only the connection string, the log level and a cleared password are refreshed;
+				// the user exit, log directory and file count are read once at initialization.
 				CheckDatabaseUpdate(connectionString);
+				if (this.dataBasePassword == null)
+				{
+					this.dataBasePassword = password;
+				}
 				CheckLogLevelUpdate(level);
 				lastServerVariableUpdate = DateTime.Now;
 			}
@@ -531,13 +539,13 @@ namespace ICAL.Invoices.KTA
 			if (this.dataBaseConnectionString != connectionString)
 			{
 				// The pooled clients and vendor caches are tied to the old database, so they are
-				// dropped. Clients currently handed out still hold the old settings and rejoin the
-				// pool through ReleaseClient.
+				// dropped. Clients currently handed out still hold the old settings and are not
+				// taken back into the pool by ReleaseClient.
 				this.cache.Clear();
 				this.vendorAddressCaches.Clear();
 				this.dataBaseConnectionString = connectionString;
-				// The password is cleared and not read again here, so later contexts get a null
-				// encrypted password until the instance is recreated.
+				// The password is cleared here and read again by CheckServerVariableUpdate right
+				// after this call.
 				this.dataBasePassword = null;
 				this.basicSettings = null; // Re-read settings
 
@@ -766,6 +774,10 @@ namespace ICAL.Invoices.KTA
         {
             // A client is filed under its own ClientID, which is the pool key GetOrCreateClient
             // uses; releasing the same instance twice would queue it twice.
+            if (!string.IsNullOrEmpty(this.dataBaseConnectionString) && client.ProjectContext.Settings.ConfigDBConnectionString != this.dataBaseConnectionString)
+            {
+                return;
+            }
             if (!this.cache.ContainsKey(client.ClientID))
             {
                 this.cache[client.ClientID] = new Queue<InvoicesClient>();
