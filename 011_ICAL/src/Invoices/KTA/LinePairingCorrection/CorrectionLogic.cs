@@ -52,7 +52,9 @@ namespace ICAL.Invoices.KTA.LinePairingCorrection
             // lookup is built, because the message text depends on that lookup.
             if (KtaExportDocument.LinePairingResult == null)
             {
-                throw new ArgumentException(ErrorMessageLookup.GetText(854));
+                string message = ErrorMessageLookup.GetText(854);
+                InvoicesClientManager.Instance.ReleaseClient(Client);
+                throw new ArgumentException(message);
             }
         }
 
