@@ -131,22 +131,22 @@ namespace ICAL.Invoices.KTA.Logging {
             }
 
             // MinLevel is inclusive of the higher levels. Any value not recognised, including
-            // "DEBUG", selects all four levels.
+            // "DEBUG", selects all five levels.
             if (!string.IsNullOrEmpty(filter.MinLevel)) {
                 string levels = null;
 
                 switch (filter.MinLevel) {
                     case "INFO":
-                        levels = "'INFO','WARN','ERROR'";
+                        levels = "'INFO','WARN','ERROR','FATAL'";
                         break;
                     case "WARN":
-                        levels = "'WARN','ERROR'";
+                        levels = "'WARN','ERROR','FATAL'";
                         break;
                     case "ERROR":
-                        levels = "'ERROR'";
+                        levels = "'ERROR','FATAL'";
                         break;
                     default:
-                        levels = "'DEBUG','INFO','WARN','ERROR'";
+                        levels = "'DEBUG','INFO','WARN','ERROR','FATAL'";
                         break;
                 }
                 whereStatement.Add("[Level] IN ( " + levels + ")");
