@@ -79,6 +79,7 @@ namespace ICAL.Invoices.KTA.Validation.Field
             else
             {
                 doc.GetField("VendorID").Text = address.ExternalID;
+                doc.GetField("SiteID").Text = String.Empty;
                 doc.SetStorageFieldValue("InternalVendorID", formattedID);
             }
         }
