@@ -41,9 +41,8 @@ namespace ICAL.KTAAccess
         {
             this.document = document;
             this.name = fieldName;
-            // The hasTable argument is ignored: only a field named exactly "LineItems" gets a
-            // table, so other names always return a null Table.
-            this.hasTable = (fieldName == "LineItems");
+            // A field gets a table when hasTable is set or when it is named exactly "LineItems".
+            this.hasTable = hasTable || (fieldName == "LineItems");
         }
         /// <summary>
         /// This overload leaves hasTable false, so Table is always null and table properties are
