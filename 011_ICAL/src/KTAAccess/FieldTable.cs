@@ -116,9 +116,8 @@ namespace ICAL.KTAAccess
 			rowIndices.Add (new RowIndex () { Index = rowIndex });
 			document.DocumentService.DeleteTableFieldRow (document.SessionId, null, document.DocumentID, field.Name, rowIndices);
 			this.EnsureTableFieldValuesLoaded ();
-			// The cache entry removed is rowIndex - 1 while the server row deleted is rowIndex, so
-			// with a zero-based index the two no longer match.
-			this.cellCache.RemoveAt (rowIndex - 1);
+			// The cache entry removed is the same zero-based rowIndex as the server row deleted.
+			this.cellCache.RemoveAt (rowIndex);
 			this.runtimeTableRows = null;
 		}
 

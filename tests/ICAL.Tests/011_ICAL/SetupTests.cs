@@ -106,5 +106,16 @@ namespace ICAL.Tests.KTA
             Assert.Equal("INVOICE 4711 12.03.2026", line.Text);
             Assert.Equal(3, line.WordCount);
         }
+
+        [Fact]
+        public void ADeletedTableRowTakesItsOwnCellsAlong()
+        {
+            ITable table = new Document(session, "DOC1").GetField("LineItems").Table;
+            Assert.Equal("Bolts", table.GetCellText("Description", 0));
+
+            table.DeleteRow(0);
+
+            Assert.Equal(new[] { "Washers", "Hex nut zinc plated" }, Enumerable.Range(0, table.RowCount).Select(i => table.GetCellText("Description", i)));
+        }
     }
 }
