@@ -58,7 +58,7 @@ namespace ICAL.Invoices.Export
       string file = doc.Workdoc.GetDocFileName(0);
 
       string key = null;
-      // DBKEy -- #947 - if we are exporting URN - extract the URN and store
+      // DBKEy - if we are exporting URN - extract the URN and store
       if (Settings.GetStringSetting("EXP", "DBKey", null) == "URN")
       {
         key = this.GetStorageFieldValue("URN", doc);

@@ -108,7 +108,7 @@ namespace ICAL.Invoices.Util
                     text = text.Replace(".", "").Replace(",", ".");
                     text = $"{StringUtils.Left(text, text.Length - 3).Replace(".", "")}{StringUtils.Right(text, 3)}";
                 }
-                else if (StringUtils.CharIs(text, -3, '.')) // 2021-10-21 fix #117642
+                else if (StringUtils.CharIs(text, -3, '.'))
                 {
                     // Remove potentially misplaced point   2021-08-24
                     text = text.Replace(",", "");

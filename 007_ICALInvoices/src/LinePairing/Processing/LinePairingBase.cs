@@ -386,10 +386,9 @@ namespace ICAL.Invoices.LinePairing.Processing
 
                     ld.Item_Amount = total;
 
-                    //CR 10.9
                     if (isService)
                     {
-                        //As per CR10.10 for unpaired lines coming out of line pairing
+                        //For unpaired lines coming out of line pairing
                         // No quantity, 0 price and no UOM for unpaired
                         ld.Quantity = 0;
                         ld.UnitPrice = 0;

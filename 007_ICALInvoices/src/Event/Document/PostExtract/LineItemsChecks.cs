@@ -152,7 +152,7 @@ namespace ICAL.Invoices.Event.Document.PostExtract
             // Check if the subtotal was confused with the tax amount, in this case clear the tax amount.
             if (table.RowCount > 0 && !doc.TaxExtracted && !doc.TaxConfident && !doc.Japanese)
             {
-                // Bug 20393: check if the tax is found on a lower position than
+                // Check if the tax is found on a lower position than
                 // the subtotal. We'll just rely on this check since we're mostly encountering invoices
                 // which has small difference between subtotal and tax.
                 if (!fieldSubtotal.IsSet() || fieldSubtotal.Top > fieldTax.Top || fieldSubtotal.PageIndex != fieldTax.PageIndex)
@@ -196,10 +196,9 @@ namespace ICAL.Invoices.Event.Document.PostExtract
             bool rowsUseVATRate = false;
             bool rowsUseVATAmount = false;
 
-            // Bug 17476
             if ((table.RowCount > 0 && !fieldTax.IsSet()) || StringUtils.ToDouble(fieldTax.Text) == 0.0)
             {
-                // Bug 19379: Check if there are line entries which has no vat rates
+                // Check if there are line entries which has no vat rates
                 for (int i = 0; i < table.RowCount; i++)
                 {
                     string rowVATRate = table.GetCellText(LineItemColumnNames.VATRate, i);

@@ -48,7 +48,7 @@ namespace ICAL.Invoices.Event.Document.PostExtract
                     ICandidate candidate = candidateList[i];
                     if (refineVendorExtr)
                     {
-                        //US 698 - Ranking first extracted vendor candidates
+                        //Ranking first extracted vendor candidates
                         int weight = VendorUtils.ValidateVendorInfo(doc, vendorAddr);
                         // Example: a validation result of 25 adds 0.25 to the weight.
                         candidate.Weight += ((float)weight / 100);

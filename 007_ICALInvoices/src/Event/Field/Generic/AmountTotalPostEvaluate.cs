@@ -678,7 +678,7 @@ namespace ICAL.Invoices.Event.Field.Generic
 				{
 					candidate.Weight = 0.1;
 				}
-				else if (hasWord2 == false || cc.WordAboveCandidate2.Matches("US", "USD")) //MCAI-1529: prefer US dollars.
+				else if (hasWord2 == false || cc.WordAboveCandidate2.Matches("US", "USD")) //prefer US dollars.
 				{
 					// CandidateLineTextAbove is dereferenced without a null test, so it must exist
 					// whenever a word above exists.
@@ -1379,13 +1379,13 @@ namespace ICAL.Invoices.Event.Field.Generic
 			{
 				candidate.Weight = 0.1;
 			}
-			else if (cc.WordBeforeCandidate1.Matches("ZACKROUHLENO", "ZAOKROUHLENO", "ZAOKROUHLENI")) //WP-2897 CZECH ROUND TO?
+			else if (cc.WordBeforeCandidate1.Matches("ZACKROUHLENO", "ZAOKROUHLENO", "ZAOKROUHLENI")) //CZECH ROUND TO?
 			{
 				candidate.Weight = 0.1;
 			}
 			else if (cc.WordBeforeCandidate1.Matches("TO"))
 			{
-				if (hasWord2 && cc.WordBeforeCandidate2.Matches("EQUAL")) //WP-2899
+				if (hasWord2 && cc.WordBeforeCandidate2.Matches("EQUAL"))
 				{
 					candidate.Weight = 0.1;
 				}
@@ -1475,7 +1475,7 @@ namespace ICAL.Invoices.Event.Field.Generic
 				else if (cc.WordBeforeCandidate1.Matches("SUMA"))
 				{
 					if (hasWordBefore2 && cc.WordBeforeCandidate2.Matches("PVM", "PVN"))
-					{ //WP-3048 Lithuania - exclude!
+					{ //Lithuania - exclude!
 						oCandidate.Weight = 0.1;
 					}
 					else if (hasWordBefore2 && cc.WordBeforeCandidate2.Matches("MOKEJIMO", "BENDRA"))
@@ -1847,7 +1847,7 @@ namespace ICAL.Invoices.Event.Field.Generic
 				{
 					oCandidate.Weight += 0.25;
 				}
-				else if (cc.WordBeforeCandidate1.Matches("DDS")) //WP-3027
+				else if (cc.WordBeforeCandidate1.Matches("DDS"))
 				{
 					if (hasWordBefore2 && cc.WordBeforeCandidate2.Matches("VKL"))
 					{
@@ -2119,7 +2119,7 @@ namespace ICAL.Invoices.Event.Field.Generic
 				if (hasWordBefore2 && cc.WordBeforeCandidate2.Matches("OOOOHHHHXXXXCCCC"))
 				{
 					oCandidate.Weight += 0.7;
-					if (oCandidate.Text.StartsWith("W")) //MCAI-1549
+					if (oCandidate.Text.StartsWith("W"))
 					{
 						oCandidate.Weight += 0.5;
 					}
@@ -2144,7 +2144,6 @@ namespace ICAL.Invoices.Event.Field.Generic
 			// A whole-line phrase adds +0.5 on top of any label bonus above.
 			if (cc.CandidateLineText.Replace(" ", "").ToUpper().Contains("PPPPOOOOAAAACCCCYYYYZZZZOOOOBBBBTTTTFFFFDDDDCCCCPPPPRRRRFFFFCCCCAAAAPPPPFFFFBBBB"))
 			{
-				//MCAI-1549
 				oCandidate.Weight += 0.5;
 			}
 		}

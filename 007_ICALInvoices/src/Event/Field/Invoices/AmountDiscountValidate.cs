@@ -32,7 +32,7 @@ namespace ICAL.Invoices.Event.Field.Invoices
 		}
         
 
-        //CVE-1406 Discount value should be calculated as positive instead of a negative value
+        //Discount value should be calculated as positive instead of a negative value
         private void StripLeadingMinus(IField field)
         {
             var fieldSettings = ctx.FieldSettingsLookup.GetFieldSettings(ctx.FieldNameMapping.GetInternalName(field.Name));

@@ -589,7 +589,7 @@ namespace ICAL.Invoices.Event.Field.Invoices
 
            
 
-            //-#634 Table in Table: 2 words before anaylsis
+            //Table in Table: 2 words before anaylsis
             if (cc.WordBeforeCandidate2 != null)
             {
                 if (cc.WordBeforeCandidate2.Matches("BY"))

@@ -146,7 +146,7 @@ namespace ICAL.Invoices.KTA.Export
         #region OnError
 
         /// <summary>
-        /// PGEP-827: Handling an error in export, trigger an event.
+        /// Handling an error in export, trigger an event.
         /// </summary>
         internal void OnError(ExportDocument doc, string path, string exportError)
         {

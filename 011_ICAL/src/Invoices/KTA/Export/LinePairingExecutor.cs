@@ -31,7 +31,7 @@ namespace ICAL.Invoices.KTA.Export
                 // PrepareExport runs only when pairing asks for a correction.
                 if (exportDoc.LinePairingResult != null && exportDoc.LinePairingResult.CorrectionRequired)
                 {
-                    ctx.PrepareExport.Execute(exportDoc, string.Empty);//See issue 6616: also kicks on pre-process script
+                    ctx.PrepareExport.Execute(exportDoc, string.Empty);//Also kicks on pre-process script
                 }
                 // Saved before SubmitChanges so the storage field values are part of the same
                 // submit.
