@@ -40,7 +40,7 @@ namespace ICAL.Framework.Util.Numbers
             modifyingRules.Add(new ReplaceClosePunctuations());
                 modifyingRules.Add(new ReplaceFinalPointMinus(-1)); 
             modifyingRules.Add(new CurrencySearcher(this.currencies));
-            modifyingRules.Add(new OCRCorrection()); // #10             
+            modifyingRules.Add(new OCRCorrection());
             
             modifyingRules.Add(new AmountSignSearcher());
             modifyingRules.Add(new IntegerPartAbsenceCorrection());                        
@@ -49,10 +49,10 @@ namespace ICAL.Framework.Util.Numbers
             
             // Searching rules are tried in order and stop at the first one that completes the
             // builder, so narrower patterns must stay ahead of the general analyser.
-            searchingRules.Add(new StructureSearcher(new[] { "-", "^", " " }, new[] { 2 }, new[] {","})); // #5            
+            searchingRules.Add(new StructureSearcher(new[] { "-", "^", " " }, new[] { 2 }, new[] {","}));
             searchingRules.Add(new StructureSearcher(new[] { "." }, new[] { 1, 2 }, new[] { ",", " ", "'" }));
-            searchingRules.Add(new StructureSearcher(new[] { "," }, new[] { 2 }, exclude: new[] { ".", ",", "'" })); // #7       
-            searchingRules.Add(new StructureSearcher(new[] { "." }, new[] { 4 }, exclude: new[] { ",", " " })); // #8                        
+            searchingRules.Add(new StructureSearcher(new[] { "," }, new[] { 2 }, exclude: new[] { ".", ",", "'" }));
+            searchingRules.Add(new StructureSearcher(new[] { "." }, new[] { 4 }, exclude: new[] { ",", " " }));
             searchingRules.Add(new HandleMissingDecimalPoint());
             // Accepts "." or "," as the decimal separator with two fractional digits, also allows
             // integers and a trailing separator, and treats the other mark as a thousands

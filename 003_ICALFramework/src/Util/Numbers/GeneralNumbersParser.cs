@@ -34,10 +34,10 @@ namespace ICAL.Framework.Util.Numbers
 
             modifyingRules.Add(new RemoveNonDigitalTail());
             
-            searchingRules.Add(new StructureSearcher(new[] { "-", "^", " " }, new[] { 2 }, exclude:new[] {","})); // #5            
-            searchingRules.Add(new StructureSearcher(new[] { "." }, new[] { 1, 2 }, exclude: new[] { ",", " ", "'" })); // #8                                
-            searchingRules.Add(new StructureSearcher(new[] { "." }, new[] { 4 }, exclude: new[] { ",", " " })); // #8                                                
-            searchingRules.Add(new StructureSearcher(new[] { "," }, new[] { 2 }, exclude: new[] { ".", ",", "'" })); // #7       
+            searchingRules.Add(new StructureSearcher(new[] { "-", "^", " " }, new[] { 2 }, exclude:new[] {","}));
+            searchingRules.Add(new StructureSearcher(new[] { "." }, new[] { 1, 2 }, exclude: new[] { ",", " ", "'" }));
+            searchingRules.Add(new StructureSearcher(new[] { "." }, new[] { 4 }, exclude: new[] { ",", " " }));
+            searchingRules.Add(new StructureSearcher(new[] { "," }, new[] { 2 }, exclude: new[] { ".", ",", "'" }));
             searchingRules.Add(new HandleMissingDecimalPoint());
             var analyser = NumberParsingAnalyser
                 .DecimalSeparators(".", ",")

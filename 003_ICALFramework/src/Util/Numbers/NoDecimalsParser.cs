@@ -22,7 +22,7 @@ namespace ICAL.Framework.Util.Numbers
             this.modifyingRules.Add(new OCRCorrection());
             this.modifyingRules.Add(new RemoveNonDigitalTail());
 
-            this.searchingRules.Add(new StructureSearcher(new[] { "-", "^", " " }, new[] { 2 }, new[] { "," })); // #5                        
+            this.searchingRules.Add(new StructureSearcher(new[] { "-", "^", " " }, new[] { 2 }, new[] { "," }));
             this.searchingRules.Add(new StructureSearcher(new[] { ".", "," },new[]{2,4},new IntegerPartWeakChecker()));
             var analyser = NumberParsingAnalyser
                 .DecimalSeparators()
