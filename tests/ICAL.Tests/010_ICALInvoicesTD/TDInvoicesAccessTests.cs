@@ -24,7 +24,7 @@ namespace ICAL.Tests.TD
     public class TDInvoicesAccessTests
     {
         [Fact]
-        public void C1_InitializeLoadsTheSettingsAndSetsTheAddressSearchRegions()
+        public void InitializeLoadsTheSettingsAndSetsTheAddressSearchRegions()
         {
             var host = new TDHost().Initialize();
 
@@ -42,7 +42,7 @@ namespace ICAL.Tests.TD
         }
 
         [Fact]
-        public void C2_LogWritesToTheConfiguredFileAndLogTable()
+        public void LogWritesToTheConfiguredFileAndLogTable()
         {
             var host = new TDHost().Initialize();
             string folder = Directory.CreateTempSubdirectory().FullName;
@@ -59,7 +59,7 @@ namespace ICAL.Tests.TD
         }
 
         [Fact]
-        public void C3_FieldEventsRunTheHandlersOfTheMappedFields()
+        public void FieldEventsRunTheHandlersOfTheMappedFields()
         {
             var host = new TDHost().Initialize();
             XDocument xdoc = Load();
@@ -81,7 +81,7 @@ namespace ICAL.Tests.TD
         }
 
         [Fact]
-        public void C4_BeforeExtractFiltersTheAddressSearchByPartitionAndLogsAMissingLocator()
+        public void BeforeExtractFiltersTheAddressSearchByPartitionAndLogsAMissingLocator()
         {
             var host = new TDHost().Initialize();
             XDocument xdoc = Load();
@@ -103,7 +103,7 @@ namespace ICAL.Tests.TD
         }
 
         [Fact]
-        public void C5_AfterExtractRunsThePostExtractRules()
+        public void AfterExtractRunsThePostExtractRules()
         {
             var host = new TDHost().Initialize();
             XDocument xdoc = Load();
@@ -127,7 +127,7 @@ namespace ICAL.Tests.TD
         }
 
         [Fact]
-        public void C6_AfterExtractOfAPixDocumentTakesOverWhatPixSent()
+        public void AfterExtractOfAPixDocumentTakesOverWhatPixSent()
         {
             var host = new TDHost().Initialize();
             host.Db.Exec("UPDATE BRWTAXCONFIG SET ExtractTaxIntoVATTable = 0");
@@ -154,7 +154,7 @@ namespace ICAL.Tests.TD
         }
 
         [Fact]
-        public void C7_CustomInitializeLoadsTheUserExitThatAfterClassifyCalls()
+        public void CustomInitializeLoadsTheUserExitThatAfterClassifyCalls()
         {
             var host = new TDHost().Initialize();
             host.Access.CustomInitialize("ICAL.Tests", typeof(ClassifyExit).FullName);
@@ -171,7 +171,7 @@ namespace ICAL.Tests.TD
         }
 
         [Fact]
-        public void C8_LocatorsAreCopiedAndFieldsKeptThroughTheReclassification()
+        public void LocatorsAreCopiedAndFieldsKeptThroughTheReclassification()
         {
             var host = new TDHost().Initialize();
             XDocument xdoc = Load();
@@ -192,7 +192,7 @@ namespace ICAL.Tests.TD
         }
 
         [Fact]
-        public void C9_SettingsAndIDsFollowTheClientOfTheDocument()
+        public void SettingsAndIDsFollowTheClientOfTheDocument()
         {
             var host = new TDHost().Initialize();
             Assert.Equal(host.Db.ConnectionString, host.Access.GetDictionarySetting("SQL", "ConnectionString", "1"));
@@ -205,7 +205,7 @@ namespace ICAL.Tests.TD
         }
 
         [Fact]
-        public void C10_MonthFirstDatesFollowTheVendorsCountry()
+        public void MonthFirstDatesFollowTheVendorsCountry()
         {
             var host = new TDHost().Initialize();
             XDocument xdoc = Load();
@@ -221,7 +221,7 @@ namespace ICAL.Tests.TD
         }
 
         [Fact]
-        public void C11_EachDocumentLogsAtItsOwnLevel()
+        public void EachDocumentLogsAtItsOwnLevel()
         {
             var host = new TDHost().Initialize();
             string folder = Directory.CreateTempSubdirectory().FullName;
@@ -239,7 +239,7 @@ namespace ICAL.Tests.TD
         }
 
         [Fact]
-        public void C12_InvoiceTypeIsReadFromTheFileName()
+        public void InvoiceTypeIsReadFromTheFileName()
         {
             var host = new TDHost();
             host.Db.Exec("UPDATE BRWIMP SET INVOICETYPE = 'Component1'");
