@@ -38,12 +38,12 @@ namespace ICAL.Invoices.SAP
 		public override void Export(ICAL.Invoices.Export.ExportDocument doc, string path)
 		{
 			string archiveId;
-			string str = string.Empty;
-			string str1 = string.Empty;
-			string str2 = string.Empty;
-			bool boolSetting = false;
-			ICAL.Framework.SAP.ISAPConnection sAPConnection = null;
-			IRfcFunction rFCFunction = null;
+			string archiveDocId = string.Empty;
+			string imageFileName = string.Empty;
+			string documentType = string.Empty;
+			bool archiveAsPdf = false;
+			ICAL.Framework.SAP.ISAPConnection sapConnection = null;
+			IRfcFunction rfcFunction = null;
 			// An archive id taken from the work document's file name wins over the configured
 			// DestinationArchive setting, which is only the fallback.
 			archiveId = base.ExtractFromFileName("DestinationArchive", ((InvoiceDocument)doc).Workdoc.FileName);
@@ -58,52 +58,52 @@ namespace ICAL.Invoices.SAP
 					// With the user exit active, the exit alone fills the archive doc id and no
 					// RFC call is made; if no handler is attached, the field is set to an empty
 					// string.
-					ctx.UserExits.SAPArchiving?.Invoke(((InvoiceDocument)doc).Workdoc, archiveId, ref str);
-					((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("ArcDocID", str);
+					ctx.UserExits.SAPArchiving?.Invoke(((InvoiceDocument)doc).Workdoc, archiveId, ref archiveDocId);
+					((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("ArcDocID", archiveDocId);
 				}
 				else
 				{
-					str1 = ((InvoiceDocument)doc).Workdoc.GetDocFileName(0);
-					str2 = "FAX";
+					imageFileName = ((InvoiceDocument)doc).Workdoc.GetDocFileName(0);
+					documentType = "FAX";
 					if (base.Settings.GetBooleanSetting("SAP", "ArchiveAsPDF", false))
 					{
 						// A non-PDF source is rendered to a PDF under the checked export path, so
 						// the file read later is that new file, not the original.
 						if (!Path.GetExtension(((InvoiceDocument)doc).Workdoc.GetDocFileName(0)).ToUpper().Equals(".PDF"))
 						{
-							str1 = Path.GetFileNameWithoutExtension(((InvoiceDocument)doc).Workdoc.GetDocFileName(0)) + ".pdf";
+							imageFileName = Path.GetFileNameWithoutExtension(((InvoiceDocument)doc).Workdoc.GetDocFileName(0)) + ".pdf";
 							base.CheckPath(doc, ref path);
-							str1 = path + str1;
+							imageFileName = path + imageFileName;
 							if (ctx.ComponentUtils != null)
 							{
-								ctx.ComponentUtils.WriteToPDF(((InvoiceDocument)doc).Workdoc, str1);
+								ctx.ComponentUtils.WriteToPDF(((InvoiceDocument)doc).Workdoc, imageFileName);
 							}
 						}
-						str2 = "PDF";
-						boolSetting = true;
+						documentType = "PDF";
+						archiveAsPdf = true;
 					}
 					else
 					{
-						boolSetting = false;
+						archiveAsPdf = false;
 					}
 					try
 					{
 						// Each step sets an error number before it runs and resets it afterwards,
 						// so the catch blocks can tell which step threw.
 						this.errorNumbers.SetErrorNumber(2);
-						sAPConnection = this.sap.GetSAPConnection();
+						sapConnection = this.sap.GetSAPConnection();
 						this.errorNumbers.ResetErrorNumber();
 						this.errorNumbers.SetErrorNumber(43);
-						rFCFunction = sAPConnection.GetRFCFunction(base.Settings.GetStringSetting("SAP", "SAPArchivingFunction", string.Empty));
+						rfcFunction = sapConnection.GetRFCFunction(base.Settings.GetStringSetting("SAP", "SAPArchivingFunction", string.Empty));
 						this.errorNumbers.ResetErrorNumber();
-						rFCFunction.SetValue("I_ARCHIV_ID", archiveId);
-						rFCFunction.SetValue("I_DOCUMENT_TYPE", str2);
-						rFCFunction.SetValue("E_ARC_DOC_ID", string.Empty);
+						rfcFunction.SetValue("I_ARCHIV_ID", archiveId);
+						rfcFunction.SetValue("I_DOCUMENT_TYPE", documentType);
+						rfcFunction.SetValue("E_ARC_DOC_ID", string.Empty);
 						BinaryReader binaryReader;
-						if (boolSetting)
+						if (archiveAsPdf)
 						{
 							this.errorNumbers.SetErrorNumber(245);
-							binaryReader = new BinaryReader(new FileStream(str1, FileMode.Open, FileAccess.Read));
+							binaryReader = new BinaryReader(new FileStream(imageFileName, FileMode.Open, FileAccess.Read));
 							this.errorNumbers.ResetErrorNumber();
 						}
 						else
@@ -114,51 +114,51 @@ namespace ICAL.Invoices.SAP
 						}
 						// I_LENGTH is the byte length of the whole image, not the number of rows
 						// sent.
-						rFCFunction.SetValue("I_LENGTH", binaryReader.BaseStream.Length);
-						int num = 0;
-						byte[] numArray;
+						rfcFunction.SetValue("I_LENGTH", binaryReader.BaseStream.Length);
+						int rowsSent = 0;
+						byte[] bytes;
 						do
 						{
 							// The image is sent as uppercase hex text, 1024 bytes per TAB_IMAGE
 							// row, so each full row holds 2048 characters. The loop stops only
 							// after a read returns no bytes, which also appends a final empty row.
-							numArray = binaryReader.ReadBytes(1024);
-							StringBuilder stringBuilder = new StringBuilder((int)numArray.Length * 2);
-							for (int i = 0; i < (int)numArray.Length; i++)
+							bytes = binaryReader.ReadBytes(1024);
+							StringBuilder stringBuilder = new StringBuilder((int)bytes.Length * 2);
+							for (int i = 0; i < (int)bytes.Length; i++)
 							{
-								stringBuilder.Append(StringUtils.Right(string.Concat("00", string.Format("{0:X2}", numArray[i])), 2));
+								stringBuilder.Append(StringUtils.Right(string.Concat("00", string.Format("{0:X2}", bytes[i])), 2));
 							}
-							IRfcTable table = rFCFunction.GetTable("TAB_IMAGE");
+							IRfcTable table = rfcFunction.GetTable("TAB_IMAGE");
 							table.Append();
 							int rowCount = table.RowCount - 1;
 							table[rowCount].SetValue("LINE", stringBuilder.ToString());
-							num++;
+							rowsSent++;
 						}
-						while ((int)numArray.Length != 0);
+						while ((int)bytes.Length != 0);
 						binaryReader.Close();
 						this.errorNumbers.SetErrorNumber(50);
-						rFCFunction.Invoke(sAPConnection.SAPDestination);
+						rfcFunction.Invoke(sapConnection.SAPDestination);
 						this.errorNumbers.ResetErrorNumber();
-						str = rFCFunction.GetValue("E_ARC_DOC_ID").ToString();
+						archiveDocId = rfcFunction.GetValue("E_ARC_DOC_ID").ToString();
 						// An empty archive id means SAP rejected the upload; its E_RETURN message
 						// is added to error 252 and the storage field is left unchanged.
-						if (string.IsNullOrEmpty(str))
+						if (string.IsNullOrEmpty(archiveDocId))
 						{
-							object value = rFCFunction.GetStructure("E_RETURN").GetValue("MESSAGE");
-							string str3 = value.ToString();
-							if (string.IsNullOrEmpty(str3))
+							object value = rfcFunction.GetStructure("E_RETURN").GetValue("MESSAGE");
+							string message = value.ToString();
+							if (string.IsNullOrEmpty(message))
 							{
 								doc.ExportError = base.GetErrorMessage(252, null) + ": Unknown reason";
 							}
 							else
 							{
-								doc.ExportError = base.GetErrorMessage(252, null) + ": " + str3;
+								doc.ExportError = base.GetErrorMessage(252, null) + ": " + message;
 							}
 						}
 						else
 						{
-							((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("ArcDocID", str);
-							this.Log.Info("Successfully archived image to SAP: " + str);
+							((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("ArcDocID", archiveDocId);
+							this.Log.Info("Successfully archived image to SAP: " + archiveDocId);
 						}
 					}
 					catch (IOException ioException1)
