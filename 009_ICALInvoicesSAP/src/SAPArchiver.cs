@@ -123,8 +123,8 @@ namespace ICAL.Invoices.SAP
 							// row, so each full row holds 2048 characters. The loop stops only
 							// after a read returns no bytes, which also appends a final empty row.
 							bytes = binaryReader.ReadBytes(1024);
-							StringBuilder stringBuilder = new StringBuilder((int)bytes.Length * 2);
-							for (int i = 0; i < (int)bytes.Length; i++)
+							StringBuilder stringBuilder = new StringBuilder(bytes.Length * 2);
+							for (int i = 0; i < bytes.Length; i++)
 							{
 								stringBuilder.Append(StringUtils.Right(string.Concat("00", string.Format("{0:X2}", bytes[i])), 2));
 							}
@@ -134,7 +134,7 @@ namespace ICAL.Invoices.SAP
 							table[rowCount].SetValue("LINE", stringBuilder.ToString());
 							rowsSent++;
 						}
-						while ((int)bytes.Length != 0);
+						while (bytes.Length != 0);
 						binaryReader.Close();
 						this.errorNumbers.SetErrorNumber(50);
 						rfcFunction.Invoke(sapConnection.SAPDestination);

@@ -221,7 +221,7 @@ namespace ICAL.Invoices.Event.Field
                         ICandidate valueCan = valueCandidates[i];
                         // The value must be on the label's page, no more than 15 units above its
                         // top, and vertically within verticalDist.
-                        if (((valueCan.PageIndex == tagCan.PageIndex) && (valueCan.Top >= (tagCan.Top - 15))) && (Math.Abs((int)(tagCan.Top - valueCan.Top)) < verticalDist))
+                        if (((valueCan.PageIndex == tagCan.PageIndex) && (valueCan.Top >= (tagCan.Top - 15))) && (Math.Abs(tagCan.Top - valueCan.Top) < verticalDist))
                         {
                             int xCenterValue;
                             int yCenterValue;
@@ -230,13 +230,13 @@ namespace ICAL.Invoices.Event.Field
                             long pyth;
                             // On the exact same top line, the value must lie strictly to the right
                             // of the label.
-                            if (Math.Abs((int)(tagCan.Left - valueCan.Left)) < horizontalDist && (!onlyIfTagLeft || (tagCan.Left - 20) < valueCan.Left) && (tagCan.Top != valueCan.Top || valueCan.Left - tagCan.Left > 0))
+                            if (Math.Abs(tagCan.Left - valueCan.Left) < horizontalDist && (!onlyIfTagLeft || (tagCan.Left - 20) < valueCan.Left) && (tagCan.Top != valueCan.Top || valueCan.Left - tagCan.Left > 0))
                             {
                                 xCenterValue = Convert.ToInt32(Math.Round((double)(valueCan.Left + (valueCan.Width / 2M))));
                                 yCenterValue = Convert.ToInt32(Math.Round((double)(valueCan.Top + (valueCan.Height / 2M))));
-                                xDist = Math.Abs((int)(xCenterTag - xCenterValue));
-                                yDist = Math.Abs((int)(yCenterTag - yCenterValue));
-                                pyth = (long)Math.Round(Math.Sqrt((double)(Math.Abs((int)(xDist * xDist)) + Math.Abs((int)(yDist * yDist)))));
+                                xDist = Math.Abs(xCenterTag - xCenterValue);
+                                yDist = Math.Abs(yCenterTag - yCenterValue);
+                                pyth = (long)Math.Round(Math.Sqrt((double)(Math.Abs(xDist * xDist) + Math.Abs(yDist * yDist))));
                                 if ((minDist == -1L) || (pyth < minDist))
                                 {
                                     minDist = pyth;

@@ -81,7 +81,7 @@ namespace ICAL.Invoices.Event.Util
 
             for (int i = 0; i < table.RowCount; i++)
             {
-                amtCompare += AmountUtils.Convert((string)table.GetCellText(LineItemColumnNames.Total, i), doc.Workdoc.Id);
+                amtCompare += AmountUtils.Convert(table.GetCellText(LineItemColumnNames.Total, i), doc.Workdoc.Id);
             }
 
             if (amtCompare == 0.0)
