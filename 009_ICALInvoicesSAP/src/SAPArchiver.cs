@@ -161,9 +161,8 @@ namespace ICAL.Invoices.SAP
 							this.Log.Info("Successfully archived image to SAP: " + archiveDocId);
 						}
 					}
-					catch (IOException ioException1)
+					catch (IOException ioException)
 					{
-						IOException ioException = ioException1;
 						switch (this.errorNumbers.ErrorNumber)
 						{
 							// Codes 245 and 250 map to file-open and TIFF-read messages; 250
@@ -191,9 +190,8 @@ namespace ICAL.Invoices.SAP
 							}
 						}
 					}
-					catch (Exception exception1)
+					catch (Exception exception)
 					{
-						Exception exception = exception1;
 						switch (this.errorNumbers.ErrorNumber)
 						{
 							case 2:

@@ -108,14 +108,12 @@ namespace ICAL.Invoices.SAP
                     // exception type.
                     throw;
                 }
-                catch (SAPConfigurationParameterMissingException sAPConfigurationParameterMissingException1)
+                catch (SAPConfigurationParameterMissingException sAPConfigurationParameterMissingException)
                 {
-                    SAPConfigurationParameterMissingException sAPConfigurationParameterMissingException = sAPConfigurationParameterMissingException1;
                     throw new RepositoryLookupException(string.Concat(this.errorMessageLookup.GetText(2, null), ": ", sAPConfigurationParameterMissingException.Message));
                 }
-                catch (RfcCommunicationException rfcCommunicationException1)
+                catch (RfcCommunicationException rfcCommunicationException)
                 {
-                    RfcCommunicationException rfcCommunicationException = rfcCommunicationException1;
                     // Error number 2 means the connection itself failed, so the configured message
                     // 2 is used instead of the RFC text.
                     if (this.errorNumbers.ErrorNumber != 2)
@@ -124,9 +122,8 @@ namespace ICAL.Invoices.SAP
                     }
                     throw new RepositoryLookupException(this.errorMessageLookup.GetText(2, null), rfcCommunicationException);
                 }
-                catch (RfcBaseException rfcBaseException1)
+                catch (RfcBaseException rfcBaseException)
                 {
-                    RfcBaseException rfcBaseException = rfcBaseException1;
                     // Error number 1 marks a failed invoke and 52 a failed function fetch; each
                     // gets its own message.
                     int errorNumber = this.errorNumbers.ErrorNumber;
