@@ -50,55 +50,55 @@ namespace ICAL.Invoices.SAP
         public CompanyData GetCompanyData(string companyCode)
         {
             IRfcStructure structure = null;
-            CompanyData companyDatum = null;
-            IRfcFunction rFCFunction = null;
+            CompanyData companyData = null;
+            IRfcFunction rfcFunction = null;
             // A null or empty company code returns null without touching the cache or SAP.
             if (string.IsNullOrEmpty(companyCode))
             {
                 return null;
             }
-            companyDatum = this.companyDataCache.GetCompanyData(companyCode);
-            if (companyDatum == null)
+            companyData = this.companyDataCache.GetCompanyData(companyCode);
+            if (companyData == null)
             {
                 try
                 {
                     this.errorNumbers.SetErrorNumber(2);
-                    ICAL.Framework.SAP.ISAPConnection sAPConnection = this.sap.GetSAPConnection();
+                    ICAL.Framework.SAP.ISAPConnection sapConnection = this.sap.GetSAPConnection();
                     this.errorNumbers.ResetErrorNumber();
                     this.errorNumbers.SetErrorNumber(52);
                     // If CompanyLookUp is not configured, no function is fetched and null is
                     // returned, and nothing is cached, so every later call connects to SAP again.
-                    string stringSetting = this.settings.GetStringSetting("SAP", "CompanyLookUp", null);
-                    if (stringSetting != null)
+                    string functionName = this.settings.GetStringSetting("SAP", "CompanyLookUp", null);
+                    if (functionName != null)
                     {
-                        rFCFunction = sAPConnection.GetRFCFunction(stringSetting);
+                        rfcFunction = sapConnection.GetRFCFunction(functionName);
                     }
                     this.errorNumbers.ResetErrorNumber();
-                    if (rFCFunction != null)
+                    if (rfcFunction != null)
                     {
-                        rFCFunction.SetValue("COMPANYCODEID", companyCode);
+                        rfcFunction.SetValue("COMPANYCODEID", companyCode);
                         this.errorNumbers.SetErrorNumber(1);
-                        rFCFunction.Invoke(sAPConnection.SAPDestination);
+                        rfcFunction.Invoke(sapConnection.SAPDestination);
                         this.errorNumbers.ResetErrorNumber();
-                        structure = rFCFunction.GetStructure("RETURN");
+                        structure = rfcFunction.GetStructure("RETURN");
                         // A RETURN of type "E" is turned into a lookup exception carrying SAP's
                         // message; other types are treated as success.
                         if (structure.GetString("TYPE") == "E")
                         {
                             throw new RepositoryLookupException(structure.GetString("MESSAGE"));
                         }
-                        structure = rFCFunction.GetStructure("COMPANYCODE_DETAIL");
-                        companyDatum = new CompanyData();
-                        companyDatum.CompanyCode = companyCode;
+                        structure = rfcFunction.GetStructure("COMPANYCODE_DETAIL");
+                        companyData = new CompanyData();
+                        companyData.CompanyCode = companyCode;
                         // Empty strings from SAP are stored as null so later checks need only test
                         // for null.
-                        companyDatum.Country = this.CheckForNull(structure.GetString("COUNTRY"));
-                        companyDatum.Curr = this.CheckForNull(structure.GetString("CURRENCY"));
-                        companyDatum.VATRegNumbers = this.CheckForNull(structure.GetString("VAT_REG_NO"));
+                        companyData.Country = this.CheckForNull(structure.GetString("COUNTRY"));
+                        companyData.Curr = this.CheckForNull(structure.GetString("CURRENCY"));
+                        companyData.VATRegNumbers = this.CheckForNull(structure.GetString("VAT_REG_NO"));
                         // Cached entries are stamped with the profile in use when they were looked
                         // up.
-                        companyDatum.ProfileID = this.settings.ClientData.ProfileID;
-                        this.companyDataCache.AddCompanyData(companyDatum);
+                        companyData.ProfileID = this.settings.ClientData.ProfileID;
+                        this.companyDataCache.AddCompanyData(companyData);
                     }
                 }
                 catch (RepositoryLookupException)
@@ -108,9 +108,9 @@ namespace ICAL.Invoices.SAP
                     // exception type.
                     throw;
                 }
-                catch (SAPConfigurationParameterMissingException sAPConfigurationParameterMissingException)
+                catch (SAPConfigurationParameterMissingException parameterMissingException)
                 {
-                    throw new RepositoryLookupException(string.Concat(this.errorMessageLookup.GetText(2, null), ": ", sAPConfigurationParameterMissingException.Message));
+                    throw new RepositoryLookupException(string.Concat(this.errorMessageLookup.GetText(2, null), ": ", parameterMissingException.Message));
                 }
                 catch (RfcCommunicationException rfcCommunicationException)
                 {
@@ -138,7 +138,7 @@ namespace ICAL.Invoices.SAP
                     throw new RepositoryLookupException(this.errorMessageLookup.GetText(52, null), rfcBaseException);
                 }
             }
-            return companyDatum;
+            return companyData;
         }
 
         /// <summary>
