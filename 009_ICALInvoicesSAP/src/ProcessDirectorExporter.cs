@@ -123,7 +123,7 @@ namespace ICAL.Invoices.SAP
 
 				if (String.IsNullOrEmpty(sArchiveID))
 				{
-					doc.ExportError = GetErrorMessage(62);
+					doc.ExportError = GetErrorMessage(MessageNumbers.ARCHIV_ID_CHECK);
 					return;
 				}
 			}
@@ -137,7 +137,7 @@ namespace ICAL.Invoices.SAP
 			}
 			if(String.IsNullOrEmpty(sDestination))
 			{
-				doc.ExportError = GetErrorMessage(42);
+				doc.ExportError = GetErrorMessage(MessageNumbers.NO_ARCHIV_ID_FOUND);
 				return;
 			}
 
@@ -153,7 +153,7 @@ namespace ICAL.Invoices.SAP
 					sArchiveObject = Settings.GetStringSetting("SAP", "MMINVOICEOBJECT", null);
 					if (String.IsNullOrEmpty(sArchiveObject))
 					{
-						doc.ExportError = GetErrorMessage(76);
+						doc.ExportError = GetErrorMessage(MessageNumbers.NO_MM_INVOICE_OBJECT_SET);
 						return;
 					}
 				}
@@ -162,7 +162,7 @@ namespace ICAL.Invoices.SAP
 					sArchiveObject = Settings.GetStringSetting("SAP", "MMCREDITOBJECT", null);
 					if (String.IsNullOrEmpty(sArchiveObject))
 					{
-						doc.ExportError = GetErrorMessage(77);
+						doc.ExportError = GetErrorMessage(MessageNumbers.NO_MM_CREDIT_OBJECT_SET);
 						return;
 					}
 				}
@@ -174,7 +174,7 @@ namespace ICAL.Invoices.SAP
 					sArchiveObject = Settings.GetStringSetting("SAP", "FIINVOICEOBJECT", null);
 					if (String.IsNullOrEmpty(sArchiveObject))
 					{
-						doc.ExportError = GetErrorMessage(78);
+						doc.ExportError = GetErrorMessage(MessageNumbers.NO_FI_INVOICE_OBJECT_SET);
 						return;
 					}
 				}
@@ -183,7 +183,7 @@ namespace ICAL.Invoices.SAP
 					sArchiveObject = Settings.GetStringSetting("SAP", "FICREDITOBJECT", null);
 					if (String.IsNullOrEmpty(sArchiveObject))
 					{
-						doc.ExportError = GetErrorMessage(79);
+						doc.ExportError = GetErrorMessage(MessageNumbers.NO_FI_CREDIT_OBJECT_SET);
 						return;
 					}
 				}
@@ -195,7 +195,7 @@ namespace ICAL.Invoices.SAP
                 // Each RFC step sets a step number first and resets it after success. The
                 // RfcBaseException handler uses this number to report which step failed. A failure
                 // outside these marked steps falls to the default branch and is rethrown.
-                errorNumbers.SetErrorNumber(2);
+                errorNumbers.SetErrorNumber(ErrorNumbers.SAPConnect);
 				sapconn = this.sap.GetSAPConnection();
                 errorNumbers.ResetErrorNumber();
 
@@ -991,7 +991,7 @@ namespace ICAL.Invoices.SAP
 			}
 			catch (SAPConfigurationParameterMissingException e)
 			{
-				doc.ExportError = GetErrorMessage(2) + ": " + e.Message;
+				doc.ExportError = GetErrorMessage(MessageNumbers.CONNECTION_ERROR) + ": " + e.Message;
 				Log.Error(doc.ExportError);
 				Log.Error(e.Message);
 			}
@@ -1001,8 +1001,8 @@ namespace ICAL.Invoices.SAP
 				// keep their own message and are rethrown to the caller.
 				switch(errorNumbers.ErrorNumber)
 				{
-				    case 2:
-					    doc.ExportError = GetErrorMessage(2);
+				    case ErrorNumbers.SAPConnect:
+					    doc.ExportError = GetErrorMessage(MessageNumbers.CONNECTION_ERROR);
 					    Log.Error(doc.ExportError);
 					    Log.Error(ex.ToString());
 					    break;

@@ -90,7 +90,7 @@ namespace ICAL.Invoices.SAP
 					{
 						// Each step sets an error number before it runs and resets it afterwards,
 						// so the catch blocks can tell which step threw.
-						this.errorNumbers.SetErrorNumber(2);
+						this.errorNumbers.SetErrorNumber(ICAL.Invoices.Util.ErrorNumbers.SAPConnect);
 						sapConnection = this.sap.GetSAPConnection();
 						this.errorNumbers.ResetErrorNumber();
 						this.errorNumbers.SetErrorNumber(43);
@@ -136,7 +136,7 @@ namespace ICAL.Invoices.SAP
 						}
 						while (bytes.Length != 0);
 						binaryReader.Close();
-						this.errorNumbers.SetErrorNumber(50);
+						this.errorNumbers.SetErrorNumber(ICAL.Invoices.Util.ErrorNumbers.ERROR_SAP_RFC_FUNCTION_INVOCATION);
 						rfcFunction.Invoke(sapConnection.SAPDestination);
 						this.errorNumbers.ResetErrorNumber();
 						archiveDocId = rfcFunction.GetValue("E_ARC_DOC_ID").ToString();
@@ -194,9 +194,9 @@ namespace ICAL.Invoices.SAP
 					{
 						switch (this.errorNumbers.ErrorNumber)
 						{
-							case 2:
+							case ICAL.Invoices.Util.ErrorNumbers.SAPConnect:
 							{
-								doc.ExportError = base.GetErrorMessage(2, null);
+								doc.ExportError = base.GetErrorMessage(MessageNumbers.CONNECTION_ERROR, null);
 								this.Log.Error(doc.ExportError);
 								this.Log.Error(exception.ToString());
 								break;
@@ -208,7 +208,7 @@ namespace ICAL.Invoices.SAP
 								this.Log.Error(exception.ToString());
 								break;
 							}
-							case 50:
+							case ICAL.Invoices.Util.ErrorNumbers.ERROR_SAP_RFC_FUNCTION_INVOCATION:
 							{
 								// An invoke failure reports the full exception text together with
 								// the name of the configured archiving function.
@@ -230,7 +230,7 @@ namespace ICAL.Invoices.SAP
 			}
 			else
 			{
-				doc.ExportError = base.GetErrorMessage(42, null);
+				doc.ExportError = base.GetErrorMessage(MessageNumbers.NO_ARCHIV_ID_FOUND, null);
 				this.Log.Error(doc.ExportError);
 			}
 		}

@@ -62,10 +62,10 @@ namespace ICAL.Invoices.SAP
             {
                 try
                 {
-                    this.errorNumbers.SetErrorNumber(2);
+                    this.errorNumbers.SetErrorNumber(ErrorNumbers.SAPConnect);
                     ICAL.Framework.SAP.ISAPConnection sapConnection = this.sap.GetSAPConnection();
                     this.errorNumbers.ResetErrorNumber();
-                    this.errorNumbers.SetErrorNumber(52);
+                    this.errorNumbers.SetErrorNumber(ErrorNumbers.ERROR_SAP_RFC_FUNCTION_READ_PROBLEM);
                     // If CompanyLookUp is not configured, no function is fetched and null is
                     // returned, and nothing is cached, so every later call connects to SAP again.
                     string functionName = this.settings.GetStringSetting("SAP", "CompanyLookUp", null);
@@ -77,7 +77,7 @@ namespace ICAL.Invoices.SAP
                     if (rfcFunction != null)
                     {
                         rfcFunction.SetValue("COMPANYCODEID", companyCode);
-                        this.errorNumbers.SetErrorNumber(1);
+                        this.errorNumbers.SetErrorNumber(ErrorNumbers.SAPCallOne);
                         rfcFunction.Invoke(sapConnection.SAPDestination);
                         this.errorNumbers.ResetErrorNumber();
                         structure = rfcFunction.GetStructure("RETURN");
@@ -110,32 +110,32 @@ namespace ICAL.Invoices.SAP
                 }
                 catch (SAPConfigurationParameterMissingException parameterMissingException)
                 {
-                    throw new RepositoryLookupException(string.Concat(this.errorMessageLookup.GetText(2, null), ": ", parameterMissingException.Message));
+                    throw new RepositoryLookupException(string.Concat(this.errorMessageLookup.GetText(MessageNumbers.CONNECTION_ERROR, null), ": ", parameterMissingException.Message));
                 }
                 catch (RfcCommunicationException rfcCommunicationException)
                 {
                     // Error number 2 means the connection itself failed, so the configured message
                     // 2 is used instead of the RFC text.
-                    if (this.errorNumbers.ErrorNumber != 2)
+                    if (this.errorNumbers.ErrorNumber != ErrorNumbers.SAPConnect)
                     {
                         throw new RepositoryLookupException(rfcCommunicationException.Message, rfcCommunicationException);
                     }
-                    throw new RepositoryLookupException(this.errorMessageLookup.GetText(2, null), rfcCommunicationException);
+                    throw new RepositoryLookupException(this.errorMessageLookup.GetText(MessageNumbers.CONNECTION_ERROR, null), rfcCommunicationException);
                 }
                 catch (RfcBaseException rfcBaseException)
                 {
                     // Error number 1 marks a failed invoke and 52 a failed function fetch; each
                     // gets its own message.
                     int errorNumber = this.errorNumbers.ErrorNumber;
-                    if (errorNumber == 1)
+                    if (errorNumber == ErrorNumbers.SAPCallOne)
                     {
                         throw new RepositoryLookupException(string.Concat(rfcBaseException.Message, ": ", this.settings.GetStringSetting("SAP", "CompanyLookUp", null)), rfcBaseException);
                     }
-                    if (errorNumber != 52)
+                    if (errorNumber != ErrorNumbers.ERROR_SAP_RFC_FUNCTION_READ_PROBLEM)
                     {
                         throw new RepositoryLookupException(rfcBaseException.Message, rfcBaseException);
                     }
-                    throw new RepositoryLookupException(this.errorMessageLookup.GetText(52, null), rfcBaseException);
+                    throw new RepositoryLookupException(this.errorMessageLookup.GetText(MessageNumbers.SAPERROR, null), rfcBaseException);
                 }
             }
             return companyData;

@@ -123,7 +123,7 @@ namespace ICAL.Invoices.SAP
                     }
                     catch (SAPConfigurationParameterMissingException)
                     {
-                        doc.Error = this.GetErrorMessage(2);
+                        doc.Error = this.GetErrorMessage(MessageNumbers.CONNECTION_ERROR);
                     }
                     catch (RfcBaseException ex)
                     {
@@ -759,7 +759,7 @@ namespace ICAL.Invoices.SAP
             }
             catch (SAPConfigurationParameterMissingException)
             {
-                doc.Error = this.GetErrorMessage(2);
+                doc.Error = this.GetErrorMessage(MessageNumbers.CONNECTION_ERROR);
             }
             catch (RfcBaseException ex)
             {

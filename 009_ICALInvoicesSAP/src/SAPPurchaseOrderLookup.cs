@@ -74,9 +74,9 @@ namespace ICAL.Invoices.SAP
             }
             catch (Exception e)
             {
-                logger.Error(errorMessageLookup.GetText(2));
+                logger.Error(errorMessageLookup.GetText(MessageNumbers.CONNECTION_ERROR));
                 logger.Error(e.Message);
-                throw new RepositoryLookupException(errorMessageLookup.GetText(2));
+                throw new RepositoryLookupException(errorMessageLookup.GetText(MessageNumbers.CONNECTION_ERROR));
             }
             IRfcFunction poLookup = sapConn.GetRFCFunction(poLookupFunction);
             poLookup.SetValue("PURCHASEORDER", key.PONumber);

@@ -13,7 +13,7 @@ namespace ICAL.Invoices.Util
         /// <summary>
         /// The steps of the SAP components (009), set before each step so that a failure tells
         /// which one failed; connecting and getting a function are also the numbers of their ERR
-        /// messages. SAPArchiver and SAPCompanyDataLookup write the same steps as numbers.
+        /// messages.
         /// </summary>
         public const int ERROR_NO_SAP_CONNECTION = 2;
         public const int ERROR_SAP_RFC_FUNCTION_INVOCATION = 50;
