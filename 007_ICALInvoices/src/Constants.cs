@@ -272,7 +272,7 @@ namespace ICAL.Invoices
         public static class MessageID
         {
             /// <summary>
-            /// A value checker lacks its table or column settings.
+            /// A value checker or database lookup lacks its table or column settings.
             /// </summary>
             public const int WrongRepositoryConfiguration = 8;
 

@@ -108,7 +108,7 @@ namespace ICAL.Invoices.SAP
                         
                         // This return code is reported as not-found with the PO number filled in.
                         // Every other error type is reported as a general lookup failure.
-                        throw new PONotFoundException(errorMessageLookup.GetText(267).Replace("%PON", key.PONumber));
+                        throw new PONotFoundException(errorMessageLookup.GetText(Constants.MessageID.PONumberNotFound).Replace("%PON", key.PONumber));
                     }
                     else
                     {

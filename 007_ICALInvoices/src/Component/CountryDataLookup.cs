@@ -176,7 +176,7 @@ namespace ICAL.Invoices.Component
                         {
                             // Message 8 is raised inside the try and passes through the rethrow
                             // below unchanged. Only a DbException is wrapped.
-                            throw new RepositoryLookupException(errorMessageLookup.GetText(8));
+                            throw new RepositoryLookupException(errorMessageLookup.GetText(Constants.MessageID.WrongRepositoryConfiguration));
                         }
                     }
                     catch (RepositoryLookupException)

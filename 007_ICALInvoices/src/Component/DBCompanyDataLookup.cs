@@ -171,7 +171,7 @@ namespace ICAL.Invoices.Component
                     {
                         // Message 8 means required settings are missing. The category is appended
                         // to show which one.
-                        throw new RepositoryLookupException(errorMessageLookup.GetText(8) + " CCO");
+                        throw new RepositoryLookupException(errorMessageLookup.GetText(Constants.MessageID.WrongRepositoryConfiguration) + " CCO");
                     }
                 }
             }

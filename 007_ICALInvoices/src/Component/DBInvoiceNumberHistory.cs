@@ -82,7 +82,7 @@ namespace ICAL.Invoices.Component
             if (invoiceNumberFile == "")
             {
                 //NUM:DBTableName is not set - check your Project Settings
-                throw new RepositoryLookupException(errorMessageLookup.GetText(8));
+                throw new RepositoryLookupException(errorMessageLookup.GetText(Constants.MessageID.WrongRepositoryConfiguration));
             }
 
             bool useVendorPartition = settings.GetBooleanSetting("NUM", "UseVendorPartition", false);
@@ -233,7 +233,7 @@ namespace ICAL.Invoices.Component
             invoiceNumberTable = settings.GetStringSetting("NUM", "DBTableName", string.Empty);
             if (string.IsNullOrEmpty(invoiceNumberTable))
             {
-                logMessage += errorMessageLookup.GetText(8);
+                logMessage += errorMessageLookup.GetText(Constants.MessageID.WrongRepositoryConfiguration);
                 logger?.Error(logMessage);
                 return;
             }
@@ -255,7 +255,7 @@ namespace ICAL.Invoices.Component
             if (string.IsNullOrEmpty(vendorIDColumn) || string.IsNullOrEmpty(documentTypeColumn) ||
                 string.IsNullOrEmpty(invoiceNumberColumn) || string.IsNullOrEmpty(recIDColumn))
             {
-                logMessage += errorMessageLookup.GetText(8);
+                logMessage += errorMessageLookup.GetText(Constants.MessageID.WrongRepositoryConfiguration);
                 logger?.Error(logMessage);
                 return;
             }

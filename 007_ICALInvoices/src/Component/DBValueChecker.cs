@@ -230,7 +230,7 @@ namespace ICAL.Invoices.Component {
 						throw new RepositoryLookupException(exception.Message, exception);
 					}
 				} else {
-					throw new RepositoryLookupException(errorTextLookup.GetText(8));
+					throw new RepositoryLookupException(errorTextLookup.GetText(Constants.MessageID.WrongRepositoryConfiguration));
 				}
 				return result;
 			}

@@ -41,7 +41,7 @@ namespace ICAL.Invoices.Component
             {
                 // This is logged unconditionally, unlike the UOM lookup, which logs only when
                 // ActivateLog is set.
-                logger.Info(errorMessageLookup.GetText(8, null));
+                logger.Info(errorMessageLookup.GetText(Constants.MessageID.WrongRepositoryConfiguration, null));
                 return miscAccDatas;
             }
 

@@ -39,7 +39,7 @@ namespace ICAL.Invoices.Util
         private void CheckPOConsistency(PurchaseOrder po, InvoiceDocument doc, POKey key)
         {
             if (po == null)
-                throw new PONotFoundException(errorMessageLookup.GetText(267).Replace("%PON", key.PONumber));
+                throw new PONotFoundException(errorMessageLookup.GetText(Constants.MessageID.PONumberNotFound).Replace("%PON", key.PONumber));
 
             if (String.IsNullOrEmpty(po.VendorID))
                 throw new RepositoryLookupException(errorMessageLookup.GetText(202));
