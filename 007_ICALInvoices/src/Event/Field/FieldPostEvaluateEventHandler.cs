@@ -205,15 +205,15 @@ namespace ICAL.Invoices.Event.Field
         {
             if (tagCandidates != null && valueCandidates != null)
             {
-                int num;
+                int tagIndex;
                 ICandidate candidate = null;
                 long minDist = -1L;
-                num = 0;
-                while (num < tagCandidates.Count)
+                tagIndex = 0;
+                while (tagIndex < tagCandidates.Count)
                 {
                     int xCenterTag;
                     int yCenterTag;
-                    ICandidate tagCan = tagCandidates[num];
+                    ICandidate tagCan = tagCandidates[tagIndex];
                     xCenterTag = Convert.ToInt32(Math.Round((double)(tagCan.Left + (tagCan.Width / 2M))));
                     yCenterTag = Convert.ToInt32(Math.Round((double)(tagCan.Top + (tagCan.Height / 2M))));
                     for (int i = 0; i <= valueCandidates.Count - 1; i++)
@@ -245,7 +245,7 @@ namespace ICAL.Invoices.Event.Field
                             }
                         }
                     }
-                    num++;
+                    tagIndex++;
                 }
                 return candidate;
             }
