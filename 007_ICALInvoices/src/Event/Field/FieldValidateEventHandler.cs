@@ -379,7 +379,7 @@ namespace ICAL.Invoices.Event.Field
             var withholding = invoiceDoc.GetFieldValueAsAmount("AmountWithholdingTax", true);
             var taxAmount = invoiceDoc.SumTax(false);
             var discount = invoiceDoc.GetFieldValueAsAmount("AmountDiscount", true);
-            var iMSD = invoiceDoc.GetField("AmountTotal");
+            var amountTotalField = invoiceDoc.GetField("AmountTotal");
 
             var fieldName = ctx.FieldNameMapping.GetInternalName(field.Name);
 
@@ -535,8 +535,8 @@ namespace ICAL.Invoices.Event.Field
                         state.Message = amountError;
                     }
 
-                    iMSD.Valid = false;
-                    iMSD.ErrorDescription = amountError;
+                    amountTotalField.Valid = false;
+                    amountTotalField.ErrorDescription = amountError;
 
                 }
             }
