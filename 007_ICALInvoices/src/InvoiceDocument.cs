@@ -758,17 +758,17 @@ namespace ICAL.Invoices
 				return null;
 			}
 			invReason = invReason.Trim().ToUpper();
-			var issue = ctx.Settings.GetDictionarySetting("IVR", "VERIFIERDISPLAY");
-			if (issue == null)
+			var verifierDisplay = ctx.Settings.GetDictionarySetting("IVR", "VERIFIERDISPLAY");
+			if (verifierDisplay == null)
 			{
 				return null;
 			}
 			// Keys of the setting are expected to be "1" to Count without gaps; RULEID and
 			// EXPORTCODE must hold the same keys.
-			for (int i = 1; i <= issue.Count; i++)
+			for (int i = 1; i <= verifierDisplay.Count; i++)
 			{
 				string idx = i.ToString();
-				string code = issue[idx].GetStringValue();
+				string code = verifierDisplay[idx].GetStringValue();
 				if (code == invReason)
 				{
 					return new InvalidReasonType
