@@ -235,8 +235,7 @@ namespace ICAL.Invoices.TD.Component
             if (db.DatabaseType == CscDatabaseType.CscAssociativeSearchType)
                 return SearchASE(db, queryText);
             
-            int resultCount = SearchDatabase(db, queryText, true);
-            return resultCount;
+            return SearchDatabase(db, queryText, true);
         }
 
         private int SearchDatabase(CscDatabase db, String queryText, bool matchQuery)

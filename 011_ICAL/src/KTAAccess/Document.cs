@@ -347,8 +347,7 @@ namespace ICAL.KTAAccess
         {
             try
             {
-                IStorageTable table = new StorageTable(DocumentService.GetTextExtension(SessionId, null, Id, "XValue." + name), SessionId, Id, name, DocumentService);
-                return table;
+                return new StorageTable(DocumentService.GetTextExtension(SessionId, null, Id, "XValue." + name), SessionId, Id, name, DocumentService);
             }
             catch
             {

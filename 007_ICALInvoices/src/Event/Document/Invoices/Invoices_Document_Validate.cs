@@ -344,8 +344,7 @@ namespace ICAL.Invoices.Event.Document.Invoices
                 return null;
             }
 
-            VendorAddress vendorAddress = vendorAddressField.GetAddress(vendorID);
-            return vendorAddress;
+            return vendorAddressField.GetAddress(vendorID);
         }
 
         private bool CheckForLocalCurrencyOrExchangeRate(InvoiceDocument doc)

@@ -57,8 +57,7 @@ namespace ICAL.Invoices.KTA.Export.Json
     {
         public static string Serialize(DocumentData doc)
         {
-            string json = JsonConvert.SerializeObject(doc, Formatting.None, new JsonSerializerSettings { ContractResolver = new POConstractResolver() });
-            return json;
+            return JsonConvert.SerializeObject(doc, Formatting.None, new JsonSerializerSettings { ContractResolver = new POConstractResolver() });
         }
 
         public static DocumentData Deserialize(string json)
