@@ -69,7 +69,7 @@ namespace ICAL.Invoices.SAP
             String sErrorMessage = String.Empty;
 			
 			// Reset custom status (allows repeat exports)
-			((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("tmpERPDocStatus", String.Empty);
+			doc.Workdoc.SetStorageFieldValue("tmpERPDocStatus", String.Empty);
 
 			// Generic mode sends everything as name/value rows in IT_DATA. Otherwise the typed
 			// structure and tables of the dedicated function are filled. Late archive only has an
@@ -108,17 +108,17 @@ namespace ICAL.Invoices.SAP
 				// The archive ID comes from the stored ArcDocID, then from the URN part of the
 				// image file name, then from the bare file name. It is an error only when all
 				// three are empty.
-				if (!String.IsNullOrEmpty(((InvoiceDocument)doc).Workdoc.GetStorageFieldValue("ArcDocID")))
+				if (!String.IsNullOrEmpty(doc.Workdoc.GetStorageFieldValue("ArcDocID")))
 				{
-					sArchiveID = ((InvoiceDocument)doc).Workdoc.GetStorageFieldValue("ArcDocID");
+					sArchiveID = doc.Workdoc.GetStorageFieldValue("ArcDocID");
 				}
 				else
 				{
-					sArchiveID = ExtractFromFileName("URN", ((InvoiceDocument)doc).Workdoc.GetDocFileName(0));
+					sArchiveID = ExtractFromFileName("URN", doc.Workdoc.GetDocFileName(0));
 				}
 				if (String.IsNullOrEmpty(sArchiveID))
 				{
-					sArchiveID = Path.GetFileName(((InvoiceDocument)doc).Workdoc.GetDocFileName(0));
+					sArchiveID = Path.GetFileName(doc.Workdoc.GetDocFileName(0));
 				}
 
 				if (String.IsNullOrEmpty(sArchiveID))
@@ -130,7 +130,7 @@ namespace ICAL.Invoices.SAP
 
 			// A destination encoded in the work document file name overrides the SAP
 			// DestinationArchive setting.
-			sDestination = ExtractFromFileName("DestinationArchive", ((InvoiceDocument)doc).Workdoc.FileName);
+			sDestination = ExtractFromFileName("DestinationArchive", doc.Workdoc.FileName);
 			if (String.IsNullOrEmpty(sDestination))
 			{
 				sDestination = Settings.GetStringSetting("SAP", "DestinationArchive", null);
@@ -146,9 +146,9 @@ namespace ICAL.Invoices.SAP
 			// credit object.
 			if (!(bPerformPDGeneric && bLateArchive))
 			{
-			if (((InvoiceDocument)doc).GetField("InvoiceType").Text.Equals("PO"))
+			if (doc.GetField("InvoiceType").Text.Equals("PO"))
 			{
-				if(((InvoiceDocument)doc).GetField("DocumentType").Text.Equals("INVOICE"))				
+				if(doc.GetField("DocumentType").Text.Equals("INVOICE"))				
 				{
 					sArchiveObject = Settings.GetStringSetting("SAP", "MMINVOICEOBJECT", null);
 					if (String.IsNullOrEmpty(sArchiveObject))
@@ -167,9 +167,9 @@ namespace ICAL.Invoices.SAP
 					}
 				}
 			}
-			else if (((InvoiceDocument)doc).GetField("InvoiceType").Text.Equals("NON-PO"))
+			else if (doc.GetField("InvoiceType").Text.Equals("NON-PO"))
 			{
-				if(((InvoiceDocument)doc).GetField("DocumentType").Text.Equals("INVOICE"))				
+				if(doc.GetField("DocumentType").Text.Equals("INVOICE"))				
 				{
 					sArchiveObject = Settings.GetStringSetting("SAP", "FIINVOICEOBJECT", null);
 					if (String.IsNullOrEmpty(sArchiveObject))
@@ -203,9 +203,9 @@ namespace ICAL.Invoices.SAP
 				func = sapconn.GetRFCFunction(sFunctionName);
                 errorNumbers.ResetErrorNumber();
 
-				if (!String.IsNullOrEmpty(((InvoiceDocument)doc).GetField("CompanyCode").Text))
+				if (!String.IsNullOrEmpty(doc.GetField("CompanyCode").Text))
 				{
-					sCompanyCode = ((InvoiceDocument)doc).Workdoc.GetField("CompanyCode").Text;
+					sCompanyCode = doc.Workdoc.GetField("CompanyCode").Text;
 				}
 				
 				PO = GetPOForPDPIT(doc);
@@ -269,16 +269,16 @@ namespace ICAL.Invoices.SAP
 					}
 
 					AddPDGenericHeader(func, "COMP_CODE", sCompanyCode);
-					AddPDGenericHeader(func, "CURRENCY_SAP", ((InvoiceDocument)doc).GetField("Currency").Text);
+					AddPDGenericHeader(func, "CURRENCY_SAP", doc.GetField("Currency").Text);
 					AddPDGenericHeader(func, "INVOICE_IND", doc.PostInvoiceIndicator);
 					AddPDGenericHeader(func, "DOC_TYPE", doc.SAPDocType);
 					AddPDGenericHeader(func, "PSTNG_DATE", DateTime.Now.ToString("yyyyMMdd"));
-					AddPDGenericHeader(func, "REF_DOC_NO", ((InvoiceDocument)doc).GetField("InvoiceNumber").Text);
-					AddPDGenericHeader(func, "PAYMT_REF", ((InvoiceDocument)doc).GetField("PaymentReference").Text);
+					AddPDGenericHeader(func, "REF_DOC_NO", doc.GetField("InvoiceNumber").Text);
+					AddPDGenericHeader(func, "PAYMT_REF", doc.GetField("PaymentReference").Text);
 					// The internal format is split on '/' and reassembled as
 					// parts[2]+parts[1]+parts[0], so day/month/year becomes yyyyMMdd. Anything
 					// that does not split into exactly three parts falls back to today's date.
-					string[] dateParts = DateUtils.ConvertToInternalFormat(((InvoiceDocument)doc).GetField("InvoiceDate").Text, Settings.GetStringSetting("DAT", "VERIFIERFORMAT", null), '/').Split('/');
+					string[] dateParts = DateUtils.ConvertToInternalFormat(doc.GetField("InvoiceDate").Text, Settings.GetStringSetting("DAT", "VERIFIERFORMAT", null), '/').Split('/');
 					if (dateParts.Length != 3)
 					{
 						AddPDGenericHeader(func, "DOC_DATE", DateTime.Now.ToString("yyyyMMdd"));
@@ -301,24 +301,24 @@ namespace ICAL.Invoices.SAP
 					AddPDGenericHeader(func, "KURSF", CalculateExchangeRate(doc));
 					// When the vendor was marked invalid by rule, the vendor fields are sent
 					// empty.
-					if (((InvoiceDocument)doc).InvalidReason != null && ((InvoiceDocument)doc).InvalidReason.RuleID.Equals("SETVENDORTOVALID") || ((InvoiceDocument)doc).InvalidReason != null && ((InvoiceDocument)doc).InvalidReason.RuleID.Equals("SETVENDORANDPOTOVALID"))
+					if (doc.InvalidReason != null && doc.InvalidReason.RuleID.Equals("SETVENDORTOVALID") || doc.InvalidReason != null && doc.InvalidReason.RuleID.Equals("SETVENDORANDPOTOVALID"))
 					{
 						AddPDGenericHeader(func, "DIFF_INV", "");
 						AddPDGenericHeader(func, "VENDOR_NO", "");
 					}
 					else
 					{
-						AddPDGenericHeader(func, "DIFF_INV", VendorUtils.ConvertVendor(((InvoiceDocument)doc).GetField("VendorID").Text));
-						AddPDGenericHeader(func, "VENDOR_NO", VendorUtils.ConvertVendor(((InvoiceDocument)doc).GetField("VendorID").Text));
+						AddPDGenericHeader(func, "DIFF_INV", VendorUtils.ConvertVendor(doc.GetField("VendorID").Text));
+						AddPDGenericHeader(func, "VENDOR_NO", VendorUtils.ConvertVendor(doc.GetField("VendorID").Text));
 					}
 					AddPDGenericHeader(func, "PO_NUMBER", PO);
 					AddPDGenericHeader(func, "SGTXT", "");
 					AddPDGenericHeader(func, "PMNT_BLOCK", doc.Block);
-					AddPDGenericHeader(func, "BVTYP", ((InvoiceDocument)doc).GetField("BankAccountCode").Text);
-					if (!String.IsNullOrEmpty(((InvoiceDocument)doc).GetField("PORNumber").Text) && !String.IsNullOrEmpty(doc.PORSubNo))
+					AddPDGenericHeader(func, "BVTYP", doc.GetField("BankAccountCode").Text);
+					if (!String.IsNullOrEmpty(doc.GetField("PORNumber").Text) && !String.IsNullOrEmpty(doc.PORSubNo))
 					{
 						AddPDGenericHeader(func, "ESRNR", doc.PORSubNo);
-						AddPDGenericHeader(func, "ESRRE", ((InvoiceDocument)doc).GetField("PORNumber").Text);
+						AddPDGenericHeader(func, "ESRRE", doc.GetField("PORNumber").Text);
 					}
 					if (doc.UnplannedDeliveryCost != 0)
 					{
@@ -416,10 +416,10 @@ namespace ICAL.Invoices.SAP
 						AddPDGenericTable(func, "IT_PROCESSLOG", 0, "TYPE", "E");
 						AddPDGenericTable(func, "IT_PROCESSLOG", 0, "NUMBER", "998");
 						AddPDGenericTable(func, "IT_PROCESSLOG", 0, "ID", "/COCKPIT/GEN");
-						AddPDGenericTable(func, "IT_PROCESSLOG", 0, "MESSAGE_V1", ((InvoiceDocument)doc).GetField("InvalidReason").Text);
+						AddPDGenericTable(func, "IT_PROCESSLOG", 0, "MESSAGE_V1", doc.GetField("InvalidReason").Text);
 					}
 					
-					sTifFilePath = ((InvoiceDocument)doc).Workdoc.GetDocFileName(0);
+					sTifFilePath = doc.Workdoc.GetDocFileName(0);
 					// Late archive streams the image into IT_ARC_OBJ. Without it, only a reference
 					// to the existing archive document is sent.
 					if (bLateArchive)
@@ -448,11 +448,11 @@ namespace ICAL.Invoices.SAP
 									{
 										sTifTempDir += @"\";
 									}
-									sTifFilePath = sTifTempDir + Path.GetFileNameWithoutExtension(((InvoiceDocument)doc).Workdoc.GetDocFileName(0)) + ".pdf";
+									sTifFilePath = sTifTempDir + Path.GetFileNameWithoutExtension(doc.Workdoc.GetDocFileName(0)) + ".pdf";
 									try
 									{
 										if (ctx.ComponentUtils != null)
-											ctx.ComponentUtils.WriteToPDF(((InvoiceDocument)doc).Workdoc, sTifFilePath);
+											ctx.ComponentUtils.WriteToPDF(doc.Workdoc, sTifFilePath);
 									}
 									catch (Exception e)
 									{
@@ -497,7 +497,7 @@ namespace ICAL.Invoices.SAP
 						    else
 						    {
                                 errorNumbers.SetErrorNumber(100);
-							    reader = new BinaryReader(ctx.ComponentUtils.GetTiff(((InvoiceDocument)doc).Workdoc));							    
+							    reader = new BinaryReader(ctx.ComponentUtils.GetTiff(doc.Workdoc));							    
                                 errorNumbers.ResetErrorNumber();
 						    }
 							// BINLENGTH is the byte length of the file. Each LINE holds twice as
@@ -575,11 +575,11 @@ namespace ICAL.Invoices.SAP
 					
 					// The user exit may change the function parameters or veto the export by
 					// setting the ref flag, which ends the export with error 228 before the call.
-					ctx.UserExits.SendToSAPProcessDirectorGeneric?.Invoke(((InvoiceDocument)doc).Workdoc, doc.LineData != null ? doc.LineData.ToArray() : new LineData[0], doc.TaxData != null ? doc.TaxData.ToArray() : new TaxData[0], doc.LinePairingResult != null ? doc.LinePairingResult.GLData.ToArray() : new AccountingData[0], func, ref bProcessDirectorExceptionFunction);
+					ctx.UserExits.SendToSAPProcessDirectorGeneric?.Invoke(doc.Workdoc, doc.LineData != null ? doc.LineData.ToArray() : new LineData[0], doc.TaxData != null ? doc.TaxData.ToArray() : new TaxData[0], doc.LinePairingResult != null ? doc.LinePairingResult.GLData.ToArray() : new AccountingData[0], func, ref bProcessDirectorExceptionFunction);
 					if (bProcessDirectorExceptionFunction)
 					{
 						doc.ExportError = GetErrorMessage(228);
-						ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError = doc.ExportError;
+						ctx.GetDocumentData(doc.Workdoc).ERPError = doc.ExportError;
 						Log.Info(doc.ExportError);
 						return;
 					}
@@ -589,13 +589,13 @@ namespace ICAL.Invoices.SAP
 					IRfcStructure hdr = func.GetStructure("I_STR_HEADER");
 					
 					hdr.SetValue("COMP_CODE", sCompanyCode);
-					hdr.SetValue("CURRENCY_SAP", ((InvoiceDocument)doc).GetField("Currency").Text);
+					hdr.SetValue("CURRENCY_SAP", doc.GetField("Currency").Text);
 					hdr.SetValue("INVOICE_IND", doc.PostInvoiceIndicator);
 					hdr.SetValue("DOC_TYPE", doc.SAPDocType);
 					hdr.SetValue("PSTNG_DATE", DateTime.Now.ToString("yyyyMMdd"));
-					hdr.SetValue("REF_DOC_NO", ((InvoiceDocument)doc).GetField("InvoiceNumber").Text);
-					hdr.SetValue("PAYMT_REF", ((InvoiceDocument)doc).GetField("PaymentReference").Text);
-					string[] dateParts = DateUtils.ConvertToInternalFormat(((InvoiceDocument)doc).GetField("InvoiceDate").Text, Settings.GetStringSetting("DAT", "VERIFIERFORMAT", null), '/').Split('/');
+					hdr.SetValue("REF_DOC_NO", doc.GetField("InvoiceNumber").Text);
+					hdr.SetValue("PAYMT_REF", doc.GetField("PaymentReference").Text);
+					string[] dateParts = DateUtils.ConvertToInternalFormat(doc.GetField("InvoiceDate").Text, Settings.GetStringSetting("DAT", "VERIFIERFORMAT", null), '/').Split('/');
 					if (dateParts.Length != 3)
 					{
 						hdr.SetValue("DOC_DATE", DateTime.Now.ToString("yyyyMMdd"));
@@ -618,28 +618,28 @@ namespace ICAL.Invoices.SAP
 					// The exchange rate is rounded to 5 decimals and defaults to 1.0 when none is
 					// set. For example, 1.234567 becomes 1.23457.
 					hdr.SetValue("KURSF", doc.ExchangeRate != null ? Math.Round((double)doc.ExchangeRate, 5) : 1.0);
-					if (((InvoiceDocument)doc).InvalidReason != null && ((InvoiceDocument)doc).InvalidReason.RuleID.Equals("SETVENDORTOVALID") || ((InvoiceDocument)doc).InvalidReason != null && ((InvoiceDocument)doc).InvalidReason.RuleID.Equals("SETVENDORANDPOTOVALID"))
+					if (doc.InvalidReason != null && doc.InvalidReason.RuleID.Equals("SETVENDORTOVALID") || doc.InvalidReason != null && doc.InvalidReason.RuleID.Equals("SETVENDORANDPOTOVALID"))
 					{
 						hdr.SetValue("DIFF_INV", "");
 						hdr.SetValue("VENDOR_NO", "");
 					}
 					else
 					{
-						hdr.SetValue("DIFF_INV", VendorUtils.ConvertVendor(((InvoiceDocument)doc).GetField("VendorID").Text));
-						hdr.SetValue("VENDOR_NO", VendorUtils.ConvertVendor(((InvoiceDocument)doc).GetField("VendorID").Text));
+						hdr.SetValue("DIFF_INV", VendorUtils.ConvertVendor(doc.GetField("VendorID").Text));
+						hdr.SetValue("VENDOR_NO", VendorUtils.ConvertVendor(doc.GetField("VendorID").Text));
 					}
 					hdr.SetValue("PO_NUMBER", PO);
 					hdr.SetValue("SGTXT", "");
 					hdr.SetValue("PMNT_BLOCK", doc.Block);
-					hdr.SetValue("BVTYP", ((InvoiceDocument)doc).GetField("BankAccountCode").Text);
+					hdr.SetValue("BVTYP", doc.GetField("BankAccountCode").Text);
 					// The POR fields are blanked first, so they are sent only when both the POR
 					// number and the sub-number are present.
 					hdr.SetValue("ESRNR", String.Empty);
 					hdr.SetValue("ESRRE", String.Empty);
-					if (!String.IsNullOrEmpty(((InvoiceDocument)doc).GetField("PORNumber").Text) && !String.IsNullOrEmpty(doc.PORSubNo))
+					if (!String.IsNullOrEmpty(doc.GetField("PORNumber").Text) && !String.IsNullOrEmpty(doc.PORSubNo))
 					{
 						hdr.SetValue("ESRNR", doc.PORSubNo);
-						hdr.SetValue("ESRRE", ((InvoiceDocument)doc).GetField("PORNumber").Text);
+						hdr.SetValue("ESRRE", doc.GetField("PORNumber").Text);
 					}
 					hdr.SetValue("DEL_COSTS", "0");
 					if (doc.UnplannedDeliveryCost != 0)
@@ -690,18 +690,18 @@ namespace ICAL.Invoices.SAP
 							table[rowIdx].SetValue("TYPE", "E");
 							table[rowIdx].SetValue("NUMBER", "998");
 							table[rowIdx].SetValue("ID", "/COCKPIT/GEN");
-							table[rowIdx].SetValue("MESSAGE_V1", ((InvoiceDocument)doc).GetField("InvalidReason").Text);
+							table[rowIdx].SetValue("MESSAGE_V1", doc.GetField("InvalidReason").Text);
 						}
 					}
 
 					// The flag is reset so that only the user exit can raise it.
 					bProcessDirectorExceptionFunction = false;
-					ctx.UserExits.SendToSAPProcessDirector?.Invoke(((InvoiceDocument)doc).Workdoc, doc.LineData != null ? doc.LineData.ToArray() : new LineData[0], doc.TaxData != null ? doc.TaxData.ToArray() : new TaxData[0], doc.LinePairingResult != null ? doc.LinePairingResult.GLData.ToArray() : new AccountingData[0], func, func.GetStructure("I_STR_HEADER"), ref bProcessDirectorExceptionFunction);
+					ctx.UserExits.SendToSAPProcessDirector?.Invoke(doc.Workdoc, doc.LineData != null ? doc.LineData.ToArray() : new LineData[0], doc.TaxData != null ? doc.TaxData.ToArray() : new TaxData[0], doc.LinePairingResult != null ? doc.LinePairingResult.GLData.ToArray() : new AccountingData[0], func, func.GetStructure("I_STR_HEADER"), ref bProcessDirectorExceptionFunction);
 
 					if (bProcessDirectorExceptionFunction)
 					{
 						doc.ExportError = GetErrorMessage(227);
-						ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError = doc.ExportError;
+						ctx.GetDocumentData(doc.Workdoc).ERPError = doc.ExportError;
 						Log.Info(doc.ExportError);
 						return;
 					}
@@ -842,8 +842,8 @@ namespace ICAL.Invoices.SAP
 
 						// Errors are written only into empty fields, so an error recorded earlier
 						// is kept.
-						if(String.IsNullOrEmpty(ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError))
-							ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError = sARFMessage;
+						if(String.IsNullOrEmpty(ctx.GetDocumentData(doc.Workdoc).ERPError))
+							ctx.GetDocumentData(doc.Workdoc).ERPError = sARFMessage;
 						if(String.IsNullOrEmpty(doc.ExportError))
 							doc.ExportError = sARFMessage;
 
@@ -856,7 +856,7 @@ namespace ICAL.Invoices.SAP
 						sARFMessage = func.GetStructure("ES_BO_HDR").GetString("NUMBR");
 						if (!String.IsNullOrEmpty(sARFMessage))
 						{
-							((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("tmpPDWorkItemID", sARFMessage);
+							doc.Workdoc.SetStorageFieldValue("tmpPDWorkItemID", sARFMessage);
 							if (Settings.GetSetting("SAP", "LogSAPExport").GetBooleanValue())
 							{
 								Log.Info("Process director workflow item " + sARFMessage + " created");
@@ -870,8 +870,8 @@ namespace ICAL.Invoices.SAP
 								if(func.GetTable("ET_MSG_TXT")[i].GetString("MSG_TYPE") == "E")
 								{
 									sARFMessage = func.GetTable("ET_MSG_TXT")[i].GetString("MSG_TXT");
-									if(String.IsNullOrEmpty(ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError))
-										ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError = sARFMessage;
+									if(String.IsNullOrEmpty(ctx.GetDocumentData(doc.Workdoc).ERPError))
+										ctx.GetDocumentData(doc.Workdoc).ERPError = sARFMessage;
 									if(String.IsNullOrEmpty(doc.ExportError))
 										doc.ExportError = sARFMessage;
 									Log.Error(sARFMessage);
@@ -879,8 +879,8 @@ namespace ICAL.Invoices.SAP
 								if(String.IsNullOrEmpty(doc.ExportError))
 								{
 									doc.ExportError = "Unknown error occurred in Process Director - no workitem ID returned";
-									if(String.IsNullOrEmpty(ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError))
-										ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError = doc.ExportError;
+									if(String.IsNullOrEmpty(ctx.GetDocumentData(doc.Workdoc).ERPError))
+										ctx.GetDocumentData(doc.Workdoc).ERPError = doc.ExportError;
 								}
 							}
 						}
@@ -893,7 +893,7 @@ namespace ICAL.Invoices.SAP
 					sARFMessage = func.GetString("E_DOCNO");
 					if (!String.IsNullOrEmpty(sARFMessage))
 					{
-						((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("tmpPDWorkItemID", sARFMessage);
+						doc.Workdoc.SetStorageFieldValue("tmpPDWorkItemID", sARFMessage);
 
 						if (Settings.GetSetting("SAP", "LogSAPExport").GetBooleanValue())
 						{
@@ -907,7 +907,7 @@ namespace ICAL.Invoices.SAP
 							// it still set ERPError, which is then cleared here.
 							if (func.GetTable("E_TAB_MESSAGES")[idx].GetString("ID").Equals("M8") && func.GetTable("E_TAB_MESSAGES")[idx].GetString("NUMBER").Equals("060") && func.GetTable("E_TAB_MESSAGES")[idx].GetString("TYPE").Equals("S"))
 							{
-								ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError = String.Empty;
+								ctx.GetDocumentData(doc.Workdoc).ERPError = String.Empty;
 								sARFMessage = func.GetTable("E_TAB_MESSAGES")[idx].GetString("MESSAGE");
 								// The third space-separated word of the message is used as the
 								// document number. A message with fewer than three words throws
@@ -918,16 +918,16 @@ namespace ICAL.Invoices.SAP
 								// invoices. For example, company "1000" and number "5100000123"
 								// give "10005100000123YYYY".
 								sDocumentType = System.DateTime.Now.ToString("yyyy");
-								if (((InvoiceDocument)doc).GetField("InvoiceType").Text.Equals("NON-PO"))
+								if (doc.GetField("InvoiceType").Text.Equals("NON-PO"))
 								{
-									sErrorMessage = ((InvoiceDocument)doc).GetField("CompanyCode").Text + sErrorMessage + sDocumentType;
+									sErrorMessage = doc.GetField("CompanyCode").Text + sErrorMessage + sDocumentType;
 								}
 								else
 								{
 									sErrorMessage = sErrorMessage + sDocumentType;
 								}
 
-								((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("ERPDOCNO", sErrorMessage);
+								doc.Workdoc.SetStorageFieldValue("ERPDOCNO", sErrorMessage);
 								doc.DocKey = sErrorMessage;
 
 								if (Settings.GetSetting("SAP", "LogSAPExport").GetBooleanValue())
@@ -939,26 +939,26 @@ namespace ICAL.Invoices.SAP
 								// export leaves it empty.
 								if (Settings.GetSetting("SAP", "BreakOutMMAndFIForReporting").GetBooleanValue())
 								{
-									if (((InvoiceDocument)doc).GetField("InvoiceType").Text.Equals("PO"))
+									if (doc.GetField("InvoiceType").Text.Equals("PO"))
 									{
-										((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("tmpERPDocStatus", "POSTEDMM");
+										doc.Workdoc.SetStorageFieldValue("tmpERPDocStatus", "POSTEDMM");
 									}
 									else
 									{
-										((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("tmpERPDocStatus", "POSTEDFI");
+										doc.Workdoc.SetStorageFieldValue("tmpERPDocStatus", "POSTEDFI");
 									}
 								}
 								else
 								{
-									((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("tmpERPDocStatus", "POSTED");
+									doc.Workdoc.SetStorageFieldValue("tmpERPDocStatus", "POSTED");
 								}
 								break;
 							}
 							else if (func.GetTable("E_TAB_MESSAGES")[idx].GetString("TYPE").Equals("E"))
 							{
 								sARFMessage = func.GetTable("E_TAB_MESSAGES")[idx].GetString("MESSAGE");
-								if(String.IsNullOrEmpty(ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError))
-									ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError = sARFMessage;
+								if(String.IsNullOrEmpty(ctx.GetDocumentData(doc.Workdoc).ERPError))
+									ctx.GetDocumentData(doc.Workdoc).ERPError = sARFMessage;
 								if (Settings.GetSetting("SAP", "LogSAPExport").GetBooleanValue())
 								{
 									Log.Info("Could not create SAP document: " + sARFMessage);
@@ -978,8 +978,8 @@ namespace ICAL.Invoices.SAP
 								sARFMessage = func.GetTable("E_TAB_MESSAGES")[idx].GetString("MESSAGE");
 								if(String.IsNullOrEmpty(doc.ExportError))
 									doc.ExportError = sARFMessage;
-								if(String.IsNullOrEmpty(ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError))
-									ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError = sARFMessage;
+								if(String.IsNullOrEmpty(ctx.GetDocumentData(doc.Workdoc).ERPError))
+									ctx.GetDocumentData(doc.Workdoc).ERPError = sARFMessage;
 								if (Settings.GetSetting("SAP", "LogSAPExport").GetBooleanValue())
 								{
 									Log.Error(sARFMessage);
@@ -1033,13 +1033,13 @@ namespace ICAL.Invoices.SAP
 		{
 			string PONumber = string.Empty;
 
-			if(((InvoiceDocument)doc).GetField("InvoiceType").Text.Equals("NON-PO"))
+			if(doc.GetField("InvoiceType").Text.Equals("NON-PO"))
 			{
 				PONumber = "";
 			}
-			else if (((InvoiceDocument)doc).InvalidReason != null && ((InvoiceDocument)doc).InvalidReason.RuleID == "SETPOTOVALID" || ((InvoiceDocument)doc).InvalidReason != null && ((InvoiceDocument)doc).InvalidReason.RuleID == "SETVENDORANDPOTOVALID")
+			else if (doc.InvalidReason != null && doc.InvalidReason.RuleID == "SETPOTOVALID" || doc.InvalidReason != null && doc.InvalidReason.RuleID == "SETVENDORANDPOTOVALID")
 			{
-				PONumber = ((InvoiceDocument)doc).GetField("PONumber").Text.Trim();
+				PONumber = doc.GetField("PONumber").Text.Trim();
 				if (String.IsNullOrEmpty(PONumber))
 				{
 					PONumber = "INVALID";
@@ -1047,7 +1047,7 @@ namespace ICAL.Invoices.SAP
 			}
 			else
 			{
-				PONumber = ((InvoiceDocument)doc).GetField("PONumber").Text;
+				PONumber = doc.GetField("PONumber").Text;
 			}
 
 			return PONumber;

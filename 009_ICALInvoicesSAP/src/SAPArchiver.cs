@@ -46,7 +46,7 @@ namespace ICAL.Invoices.SAP
 			IRfcFunction rfcFunction = null;
 			// An archive id taken from the work document's file name wins over the configured
 			// DestinationArchive setting, which is only the fallback.
-			archiveId = base.ExtractFromFileName("DestinationArchive", ((InvoiceDocument)doc).Workdoc.FileName);
+			archiveId = base.ExtractFromFileName("DestinationArchive", doc.Workdoc.FileName);
 			if (string.IsNullOrEmpty(archiveId))
 			{
 				archiveId = base.Settings.GetStringSetting("SAP", "DestinationArchive", string.Empty);
@@ -58,25 +58,25 @@ namespace ICAL.Invoices.SAP
 					// With the user exit active, the exit alone fills the archive doc id and no
 					// RFC call is made; if no handler is attached, the field is set to an empty
 					// string.
-					ctx.UserExits.SAPArchiving?.Invoke(((InvoiceDocument)doc).Workdoc, archiveId, ref archiveDocId);
-					((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("ArcDocID", archiveDocId);
+					ctx.UserExits.SAPArchiving?.Invoke(doc.Workdoc, archiveId, ref archiveDocId);
+					doc.Workdoc.SetStorageFieldValue("ArcDocID", archiveDocId);
 				}
 				else
 				{
-					imageFileName = ((InvoiceDocument)doc).Workdoc.GetDocFileName(0);
+					imageFileName = doc.Workdoc.GetDocFileName(0);
 					documentType = "FAX";
 					if (base.Settings.GetBooleanSetting("SAP", "ArchiveAsPDF", false))
 					{
 						// A non-PDF source is rendered to a PDF under the checked export path, so
 						// the file read later is that new file, not the original.
-						if (!Path.GetExtension(((InvoiceDocument)doc).Workdoc.GetDocFileName(0)).ToUpper().Equals(".PDF"))
+						if (!Path.GetExtension(doc.Workdoc.GetDocFileName(0)).ToUpper().Equals(".PDF"))
 						{
-							imageFileName = Path.GetFileNameWithoutExtension(((InvoiceDocument)doc).Workdoc.GetDocFileName(0)) + ".pdf";
+							imageFileName = Path.GetFileNameWithoutExtension(doc.Workdoc.GetDocFileName(0)) + ".pdf";
 							base.CheckPath(doc, ref path);
 							imageFileName = path + imageFileName;
 							if (ctx.ComponentUtils != null)
 							{
-								ctx.ComponentUtils.WriteToPDF(((InvoiceDocument)doc).Workdoc, imageFileName);
+								ctx.ComponentUtils.WriteToPDF(doc.Workdoc, imageFileName);
 							}
 						}
 						documentType = "PDF";
@@ -109,7 +109,7 @@ namespace ICAL.Invoices.SAP
 						else
 						{
 							this.errorNumbers.SetErrorNumber(250);
-							binaryReader = new BinaryReader(ctx.ComponentUtils.GetTiff(((InvoiceDocument)doc).Workdoc));
+							binaryReader = new BinaryReader(ctx.ComponentUtils.GetTiff(doc.Workdoc));
 							this.errorNumbers.ResetErrorNumber();
 						}
 						// I_LENGTH is the byte length of the whole image, not the number of rows
@@ -157,7 +157,7 @@ namespace ICAL.Invoices.SAP
 						}
 						else
 						{
-							((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("ArcDocID", archiveDocId);
+							doc.Workdoc.SetStorageFieldValue("ArcDocID", archiveDocId);
 							this.Log.Info("Successfully archived image to SAP: " + archiveDocId);
 						}
 					}

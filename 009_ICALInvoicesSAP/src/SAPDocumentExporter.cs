@@ -55,21 +55,21 @@ namespace ICAL.Invoices.SAP
             this.whTax = null;
 
             // checking error texts for export to SAP...
-            if ((((InvoiceDocument)doc).InvalidReason != null) && 
-                (((InvoiceDocument)doc).InvalidReason.RuleID == "SETPOTOVALID" 
-                || ((InvoiceDocument)doc).InvalidReason.RuleID == "SETAMOUNTSTOVALID" 
-                || ((InvoiceDocument)doc).InvalidReason.RuleID == "SETVENDORTOVALID" 
-                || ((InvoiceDocument)doc).InvalidReason.RuleID == "NONVATCOMPLIANT"
-                || ((InvoiceDocument)doc).InvalidReason.RuleID == "SETVENDORANDPOTOVALID"))
+            if ((doc.InvalidReason != null) && 
+                (doc.InvalidReason.RuleID == "SETPOTOVALID" 
+                || doc.InvalidReason.RuleID == "SETAMOUNTSTOVALID" 
+                || doc.InvalidReason.RuleID == "SETVENDORTOVALID" 
+                || doc.InvalidReason.RuleID == "NONVATCOMPLIANT"
+                || doc.InvalidReason.RuleID == "SETVENDORANDPOTOVALID"))
             {
                 // Only these rule IDs copy the verifier text into the error, and that error then
                 // blocks posting.
-                doc.Error = ((InvoiceDocument)doc).InvalidReason.VerifierDisplay; // text is visible within fields SGTXT of document in SAP (or on Failed Documents tab)
+                doc.Error = doc.InvalidReason.VerifierDisplay; // text is visible within fields SGTXT of document in SAP (or on Failed Documents tab)
             }
 
             // The PO-not-released text is used only when no rule text is set already. The same
             // holds for the pairing error below.
-            if (string.IsNullOrEmpty(doc.Error) && ((InvoiceDocument)doc).Flags.PONotReleased)
+            if (string.IsNullOrEmpty(doc.Error) && doc.Flags.PONotReleased)
             {
                 doc.Error = this.errorMessageLookup.GetText(199);
             }
@@ -118,7 +118,7 @@ namespace ICAL.Invoices.SAP
                             return;
                         }
                         
-                        ((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("ERPDOCNO", docNumber);
+                        doc.Workdoc.SetStorageFieldValue("ERPDOCNO", docNumber);
                         doc.UpdateExportStatus("%SAP");
                     }
                     catch (SAPConfigurationParameterMissingException)
@@ -142,7 +142,7 @@ namespace ICAL.Invoices.SAP
                             this.sapConn.RollbackWork();
                         }
 
-                        this.ctx.UserExits.SAPPostingFailure?.Invoke(((InvoiceDocument)doc).Workdoc, doc.LineData != null ? doc.LineData.ToArray() : new ILineData[0], doc.TaxData != null ? doc.TaxData.ToArray() : new ITaxData[0], ref docNumber, doc.VendorAddress, doc.LinesRequired, this.sapReturn.ToArray());                        
+                        this.ctx.UserExits.SAPPostingFailure?.Invoke(doc.Workdoc, doc.LineData != null ? doc.LineData.ToArray() : new ILineData[0], doc.TaxData != null ? doc.TaxData.ToArray() : new ITaxData[0], ref docNumber, doc.VendorAddress, doc.LinesRequired, this.sapReturn.ToArray());                        
                         
                         if (!string.IsNullOrEmpty(doc.ExportError))
                         {
@@ -161,7 +161,7 @@ namespace ICAL.Invoices.SAP
                                 return;
                             }
 
-                            ((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("ERPDOCNO", docNumber);
+                            doc.Workdoc.SetStorageFieldValue("ERPDOCNO", docNumber);
                             doc.DocKey = docNumber;
                         }
 
@@ -203,14 +203,14 @@ namespace ICAL.Invoices.SAP
             var posted = false;
 
             // default status
-            ((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("tmpERPDocStatus", null);
+            doc.Workdoc.SetStorageFieldValue("tmpERPDocStatus", null);
             
             // Set up Withholding Tax
             if (completeTax && this.whTax == null)
             {
                 if (doc.WHTax > 0.0 || this.Settings.GetBooleanSetting("SAP", "AlwaysSendWithholdingTax", false))
                 {
-                    this.whTax = this.ReadWithholdingTaxData(doc, ((InvoiceDocument)doc).GetFieldValue("CompanyCode"));
+                    this.whTax = this.ReadWithholdingTaxData(doc, doc.GetFieldValue("CompanyCode"));
                     if (this.whTax.Count == 0 && doc.WHTax > 0.0)
                     {
                         doc.Error = this.GetErrorMessage(58);
@@ -248,7 +248,7 @@ namespace ICAL.Invoices.SAP
             }
 
             // FI invoices are parked instead of posted when AlwaysParkFI is set.
-            if (post && ((InvoiceDocument)doc).Flags.FI && this.Settings.GetBooleanSetting("SAP", "AlwaysParkFI", false))
+            if (post && doc.Flags.FI && this.Settings.GetBooleanSetting("SAP", "AlwaysParkFI", false))
             {
                 post = false;
             }
@@ -258,7 +258,7 @@ namespace ICAL.Invoices.SAP
             // FB60 parking replaces any tax lines with a single entry that holds only the total
             // tax and no tax code. It also turns off SAP tax calculation, so the single amount is
             // what gets sent.
-            if ((!post && ((InvoiceDocument)doc).Flags.FI) && parkFIToFB60)
+            if ((!post && doc.Flags.FI) && parkFIToFB60)
             {
                 functionName = this.Settings.GetStringSetting("SAP", "FB60InvoicePark");
 
@@ -285,7 +285,7 @@ namespace ICAL.Invoices.SAP
 
             try
             {
-                string companyCode = ((InvoiceDocument)doc).GetFieldValue("CompanyCode");
+                string companyCode = doc.GetFieldValue("CompanyCode");
 
                 var logSAPExport = this.Settings.GetBooleanSetting("SAP", "LogSAPExport", false);
 
@@ -299,12 +299,12 @@ namespace ICAL.Invoices.SAP
                 var hd = postFunc.GetStructure("HEADERDATA");
 
                 hd.SetValue("COMP_CODE", companyCode);
-                hd.SetValue("CURRENCY", ((InvoiceDocument)doc).GetFieldValue("Currency"));
-                hd.SetValue("INVOICE_IND", this.GetPostInvoiceIndicator(((InvoiceDocument)doc).GetFieldValue("DocumentType")));
+                hd.SetValue("CURRENCY", doc.GetFieldValue("Currency"));
+                hd.SetValue("INVOICE_IND", this.GetPostInvoiceIndicator(doc.GetFieldValue("DocumentType")));
                 hd.SetValue("DOC_TYPE", doc.SAPDocType);
                 hd.SetValue("PSTNG_DATE", this.NowFormatted());
-                hd.SetValue("REF_DOC_NO", ((InvoiceDocument)doc).GetFieldValue("InvoiceNumber"));
-                hd.SetValue("PAYMT_REF", ((InvoiceDocument)doc).GetFieldValue("PaymentReference"));
+                hd.SetValue("REF_DOC_NO", doc.GetFieldValue("InvoiceNumber"));
+                hd.SetValue("PAYMT_REF", doc.GetFieldValue("PaymentReference"));
                 hd.SetValue("DOC_DATE", this.GetFormattedInvoiceDate(doc));
                 hd.SetValue("GROSS_AMOUNT", doc.Total.ToString(CultureInfo.InvariantCulture));
                 if (doc.PO == null)
@@ -324,7 +324,7 @@ namespace ICAL.Invoices.SAP
                 // order vendor. Without a PO it is sent empty.
                 if ((doc as InvoiceDocument).InvalidReason == null || (doc as InvoiceDocument).InvalidReason != null && (doc as InvoiceDocument).InvalidReason.RuleID != "SETVENDORTOVALID")
                 {
-                    hd.SetValue("DIFF_INV", VendorUtils.ConvertVendor(((InvoiceDocument)doc).GetFieldValue("VendorID")));
+                    hd.SetValue("DIFF_INV", VendorUtils.ConvertVendor(doc.GetFieldValue("VendorID")));
                 }
                 else
                 {
@@ -343,19 +343,19 @@ namespace ICAL.Invoices.SAP
                 // was parked.
                 hd.SetValue("ITEM_TEXT", doc.Error);
                 hd.SetValue("PMNT_BLOCK", doc.Block);
-                hd.SetValue("PARTNER_BK", ((InvoiceDocument)doc).GetFieldValue("BankAccountCode"));
+                hd.SetValue("PARTNER_BK", doc.GetFieldValue("BankAccountCode"));
 
                 hd.SetValue("PO_SUB_NO", string.Empty);
                 hd.SetValue("PO_REF_NO", string.Empty);
                 // Both PO reference fields stay empty unless there is a PORNumber and a sub
                 // number.
-                if (!string.IsNullOrEmpty(((InvoiceDocument)doc).GetFieldValue("PORNumber")))
+                if (!string.IsNullOrEmpty(doc.GetFieldValue("PORNumber")))
                 {
                     var subNo = doc.PORSubNo;
                     if (!string.IsNullOrEmpty(subNo))
                     {
                         hd.SetValue("PO_SUB_NO", subNo);
-                        hd.SetValue("PO_REF_NO", ((InvoiceDocument)doc).GetFieldValue("PORNumber"));
+                        hd.SetValue("PO_REF_NO", doc.GetFieldValue("PORNumber"));
                     }
                 }
 
@@ -364,7 +364,7 @@ namespace ICAL.Invoices.SAP
 
                 // The payee is sent only when an alternative payee exists. Otherwise it is sent
                 // empty.
-                hd.SetValue("PAYEE_PAYER", doc.HasAlternativePayee ? VendorUtils.ConvertVendor(((InvoiceDocument)doc).GetFieldValue("AlternatePayee")) : string.Empty);
+                hd.SetValue("PAYEE_PAYER", doc.HasAlternativePayee ? VendorUtils.ConvertVendor(doc.GetFieldValue("AlternatePayee")) : string.Empty);
 
                 // Set CALCULATE_TAX_IND
                 hd.SetValue("CALC_TAX_IND", string.Empty);
@@ -385,7 +385,7 @@ namespace ICAL.Invoices.SAP
                 // The user exit runs after the header is filled and before the tables are, so it
                 // can change hd or postFunc. If it sets abortPosting, null is returned and nothing
                 // is sent.
-                this.ctx.UserExits.CreateSAPDocument?.Invoke(((InvoiceDocument)doc).Workdoc, doc.LineData != null ? doc.LineData.ToArray() : new ILineData[0], doc.TaxData != null ? doc.TaxData.ToArray() : new ITaxData[0], doc.GLData != null ? doc.GLData.ToArray() : new AccountingData[0], post, completeTax, hd, ref abortPosting, postFunc);
+                this.ctx.UserExits.CreateSAPDocument?.Invoke(doc.Workdoc, doc.LineData != null ? doc.LineData.ToArray() : new ILineData[0], doc.TaxData != null ? doc.TaxData.ToArray() : new ITaxData[0], doc.GLData != null ? doc.GLData.ToArray() : new AccountingData[0], post, completeTax, hd, ref abortPosting, postFunc);
 
                 if (abortPosting)
                 {
@@ -583,7 +583,7 @@ namespace ICAL.Invoices.SAP
                                     accdata.SetValue("CO_AREA", ai.CoArea);
 
                                     // populate sap account assignment
-                                    this.ctx.UserExits.PopulateSAPAccountAssignment?.Invoke(((InvoiceDocument)doc).Workdoc, ai, accdata);
+                                    this.ctx.UserExits.PopulateSAPAccountAssignment?.Invoke(doc.Workdoc, ai, accdata);
 
                                     k++;
                                 }
@@ -653,7 +653,7 @@ namespace ICAL.Invoices.SAP
                         }
 
                         // Mark duplicate.
-                        ((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("tmpERPDocStatus", "DUPLICATE");
+                        doc.Workdoc.SetStorageFieldValue("tmpERPDocStatus", "DUPLICATE");
                         return docNumber;
                     }
 
@@ -663,13 +663,13 @@ namespace ICAL.Invoices.SAP
                     if (!string.IsNullOrEmpty(errorMessage) && (post || lines || completeTax))
                     {
                         // set error messages if required
-                        ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError = errorMessage;
+                        ctx.GetDocumentData(doc.Workdoc).ERPError = errorMessage;
                         doc.Error = errorMessage;
                     }
                     else
                     {
                         // set error messages anyway
-                        ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError = doc.Error;
+                        ctx.GetDocumentData(doc.Workdoc).ERPError = doc.Error;
                     }
 
                     // errors
@@ -677,7 +677,7 @@ namespace ICAL.Invoices.SAP
                     {
                         // The retry exit can set posted to true. This clears the errors and
                         // repeats a full post instead of falling back to parking.
-                        this.ctx.UserExits.SAPPostingRetry?.Invoke(((InvoiceDocument)doc).Workdoc, doc.LineData != null ? doc.LineData.ToArray() : new ILineData[0], doc.TaxData != null ? doc.TaxData.ToArray() : new ITaxData[0], ref posted, this.sapReturn.ToArray());
+                        this.ctx.UserExits.SAPPostingRetry?.Invoke(doc.Workdoc, doc.LineData != null ? doc.LineData.ToArray() : new ILineData[0], doc.TaxData != null ? doc.TaxData.ToArray() : new ITaxData[0], ref posted, this.sapReturn.ToArray());
                     }
 
                     // A failed FB60 park is final. It is not retried and no fallback runs, so the
@@ -699,7 +699,7 @@ namespace ICAL.Invoices.SAP
                         doc.Error = null;
                         errorMessage = null;
 
-                        ctx.GetDocumentData(((InvoiceDocument)doc).Workdoc).ERPError = null;
+                        ctx.GetDocumentData(doc.Workdoc).ERPError = null;
                         // repost
                         docNumber = this.CreateSAPDocument(doc, true, true, true);
                     }
@@ -733,7 +733,7 @@ namespace ICAL.Invoices.SAP
                     }
 
                     // If the document is not blocked, set the status here.
-                    if (((InvoiceDocument)doc).Workdoc.GetStorageFieldValue("tmpERPDocStatus") != "BLOCKED")
+                    if (doc.Workdoc.GetStorageFieldValue("tmpERPDocStatus") != "BLOCKED")
                     {
                         string docStatus = null;
 
@@ -741,11 +741,11 @@ namespace ICAL.Invoices.SAP
                         {
                             if (post)
                             {
-                                docStatus = (((InvoiceDocument)doc).GetFieldValue("InvoiceType") == "PO") ? "POSTEDMM" : "POSTEDFI";
+                                docStatus = (doc.GetFieldValue("InvoiceType") == "PO") ? "POSTEDMM" : "POSTEDFI";
                             }
                             else
                             {
-                                docStatus = (((InvoiceDocument)doc).GetFieldValue("InvoiceType") == "PO") ? "PARKEDMM" : "PARKEDFI";
+                                docStatus = (doc.GetFieldValue("InvoiceType") == "PO") ? "PARKEDMM" : "PARKEDFI";
                             }
                         }
                         else
@@ -753,7 +753,7 @@ namespace ICAL.Invoices.SAP
                             docStatus = (post) ? "POSTED" : "PARKED";
                         }
 
-                        ((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("tmpERPDocStatus", docStatus);
+                        doc.Workdoc.SetStorageFieldValue("tmpERPDocStatus", docStatus);
                     }
                 }
             }
@@ -840,7 +840,7 @@ namespace ICAL.Invoices.SAP
         private string GetFormattedInvoiceDate(ExportDocument doc)
         {
             List<string> dateParts = StringUtils.Split(
-                DateUtils.ConvertToInternalFormat(((InvoiceDocument)doc).GetFieldValue("InvoiceDate"), this.Settings.GetStringSetting("DAT", "VERIFIERFORMAT", ""), '/'), '/', false);
+                DateUtils.ConvertToInternalFormat(doc.GetFieldValue("InvoiceDate"), this.Settings.GetStringSetting("DAT", "VERIFIERFORMAT", ""), '/'), '/', false);
             if (dateParts.Count == 3)
             {
                 return dateParts[2] + dateParts[1] + dateParts[0];

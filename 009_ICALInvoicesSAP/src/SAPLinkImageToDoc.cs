@@ -64,7 +64,7 @@ namespace ICAL.Invoices.SAP
 
             // With no posted document number there is nothing to link to, so the export quietly
             // does nothing and sets no error.
-            erpDocNo = ((InvoiceDocument)doc).Workdoc.GetStorageFieldValue("ERPDOCNO");
+            erpDocNo = doc.Workdoc.GetStorageFieldValue("ERPDOCNO");
             if (string.IsNullOrEmpty(erpDocNo))
             {
                 return;
@@ -73,20 +73,20 @@ namespace ICAL.Invoices.SAP
 
             try
             {
-                string documentType = ((InvoiceDocument)doc).GetField("DocumentType").Text;
+                string documentType = doc.GetField("DocumentType").Text;
 
                 if (Settings.GetBooleanSetting("SAP", "ARCHIVETOURL", false))
                 {
                     if (!string.IsNullOrEmpty(Settings.GetStringSetting("REP", "ArchiveURL", string.Empty)))
                     {
-                        if (!string.IsNullOrEmpty(((InvoiceDocument)doc).Workdoc.GetStorageFieldValue("URN")))
+                        if (!string.IsNullOrEmpty(doc.Workdoc.GetStorageFieldValue("URN")))
                         {
                             linkObjectContent = "&KEY&" + GenerateDocLink(
-                                ((InvoiceDocument)doc).Workdoc.GetStorageFieldValue("URN"));
+                                doc.Workdoc.GetStorageFieldValue("URN"));
                         }
                         else
                         {
-                            linkObjectContent = "&KEY&" + Path.GetFileNameWithoutExtension(((InvoiceDocument)doc).Workdoc.FileName);
+                            linkObjectContent = "&KEY&" + Path.GetFileNameWithoutExtension(doc.Workdoc.FileName);
                         }
 
 
@@ -162,7 +162,7 @@ namespace ICAL.Invoices.SAP
                     // A purchase-order invoice, or a document number of exactly 14 characters, is
                     // linked to the logistics invoice object BUS2081; any other is linked to the
                     // accounting document BKPF.
-                    if (((InvoiceDocument)doc).GetField("InvoiceType").Text.Equals("PO") || erpDocNo.Length == 14)
+                    if (doc.GetField("InvoiceType").Text.Equals("PO") || erpDocNo.Length == 14)
                     {
 
                         binary_relation_create.GetStructure("OBJ_ROLEA").SetValue("OBJTYPE", "BUS2081");
@@ -192,10 +192,10 @@ namespace ICAL.Invoices.SAP
                 {
                     // The archive document id comes from the stored field first and falls back to
                     // the id encoded in the first document file's name.
-                    arDocId = ((InvoiceDocument)doc).Workdoc.GetStorageFieldValue("ArcDocID");
+                    arDocId = doc.Workdoc.GetStorageFieldValue("ArcDocID");
                     if (string.IsNullOrEmpty(arDocId))
                     {
-                        arDocId = this.ExtractFromFileName("URN", ((InvoiceDocument)doc).Workdoc.GetDocFileName(0));
+                        arDocId = this.ExtractFromFileName("URN", doc.Workdoc.GetDocFileName(0));
                     }
 
                     if (string.IsNullOrEmpty(arDocId))
@@ -207,7 +207,7 @@ namespace ICAL.Invoices.SAP
 
                     // An archive id in the file name overrides the configured DestinationArchive
                     // setting.
-                    arArchiveId = this.ExtractFromFileName("DestinationArchive", ((InvoiceDocument)doc).Workdoc.FileName);
+                    arArchiveId = this.ExtractFromFileName("DestinationArchive", doc.Workdoc.FileName);
                     if (string.IsNullOrEmpty(arArchiveId))
                     {
                         arArchiveId = Settings.GetStringSetting("SAP", "DestinationArchive", string.Empty);
@@ -239,7 +239,7 @@ namespace ICAL.Invoices.SAP
                     // yyyyMMdd, for example 20240131.
                     archiv_connection_insert.SetValue("AR_DATE", DateTime.Now.ToString("yyyyMMdd"));
 
-                    if (((InvoiceDocument)doc).GetField("InvoiceType").Text.Equals("PO") || erpDocNo.Length == 14)
+                    if (doc.GetField("InvoiceType").Text.Equals("PO") || erpDocNo.Length == 14)
                     {
                         
                         archiv_connection_insert.SetValue("SAP_OBJECT", "BUS2081");
