@@ -25,8 +25,8 @@ namespace ICAL.Invoices.TD.Event.Document
         public override void Execute(PostExtractDocument doc, ref VendorAddress vendorAddress)
         {
             // BillToName here holds the name and address parts joined by PIXFieldCopy.
-            var BillToField = ((InvoiceDocument)doc).GetFieldValue("BillToName", string.Empty) as String;
-            var xdoc = ((ICAL.CascadeAccess.Document)((InvoiceDocument)doc).Workdoc).CscXDocument;
+            var BillToField = doc.GetFieldValue("BillToName", string.Empty) as String;
+            var xdoc = ((ICAL.CascadeAccess.Document)doc.Workdoc).CscXDocument;
             // Only the name before the first ';' is kept in the field, while the search uses the
             // full joined text.
             xdoc.Fields["BillToName"].Text = BillToField.Split(';')[0];

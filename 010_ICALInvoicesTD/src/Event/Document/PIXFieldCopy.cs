@@ -33,7 +33,7 @@ namespace ICAL.Invoices.TD.Event.Document
 
         public override void Execute(PostExtractDocument doc, ref VendorAddress vendorAddress)
         {
-            var workdoc = ((InvoiceDocument)doc).Workdoc;
+            var workdoc = doc.Workdoc;
 
             // Transfer the field extraction results from PIX into the invoice document.
             var fieldValues = workdoc.GetStorageFieldValue("PIXFIELDS");
@@ -183,15 +183,15 @@ namespace ICAL.Invoices.TD.Event.Document
             if (!string.IsNullOrEmpty(prepaidAmountText) || !string.IsNullOrEmpty(roundingAmountText)) {
                 var cscField = xdoc.Fields["Total"];
                 // Example: Total 100.00 with prepaid 20.00 and rounding 0.05 becomes 119.95.
-                var total = AmountUtils.Convert(cscField.Text, ((InvoiceDocument)doc).Workdoc.Id, false);
+                var total = AmountUtils.Convert(cscField.Text, doc.Workdoc.Id, false);
                 if (!string.IsNullOrEmpty(prepaidAmountText))
                 {
-                    var prepaid = AmountUtils.Convert(prepaidAmountText, ((InvoiceDocument)doc).Workdoc.Id, false);
+                    var prepaid = AmountUtils.Convert(prepaidAmountText, doc.Workdoc.Id, false);
                     total += prepaid;
                 }
                 if (!string.IsNullOrEmpty(roundingAmountText))
                 {
-                    var rounding = AmountUtils.Convert(roundingAmountText, ((InvoiceDocument)doc).Workdoc.Id, false);
+                    var rounding = AmountUtils.Convert(roundingAmountText, doc.Workdoc.Id, false);
                     total -= rounding;
                 }
                 cscField.Text = total.ToString("0.00", CultureInfo.InvariantCulture);

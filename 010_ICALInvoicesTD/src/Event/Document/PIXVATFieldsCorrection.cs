@@ -36,7 +36,7 @@ namespace ICAL.Invoices.TD.Event.Document
         {
             ctx.Log.Debug(GetType().Name + " execution");
             // Transfer the field extraction results from PIX into the invoice document.
-            var fieldValues = ((InvoiceDocument)doc).Workdoc.GetStorageFieldValue("PIXFIELDS");
+            var fieldValues = doc.Workdoc.GetStorageFieldValue("PIXFIELDS");
 
             if (string.IsNullOrEmpty(fieldValues))
             {
@@ -72,7 +72,7 @@ namespace ICAL.Invoices.TD.Event.Document
                 }
             }
 
-            var xdoc = ((ICAL.CascadeAccess.Document)((InvoiceDocument)doc).Workdoc).CscXDocument;
+            var xdoc = ((ICAL.CascadeAccess.Document)doc.Workdoc).CscXDocument;
             // Separators are removed first so the digit checks below see the cleaned number.
             CorrectFieldValues(xdoc);
             CheckOrSetCountry(billToVATRegNo, billToCountryCode, xdoc);

@@ -25,23 +25,23 @@ namespace ICAL.Invoices.TD.Event.Document
         public override void Execute(PostExtractDocument doc, ref VendorAddress vendorAddress)
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(((InvoiceDocument)doc).GetFieldValue("VendorName1", string.Empty) + ";");
-			sb.Append(((InvoiceDocument)doc).GetFieldValue("VendorName2", string.Empty) + ";");
-            sb.Append(((InvoiceDocument)doc).GetFieldValue("VendorStreet1", string.Empty) + ";");
-            sb.Append(((InvoiceDocument)doc).GetFieldValue("VendorStreet2", string.Empty) + ";");
-            sb.Append(((InvoiceDocument)doc).GetFieldValue("VendorCity", string.Empty) + ";");
-            sb.Append(((InvoiceDocument)doc).GetFieldValue("VendorZip", string.Empty) + ";");
+            sb.Append(doc.GetFieldValue("VendorName1", string.Empty) + ";");
+			sb.Append(doc.GetFieldValue("VendorName2", string.Empty) + ";");
+            sb.Append(doc.GetFieldValue("VendorStreet1", string.Empty) + ";");
+            sb.Append(doc.GetFieldValue("VendorStreet2", string.Empty) + ";");
+            sb.Append(doc.GetFieldValue("VendorCity", string.Empty) + ";");
+            sb.Append(doc.GetFieldValue("VendorZip", string.Empty) + ";");
 
             // Six ';' separators alone give 6 characters, so the search runs only when the fields
             // hold more than 9 characters in total.
             if (sb.Length > 15)
             {
-                ((InvoiceDocument)doc).VendorAddressField.Search(sb.ToString());
+                doc.VendorAddressField.Search(sb.ToString());
 
                 // The first hit becomes the vendor; no hit clears any vendor set earlier.
-                if (((InvoiceDocument)doc).VendorAddressField.Count > 0)
+                if (doc.VendorAddressField.Count > 0)
                 {
-                    vendorAddress = ((InvoiceDocument)doc).VendorAddressField.GetAddress(0);
+                    vendorAddress = doc.VendorAddressField.GetAddress(0);
                     return;
                 }
                 vendorAddress = null;

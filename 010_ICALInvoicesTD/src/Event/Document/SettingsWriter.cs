@@ -21,7 +21,7 @@ namespace ICAL.Invoices.TD.Event.Document
 
         public override void Execute (PostExtractDocument doc, ref Data.VendorAddress vendorAddress)
         {
-            var xdoc = ((IComponentWrapper)((InvoiceDocument)doc).Workdoc).unwrap<CscXDocument>();
+            var xdoc = ((IComponentWrapper)doc.Workdoc).unwrap<CscXDocument>();
             // The two values are created only once, and synchronized so they travel with the
             // document.
             if (!xdoc.XValues.get_ItemExists(KeySettingsTable))
@@ -33,7 +33,7 @@ namespace ICAL.Invoices.TD.Event.Document
             }
 
             // Write settings
-            Settings.WriteStoreToStorageTable(((InvoiceDocument)doc).Workdoc);
+            Settings.WriteStoreToStorageTable(doc.Workdoc);
 
             using (var hasher = new SHA1CryptoServiceProvider()){
                 // The hash is taken after writing, so it matches the stored snapshot.

@@ -34,14 +34,14 @@ namespace ICAL.Invoices.TD.Event.Document
 
                 // Every candidate ID is followed by CRLF, so no candidates gives an empty string.
                 StringBuilder idString = new StringBuilder();
-                for (int i = 0; i < ((InvoiceDocument)doc).VendorAddressField.Count; i++)
+                for (int i = 0; i < doc.VendorAddressField.Count; i++)
                 {
-                    VendorAddress address = ((InvoiceDocument)doc).VendorAddressField.GetAddress(i);
+                    VendorAddress address = doc.VendorAddressField.GetAddress(i);
                     idString.Append(address.ID);
                     idString.Append("\r\n");
                 }
 
-                ((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("VendorASSA.IndexIds", idString.ToString());
+                doc.Workdoc.SetStorageFieldValue("VendorASSA.IndexIds", idString.ToString());
             }
 
             if (this.employee)
@@ -58,7 +58,7 @@ namespace ICAL.Invoices.TD.Event.Document
             // With no matched supplier the internal number is stored empty.
             if (address == null)
             {
-                ((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("InternalVendorID", String.Empty);
+                doc.Workdoc.SetStorageFieldValue("InternalVendorID", String.Empty);
                 return;
             }
 
@@ -68,7 +68,7 @@ namespace ICAL.Invoices.TD.Event.Document
                 // Without an external ID the internal number is stored empty.
                 if (String.IsNullOrEmpty(address.ExternalID))
                 {
-                    ((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("InternalVendorID", String.Empty);
+                    doc.Workdoc.SetStorageFieldValue("InternalVendorID", String.Empty);
                     return;
                 }
                 else
@@ -83,16 +83,16 @@ namespace ICAL.Invoices.TD.Event.Document
                         // whole ID.
                         if (splitter != null && vendorID.IndexOf(splitter) > 0 && vendorID.IndexOf(splitter) == vendorID.LastIndexOf(splitter))
                         {
-                            ((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("InternalVendorID", vendorID.Substring(0, vendorID.IndexOf(splitter)));
+                            doc.Workdoc.SetStorageFieldValue("InternalVendorID", vendorID.Substring(0, vendorID.IndexOf(splitter)));
                         }
                         else
                         {
-                            ((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("InternalVendorID", vendorID);
+                            doc.Workdoc.SetStorageFieldValue("InternalVendorID", vendorID);
                         }
                     }
                     else
                     {
-                        ((InvoiceDocument)doc).Workdoc.SetStorageFieldValue("InternalVendorID", vendorID);
+                        doc.Workdoc.SetStorageFieldValue("InternalVendorID", vendorID);
                     }
                 }
             }

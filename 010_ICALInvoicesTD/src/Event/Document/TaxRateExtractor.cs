@@ -33,10 +33,10 @@ namespace ICAL.Invoices.TD.Event.Document
                 return;
             }
 
-            IFieldAccessor amountTax = GetField((InvoiceDocument)doc, "AmountTax");
-            IFieldAccessor amountTotal = GetField((InvoiceDocument)doc, "AmountTotal");
-            IFieldAccessor amountSubTotal = GetField((InvoiceDocument)doc, "AmountSubtotal");
-            IFieldAccessor taxRateField = GetField((InvoiceDocument)doc, "FL_TaxRate1");
+            IFieldAccessor amountTax = GetField(doc, "AmountTax");
+            IFieldAccessor amountTotal = GetField(doc, "AmountTotal");
+            IFieldAccessor amountSubTotal = GetField(doc, "AmountSubtotal");
+            IFieldAccessor taxRateField = GetField(doc, "FL_TaxRate1");
 
             if (!amountSubTotal.IsSet() && !amountTax.IsSet())
             {
@@ -48,8 +48,8 @@ namespace ICAL.Invoices.TD.Event.Document
                 // After sorting, candidate 0 is the best-weighted tax amount and is used for every
                 // search below.
                 amountTax.SortCandidatesByWeight(true);
-                Amount amount = AmountUtils.Parse(amountTax.Candidates[0].Text, ((InvoiceDocument)doc).Workdoc.Id);
-                Amount total = AmountUtils.Parse(amountTotal.Text, ((InvoiceDocument)doc).Workdoc.Id);
+                Amount amount = AmountUtils.Parse(amountTax.Candidates[0].Text, doc.Workdoc.Id);
+                Amount total = AmountUtils.Parse(amountTotal.Text, doc.Workdoc.Id);
                 Double VATAmount = amount.ValueOrZero;
                 Double TotalAmount = total.ValueOrZero;
                 // The rate is taken from the gross total. Example: tax 19 and total 119 give 19 /
@@ -58,8 +58,8 @@ namespace ICAL.Invoices.TD.Event.Document
                 Double TaxRate = VATAmount < TotalAmount && TotalAmount > 0 && VATAmount > 0 ? (VATAmount / (TotalAmount - VATAmount)) * 100 : 0;
 
                 //get line
-                ITable lineItems = GetField((InvoiceDocument)doc, "LineItems").Candidates.Table;
-                int rowId = taxUtils.FindTaxRateInTable((InvoiceDocument)doc, lineItems, amount.ToString());
+                ITable lineItems = GetField(doc, "LineItems").Candidates.Table;
+                int rowId = taxUtils.FindTaxRateInTable(doc, lineItems, amount.ToString());
                 int wordId;
                 // A matching line-item row is the preferred source, and its VAT rate cell becomes
                 // a full-confidence alternative.
@@ -77,31 +77,31 @@ namespace ICAL.Invoices.TD.Event.Document
                     return;
                 } 
                 
-                wordId = taxUtils.FindTaxRateOnDocument((InvoiceDocument)doc, 
+                wordId = taxUtils.FindTaxRateOnDocument(doc, 
                         amountTax, TaxRate);
                 if (wordId > -1)
                 {
-                    AddCandidate(((InvoiceDocument)doc).Workdoc, taxRateField, wordId);
+                    AddCandidate(doc.Workdoc, taxRateField, wordId);
                     return;
                 }
 
                 //try to find in tax lines
-                wordId = taxUtils.FindTaxRateInTaxLine(((InvoiceDocument)doc).Workdoc, amountTax.Candidates[0], true);
+                wordId = taxUtils.FindTaxRateInTaxLine(doc.Workdoc, amountTax.Candidates[0], true);
                 if (wordId == -1)
                 {
                     // Other candidates with the same amount are tried only while the best weight
                     // exceeds 0.1, and the loop stops at the first rate found.
                     for (var i = 1; i < amountTax.Candidates.Count && amountTax.Candidates[0].Weight > 0.1 && wordId == -1; i++) { //find tax value of amount matches the candidates
-                        var amount1 = AmountUtils.Parse(amountTax.Candidates[i].Text, ((InvoiceDocument)doc).Workdoc.Id).ValueOrZero;
+                        var amount1 = AmountUtils.Parse(amountTax.Candidates[i].Text, doc.Workdoc.Id).ValueOrZero;
                         if (AmountUtils.AreEqual(VATAmount, amount1)) {
-                            wordId = taxUtils.FindTaxRateInTaxLine(((InvoiceDocument)doc).Workdoc, amountTax.Candidates[i], true);
+                            wordId = taxUtils.FindTaxRateInTaxLine(doc.Workdoc, amountTax.Candidates[i], true);
                         }
                     }
                 }
                 
                 if (wordId > -1)
                 {
-                    AddCandidate(((InvoiceDocument)doc).Workdoc, taxRateField, wordId);
+                    AddCandidate(doc.Workdoc, taxRateField, wordId);
                 }
             }
         }
