@@ -78,7 +78,7 @@ namespace ICAL.Invoices.Export
                 return null;
             }
 
-            poKeys.Add(utils.BuildPOKey(field.Text, (InvoiceDocument)doc));
+            poKeys.Add(utils.BuildPOKey(field.Text, doc));
 
             // look for multiple POs in LPR
             if (Settings.GetBooleanSetting("LPR", "CheckForMultiplePOs", false))
@@ -91,7 +91,7 @@ namespace ICAL.Invoices.Export
                     candidate = field.Candidates[i];
                     if (!string.IsNullOrEmpty(candidate.Text))
                     {
-                        poKey = utils.BuildPOKey(candidate.Text, (InvoiceDocument)doc);
+                        poKey = utils.BuildPOKey(candidate.Text, doc);
                         pairPO = poKeys.Contains(poKey);
                         if (!pairPO)
                         {
@@ -120,7 +120,7 @@ namespace ICAL.Invoices.Export
                             linePO = table.GetCellText(index, i);
                             if (!String.IsNullOrEmpty(linePO))
                             {
-                                poKey = utils.BuildPOKey(linePO, (InvoiceDocument)doc);
+                                poKey = utils.BuildPOKey(linePO, doc);
                                 if (!poKeys.Contains(poKey))
                                 {
                                     poKeys.Add(poKey);
