@@ -374,7 +374,7 @@ namespace ICAL.Invoices.KTA.Export
             {
                 InputVariables = new InputVariableCollection
                 {
-                    new InputVariable {Id = "SOURCEID", Value = ((InvoiceDocument)doc).Workdoc.Id},
+                    new InputVariable {Id = "SOURCEID", Value = doc.Workdoc.Id},
                     new InputVariable {Id = "ISFOLDER", Value = false},
                     new InputVariable {Id = "ACTIVEFIELDS", Value = ResolveActiveFields()},
                     new InputVariable {Id = "DATEFORMAT", Value = Settings.GetStringSetting("DAT", "VerifierFormat", "MMDDYYYY")},
@@ -392,7 +392,7 @@ namespace ICAL.Invoices.KTA.Export
         {
             var jobService = new JobService();
             // Assumes the workdoc is a Document; any other type causes a null reference here.
-            string sessionId = (((InvoiceDocument)doc).Workdoc as ICAL.KTAAccess.Document).SessionId;
+            string sessionId = (doc.Workdoc as ICAL.KTAAccess.Document).SessionId;
             jobService.CreateJob(sessionId, processIdentity, jobInit);
         }
 

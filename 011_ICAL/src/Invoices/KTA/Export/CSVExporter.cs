@@ -56,7 +56,7 @@ namespace ICAL.Invoices.KTA.Export
             Log.Debug("Copy image to export directory");
             // Both streams are closed even if the copy fails; an existing target file is
             // overwritten.
-            using (Stream srcStream = ctx.ComponentUtils.GetTiff(((InvoiceDocument)doc).Workdoc))
+            using (Stream srcStream = ctx.ComponentUtils.GetTiff(doc.Workdoc))
             using (FileStream fileStream = new FileStream(targetFile, FileMode.Create))
             {
                 srcStream.CopyTo(fileStream);

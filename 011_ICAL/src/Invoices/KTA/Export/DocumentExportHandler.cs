@@ -151,16 +151,16 @@ namespace ICAL.Invoices.KTA.Export
         internal void OnError(ExportDocument doc, string path, string exportError)
         {
             //handle error here.
-            ctx.Log.Error("Export failed for document " + ((InvoiceDocument)doc).Workdoc.Id + " with this error: " + exportError);
+            ctx.Log.Error("Export failed for document " + doc.Workdoc.Id + " with this error: " + exportError);
            if (ctx.UserExits.ExportFailure != null)
             {
                 // The failure user exit runs before the changes are submitted, so its field
                 // changes are kept.
-                ctx.UserExits.ExportFailure(((InvoiceDocument)doc).Workdoc);
+                ctx.UserExits.ExportFailure(doc.Workdoc);
             }
-            ((Document)((InvoiceDocument)doc).Workdoc).SubmitChanges();
+            ((Document)doc.Workdoc).SubmitChanges();
 
-            Document ktaDoc = (Document)((InvoiceDocument)doc).Workdoc;
+            Document ktaDoc = (Document)doc.Workdoc;
             // The export error text becomes the rejection reason.
             ktaDoc.CoreDocument.DocumentService.RejectDocument(ktaDoc.CoreDocument.SessionId, ktaDoc.CoreDocument.DocumentID, exportError);
 
@@ -182,7 +182,7 @@ namespace ICAL.Invoices.KTA.Export
       
         internal void MarkProcessingCompleted(ExportDocument doc)
         {
-            Document ktaDoc = (Document)((InvoiceDocument)doc).Workdoc;
+            Document ktaDoc = (Document)doc.Workdoc;
             // The completion API takes a collection, so a single-item collection is used here.
             StringCollection docIds = new StringCollection();
             docIds.Add(ktaDoc.Id);

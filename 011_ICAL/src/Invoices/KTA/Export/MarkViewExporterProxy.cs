@@ -44,7 +44,7 @@ namespace ICAL.Invoices.KTA.Export
         private string DetermineMarkViewDebugLogPath(ExportDocument doc)
         {
             // Abort if debugging is not enabled.
-            string sessionID = ((ICAL.KTAAccess.Document)((InvoiceDocument)doc).Workdoc).CoreDocument.SessionId;
+            string sessionID = ((ICAL.KTAAccess.Document)doc.Workdoc).CoreDocument.SessionId;
             ServerService ss = new ServerService();
             ServerSettingsSummary ssInfo = ss.GetServerSettingsSummary(sessionID);
             ServerVariablesFilter varFilter = new ServerVariablesFilter
@@ -73,8 +73,8 @@ namespace ICAL.Invoices.KTA.Export
 
             if (active && !string.IsNullOrEmpty(toFolder))
             {
-                string idpInvoiceNumber = ((InvoiceDocument)doc).Workdoc.Id;
-                string idpInvoiceNumberValue = ((InvoiceDocument)doc).GetFieldValue("InvoiceNumber", null); 
+                string idpInvoiceNumber = doc.Workdoc.Id;
+                string idpInvoiceNumberValue = doc.GetFieldValue("InvoiceNumber", null); 
                 if (idpInvoiceNumberValue != null)
                 {
                     idpInvoiceNumber = string.Format("{0}-{1}", idpInvoiceNumberValue, idpInvoiceNumber);
@@ -86,7 +86,7 @@ namespace ICAL.Invoices.KTA.Export
                 // id is used.
                 if (!IsWithinFolder(markViewFolder, debugPath))
                 {
-                    debugPath = Path.Combine(markViewFolder, ((InvoiceDocument)doc).Workdoc.Id);
+                    debugPath = Path.Combine(markViewFolder, doc.Workdoc.Id);
                 }
                 Directory.CreateDirectory(debugPath);                
             }

@@ -38,7 +38,7 @@ namespace ICAL.Invoices.KTA.Export
 
             string fn = GetFilename(doc, "PDFNAME", "pdf");
             string fullPath = path + fn;
-            componentUtils.WriteToPDF(((InvoiceDocument)doc).Workdoc, fullPath);
+            componentUtils.WriteToPDF(doc.Workdoc, fullPath);
             return;
         }
 

@@ -60,10 +60,10 @@ namespace ICAL.Invoices.KTA.Export
 
             TiffTypes tifType = TiffTypes.TifG4;
 
-            ICAL.KTAAccess.CoreDocument coreDoc = ((Document)(((InvoiceDocument)doc).Workdoc)).CoreDocument;
+            ICAL.KTAAccess.CoreDocument coreDoc = ((Document)(doc.Workdoc)).CoreDocument;
             TiffImage[] tifImages = null;
             
-            using (Stream tiffData = componentUtils.GetTiff(((InvoiceDocument)doc).Workdoc))
+            using (Stream tiffData = componentUtils.GetTiff(doc.Workdoc))
             {
                 tifImages = TiffImage.FromStream(tiffData);
 

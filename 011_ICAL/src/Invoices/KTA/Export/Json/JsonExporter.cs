@@ -33,10 +33,10 @@ namespace ICAL.Invoices.KTA.Export.Json
             string fileName = GetStorageFieldValue("URN", doc);
             if (string.IsNullOrEmpty(fileName))
             {
-                fileName = ExtractFromFileName("URN", ((InvoiceDocument)doc).Workdoc.FileName);
+                fileName = ExtractFromFileName("URN", doc.Workdoc.FileName);
             }
             if (string.IsNullOrEmpty(fileName)) {
-                fileName = ((InvoiceDocument)doc).Workdoc.FileName;
+                fileName = doc.Workdoc.FileName;
             }
             fileName += ".json";
             string newPath = path + fileName;
@@ -68,18 +68,18 @@ namespace ICAL.Invoices.KTA.Export.Json
             //Add fields
             WriteFields(doc, data);
             //Add XValue
-            WriteXValues(((InvoiceDocument)doc).Workdoc, data);
+            WriteXValues(doc.Workdoc, data);
             //Add FieldTable/Line Items
-            WriteLineData(((InvoiceDocument)doc).Workdoc, data);
+            WriteLineData(doc.Workdoc, data);
             return data;
         }
 
         private void WriteFields(ExportDocument doc, DocumentData data)
         {
             data.Fields = new System.Collections.Generic.List<FieldData>();
-            for(int i = 0; i < ((InvoiceDocument)doc).Workdoc.FieldCount; i++)
+            for(int i = 0; i < doc.Workdoc.FieldCount; i++)
             {
-                IField field = ((InvoiceDocument)doc).Workdoc.GetField(i);
+                IField field = doc.Workdoc.GetField(i);
                 // Table fields are skipped here and exported by WriteLineData.
                 if (field.Table == null)
                 {
