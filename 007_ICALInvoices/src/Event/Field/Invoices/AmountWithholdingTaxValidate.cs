@@ -21,7 +21,7 @@ namespace ICAL.Invoices.Event.Field.Invoices
 
 		public void Validate(IWorkdoc workdoc, IField field, ref bool valid, ICAL.Framework.UserInteraction.IUIContext uiContext = null)
 		{
-			var invDoc = (InvoiceDocument)new InvoiceDocument(ctx, workdoc);
+			var invDoc = new InvoiceDocument(ctx, workdoc);
 
 			ValidateWithFieldSettings(field, invDoc, ref valid);
 		}

@@ -19,7 +19,7 @@ namespace ICAL.Invoices.Event.Field.Invoices
 
 		public void Validate(IWorkdoc workdoc, IField field, ref bool valid, ICAL.Framework.UserInteraction.IUIContext uiContext = null)
 		{
-			var invDoc = (InvoiceDocument)new InvoiceDocument (ctx, workdoc);
+			var invDoc = new InvoiceDocument (ctx, workdoc);
 
 			// An empty field skips the master-data lookup and keeps the incoming verdict for the
 			// field-settings check.

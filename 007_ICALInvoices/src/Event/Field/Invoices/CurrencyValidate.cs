@@ -23,7 +23,7 @@ namespace ICAL.Invoices.Event.Field.Invoices
 
 		public void Validate(IWorkdoc workdoc, IField field, ref bool valid, ICAL.Framework.UserInteraction.IUIContext uiContext = null)
 		{
-			var invDoc = (InvoiceDocument)new InvoiceDocument (ctx, workdoc);
+			var invDoc = new InvoiceDocument (ctx, workdoc);
 			// For Invoices or Generic classes outside the verifier, the currency is checked
 			// through document data and the optional extended check; in every other case it is
 			// mapped to an ISO code and looked up.

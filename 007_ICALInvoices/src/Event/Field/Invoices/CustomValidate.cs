@@ -28,7 +28,7 @@ namespace ICAL.Invoices.Event.Field.Invoices
 
 		public void Validate(IWorkdoc workdoc, IField field, ref bool valid, ICAL.Framework.UserInteraction.IUIContext uiContext = null)
 		{
-			var invDoc = (InvoiceDocument)new InvoiceDocument (ctx, workdoc);
+			var invDoc = new InvoiceDocument (ctx, workdoc);
 
 			var fs = ctx.FieldSettingsLookup.GetFieldSettings(ctx.FieldNameMapping.GetInternalName(field.Name));
 
