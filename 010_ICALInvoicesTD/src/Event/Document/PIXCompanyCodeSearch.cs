@@ -30,7 +30,7 @@ namespace ICAL.Invoices.TD.Event.Document
             // Only the name before the first ';' is kept in the field, while the search uses the
             // full joined text.
             xdoc.Fields["BillToName"].Text = BillToField.Split(';')[0];
-            var db = ((ICAL.CascadeAccess.Project)((InvoicesBase)doc).Project).CscProject.Databases["CompanyCodeASE"];
+            var db = ((ICAL.CascadeAccess.Project)doc.Project).CscProject.Databases["CompanyCodeASE"];
             if (db.DatabaseType == CscDatabaseType.CscAssociativeSearchType) {
                 // Every alternative from the associative search is copied to the DB_CompanyCode
                 // locator, reusing existing alternatives and subfields by index.
