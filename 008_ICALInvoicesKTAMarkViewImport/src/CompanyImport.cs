@@ -29,7 +29,7 @@ namespace ICAL.Invoices.KTA.MarkView.Import
 
         /// <summary>
         /// Runs one Synchronize for each connection group of the export profiles that send to
-        /// MarkView. A negative group stops the run, as in VendorImport.
+        /// MarkView. A negative group is skipped, as in VendorImport.
         /// </summary>
         public void UpdateCompanies()
         {
@@ -50,7 +50,7 @@ WHERE e.ExportToMarkview = 1
                         if (sqlConnectionGroup < 0)
                         {
                             Logger.Info($"Not configured to run.");
-                            return;
+                            continue;
                         }
 
                         Synchronize(profileGroupName, sqlConnectionGroup);

@@ -61,7 +61,7 @@ GROUP BY c.EmployeePartition, e.MarkviewConnectionGroup
                         if (_employeePartitionId < 0 || sqlConnectionGroup < 0)
                         {
                             Logger.Info($"Not configured to run.");
-                            return;
+                            continue;
                         }
 
                         Synchronize(profileGroupName, sqlConnectionGroup);
