@@ -62,9 +62,10 @@ namespace ICAL.Invoices.Event.Util
             {
                 // A configured rate matches within 0.1, so 19 matches 19.05 as well; the
                 // configured rate is then the one searched for.
-                if (Math.Abs(StringUtils.ToDouble(rateString) - taxRate) <= 0.1)
+                double configuredRate = StringUtils.ToDouble(rateString);
+                if (Math.Abs(configuredRate - taxRate) <= 0.1)
                 {
-                    taxRate = StringUtils.ToDouble(rateString);
+                    taxRate = configuredRate;
                     return true;
                 }
             }
