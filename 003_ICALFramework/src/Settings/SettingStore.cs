@@ -531,9 +531,9 @@ namespace ICAL.Framework.Settings
                         groupName = Regex.Replace(splitString[0], @"[_;\-\[\]\{\}\:\|\\/\s]", "");
                         index = Regex.Replace(splitString[2], @"[_;\-\[\]\{\}\:\|\\/\s]", "");
                         keyName = Regex.Replace(splitString[3], @"[_;\-\[\]\{\}\:\|\\/\s]", "");
-                        // Leading zeros are dropped, so "007" and "7" are the same index. "000"
-                        // becomes an empty index and is then treated as non-indexed.
-                        index = index.TrimStart("0".ToCharArray());
+                        // Leading zeros are dropped, so "007" and "7" are the same index, and
+                        // "000" is index "0".
+                        index = index.Length > 0 ? index.TrimStart("0".ToCharArray()).PadLeft(1, '0') : index;
                         break;
                     default:
                         throw new ArgumentException("Malformed setting string. Too many arguments on the left side");

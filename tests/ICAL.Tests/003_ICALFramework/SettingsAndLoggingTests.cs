@@ -30,6 +30,19 @@ namespace ICAL.Tests.Framework
         }
 
         [Fact]
+        public void AnIniDictionaryNumberedFromZeroKeepsItsFirstEntry()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[] { "EXP_ST_0_PATH=/in", "EXP_ST_1_PATH=/out" });
+            var store = new ICAL.Framework.Settings.SettingStore();
+
+            typeof(ICAL.Framework.Settings.SettingStore).GetMethod("LoadSettingsFromIni", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(store, new object[] { file });
+
+            Assert.Equal("/in", store.GetDictionarySetting("EXP", "PATH")["0"].GetStringValue());
+            Assert.Equal("/out", store.GetDictionarySetting("EXP", "PATH")["1"].GetStringValue());
+        }
+
+        [Fact]
         public void AesEncryptionRoundTrips()
         {
             byte[] key = new byte[32], iv = new byte[16];
