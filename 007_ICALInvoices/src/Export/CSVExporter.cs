@@ -226,9 +226,9 @@ namespace ICAL.Invoices.Export
 
             // A document whose type does not match the entry's INVOICETYPE never closes the file.
             // With no INVOICETYPE set, the batch-wide count decides.
-            if ((((ITextContainer)doc.Workdoc.GetField(FieldNames.InvoiceType)).Text == "PO" &&
+            if ((doc.GetFieldValue(FieldNames.InvoiceType) == "PO" &&
                 GetCSVStringSetting("INVOICETYPE", fileIndex, "") == "PO" && poLeftover >= (poDocs - 1))  ||
-                (((ITextContainer)doc.Workdoc.GetField(FieldNames.InvoiceType)).Text == "NON-PO" &&
+                (doc.GetFieldValue(FieldNames.InvoiceType) == "NON-PO" &&
                 GetCSVStringSetting("INVOICETYPE", fileIndex, "") == "NPO" && ndLeftover >= (ndocs - 1)) ||
                 (compTotalDocs >= (GetDocumentCount(doc.Workdoc) - 1) && string.IsNullOrEmpty(GetCSVStringSetting("INVOICETYPE", fileIndex, ""))))
             {
