@@ -37,6 +37,18 @@ namespace ICAL.Tests.KTA
         }
 
         [Fact]
+        public void AShortPaidInvoiceIsExportedAsShortPaidInItsJson()
+        {
+            new LinePairingExecutor().PairLines(session, "DOC1");
+            var header = store.Documents[0].TextExtensions;
+            header["XValue.ExpHeader"] = header["XValue.ExpHeader"].Replace("\"ShortPay\":false", "\"ShortPay\":true");
+
+            new DocumentExportAction().ExportDocument(session, "DOC1", folder);
+
+            Assert.Contains("\"ShortPay\":true", File.ReadAllText(Path.Combine(folder, "URN77.json")));
+        }
+
+        [Fact]
         public void AnExportFolderThatCantBeWrittenRejectsTheDocument()
         {
             ExportResult result = new DocumentExportAction().ExportDocument(session, "DOC1", "/proc/no-such-folder/");

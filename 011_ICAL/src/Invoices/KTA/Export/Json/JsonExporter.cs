@@ -53,12 +53,12 @@ namespace ICAL.Invoices.KTA.Export.Json
         #endregion
 
         /// <summary>
-        /// Builds the serializable snapshot. ShortPay is not copied, so it is always false in the
-        /// output.
+        /// Builds the serializable snapshot.
         /// </summary>
         public DocumentData Convert(ExportDocument doc)
         {
             DocumentData data = new DocumentData();
+            data.ShortPay = doc.ShortPay;
             data.CalculateTax = doc.CalculateTax;
             data.PurchaseOrders = doc.PurchaseOrders;
             data.LinePairingResult = doc.LinePairingResult;
