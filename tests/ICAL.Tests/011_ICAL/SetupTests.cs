@@ -86,6 +86,9 @@ namespace ICAL.Tests.KTA
             // A date already in the verifier format (DDMMYYYY) keeps its day and month.
             store.Documents[0].TextExtensions["XValue.ScanDate"] = "05/03/2026";
             Assert.Equal("05/03/2026", utils.FormatXValueAsDate(session, "DOC1", "XValue.ScanDate"));
+            // A two-digit year is read month-first, as a four-digit one is in other formats.
+            store.Documents[0].TextExtensions["XValue.ScanDate"] = "03/05/26";
+            Assert.Equal("05/03/2026", utils.FormatXValueAsDate(session, "DOC1", "XValue.ScanDate"));
             Assert.False(utils.GetFieldSettings(session, "DOC1", "NoSuchField").Active);
             Assert.Equal("AMOUNT", utils.GetFieldSettings(session, "DOC1", "Total").FieldType);
         }

@@ -218,8 +218,8 @@ namespace ICAL.Invoices.KTA
                         "yyyy/M/d", "yyyy.M.d", "yyyy-M-d",
                         "yyyy/d/M", "yyyy.d.M", "yyyy-d-M",
 
-                        "d/M/yy", "d.M.yy", "d-M-yy",
                         "M/d/yy", "M.d.yy", "M-d-yy",
+                        "d/M/yy", "d.M.yy", "d-M-yy",
                         "yy/M/d", "yy.M.d", "yy-M-d",
                         "yy/d/M", "yy.d.M", "yy-d-M",
 

@@ -121,8 +121,8 @@ namespace ICAL.Invoices.KTA.Ingestion
                     "d/M/yyyy", "d.M.yyyy", "d-M-yyyy",
                     "yyyy/M/d", "yyyy.M.d", "yyyy-M-d",
                     "yyyy/d/M", "yyyy.d.M", "yyyy-d-M",
-                    "d/M/yy", "d.M.yy", "d-M-yy",
                     "M/d/yy", "M.d.yy", "M-d-yy",
+                    "d/M/yy", "d.M.yy", "d-M-yy",
                     "yy/M/d", "yy.M.d", "yy-M-d",
                     "yy/d/M", "yy.d.M", "yy-d-M", "d/M-yy",
                     "dd.MM.yyyy"
