@@ -1235,7 +1235,7 @@ namespace ICAL.Invoices.Util
 
 		new Month("March", 3, 31, new []{"MARS", "MARZ", "MÄRZ", "MRZ", "MARC", "MARÇO", "MART", "MARE", "MAART", "BR'EZEN" ,"KOVO", "MAAL", "MIINPHKHM", "MII/KH", "ปีนาคม", "มีนาคม", "МАР", "มี/ค/", "MAR"}, new Dictionary<string, string>(){ { "MAR", "MARR" } }),
 
-		new Month("April", 4, 30, new []{"APR", "AVR", "KWIE", "DUBEN", "BALAN" , "EM/Y", "EMSPHYN", "เมษายน", "АПР", "HUHI", "เม/ย/" }, new Dictionary<string, string>(){ { "ABR", "DEK" } }),
+		new Month("April", 4, 30, new []{"APR", "AVR", "ABR", "KWIE", "DUBEN", "BALAN" , "EM/Y", "EMSPHYN", "เมษายน", "АПР", "HUHI", "เม/ย/" }, new Dictionary<string, string>(){ { "ABR", "DEK" } }),
 
 		new Month("May", 5, 31, new []{"MAY", "MAI", "MAA", "MAJ", "MAG" , "KVE", "GEGU", "MEI", "PH/KH", "PHRSPHPHKHM", "พฤษภาคม", "พฤษภาดม", "МАЯ", "TOUK", "พ/ค/" }),
 

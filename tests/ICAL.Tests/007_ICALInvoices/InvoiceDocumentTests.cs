@@ -130,6 +130,7 @@ namespace ICAL.Tests.Invoices
 
             Assert.Equal("2024-03-05", dates.FormatDate("5 MAR 2024"));
             Assert.Equal("2024-03-05", dates.FormatDate("2024.03,05"));
+            Assert.Equal("2024-04-05", dates.FormatDate("5 ABR 2024"));
         }
     }
 }
