@@ -205,7 +205,7 @@ namespace StandIn.WorkflowServer
             }
         }
 
-        internal void Set(string property, object value)
+        internal virtual void Set(string property, object value)
         {
             switch (property)
             {
@@ -251,6 +251,16 @@ namespace StandIn.WorkflowServer
                 case "TableErrorDescription": return Table.ErrorDescription;
                 default: return base.Get(property);
             }
+        }
+
+        internal override void Set(string property, object value)
+        {
+            if (property == "TableErrorDescription" && Table != null)
+            {
+                Table.ErrorDescription = (string)value;
+                return;
+            }
+            base.Set(property, value);
         }
     }
 

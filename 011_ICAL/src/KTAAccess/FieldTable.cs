@@ -60,6 +60,7 @@ namespace ICAL.KTAAccess
 			{
 				this.EnsureTablePropertiesLoaded ();
 				this.tableErrorMessage = value;
+				this.tableErrorModified = true;
 			}
 		}
 
@@ -346,6 +347,7 @@ namespace ICAL.KTAAccess
 				document.DocumentService.UpdateDocumentFieldPropertyValues (document.SessionId, null, document.DocumentID, fieldPropertiesCollection);
 			}
 
+			this.tableErrorModified = false;
 			// No cache means no cell was ever read or written, so there is nothing to reset.
 			if (this.cellCache == null)
 			{
@@ -380,6 +382,13 @@ namespace ICAL.KTAAccess
 		/// </summary>
 		internal void AddModifiedProperties (FieldPropertiesCollection collection)
 		{
+			if (this.tableErrorModified)
+			{
+				FieldSystemPropertyCollection tableProperties = new FieldSystemPropertyCollection ();
+				tableProperties.Add (new FieldSystemProperty (new FieldSystemPropertyIdentity { Name = "TableErrorDescription" }, this.tableErrorMessage));
+				collection.Add (new FieldProperties (new RuntimeFieldIdentity (field.Name, -1, -1), tableProperties));
+			}
+
 			if (this.cellCache == null)
 			{
 				// the cache has never been touched.
@@ -595,6 +604,8 @@ namespace ICAL.KTAAccess
 		private RuntimeTableColumnCollection runtimeTableColumns;
 
 		private string tableErrorMessage;
+
+		private bool tableErrorModified;
 
 		private List<List<CacheCell>> cellCache;
 

@@ -25,6 +25,8 @@ namespace ICAL.Tests.KTA
         [Fact]
         public void TheServersValidationRunsEveryFieldsRuleAndFillsTheVendorsAddress()
         {
+            Field("DOC1", "LineItems").Table.ErrorDescription = "Old error";
+
             ValidateDocument();
 
             Assert.All(store.Documents[0].Fields.Where(f => f.Name != "AlternatePayee"), f => Assert.True(f.Valid, f.Name + ": " + f.ErrorDescription));
@@ -32,6 +34,8 @@ namespace ICAL.Tests.KTA
             // The vendor permits another payee, and none is entered.
             Assert.False(Field("DOC1", "AlternatePayee").Valid);
             Assert.Equal("The vendor requires an alternate payee (EN181)", Field("DOC1", "AlternatePayee").ErrorDescription);
+            // A table without invalid rows has its table error cleared on the server too.
+            Assert.Equal("", Field("DOC1", "LineItems").Table.ErrorDescription);
         }
 
         [Fact]
