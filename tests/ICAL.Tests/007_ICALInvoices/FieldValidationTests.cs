@@ -1,3 +1,4 @@
+using ICAL.Invoices.Event.Field.Invoices;
 using Xunit;
 
 namespace ICAL.Tests.Invoices
@@ -50,6 +51,24 @@ namespace ICAL.Tests.Invoices
 
             Assert.Null(capture.Validate("PONumber", "4500012345"));
             Assert.Equal("X", capture.Workdoc.GetStorageFieldValue("tmpDuplicatePO"));
+        }
+
+        [Fact]
+        public void ANonPOInvoiceOfAVendorFoundAloneHasItsInvoiceNumberCheckedAgainstTheVendorsHistory()
+        {
+            capture.Db.Exec("INSERT INTO BRWFLD (ProfileID, ClassName, FieldName, FieldType) VALUES (10, 'INVOICES', 'VendorID', 'Text')");
+            capture.Db.Exec("UPDATE BRWNUM SET ValidateFromDB = 1");
+            capture.Db.Exec("INSERT INTO BRWInvoiceNumbers (VendorID, DocumentType, InvoiceNumber) VALUES ('1001', 'INVOICE', 'RE-2024-0001'), ('1001', 'INVOICE', 'RE-2024-0002')");
+            capture.Context.Settings.LoadSettings(capture.Workdoc);
+            capture.Context.FieldValidateHandlers.Register("VendorID", new VendorIDValidate(capture.Context));
+            // The search's second candidate, 2002, is not in the master data.
+            capture.Vendors.Addresses.RemoveAll(a => a.ID == "2002");
+            capture.Workdoc.GetField("InvoiceType").Text = "NON-PO";
+            capture.Workdoc.GetField("DocumentType").Text = "INVOICE";
+            capture.Workdoc.GetField("InvoiceNumber").Text = "4711";
+
+            Assert.Null(capture.Validate("VendorID", "1001"));
+            Assert.False(capture.Workdoc.GetField("InvoiceNumber").Valid);
         }
 
         [Fact]

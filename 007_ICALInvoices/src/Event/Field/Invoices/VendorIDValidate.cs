@@ -319,32 +319,32 @@ namespace ICAL.Invoices.Event.Field.Invoices
                         MarkVendorIDInvalidWithoutResetFields(doc, 34, ref valid);
                         return;
                     }
-                    if (!CheckVendorAddress(doc, vendorAddress))
+                }
+            }
+            if (!CheckVendorAddress(doc, vendorAddress))
+            {
+                MarkVendorIDInvalidWithoutResetFields(doc, 26, ref valid);
+                return;
+            }
+            if (doc.GetFieldValue("InvoiceType") == "NON-PO")
+            {
+                //std: validate invoice number
+                if (doc.Workdoc.GetStorageFieldValue("UtilityFlag") != "YES" || !Settings.GetBooleanSetting("NUM", "SkipForUtilityVendor", true))
+                {
+                    IField invoiceNoField = doc.GetField("InvoiceNumber");
+                    string internalVendorId = doc.Workdoc.GetStorageFieldValue("InternalVendorID");
+                    // The stored internal vendor ID takes precedence over the field text
+                    // when the invoice number is checked.
+                    string externalVendorId = string.IsNullOrEmpty(internalVendorId) ? doc.GetField("VendorID").Text : internalVendorId;
+                    try
                     {
-                        MarkVendorIDInvalidWithoutResetFields(doc, 26, ref valid);
-                        return;
-                    }
-                    if (doc.GetFieldValue("InvoiceType") == "NON-PO")
-                    {
-                        //std: validate invoice number
-                        if (doc.Workdoc.GetStorageFieldValue("UtilityFlag") != "YES" || !Settings.GetBooleanSetting("NUM", "SkipForUtilityVendor", true))
-                        {
-                            IField invoiceNoField = doc.GetField("InvoiceNumber");
-                            string internalVendorId = doc.Workdoc.GetStorageFieldValue("InternalVendorID");
-                            // The stored internal vendor ID takes precedence over the field text
-                            // when the invoice number is checked.
-                            string externalVendorId = string.IsNullOrEmpty(internalVendorId) ? doc.GetField("VendorID").Text : internalVendorId;
-                            try
-                            {
-                                invoiceNumberChecker.Check(invoiceNoField, externalVendorId, doc.GetFieldValue("DocumentType"));
+                        invoiceNumberChecker.Check(invoiceNoField, externalVendorId, doc.GetFieldValue("DocumentType"));
 
-                            }
-                            catch (ICALException exception)
-                            {
-                                invoiceNoField.Valid = false;
-                                invoiceNoField.ErrorDescription = exception.Message;
-                            }
-                        }
+                    }
+                    catch (ICALException exception)
+                    {
+                        invoiceNoField.Valid = false;
+                        invoiceNoField.ErrorDescription = exception.Message;
                     }
                 }
             }
