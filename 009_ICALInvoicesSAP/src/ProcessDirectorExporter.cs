@@ -876,12 +876,12 @@ namespace ICAL.Invoices.SAP
 										doc.ExportError = sARFMessage;
 									Log.Error(sARFMessage);
 								}
-								if(String.IsNullOrEmpty(doc.ExportError))
-								{
-									doc.ExportError = "Unknown error occurred in Process Director - no workitem ID returned";
-									if(String.IsNullOrEmpty(ctx.GetDocumentData(doc.Workdoc).ERPError))
-										ctx.GetDocumentData(doc.Workdoc).ERPError = doc.ExportError;
-								}
+							}
+							if(String.IsNullOrEmpty(doc.ExportError))
+							{
+								doc.ExportError = "Unknown error occurred in Process Director - no workitem ID returned";
+								if(String.IsNullOrEmpty(ctx.GetDocumentData(doc.Workdoc).ERPError))
+									ctx.GetDocumentData(doc.Workdoc).ERPError = doc.ExportError;
 							}
 						}
 					}

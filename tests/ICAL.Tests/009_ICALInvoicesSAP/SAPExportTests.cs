@@ -108,5 +108,18 @@ namespace ICAL.Tests.InvoicesSAP
             Assert.Equal("Invoice already entered under document 5105600001 2024", e.Message);
             Assert.Equal("DUPLICATE", workdoc.GetStorageFieldValue("tmpERPDocStatus"));
         }
+
+        [Fact]
+        public void AGenericProcessDirectorCallAnsweringSuccessWithoutAWorkItemOrMessagesFailsTheExport()
+        {
+            db.Exec("UPDATE BRWSAP SET DestinationArchive = 'A1', MMINVOICEOBJECT = 'BUS2081'");
+            db.Exec("INSERT INTO BRWEXP (EXPProfileID, SendToProcessDirector, UseGenericPDFunction, GenericPDFunction, GenericMappingID) VALUES (100, 1, 1, 'Z_PD_GENERIC', 'IV01')");
+            var ctx = db.Context(workdoc);
+
+            var e = Assert.Throws<ExportException>(() => new ProcessDirectorExporterProxy(ctx).Execute(new ExportDocument(ctx, workdoc), null));
+
+            Assert.Equal("Unknown error occurred in Process Director - no workitem ID returned", e.Message);
+            Assert.Null(workdoc.GetStorageFieldValue("tmpExportStatus"));
+        }
     }
 }
