@@ -969,7 +969,7 @@ namespace ICAL.Invoices.SAP
 					else
 					{
 						// Without a work item number, every "E" message is logged, and the first
-						// one becomes the export error.
+						// one becomes the export error; without one, the logged error does.
 						Log.Error("Error creating process director workitem");
 						for (int idx = 0; idx < func.GetTable("E_TAB_MESSAGES").RowCount; idx++)
 						{
@@ -985,6 +985,12 @@ namespace ICAL.Invoices.SAP
 									Log.Error(sARFMessage);
 								}
 							}
+						}
+						if(String.IsNullOrEmpty(doc.ExportError))
+						{
+							doc.ExportError = "Error creating process director workitem";
+							if(String.IsNullOrEmpty(ctx.GetDocumentData(doc.Workdoc).ERPError))
+								ctx.GetDocumentData(doc.Workdoc).ERPError = doc.ExportError;
 						}
 					}
 				}

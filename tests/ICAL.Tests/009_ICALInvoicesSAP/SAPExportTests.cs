@@ -109,16 +109,18 @@ namespace ICAL.Tests.InvoicesSAP
             Assert.Equal("DUPLICATE", workdoc.GetStorageFieldValue("tmpERPDocStatus"));
         }
 
-        [Fact]
-        public void AGenericProcessDirectorCallAnsweringSuccessWithoutAWorkItemOrMessagesFailsTheExport()
+        [Theory]
+        [InlineData(1, "Unknown error occurred in Process Director - no workitem ID returned")]
+        [InlineData(0, "Error creating process director workitem")]
+        public void AProcessDirectorCallAnsweringWithoutAWorkItemOrMessagesFailsTheExport(int generic, string error)
         {
             db.Exec("UPDATE BRWSAP SET DestinationArchive = 'A1', MMINVOICEOBJECT = 'BUS2081'");
-            db.Exec("INSERT INTO BRWEXP (EXPProfileID, SendToProcessDirector, UseGenericPDFunction, GenericPDFunction, GenericMappingID) VALUES (100, 1, 1, 'Z_PD_GENERIC', 'IV01')");
+            db.Exec("INSERT INTO BRWEXP (EXPProfileID, SendToProcessDirector, UseGenericPDFunction, GenericPDFunction, ProcessDirectorFunction, GenericMappingID) VALUES (100, 1, @0, 'Z_PD_GENERIC', 'Z_PD_GENERIC', 'IV01')", generic);
             var ctx = db.Context(workdoc);
 
             var e = Assert.Throws<ExportException>(() => new ProcessDirectorExporterProxy(ctx).Execute(new ExportDocument(ctx, workdoc), null));
 
-            Assert.Equal("Unknown error occurred in Process Director - no workitem ID returned", e.Message);
+            Assert.Equal(error, e.Message);
             Assert.Null(workdoc.GetStorageFieldValue("tmpExportStatus"));
         }
     }
