@@ -94,54 +94,54 @@ namespace ICAL.Invoices.Component
             // step 2 - load data in the cache (if the cache is expired)
             lock (lockObject)
             {
-                // Expiry check and reload share one lock, so concurrent callers trigger a single
-                // reload. The lookup below runs outside the lock.
+                // Expiry check, reload and lookup share one lock, so concurrent callers trigger a
+                // single reload and no lookup reads the cache while it is refilled.
                 if (CacheWasExpired())
                 {
                     LoadDataInCache();
                 }
-            }
 
-            // step 3 - perform validation (or enhancing) against the cache 
-            var origin = value;
-            // Keys were built with the same ToUpper on load, so "abc" and "ABC" share one entry. A
-            // null value throws here.
-            var key = value.ToUpper();
-            var result = false;
+                // step 3 - perform validation (or enhancing) against the cache 
+                var origin = value;
+                // Keys were built with the same ToUpper on load, so "abc" and "ABC" share one entry. A
+                // null value throws here.
+                var key = value.ToUpper();
+                var result = false;
 
-            if (cache.ContainsKey(key))
-            {
-                switch (coincidenceType)
+                if (cache.ContainsKey(key))
                 {
-                    case DbValueCoincidence.CaseInsensitive:
-                        result = cache[key].Count > 0;
-                        break;
+                    switch (coincidenceType)
+                    {
+                        case DbValueCoincidence.CaseInsensitive:
+                            result = cache[key].Count > 0;
+                            break;
 
-                    // Found when any spelling shares the key. An exact-case match is kept;
-                    // otherwise the first stored spelling replaces the input, e.g. "acme" becomes
-                    // "Acme".
-                    case DbValueCoincidence.WeakCaseSensitive:
-                        result = cache[key].Count > 0;
-                        if (result)
-                        {
-                            // check for the case-sensitive value first
-                            var firstStrongMatch = cache[key].FirstOrDefault(s => origin.Equals(s));
-                            value = !string.IsNullOrEmpty(firstStrongMatch)
-                                        ? firstStrongMatch
-                                        // if there is no strict match - we have to correct the input
-                                        : cache[key][0];
-                        }
-                        break;
-                    case DbValueCoincidence.StrictCaseSensitive:
-                        // Found only when one stored spelling equals the input exactly, case
-                        // included.
-                        result = !string.IsNullOrEmpty(cache[key].FirstOrDefault(s => origin.Equals(s)));
-                        break;
-                    default:
-                        throw new ArgumentOutOfRangeException();
+                        // Found when any spelling shares the key. An exact-case match is kept;
+                        // otherwise the first stored spelling replaces the input, e.g. "acme" becomes
+                        // "Acme".
+                        case DbValueCoincidence.WeakCaseSensitive:
+                            result = cache[key].Count > 0;
+                            if (result)
+                            {
+                                // check for the case-sensitive value first
+                                var firstStrongMatch = cache[key].FirstOrDefault(s => origin.Equals(s));
+                                value = !string.IsNullOrEmpty(firstStrongMatch)
+                                            ? firstStrongMatch
+                                            // if there is no strict match - we have to correct the input
+                                            : cache[key][0];
+                            }
+                            break;
+                        case DbValueCoincidence.StrictCaseSensitive:
+                            // Found only when one stored spelling equals the input exactly, case
+                            // included.
+                            result = !string.IsNullOrEmpty(cache[key].FirstOrDefault(s => origin.Equals(s)));
+                            break;
+                        default:
+                            throw new ArgumentOutOfRangeException();
+                    }
                 }
+                return result;
             }
-            return result;
         }
 
         protected virtual void LoadDataInCache()
