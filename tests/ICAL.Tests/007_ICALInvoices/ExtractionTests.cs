@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using ICAL.ComponentAccess;
 using ICAL.Invoices.Data;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace ICAL.Tests.Invoices
@@ -16,6 +19,19 @@ namespace ICAL.Tests.Invoices
         readonly Capture capture = new Capture();
 
         static string[] Texts(ICandidateList list) => Enumerable.Range(0, list.Count).Select(i => list[i].Text).ToArray();
+
+        /// <summary>
+        /// extraction.json with the given change to its words and fields, written to a file of its
+        /// own.
+        /// </summary>
+        static string Variant(Action<JArray, JArray> change)
+        {
+            JObject json = JObject.Parse(File.ReadAllText(Path.Combine("007_ICALInvoices", "extraction.json")));
+            change((JArray)json["representations"][0]["words"], (JArray)json["fields"]);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
+            File.WriteAllText(file, json.ToString());
+            return file;
+        }
 
         [Fact]
         public void PostEvaluatePutsTheRightCandidateFirstForEachField()
@@ -83,6 +99,25 @@ namespace ICAL.Tests.Invoices
             var rows = Enumerable.Range(0, table.RowCount).Select(r => string.Join(" ", new[] { "Description", "Quantity", "Unit Price", "Total" }.Select(c => table.GetCellText(c, r))));
             Assert.Equal(new[] { "Widgets 2 10.00 20.00", "Bolts 10 3.00 30.00", "Nuts 5 10.00 50.00" }, rows);
             Assert.Equal("Script", capture.Workdoc.GetStorageFieldValue("LineItemsSource"));
+        }
+
+        [Fact]
+        public void ADiscountBelowTheSubtotalKeepsEveryLineThatAddsUpToIt()
+        {
+            // Nuts and Widgets change places, so the lines read 50, 30 and 20; subtotal 100, discount
+            // 20, VAT 15.20, total 95.20. Total less tax is 80, the sum of the first two lines.
+            capture.Extract(Variant((words, fields) =>
+            {
+                for (int i = 34; i < 38; i++) { words[i]["box"][1] = 1220; words[i + 8]["box"][1] = 1100; }
+                for (int i = 48; i < 54; i++) words[i]["box"][1] = (int)words[i]["box"][1] + 60;
+                words[50]["text"] = "15.20";
+                words[53]["text"] = "95.20";
+                words.Add(new JObject { ["text"] = "Discount", ["box"] = new JArray(1600, 1560, 200, 40) });
+                words.Add(new JObject { ["text"] = "-20.00", ["box"] = new JArray(2040, 1560, 140, 40) });
+            }));
+
+            ITable table = capture.Workdoc.GetField("LineItems").Candidates.Table;
+            Assert.Equal(new[] { "50.00", "30.00", "20.00" }, Enumerable.Range(0, table.RowCount).Select(r => table.GetCellText("Total", r)));
         }
     }
 }

@@ -1050,14 +1050,11 @@ namespace ICAL.Invoices.Engine.LineItems
 			List<double> totals = new List<double>() { job.Subtotal, job.CalculatedSubtotal };
 			foreach(double val in totals)
 			{
-				// Leaves job.Subtotal set to the last value in the list, which is the calculated
-				// subtotal, even when the first value matched.
-				job.Subtotal = val;
-				if (job.Subtotal != 0 && list.Count == 0)
+				if (val != 0 && list.Count == 0)
 				{
 					for (int i = 0; i < lineTotalCandidates.Count; i++)
 					{
-						if (AmountUtils.AreEqual(AmountUtils.ParseAmount(lineTotalCandidates[i].Text), job.Subtotal))
+						if (AmountUtils.AreEqual(AmountUtils.ParseAmount(lineTotalCandidates[i].Text), val))
 						{
 							list.Add(lineTotalCandidates[i]);
 						}
