@@ -119,5 +119,20 @@ namespace ICAL.Tests.Invoices
             ITable table = capture.Workdoc.GetField("LineItems").Candidates.Table;
             Assert.Equal(new[] { "50.00", "30.00", "20.00" }, Enumerable.Range(0, table.RowCount).Select(r => table.GetCellText("Total", r)));
         }
+
+        [Fact]
+        public void TheUnitNearestTheQuantityIsTakenWhateverTheHeightOfTheOthers()
+        {
+            // Beside the first quantity (centre 1340, 1120) a unit 90 to its right and a smaller
+            // "kg" 170 to its left, on the same line.
+            capture.Extract(Variant((words, fields) =>
+            {
+                words.Add(new JObject { ["text"] = "PCE", ["box"] = new JArray(1380, 1100, 100, 40) });
+                words.Add(new JObject { ["text"] = "kg", ["box"] = new JArray(1150, 1112, 40, 16) });
+                fields.First(f => (string)f["name"] == "UOM")["alternatives"] = JArray.Parse("[{\"words\": [56]}, {\"words\": [57]}]");
+            }));
+
+            Assert.Equal("PCE", capture.Workdoc.GetField("LineItems").Candidates.Table.GetCellText("UOM", 0));
+        }
     }
 }

@@ -447,9 +447,7 @@ namespace ICAL.Invoices.Engine.LineItems
 					}
 
 					int cWidth = c.Left + c.Width / 2;
-					// Precedence makes this Top + (Height / 2) × 10, which weights height far more
-					// than the quantity's centre does; vertical gaps dominate the distance.
-					int cHeight = c.Top + c.Height / 2 * 10;
+					int cHeight = c.Top + c.Height / 2;
 
 					int x = Math.Abs(cWidth - quantityWidth);
 					int y = Math.Abs(cHeight - quantityHeight);
