@@ -26,15 +26,45 @@ namespace ICAL.Tests.Invoices
             MaterialNo = material, Description = description, Quantity = quantity, UnitPrice = price, PriceUnit = 1, Total = quantity * price
         };
 
-        static LinePairingResult Pair(params LineItemsTableRow[] rows)
+        static LinePairingResult Pair(params LineItemsTableRow[] rows) =>
+            Pair(new LinePairingEnv(), new Document { PONumber = "4500001", POType = "MATERIAL", AmountTotal = rows.Sum(r => r.Total) }, rows);
+
+        static LinePairingResult Pair(LinePairingEnv env, Document doc, params LineItemsTableRow[] rows) => Pair(env, doc, null, rows);
+
+        static LinePairingResult Pair(LinePairingEnv env, Document doc, List<POLine> lines, params LineItemsTableRow[] rows)
         {
             var table = new LineItemsTable();
             table.Rows.AddRange(rows);
             // The PO's fourth line is not invoiced, so the PO total can't pair the invoice whole.
-            var lines = new List<POLine> { Line("10", "M-1", "STEEL BOLT M8", 10, 5), Line("20", "M-2", "FLAT WASHER", 3, 7), Line("30", "M-3", "HEX NUT ZINC PLATED M10", 4, 3), Line("40", "M-4", "SPRING LOCK", 10, 10) };
-            var doc = new Document { PONumber = "4500001", POType = "MATERIAL", AmountTotal = rows.Sum(r => r.Total) };
-            return new LinePairingService(new LinePairingEnv()).PairLines(new LinePairingJob(doc, table, lines));
+            lines = lines ?? new List<POLine> { Line("10", "M-1", "STEEL BOLT M8", 10, 5), Line("20", "M-2", "FLAT WASHER", 3, 7), Line("30", "M-3", "HEX NUT ZINC PLATED M10", 4, 3), Line("40", "M-4", "SPRING LOCK", 10, 10) };
+            return new LinePairingService(env).PairLines(new LinePairingJob(doc, table, lines));
         }
+
+        /// <summary>An environment with these misc charge categories, each read from the header field of its code.</summary>
+        static LinePairingEnv Charges(params MiscChargesCategory[] categories)
+        {
+            var env = new LinePairingEnv();
+            ((Settings)env.Settings).Add("ReadSAPPOConditions", "1", "MSC");
+            foreach (var cat in categories)
+            {
+                cat.Type = cat.Code;
+                cat.Alias = new List<string>();
+                cat.HeaderFieldNames = new List<string> { cat.Code };
+            }
+            ((MiscChargesCategoryLookup)env.MiscChargesCategoryLookup).MiscChargesCategories.AddRange(categories);
+            return env;
+        }
+
+        /// <summary>A document for PO 4500001 with these amounts on its charge fields.</summary>
+        static Document Charged(float total, params (string code, float amount)[] charges)
+        {
+            var doc = new Document { PONumber = "4500001", POType = "MATERIAL", AmountTotal = total };
+            foreach (var (code, amount) in charges) doc.SetFieldValue(code, amount);
+            return doc;
+        }
+
+        static ConditionData Cond(string line, string type, float remaining) =>
+            new ConditionData { PONumber = "4500001", POLine = line, ConditionType = type, POTotal = remaining, TotalRemaining = remaining };
 
         [Fact]
         public void ARowThatNoApproachPairsIsReportedUnpaired()
@@ -85,6 +115,18 @@ namespace ICAL.Tests.Invoices
             LinePairingResult result = new LinePairingService(env).PairLines(new LinePairingJob(doc, table, new List<POLine>()));
 
             Assert.Equal(ErrorCode.Unsuccessful, result.ErrorCode);
+        }
+
+        [Fact]
+        public void AChargeForConditionsWhileReadingConditionsIsOffIsReportedUnpaired()
+        {
+            LinePairingEnv env = Charges(new MiscChargesCategory("FRT") { AlwaysBookToPlanned = true });
+            ((Settings)env.Settings).Add("ReadSAPPOConditions", "0", "MSC");
+
+            LinePairingResult result = Pair(env, Charged(60, ("FRT", 10)), Row("M-1", "Bolts", 10, 5));
+
+            Assert.Contains(result.LineData, l => l.Category == "FRT" && l.PairingResultType == "U" && l.Item_Amount == 10);
+            Assert.True(result.CorrectionRequired);
         }
     }
 }

@@ -19,8 +19,8 @@ namespace ICAL.Invoices.LinePairing.Processing
     internal class MiscChargeHandler : LinePairingBase
     {
         /// <summary>
-        /// Off by default. When off, categories that must book to planned conditions are only
-        /// flagged and never matched against conditions.
+        /// Off by default. When off, charges of categories that must book to planned conditions
+        /// are only flagged as unpaired and never matched against conditions.
         /// </summary>
         public bool ReadSAPPOConditions
         {
@@ -126,7 +126,9 @@ namespace ICAL.Invoices.LinePairing.Processing
                 {
                     condErrorMsg = Env.Settings.Get("096", "ERR");
                     Log(Env.Settings.Get("096", "ERR"));
-                    // don't do anything yet, but flag as invalid and let user handle it
+                    // don't do anything yet, but flag as unpaired and let user handle it
+                    ctx.ReasonCode = ReasonCode.UnableToResolveMiscCharges;
+                    this.InsertUnpairedMiscCharge(ctx.LineData, miscChargeAmount, miscChargesCat.Type, miscChargeCode);
                 }
                 else if (miscChargesCat.AlwaysBookToPlanned && ctx.AllLinesPaired)
                 {
