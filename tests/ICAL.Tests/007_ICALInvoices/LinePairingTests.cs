@@ -128,5 +128,19 @@ namespace ICAL.Tests.Invoices
             Assert.Contains(result.LineData, l => l.Category == "FRT" && l.PairingResultType == "U" && l.Item_Amount == 10);
             Assert.True(result.CorrectionRequired);
         }
+
+        [Fact]
+        public void AChargeThatNoConditionTakesIsReportedUnpaired()
+        {
+            // Two conditions on the one line, neither of the charge's value.
+            var lines = new List<POLine> { Line("10", "M-1", "STEEL BOLT M8", 10, 5) };
+            lines[0].Conditions.AddRange(new[] { Cond("10", "ZFR1", 3), Cond("10", "ZFR2", 4) });
+
+            LinePairingResult result = Pair(Charges(new MiscChargesCategory("FRT") { AlwaysBookToPlanned = true, ValidConditions = new List<string> { "ZFR1", "ZFR2" } }),
+                Charged(60, ("FRT", 10)), lines, Row("M-1", "Bolts", 10, 5));
+
+            Assert.Contains(result.LineData, l => l.Category == "FRT" && l.PairingResultType == "U" && l.Item_Amount == 10);
+            Assert.Equal(ErrorCode.MiscChargesConditionLookupError, result.ErrorCode);
+        }
     }
 }

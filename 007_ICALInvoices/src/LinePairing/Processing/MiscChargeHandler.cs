@@ -822,9 +822,8 @@ namespace ICAL.Invoices.LinePairing.Processing
                 int initialLineCount = ctx.LineData.Count;
                 MatchFilteredConditions(ctx, filteredConditionsData, miscChargeAmount, miscChargesCat.Type, 
                     total, tax, initialLineCount, miscCharge);
-                // The charge is flagged as unpaired only when nothing was added and an error code
-                // was already set.
-                if (ctx.LineData.Count == initialLineCount && ctx.ErrorCode != ErrorCode.Successful)
+                // The charge is flagged as unpaired when nothing was added.
+                if (ctx.LineData.Count == initialLineCount)
                 {
                     Log("Could not identify conditions");
                     ctx.ErrorCode = ErrorCode.MiscChargesConditionLookupError;
