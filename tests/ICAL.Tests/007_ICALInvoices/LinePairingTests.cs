@@ -142,5 +142,16 @@ namespace ICAL.Tests.Invoices
             Assert.Contains(result.LineData, l => l.Category == "FRT" && l.PairingResultType == "U" && l.Item_Amount == 10);
             Assert.Equal(ErrorCode.MiscChargesConditionLookupError, result.ErrorCode);
         }
+
+        [Fact]
+        public void RowsWithoutVATAreStillPairedWhenTheDocumentHasICMS()
+        {
+            Document doc = Charged(71);
+            doc.ICMS = 5;
+
+            LinePairingResult result = Pair(new LinePairingEnv(), doc, Row("M-1", "Bolts", 10, 5), Row("M-2", "Washers", 3, 7));
+
+            Assert.Equal(new[] { "10", "20" }, result.LineData.Select(l => l.POItem));
+        }
     }
 }

@@ -90,8 +90,8 @@ namespace ICAL.Invoices.LinePairing.Processing
                 }
                 else
                 {
-                    // VATRate.Value will throw if the row has neither a VAT amount nor a rate.
-                    float divisor = 1 + (this.Data.VATRate.Value / 100);
+                    // A row with neither a VAT amount nor a rate keeps its total.
+                    float divisor = this.Data.VATRate.HasValue ? 1 + (this.Data.VATRate.Value / 100) : 1;
                     if (divisor != 0)
                     {
                         this.LineTotal -= (this.LineTotal - (this.LineTotal / divisor));
