@@ -153,5 +153,17 @@ namespace ICAL.Tests.Invoices
 
             Assert.Equal(new[] { "10", "20" }, result.LineData.Select(l => l.POItem));
         }
+
+        [Fact]
+        public void ThirdPartyFreightIsChargedNetOfTax()
+        {
+            LinePairingEnv env = Charges(new MiscChargesCategory("TPF") { AlwaysBookToUnplanned = true });
+            ((Settings)env.Settings).Add("ThirdPartyFreightCode", "TPF", "MSC");
+            Document doc = Charged(119);
+            doc.AmountTax = 19;
+            doc.ThirdPartyFreight = true;
+
+            Assert.Equal(100f, Pair(env, doc).UnplannedDelCost);
+        }
     }
 }

@@ -42,8 +42,8 @@ namespace ICAL.Invoices.LinePairing.Processing.Material
             var ip = ctx.ProcessedDocument;
             var miscCharge = new MiscCharges();
             miscCharge.Code = this.Env.Settings.Get("ThirdPartyFreightCode", "MSC");
-            // The charge amount is total plus tax.
-            miscCharge.Add(ip.Total + ip.Tax);
+            // The charge amount is the net: the total, which includes the tax, less the tax.
+            miscCharge.Add(ip.Total - ip.Tax);
             ip.MiscCharges.Add(miscCharge);
         }
 
