@@ -165,5 +165,18 @@ namespace ICAL.Tests.Invoices
 
             Assert.Equal(100f, Pair(env, doc).UnplannedDelCost);
         }
+
+        [Fact]
+        public void AChargeOnlyInvoiceGetsOneZeroValueLine()
+        {
+            // The first PO line is invoiced against its goods receipt.
+            var lines = new List<POLine> { Line("10", "M-1", "STEEL BOLT M8", 10, 5), Line("20", "M-2", "FLAT WASHER", 3, 7) };
+            lines[0].GRIVEnabled = true;
+            lines[0].AddGRLine(new GRLine { PONumber = "4500001", POLine = "10", RefDocNo = "5000001" });
+
+            LinePairingResult result = Pair(Charges(new MiscChargesCategory("FRT") { AlwaysBookToUnplanned = true }), Charged(10, ("FRT", 10)), lines);
+
+            Assert.Equal("5000001", Assert.Single(result.LineData).RefDoc);
+        }
     }
 }

@@ -220,12 +220,12 @@ namespace ICAL.Invoices.LinePairing.Processing
                             this.UpdateReportingStats(ctx);
                             break;
                         }
+                    }
 
-                        // we want just one zero-value material line
-                        if (ctx.Result.LineData.Count > 0)
-                        {
-                            break;
-                        }
+                    // we want just one zero-value material line
+                    if (ctx.Result.LineData.Count > 0)
+                    {
+                        break;
                     }
                 }
             }
