@@ -178,5 +178,21 @@ namespace ICAL.Tests.Invoices
 
             Assert.Equal("5000001", Assert.Single(result.LineData).RefDoc);
         }
+
+        [Fact]
+        public void AProratedChargeIsSharedOverTheMaterialLinesAlone()
+        {
+            // MSC has no action and is left unpaired, PCK takes its condition whole, no condition holds FRT's value.
+            var lines = new List<POLine> { Line("10", "M-1", "STEEL BOLT M8", 10, 5), Line("20", "M-2", "FLAT WASHER", 3, 7) };
+            lines[0].Conditions.AddRange(new[] { Cond("10", "ZPK1", 2), Cond("10", "ZFR1", 3) });
+            lines[1].Conditions.Add(Cond("20", "ZFR1", 4));
+            LinePairingEnv env = Charges(new MiscChargesCategory("MSC"), new MiscChargesCategory("PCK") { AlwaysBookToPlanned = true, ValidConditions = new List<string> { "ZPK1" } },
+                new MiscChargesCategory("FRT") { AlwaysBookToPlanned = true, ValidConditions = new List<string> { "ZFR1" } });
+
+            LinePairingResult result = Pair(env, Charged(88, ("MSC", 5), ("PCK", 2), ("FRT", 10)), lines, Row("M-1", "Bolts", 10, 5), Row("M-2", "Washers", 3, 7));
+
+            // 10 over the lines of 50 and 21
+            Assert.Equal(new[] { 7.042f, 2.958f }, result.LineData.Where(l => l.CondType == "ZFR1").Select(l => (float)System.Math.Round(l.Item_Amount, 3)));
+        }
     }
 }

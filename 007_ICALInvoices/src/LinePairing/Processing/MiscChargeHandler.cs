@@ -642,9 +642,10 @@ namespace ICAL.Invoices.LinePairing.Processing
 
                 found = 0;
                 matched = null;
+                // A condition line of an earlier charge is no material line and takes no share.
                 foreach (ConditionData data in filteredConditionsData)
                 {
-                    if (data.PONumber == lineData.PONumber && data.POLine.IndexOf(lineData.POItem) > -1)
+                    if (data.PONumber == lineData.PONumber && data.POLine.IndexOf(lineData.POItem) > -1 && string.IsNullOrEmpty(lineData.CondType))
                     {
                         found++;
                         matched = data;
@@ -793,9 +794,9 @@ namespace ICAL.Invoices.LinePairing.Processing
             // matched are left for the check done by the caller.
             if (miscCharge.Items.Count == 1 && !match)
             {
-                // Net is taken over all current lines, including any condition lines added
-                // earlier, not just the original material lines.
-                float net = ctx.LineData.Sum(line => line.Item_Amount);
+                // Net is taken over the material lines alone, leaving out the charge and condition
+                // lines added for earlier charges, as only material lines take a share.
+                float net = ctx.LineData.Where(line => line.MiscCharge != "X" && string.IsNullOrEmpty(line.CondType)).Sum(line => line.Item_Amount);
                  MatchMultipleCharges(ctx, filteredConditionsData, miscChargeAmount, type, total, tax, net, initialLineCount);
             }
         }
