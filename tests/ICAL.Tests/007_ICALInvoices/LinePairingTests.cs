@@ -194,5 +194,18 @@ namespace ICAL.Tests.Invoices
             // 10 over the lines of 50 and 21
             Assert.Equal(new[] { 7.042f, 2.958f }, result.LineData.Where(l => l.CondType == "ZFR1").Select(l => (float)System.Math.Round(l.Item_Amount, 3)));
         }
+
+        [Fact]
+        public void AChargeIsPlacedWhenACategoryHasNoAliases()
+        {
+            var cat = new MiscChargesCategory("FRT") { AlwaysBookToUnplanned = true };
+            LinePairingEnv env = Charges(cat);
+            cat.Alias = null;
+
+            // The open PO line of quantity one is looked up among the categories' aliases.
+            var lines = new List<POLine> { Line("10", "M-1", "STEEL BOLT M8", 10, 5), Line("20", "M-9", "PACKING", 1, 7) };
+
+            Assert.Equal(10f, Pair(env, Charged(60, ("FRT", 10)), lines, Row("M-1", "Bolts", 10, 5)).UnplannedDelCost);
+        }
     }
 }

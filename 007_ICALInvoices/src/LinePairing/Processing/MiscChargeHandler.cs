@@ -1126,7 +1126,8 @@ namespace ICAL.Invoices.LinePairing.Processing
                     {
                         // Only the first category whose alias contains the description is used. If
                         // another category claims it first, the line is not taken for this charge.
-                        matchedCat = Env.MiscChargesCategoryLookup.GetMiscChargesCategories().Find(cat => cat.Alias.Contains(POLine.Description.ToUpper()));
+                        // A category without aliases claims no line.
+                        matchedCat = Env.MiscChargesCategoryLookup.GetMiscChargesCategories().Find(cat => cat.Alias != null && cat.Alias.Contains(POLine.Description.ToUpper()));
                         if (matchedCat != null && matchedCat.Code == miscChargesCatCode)
                         {
                             matchingMiscLine = POLine;
