@@ -639,13 +639,17 @@ namespace ICAL.Invoices.LinePairing.Processing
             for (int poLineNumber = 0; poLineNumber < initialLineCount; poLineNumber++)
             {
                 LineData lineData = ctx.LineData[poLineNumber];
+                // A condition line of an earlier charge is no material line and takes no share.
+                if (!string.IsNullOrEmpty(lineData.CondType))
+                {
+                    continue;
+                }
 
                 found = 0;
                 matched = null;
-                // A condition line of an earlier charge is no material line and takes no share.
                 foreach (ConditionData data in filteredConditionsData)
                 {
-                    if (data.PONumber == lineData.PONumber && data.POLine.IndexOf(lineData.POItem) > -1 && string.IsNullOrEmpty(lineData.CondType))
+                    if (data.PONumber == lineData.PONumber && data.POLine.IndexOf(lineData.POItem) > -1)
                     {
                         found++;
                         matched = data;
